@@ -1,0 +1,15 @@
+namespace Com.Zenvelin.WhiteBoard
+{
+    /// <summary>
+    /// Gesture kinds, including None for no gesture.
+    /// </summary>
+    public enum GestureMode
+    {
+        None,
+
+        Move,
+
+        Zoom,
+        Rotate
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using Newtonsoft.Json;
+using Com.Zenvelin.Utils;
+
+namespace Com.Zenvelin.MQTTInteraction.Model
+{
+    /// <summary>
+    /// Only members marked JsonProperty are serialised, so PushTopic, Time and ResendTimes stay
+    /// local.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class MqttMsg
+    {
+        private string messageId = "";
+        public MqttMsg() { }
+        public MqttMsg(string defaultTopic)
+        {
+            this.defaultTopic = defaultTopic;
+        }
+
+        readonly string defaultTopic = "";
+        private string pushTopic = "";
+        [JsonProperty(PropertyName = "messageId", Order = 0)]
+        public string MessageId
+        {
+            get
+            {
+                // The id is created lazily as a 32-digit hex GUID and stays fixed after the first
+                // read.
+                if (string.IsNullOrEmpty(messageId)) { messageId = Guid.NewGuid().ToString("N"); }
+                return messageId;
+            }
+            set { messageId = value; }
+        }
+
+        private MqttType commandType = MqttType.None;
+
+        /// <summary>
+        /// None (0) is left out of the JSON because it is the default value.
+        /// </summary>
+        [JsonProperty(PropertyName = "commandType", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public MqttType CommandType
+        {
+            get { return commandType; }
+            set { commandType = value; }
+        }
+
+        public string PushTopic
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(pushTopic)) return defaultTopic;
+                return pushTopic;
+            }
+            set { pushTopic = value; }
+        }
+
+        private int resendTimes;
+
+        public int ResendTimes { get { return resendTimes; } }
+
+        /// <summary>
+        /// Time first comes from ConvertDateTimeToLong and is then replaced by GetTickTimes on each
+        /// send. The two are not assumed to use the same unit.
+        /// </summary>
+        private long time = BasicUtil.ConvertDateTimeToLong(DateTime.Now);
+        public long Time { get { return time; } }
+
+        /// <summary>
+        /// Call once for each send attempt. It records the time and counts resends until RestTime
+        /// clears the count.
+        /// </summary>
+        public void UpdateSendTime()
+        {
+            time = BasicUtil.GetTickTimes();
+            resendTimes++;
+        }
+        public void RestTime()
+        {
+            resendTimes = 0;
+        }
+
+        public override string ToString()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public virtual string KeyId
+        {
+            get { return MessageId; }
+        }
+    }
+
+    public enum MqttType
+    {
+        None = 0,
+        ScreenLogin = 1,
+        FileListChanged = 10, //文件相关的链接统一为10，增加大的数量
+        Page = 11,
+        Shape = 12,
+        CreateFile = 13,
+        DeleteFile = 14,
+        RenameFile = 15,
+        FileAttr = 16,
+        ClientAnswer = 19,
+        Operator = 20,
+        UploadCloudFile = 21,
+        CreateClouddFile = 22,
+        DeleteCloudFile = 23,
+        RenameCloudFile = 24,
+        MoveCloudFile = 25,
+        GetLog = 70,
+        UserLogin = 91,
+        UserLogout = 92,
+        MqClientLogin = 93,
+        MqClientLogout = 94,
+        UserKicked = 95,
+        TokenInvalid = 96,
+        UserAnotherLogin = 97,
+        ClientAnotherLogin = 98,
+        DeleteUser = 99,
+        CurstomType = 1000,
+
+        /// <summary>
+        /// App下载课堂要资源向投屏端请求
+        /// </summary>
+        InfoRequesedFromApp = 1001,
+        /// <summary>
+        /// 投屏端应答App端的请求
+        /// </summary>
+        InfoResponseFromScreen = 1002,
+        /// <summary>
+        /// 课堂已结束
+        ///  提示用户课堂已结束
+        /// </summary>
+        AfterClass = 1003,
+
+        PPTStartPlay2App = 1004,
+        PPTStopPlay2App = 1005,
+        PPTCommand = 2003, //PPT操控命令
+        PhotoTransport = 2007, //图片传输
+        PhotoTransportNew = 2008, //图片传输
+        PhotoTransportState = 2009, //图片状态消息
+        DocumentCommand = 2010, //文档控制命令
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Media;
+
+namespace RG.WPF.SolidGeometry.Model
+{
+    /// <summary>
+    /// Save model for a cylinder. Brushes are stored per index in Annulus and Animations.
+    /// </summary>
+    public class CylinderSaveInfo : ISaveInfo
+    {
+        public Dictionary<int, Brush> Annulus { get; set; } = new Dictionary<int, Brush>();
+        public Dictionary<int, Brush> Animations { get; set; } = new Dictionary<int, Brush>();
+        
+        public CylinderSaveInfo()
+        {
+            Type = Constans.GeometryType.Cylinder;
+        }
+
+        /// <summary>
+        /// Reflection copy of all public properties of save.
+        /// </summary>
+        public CylinderSaveInfo(ISaveInfo save)
+        {
+            SynchronizationProperties(save, this);
+        }
+
+        public override ISaveInfo CloneWithOutID()
+        {
+            var savemodel = base.CloneWithOutID();
+            // Annulus and Animations are shared by reference with the source instance.
+            return new CylinderSaveInfo(savemodel) { 
+                Annulus = this.Annulus,
+                Animations = this.Animations
+            };
+        }
+    }
+}

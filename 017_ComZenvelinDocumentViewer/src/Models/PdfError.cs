@@ -1,0 +1,20 @@
+using Com.Zenvelin.DocumentViewer.Pdfium;
+using System.Windows;
+using System.Windows.Interop;
+
+namespace Com.Zenvelin.DocumentViewer.Models
+{
+    public enum PdfError
+    {
+        /// <summary>
+        /// Success is 0, so an unset PdfError field reads as success.
+        /// </summary>
+        Success = 0,
+        Unknown,
+        CannotOpenFile,
+        InvalidFormat,
+        PasswordProtected,
+        UnsupportedSecurityScheme,
+        PageNotFound
+    }
+}

@@ -1,0 +1,25 @@
+namespace MateLuncher.Communication
+{
+    public enum ClientState
+    {
+        /// <summary>
+        /// 默认状态
+        /// </summary>
+        Default,
+
+        /// <summary>
+        /// 连接中
+        /// </summary>
+        Connected,
+
+        /// <summary>
+        /// 断开
+        /// </summary>
+        Disconnected,
+
+        /// <summary>
+        /// 错误
+        /// </summary>
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace MateLuncher.Communication.Models
+{
+    public class XMLTypeData
+    {
+        public string XMLData { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Com.Zenvelin.Dot.DotData
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class ErrorCode
+    {
+        public ErrorCode()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Msgs;
+
+namespace Com.Zenvelin.Login.MQTTInteraction
+{
+    class AppRequestInfo : ScreenMsgBase
+    {
+        public AppRequestInfo()
+        {
+
+        }
+    }
+}
