@@ -41,7 +41,8 @@ namespace MateLuncher.Data
 
         /// <summary>
         /// Throws ArgumentException when the array is null or shorter than two bytes, and ignores
-        /// any extra bytes. Byte 0 is read as the service id and byte 1 as the device id.
+        /// any extra bytes. Byte 0 is read as the device id and byte 1 as the service id, as
+        /// ToBytes writes them.
         /// </summary>
         public DevServiceId(byte[] bys)
         {
@@ -49,8 +50,8 @@ namespace MateLuncher.Data
             {
                 throw new ArgumentException("bys参数无效");
             }
-            DEV_ID = bys[1];
-            ServiceID = bys[0];
+            DEV_ID = bys[0];
+            ServiceID = bys[1];
         }
         public DevIdType GetDevIdType()
         {

@@ -169,9 +169,9 @@ namespace Com.Zenvelin.SC.Network.RDEP
                 try
                 {
                     reader = new NetworkBinaryReader(stream, Settings.DefaultEncoding, true);
+                    flagByte = reader.ReadBytes(4);
                     while (!disposed)
                     {
-                        flagByte = reader.ReadBytes(4);
                         packet = RdepPacketParser.TryParse(flagByte);
                         if (packet != null)
                         {

@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -52,6 +53,33 @@ namespace QUARARIX.Data
             // Status is written by StringEnumConverter as its member name, for example "success",
             // not as a number.
             return JsonConvert.SerializeObject(this, Formatting.None, jsonSerializerSettings);
+        }
+    }
+
+    /// <summary>
+    /// cmd 以名称收发；未知名称或 null 读作 None
+    /// </summary>
+    public class CmdDataTypeConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            return typeof(CmdDataType) == objectType;
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType,
+            object existingValue, JsonSerializer serializer)
+        {
+            CmdDataType result;
+            if (Enum.TryParse<CmdDataType>(reader.Value?.ToString(), out result))
+            {
+                return result;
+            }
+            return CmdDataType.None;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value?.ToString());
         }
     }
 

@@ -1,4 +1,3 @@
-using MateLuncher.Data.MainAndroid;
 using Newtonsoft.Json;
 
 namespace MateLuncher.Data.SiderBar

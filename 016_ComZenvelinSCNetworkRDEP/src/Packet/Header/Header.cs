@@ -31,13 +31,15 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Header
     }
 
     /// <summary>
-    /// The value 2 is not defined here.
+    /// Values above Ready may be encrypted (see HandshakePacket.AllowEncrypt).
     /// </summary>
     public enum HandshakeType
     {
         KeepAlive = 0,
 
         KeepAliveRequest = 1,
+
+        Ready = 2,
 
         HandshakeRequest = 3,
 
@@ -46,5 +48,15 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Header
         AuthorityRequest = 5,
 
         AuthorityResponse = 6,
+    }
+
+    /// <summary>
+    /// 握手响应报文正文的SubType
+    /// </summary>
+    public enum HandshakeSubcommandType
+    {
+        Success = 1,
+
+        Failure = 2,
     }
 }
