@@ -188,6 +188,9 @@ namespace Com.Zenvelin.DocumentViewer.Controls
                     case ZoomType.FitToMaxHeight:
                         v.ZoomToMaxHeight();
                         break;
+                    case ZoomType.FitBest:
+                        v.ZoomToBest();
+                        break;
                 }
             }
         }
@@ -490,7 +493,7 @@ namespace Com.Zenvelin.DocumentViewer.Controls
             {
                 throw new FileNotFoundException(string.Empty, fileName);
             }
-            var document = PdfDocument.Load(fileName, count);
+            var document = PdfDocument.Load(fileName, count, password);
 
             if (OpenPDFSuccessed != null)
             {
@@ -641,6 +644,15 @@ namespace Com.Zenvelin.DocumentViewer.Controls
         {
             this.pdfPanel.ZoomToMaxHeight();
             this.ZoomType = ZoomType.FitToMaxHeight;
+        }
+
+        /// <summary>
+        /// 适应整页
+        /// </summary>
+        public void ZoomToBest()
+        {
+            this.pdfPanel.ZoomToBest();
+            this.ZoomType = ZoomType.FitBest;
         }
 
         /// <summary>

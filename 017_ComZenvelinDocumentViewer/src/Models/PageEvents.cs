@@ -1,4 +1,3 @@
-using Com.Zenvelin.DocumentViewer.Converters;
 using System.Windows;
 
 namespace Com.Zenvelin.DocumentViewer.Models

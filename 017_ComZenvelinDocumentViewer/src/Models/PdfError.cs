@@ -15,6 +15,10 @@ namespace Com.Zenvelin.DocumentViewer.Models
         InvalidFormat,
         PasswordProtected,
         UnsupportedSecurityScheme,
-        PageNotFound
+        PageNotFound,
+        /// <summary>
+        /// PDFium 的 FPDF_ERR_FORMAT 不区分“不是 PDF”与“已损坏”，两者同值
+        /// </summary>
+        Damaged = InvalidFormat
     }
 }

@@ -13,6 +13,10 @@ namespace Com.Zenvelin.DocumentViewer.Models
         FitToWidth,
         FitToHeight,
         FitToMaxWidth,
-        FitToMaxHeight
+        FitToMaxHeight,
+        /// <summary>
+        /// 整页可见（适应宽度与适应高度中较小的缩放）
+        /// </summary>
+        FitBest
     }
 }
