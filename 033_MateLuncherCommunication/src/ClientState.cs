@@ -20,6 +20,21 @@ namespace MateLuncher.Communication
         /// <summary>
         /// 错误
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// 开始连接
+        /// </summary>
+        Start,
+
+        /// <summary>
+        /// 断开（同Disconnected）
+        /// </summary>
+        DisConnected = Disconnected,
+
+        /// <summary>
+        /// 已关闭
+        /// </summary>
+        Stop
     }
 }

@@ -2,6 +2,7 @@ using log4net;
 using MateLuncher.Communication.Models;
 using MateLuncher.Data;
 using Newtonsoft.Json;
+using QUARARIX.Communication;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -98,6 +99,12 @@ namespace MateLuncher.Communication
             if (checkResult != DataCheckType.Success)
             {
                 log.Error(error);
+                if (checkResult == DataCheckType.FcsError)
+                {
+                    //校验错误，丢弃该帧并继续解析后面的数据
+                    receive.RemoveRange(0, next);
+                    return DoHandle(receive, out needClose);
+                }
                 if (receive.Count > 1024 * 10)
                 {
                     log.Info($"大于最大接收内容，清空当前接收");

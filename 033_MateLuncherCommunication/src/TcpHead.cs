@@ -1,6 +1,7 @@
 using MateLuncher.Communication.Models;
 using MateLuncher.Data;
 using Newtonsoft.Json;
+using QUARARIX.Communication;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -5,13 +5,14 @@ using System;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading.Tasks;
+using RGCommon = QUARARIX.Communication.Common;
 
 namespace QUARARIX
 {
     public partial class MainService : ServiceBase
     {
         ElroTia service = null;
-        ILog log;
+        ILog log = LogManager.GetLogger(typeof(MainService));
         void InitLog()
         {
             // Log settings are reloaded whenever the config file changes.

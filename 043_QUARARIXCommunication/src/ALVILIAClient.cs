@@ -95,6 +95,12 @@ namespace QUARARIX.Communication
             if (datacheck != DataCheckType.Success)
             {
                 log.Error(error);
+                if (datacheck == DataCheckType.FcsError)
+                {
+                    //校验错误，丢弃该帧并继续解析后面的数据
+                    receive.RemoveRange(0, tcpHeadLength);
+                    return DoHandle(receive, out needClose);
+                }
                 if (receive.Count > ReadCount)
                 {
                     log.Info("大于最大接收内容，清空当前接收");

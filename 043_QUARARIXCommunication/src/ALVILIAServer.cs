@@ -66,9 +66,9 @@ namespace QUARARIX.Communication
                 ProtocolJsonData<QUARARIXStateModel> protocolJsonData = new ProtocolJsonData<QUARARIXStateModel>
                 {
                     Id = 0,
-                    Cmd = CmdDataType.StateReply,
+                    Cmd = CmdDataType.QUARARIX_State,
                     Params = new QUARARIXStateModel { Error = Error, ErrorCode = (int)QUARARIXErrorCode.FAULT },
-                    Status = DataState.HandlerFailure,
+                    Status = DataState.fail,
                     Reason = Error,
                 };
                 var json = protocolJsonData.ToString();
