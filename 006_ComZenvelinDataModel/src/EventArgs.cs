@@ -15,6 +15,19 @@ namespace Com.Zenvelin.DataModel
         /// 状态对应的值
         /// </summary>
         public object ChangeObj { get; set; }
+
+        public UnturboWinChangeEventData()
+        {
+        }
+
+        /// <summary>
+        /// 状态来源同时作为事件源
+        /// </summary>
+        public UnturboWinChangeEventData(object changeObj, ChangeType type) : base(changeObj, null)
+        {
+            ChangeObj = changeObj;
+            WinChangeType = type;
+        }
     }
 
     /// <summary>
@@ -41,6 +54,22 @@ namespace Com.Zenvelin.DataModel
         /// <summary>
         ///不可见
         /// </summary>
-        Hidden
+        Hidden,
+        /// <summary>
+        /// 轨迹变化
+        /// </summary>
+        TraceChange,
+        /// <summary>
+        /// 尺寸变化
+        /// </summary>
+        SizeChange,
+        /// <summary>
+        /// 可视性变化
+        /// </summary>
+        VisibilityChange,
+        /// <summary>
+        /// 加载选中图片
+        /// </summary>
+        LoadSelectimg
     }
 }
