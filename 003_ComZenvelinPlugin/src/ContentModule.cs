@@ -1,4 +1,3 @@
-using CacheClearFramework;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;

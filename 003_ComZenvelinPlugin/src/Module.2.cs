@@ -8,7 +8,7 @@ namespace Com.Zenvelin.Plugin
     /// <summary>
     /// 模块
     /// </summary>
-    public abstract class Module : INotifyPropertyChanged
+    public abstract partial class Module : INotifyPropertyChanged
     {
         /// <summary>
         /// 日志对象
@@ -40,6 +40,10 @@ namespace Com.Zenvelin.Plugin
         /// 模块类型
         /// </summary>
         public abstract ModuleType ModuleType { get; }
+        /// <summary>
+        /// 是否已初始化
+        /// </summary>
+        public abstract bool IsInit { get; }
 
         /// <summary>
         /// 初始化

@@ -14,20 +14,8 @@ namespace Com.Zenvelin.Plugin
     /// <summary>
     /// 基类
     /// </summary>
-    public abstract class Module : IModule
+    public abstract partial class Module : IModule
     {
-        /// <summary>
-        /// 功能模块ID
-        /// </summary>
-        public string ID { get; set; }
-
-    
-        public string Name { get; set; }
-
-        /// <summary>
-        /// 功能模块版本号
-        /// </summary>
-        public string Version { get;set; }
         /// <summary>
         /// 功能模块图标
         /// </summary>
@@ -43,42 +31,10 @@ namespace Com.Zenvelin.Plugin
         /// subclass.
         /// </summary>
         protected static log4net.ILog Logger { get; private set; } = log4net.LogManager.GetLogger(typeof(Module));
-        public abstract ModuleType ModuleType { get; }
-
-        /// <summary>
-        /// 模块显示名称
-        /// </summary>
-        public string DisplayName { get; set; }
-
-        /// <summary>
-        /// Unordered modules default to int.MaxValue, so they sort after any module given an
-        /// explicit Index.
-        /// </summary>
-        public double Index { get; set; } = int.MaxValue;
-
-        public Func<int, string, string> ModulesHandler { get; set; }
-
         /// <summary>
         /// 功能模块是否被选中
         /// </summary>
         public bool IsSelect { get; set; }
-
-        public abstract bool Init();
-
-        public abstract void UnInit();
-
-        public abstract string SetInfo(int type, string info);
-
-        public abstract void SetPropretyChanged(object sender, string eas);
-
-        /// <summary>
-        /// Orders by Index only; two modules with the same Index compare as 0. Throws if other is
-        /// null.
-        /// </summary>
-        public int CompareTo(IModule other)
-        {
-            return Index.CompareTo(other.Index);
-        }
 
        
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
-using CacheClearFramework;
 
 namespace Com.Zenvelin.Plugin
 {

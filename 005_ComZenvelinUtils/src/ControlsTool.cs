@@ -15,7 +15,7 @@ namespace Com.Zenvelin.Utils
     /// <summary>
     /// 控件工具类
     /// </summary>
-    public class ControlsTool
+    public static class ControlsTool
     {
 
         public enum ImageFormat
@@ -463,6 +463,15 @@ namespace Com.Zenvelin.Utils
                 StringWidth = 0;
             }
             return StringWidth;
+        }
+
+        /// <summary>
+        /// 把密码框的光标移到末尾(PasswordBox 的 Select 不公开，经反射调用)
+        /// </summary>
+        public static void SelectToEnd(this System.Windows.Controls.PasswordBox passwordBox)
+        {
+            passwordBox.GetType().GetMethod("Select", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                ?.Invoke(passwordBox, new object[] { passwordBox.Password.Length, 0 });
         }
     }
 

@@ -10,7 +10,7 @@ using Microsoft.Win32;
 
 namespace Com.Zenvelin.Utils
 {
-    public static class DpiUtil
+    public class DpiUtil
     {
         #region dll导入
         [DllImport("User32.dll")]
@@ -347,7 +347,7 @@ namespace Com.Zenvelin.Utils
         /// 获取屏幕DPI缩放比
         /// </summary>
         /// <param name="screen"></param>
-        public static PointF GetDpiScale(Screen screen)
+        public static PointF GetDpiScale(Screen screen = null)
         {
             //获取屏幕的DPI
             uint dpiX, dpiY;

@@ -865,6 +865,22 @@ namespace Com.Zenvelin.Utils
             return bitmap;
         }
         /// <summary>
+        /// 读取锁定位图(32位ARGB)中一个像素
+        /// </summary>
+        private static System.Drawing.Color GetPixel(System.Drawing.Imaging.BitmapData data, int x, int y)
+        {
+            return System.Drawing.Color.FromArgb(System.Runtime.InteropServices.Marshal.ReadInt32(data.Scan0, y * data.Stride + x * 4));
+        }
+
+        /// <summary>
+        /// 写入锁定位图(32位ARGB)中一个像素
+        /// </summary>
+        private static void SetPixel(System.Drawing.Imaging.BitmapData data, int x, int y, System.Drawing.Color color)
+        {
+            System.Runtime.InteropServices.Marshal.WriteInt32(data.Scan0, y * data.Stride + x * 4, color.ToArgb());
+        }
+
+        /// <summary>
         /// 判断两图片是否一致
         /// </summary>
         /// <param name="firstImage"></param>

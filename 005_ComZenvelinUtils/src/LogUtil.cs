@@ -45,7 +45,9 @@ namespace Com.Zenvelin.Utils
         /// <param name="filePath"></param>
         /// <param name="baseFileName"></param>
         /// <param name="isDebug"></param>
-        public static void UpdateLogFolder(string configfile, string filePath = null, string baseFileName = null, bool isDebug = false, bool isReplay = true)
+        /// <param name="depthStack">同isDebug：输出Debug级别</param>
+        /// <param name="delLog">是否删除配置中的默认日志文件夹</param>
+        public static void UpdateLogFolder(string configfile, string filePath = null, string baseFileName = null, bool isDebug = false, bool isReplay = true, bool depthStack = false, bool delLog = true)
         {
             // Reloads the config first so each RollingFileAppender's File is the configured path
             // before it is rewritten below.
@@ -57,7 +59,7 @@ namespace Com.Zenvelin.Utils
             ILoggerRepository loggerRepository = LogManager.GetRepository();
             IAppender[] appenderList = loggerRepository.GetAppenders();
 
-            if (isDebug)
+            if (isDebug || depthStack)
             {
                 loggerRepository.Threshold = log4net.Core.Level.Debug;
             }
@@ -97,7 +99,8 @@ namespace Com.Zenvelin.Utils
                         {
                             // Removes the folder of the configured log file; a failure here is
                             // only logged and does not undo the move.
-                            FileUtil.DelectDir(Path.GetDirectoryName(logFile), false);
+                            if (delLog)
+                                FileUtil.DelectDir(Path.GetDirectoryName(logFile), false);
                         }
                         catch
                         {

@@ -18,7 +18,10 @@ namespace Com.Zenvelin.Utils
             ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
         }
 
-        public static void OpenUrlAndSetForeground(string url)
+        /// <summary>
+        /// setForeground为false时只打开，不把窗口提到前台
+        /// </summary>
+        public static void OpenUrlAndSetForeground(string url, bool setForeground = true)
         {
 
             try
@@ -40,13 +43,18 @@ namespace Com.Zenvelin.Utils
                     return;
                 }
  
+                if (!setForeground)
+                {
+                    process.Dispose();
+                    return;
+                }
                 System.Threading.Thread.Sleep(200);
                 log.Info("OpenUrlAndSetForeground process.Handle: " + process.Handle.ToString());
 
                 IntPtr intPtr = process.Handle;
 
                 NativeMethods.SetForegroundWindow(process.Handle);
-                NativeMethods.ShowWindow(process.Handle, WindowState.SW_RESTORE);
+                NativeMethods.ShowWindow(process.Handle, NativeMethods.WindowState.SW_RESTORE);
 
                 NativeMethods.ShowWindowAsync(process.Handle, 1);//将窗口激活
                 NativeMethods.SetForegroundWindow(process.Handle);//设为前置窗口   
@@ -106,7 +114,9 @@ namespace Com.Zenvelin.Utils
                     // The indexer replaces any earlier value stored under the same key.
                     result[key] = value;
 
-                    if (i == length - 1 && queryString[i] == '&')
+                    // A key without '=' that ends the string before a trailing '&' gets "" instead
+                    // of null; a key with a value keeps it.
+                    if (equalsIndex < 0 && i == length - 1 && queryString[i] == '&')
                         result[key] = string.Empty;
                 }
             }

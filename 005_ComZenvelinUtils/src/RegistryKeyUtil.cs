@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Win32; //引入注册表命名空间
 
 namespace Com.Zenvelin.Utils
@@ -17,6 +18,36 @@ namespace Com.Zenvelin.Utils
         /// 注册表开机启动项
         /// </summary>
         public static readonly string PRODUCT_AUTORUN_KEY = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+        /// <summary>
+        /// 32位视图的HKLM
+        /// </summary>
+        public static readonly RegistryKey LocalMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+
+        /// <summary>
+        /// 64位视图的HKLM
+        /// </summary>
+        public static readonly RegistryKey LocalMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+
+        /// <summary>
+        /// GetRegistryValue 读取的根键，默认HKCU
+        /// </summary>
+        public static RegistryKey RootKEY { get; set; } = Registry.CurrentUser;
+
+        /// <summary>
+        /// 读取RootKEY下path的值；键或值不存在、类型不符返回null
+        /// </summary>
+        public static string GetRegistryValue(string path, string name, RegistryValueKind kind)
+        {
+            using (RegistryKey key = RootKEY.OpenSubKey(path))
+            {
+                if (key == null || key.GetValueNames().All(n => !string.Equals(n, name, StringComparison.OrdinalIgnoreCase)) || key.GetValueKind(name) != kind)
+                {
+                    return null;
+                }
+                return key.GetValue(name)?.ToString();
+            }
+        }
         /// <summary>
         /// 增加一个注册表 name和value都是string类型的
         /// </summary>

@@ -110,6 +110,23 @@ namespace Com.Zenvelin.Utils
             SetOwnerHandle(childHandle, helper.Handle);
         }
 
+        /// <summary>
+        /// 把其它进程的窗口还原并置于前台激活：先挂到前台窗口的线程输入上，否则系统不允许抢焦点
+        /// </summary>
+        public static void SetWindowForegroundAndActive(IntPtr hwnd)
+        {
+            if (NativeMethods.IsIconic(hwnd))
+            {
+                NativeMethods.ShowWindow(hwnd, NativeMethods.WindowState.Restore);
+            }
+            IntPtr processId = IntPtr.Zero;
+            IntPtr foregroundThreadId = NativeMethods.GetWindowThreadProcessId(NativeMethods.GetForegroundWindow(), ref processId);
+            IntPtr currentThreadId = NativeMethods.GetCurrentThreadId();
+            NativeMethods.AttachThreadInput(currentThreadId, foregroundThreadId, 1);
+            NativeMethods.SetForegroundWindow(hwnd);
+            NativeMethods.AttachThreadInput(currentThreadId, foregroundThreadId, 0);
+        }
+
         public static IntPtr GetWindowHandle(Window dlg)
         {
             WindowInteropHelper helper = new WindowInteropHelper(dlg);

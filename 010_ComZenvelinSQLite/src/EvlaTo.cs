@@ -41,14 +41,19 @@ namespace Com.Zenvelin.SQLite
                 // embedded template is copied when the file is missing or a rebuild is forced.
                 if (!File.Exists(fileName) | needUpdate)
                 {
-                    var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Com.Zenvelin.SQLite.synccloud.db");
+                    // The template ships as its schema text (synccloud.sql), which is run against
+                    // the new file.
+                    var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Com.Zenvelin.SQLite.synccloud.sql");
                     // File.Create truncates an existing file, so a forced rebuild replaces the
                     // whole database with the template.
-                    using (var fs = File.Create(fileName))
+                    File.Create(fileName).Close();
+                    using (var reader = new StreamReader(stream))
+                    using (var conn = GetSQLiteConnection("Data Source=" + fileName))
+                    using (var cmd = conn.CreateCommand())
                     {
-                        stream.CopyTo(fs);
+                        cmd.CommandText = reader.ReadToEnd();
+                        cmd.ExecuteNonQuery();
                     }
-                    stream.Close();
                     FileUtil.SetAccessRule(fileName);
                 }
 

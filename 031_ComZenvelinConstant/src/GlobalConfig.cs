@@ -14,6 +14,14 @@ namespace Com.Zenvelin.Constant
     {
         Center,     //屏幕中央 默认
         LowerRight, //右下角
+        Default = Center,
+        BottomRight = LowerRight,
+        LocationInScreen, //屏幕内指定位置
+        CenterParent,     //父窗口中央
+        Outside,          //白板外部打开
+        WindowCenter,     //窗口中央
+        WithInComputer,   //电脑模式窗口内
+        MainWindow,       //主窗口打开
     }
 
     /// <summary>
@@ -24,6 +32,11 @@ namespace Com.Zenvelin.Constant
         Center,     //屏幕中央
         LowerLeft,  //左下角
         LowerRight, //右下角
+        LocationInScreen, //屏幕内指定位置
+        CenterParent,     //父窗口中央
+        MainWindow,       //主窗口打开
+        WiThComputer,     //电脑模式窗口内
+        WindowCenter,     //窗口中央
     }
 
     /// <summary>
@@ -52,6 +65,33 @@ namespace Com.Zenvelin.Constant
         LinkAltimeter = 10,   //链接启动计时器
         LinkVelriVan = 11,
         LinkRGTimre = 12,     //链接启动计时器
+        None = -1,            //无
+        Autorun = AutoRun,
+        Restart = 6,          //重新启动，同StartType.Restart
+        Main = 13,            //主程序
+        MainWindow = Main,
+        Mate = 14,            //白板
+        PPTMate = 15,         //PPT放映时的白板
+        Resource = 16,        //资源窗口
+        OpenResource = 17,    //打开资源
+        PPTStartUp = 18,      //PPT插件启动
+        OpenDocumentPlay = 19,//打开文档播放
+        Primary = 20,         //首次启动
+        PPTPrimary = 21,      //PPT中首次启动
+        PPTPrimaryNoDesktop = 22, //PPT中首次启动且不显示桌面窗口
+        FullScreen = 23,      //大屏全屏
+        Second = 24,          //电脑模式
+        Mini = 25,            //迷你模式，按电脑模式启动
+        ScreenApp = 26,       //大屏应用
+        NormalApp = 27,       //普通应用
+        HiddenWindow = 28,    //隐藏窗口启动
+        LogonStart = 29,      //桌面快捷方式"课堂小助"
+        ScreenStart = 30,     //桌面快捷方式"展台"
+        FileConvert = 31,     //文件转换
+        SelfMirror = 32,      //本机投屏
+        IIBMeetingCast = 33,  //会议投屏
+        StartFromTeacher = 34,//教师端发起
+        StartFromStudent = 35,//学生端发起
     }
 
     /// <summary>
@@ -67,6 +107,13 @@ namespace Com.Zenvelin.Constant
         app_pc_ppt,     //PC ppt应用
         app_pc_ecdict,  //powerpoint插件
         CefSharp,        //CefSharp浏览器
+        MAIN,            //主程序升级包
+        CEFSHARP,        //CefSharp内核包
+        App_PC_WB,       //PC白板
+        Screen,          //大屏
+        Terminal,        //终端
+        ClassmateH5,     //课堂小助H5
+        MetaClass,       //大屏课堂
     }
 
     public enum WhiteboardType
@@ -76,7 +123,23 @@ namespace Com.Zenvelin.Constant
         Altimeter,
         Office,
         WPS,
-        Document
+        Document,
+        NONE = None,
+        WhiteBoard = Whiteboard,
+        All,
+        PPT,
+        CommonDocument,
+        Record,
+        CloudH5,
+        LinkH5,
+        ClassMate,
+        Public,
+        FishSchoolPartyGame,
+        FishSchoolWechatGame,
+        MicroSoft,   //微软白板
+        InkSoft,
+        TORCH,
+        BUBBLE,
     }
 
     /// <summary>

@@ -7,13 +7,12 @@ namespace IWshRuntimeLibrary
 {
 
     /// <summary>
-    /// Declared order must match the COM interface's vtable; reordering or removing members shifts
-    /// later calls onto the wrong slots. The GUID identifies the interface, so it must stay
-    /// unchanged.
+    /// Called through IDispatch, so each member is reached by its DispId and members the code does
+    /// not use (Hotkey, RelativePath, Load) can stay out. The GUID identifies the interface, so it
+    /// must stay unchanged.
     /// </summary>
-    [CompilerGenerated]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
-    [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("FullName")]
     [ComImport]
     public interface IWshShortcut

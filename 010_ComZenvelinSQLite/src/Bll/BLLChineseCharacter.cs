@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Text.RegularExpressions;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.SQLite.Model;
 using Newtonsoft.Json;
 
@@ -19,6 +20,24 @@ namespace Com.Zenvelin.SQLite.Bll
         /// </summary>
         private Dictionary<string,CharacterInfo> characterInfoDic;
         private string connectionString;
+
+        private static BLLChineseCharacter instance;
+
+        /// <summary>
+        /// 共用的字库，读下载到本地的 hanzi.db（Constants.HanziDbFile）
+        /// </summary>
+        public static BLLChineseCharacter Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new BLLChineseCharacter("Data Source=" + Constants.HanziDbFile + ";Version=3");
+                }
+                return instance;
+            }
+        }
+
         public BLLChineseCharacter(string connectionString) : base("CharacterInfo")
         {
             characterInfoDic =new Dictionary<string, CharacterInfo>();

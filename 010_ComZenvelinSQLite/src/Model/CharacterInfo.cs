@@ -32,6 +32,12 @@ namespace Com.Zenvelin.SQLite.Model
         /// 拼音
         /// </summary>
         public List<PinyinInfo> Pinyins { get; set; }
+
+        /// <summary>
+        /// 卡片上选中的拼音，随卡片保存，不在字库里
+        /// </summary>
+        [SQLiteIgnore]
+        public string SelectedPinyin { get; set; }
     }
 
     /// <summary>

@@ -7,6 +7,9 @@ namespace Com.Zenvelin.SQLite.Model
     public enum PoetryGroupType
     {
         诗人 = 0,
-        诗词 = 1
+        诗词 = 1,
+        Author = 诗人,
+        Poetry = 诗词,
+        PoetryContent = 诗词
     }
 }

@@ -1,6 +1,5 @@
 using Com.Zenvelin.Utils;
 using System;
-using System.Language.Core;
 
 namespace Com.Zenvelin.SQLite.Model
 {

@@ -828,7 +828,7 @@ namespace RG.WPF.PlainGeometry.Controls
             }
         }
 
-        public IEnumerable<Geometry> Outlines
+        public IEnumerable<System.Windows.Media.Geometry> Outlines
         {
             get
             {
@@ -836,7 +836,7 @@ namespace RG.WPF.PlainGeometry.Controls
             }
         }
 
-        protected virtual IEnumerable<Geometry> GetOutlines()
+        protected virtual IEnumerable<System.Windows.Media.Geometry> GetOutlines()
         {
             return null;
         }

@@ -19,7 +19,10 @@ namespace RG.WPF.PlainGeometry.Controls
 		Vertical = 0,
 		Horizontal,
 		Diagonal,
-		None
+		None,
+		Normal = None,
+		Horizonte = Horizontal,
+		Hierarchical = Diagonal
 	}
 
 	/// <summary>

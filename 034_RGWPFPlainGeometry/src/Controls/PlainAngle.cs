@@ -76,11 +76,11 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		private Point _downPoint = GlobalConstants.NaNPoint;
 
-		public Geometry RightGeometry
+		public System.Windows.Media.Geometry RightGeometry
 		{
 			get
 			{
-				return GetValue(RightGeometryProperty) as Geometry;
+				return GetValue(RightGeometryProperty) as System.Windows.Media.Geometry;
 			}
 			set
 			{
@@ -88,11 +88,11 @@ namespace RG.WPF.PlainGeometry.Controls
 			}
 		}
 
-		public Geometry ArcGeometry
+		public System.Windows.Media.Geometry ArcGeometry
 		{
 			get
 			{
-				return GetValue(ArcGeometryProperty) as Geometry;
+				return GetValue(ArcGeometryProperty) as System.Windows.Media.Geometry;
 			}
 			set
 			{
@@ -186,8 +186,8 @@ namespace RG.WPF.PlainGeometry.Controls
 			TextMargin73 = 73.0;
 			TextMargin74 = 74.0;
 			TextMargin88 = 88.0;
-			ArcGeometryProperty = DependencyProperty.Register("ArcGeometry", typeof(Geometry), typeof(PlainAngle));
-			RightGeometryProperty = DependencyProperty.Register("RightGeometry", typeof(Geometry), typeof(PlainAngle));
+			ArcGeometryProperty = DependencyProperty.Register("ArcGeometry", typeof(System.Windows.Media.Geometry), typeof(PlainAngle));
+			RightGeometryProperty = DependencyProperty.Register("RightGeometry", typeof(System.Windows.Media.Geometry), typeof(PlainAngle));
 			AngleValueMarginProperty = DependencyProperty.Register("AngleValueMargin", typeof(Thickness), typeof(PlainAngle), new PropertyMetadata(new Thickness(0.0)));
 			AngleVisibilityProperty = DependencyProperty.Register("AngleVisibility", typeof(Visibility), typeof(PlainAngle), new PropertyMetadata(Visibility.Visible));
 			IsPressedProperty = DependencyProperty.Register("IsPressed", typeof(bool), typeof(PlainAngle), new UIPropertyMetadata(false));

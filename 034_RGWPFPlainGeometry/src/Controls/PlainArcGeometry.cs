@@ -20,12 +20,12 @@ namespace RG.WPF.PlainGeometry.Controls
         /// </summary>
         public static readonly DependencyProperty GeometryDataProperty =
             DependencyProperty.Register("GeometryData",
-            typeof(Geometry),
+            typeof(System.Windows.Media.Geometry),
             typeof(PlainArcGeometry));
 
         public static readonly DependencyProperty GeometryCentreProperty =
             DependencyProperty.Register("GeometryCentre",
-            typeof(Geometry),
+            typeof(System.Windows.Media.Geometry),
             typeof(PlainArcGeometry));
 
         public static readonly DependencyProperty LineCapProperty =
@@ -70,11 +70,11 @@ namespace RG.WPF.PlainGeometry.Controls
         /// <summary>
         /// 用于绘制几何图形的 Geometry 属性。
         /// </summary>
-        public Geometry GeometryData
+        public System.Windows.Media.Geometry GeometryData
         {
             get
             {
-                return this.GetValue(GeometryDataProperty) as Geometry;
+                return this.GetValue(GeometryDataProperty) as System.Windows.Media.Geometry;
             }
             set
             {
@@ -82,11 +82,11 @@ namespace RG.WPF.PlainGeometry.Controls
             }
         }
 
-        public Geometry GeometryCentre
+        public System.Windows.Media.Geometry GeometryCentre
         {
             get
             {
-                return this.GetValue(GeometryCentreProperty) as Geometry;
+                return this.GetValue(GeometryCentreProperty) as System.Windows.Media.Geometry;
             }
             set
             {

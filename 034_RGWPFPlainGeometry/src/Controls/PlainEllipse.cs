@@ -301,7 +301,7 @@ namespace RG.WPF.PlainGeometry.Controls
         /// <returns>
         /// Geometry list.
         /// </returns>
-        protected override IEnumerable<Geometry> GetOutlines()
+        protected override IEnumerable<System.Windows.Media.Geometry> GetOutlines()
         {
             if (this.GeometryData == null)
             {
@@ -315,7 +315,7 @@ namespace RG.WPF.PlainGeometry.Controls
                 this.GeometryData.GetWidenedPathGeometry(GlobalConstants.WiddenPenForCircle);
             data.Transform = new TranslateTransform(this.Location.X, this.Location.Y);
             widenedPath.Transform = data.Transform;
-            return new List<Geometry>() { widenedPath, data };
+            return new List<System.Windows.Media.Geometry>() { widenedPath, data };
         }
 
         /// <summary>

@@ -156,12 +156,12 @@ namespace RG.WPF.PlainGeometry.Controls
             Y2 = EndPoint.Y;
         }
 
-        protected override IEnumerable<Geometry> GetOutlines()
+        protected override IEnumerable<System.Windows.Media.Geometry> GetOutlines()
         {
             if (Line == null || Line.RenderedGeometry == null) return null;
             PathGeometry result = Line.RenderedGeometry.GetWidenedPathGeometry(GlobalConstants.WiddenPenForLine);
             result.Transform = new TranslateTransform(Location.X, Location.Y);
-            return new List<Geometry>() { result };
+            return new List<System.Windows.Media.Geometry>() { result };
         }
 
         #region

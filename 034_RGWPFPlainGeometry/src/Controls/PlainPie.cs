@@ -41,14 +41,14 @@ namespace RG.WPF.PlainGeometry.Controls
             Loaded += Pie_Loaded;
         }
 
-        protected override IEnumerable<Geometry> GetOutlines()
+        protected override IEnumerable<System.Windows.Media.Geometry> GetOutlines()
         {
             if (GeometryData == null)
             {
                 return null;
             }
-            Geometry data = GeometryData.Clone();
-            Geometry border;
+            System.Windows.Media.Geometry data = GeometryData.Clone();
+            System.Windows.Media.Geometry border;
             // The widening pen follows the same thresholds as the drawn geometry: line, circle or
             // polygon.
             if (Angle < 0.5)
@@ -66,7 +66,7 @@ namespace RG.WPF.PlainGeometry.Controls
             // The outlines are moved into canvas coordinates by the control's location.
             data.Transform = new TranslateTransform(Location.X, Location.Y);
             border.Transform = data.Transform;
-            return new List<Geometry> { border, data };
+            return new List<System.Windows.Media.Geometry> { border, data };
         }
 
         public override void Undo(Operation operation)
@@ -195,14 +195,14 @@ namespace RG.WPF.PlainGeometry.Controls
             _lastMovePoint = plainPoint.Point;
             PlainPointC.AngleValue.Show();
             PlainPointC.AngleValue.UpdateLocation();
-            plainPoint.SetValue(ZIndexProperty, 1);
+            plainPoint.SetValue(Panel.ZIndexProperty, 1);
             if (plainPoint == PlainPointA)
             {
-                PlainPointB.SetValue(ZIndexProperty, 0);
+                PlainPointB.SetValue(Panel.ZIndexProperty, 0);
             }
             else
             {
-                PlainPointA.SetValue(ZIndexProperty, 0);
+                PlainPointA.SetValue(Panel.ZIndexProperty, 0);
             }
             // 记录操作
             _operation = new Operation(OperationType.DragPointInPie);

@@ -59,20 +59,20 @@ namespace RG.WPF.PlainGeometry.Controls
 
         #region implement abstract methods
 
-        protected override IEnumerable<Geometry> GetOutlines()
+        protected override IEnumerable<System.Windows.Media.Geometry> GetOutlines()
         {
             // Null until the template part exists and has rendered geometry.
             if (Polygon == null || Polygon.RenderedGeometry == null) return null;
             // The rendered geometry is local to the control, so translating by Location puts both
             // outlines in world coordinates.
             var tf = new TranslateTransform(Location.X, Location.Y);
-            Geometry polygonGeo = Polygon.RenderedGeometry;
+            System.Windows.Media.Geometry polygonGeo = Polygon.RenderedGeometry;
             // The widened copy gives hit tests a thicker band than the bare outline.
             PathGeometry polygonGeoWidenedGeo = polygonGeo.GetWidenedPathGeometry(Utils.GlobalConstants.WiddenPenForPolygon);
 
             polygonGeo.Transform = tf;
             polygonGeoWidenedGeo.Transform = tf;
-            return new List<Geometry>() { polygonGeo, polygonGeoWidenedGeo };
+            return new List<System.Windows.Media.Geometry>() { polygonGeo, polygonGeoWidenedGeo };
         }
 
         protected override void RefreshGeometry()

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using RG.WPF.PlainGeometry.Model;
 using RG.WPF.PlainGeometry.Utils;
-using Com.Zenvelin.Utils.LogUtil;
 using System.Windows.Media;
 
 namespace RG.WPF.PlainGeometry.Controls

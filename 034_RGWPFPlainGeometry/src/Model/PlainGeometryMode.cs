@@ -13,5 +13,7 @@ namespace RG.WPF.PlainGeometry.Model
 		RotateHandler,
 		RotatePoint,
 		MultiSelected,
+		Line,
+		Normal = None,
 	}
 }

@@ -19,6 +19,9 @@ namespace RG.WPF.PlainGeometry.Model
 		Hexagon,
 		Pie,
 		Ellipse,
-		None
+		None,
+		Unknown = None,
+		Poly = Triangle,
+		Rect = Rectangle,
 	};
 }

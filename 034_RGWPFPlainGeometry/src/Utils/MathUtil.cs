@@ -41,20 +41,6 @@ namespace RG.WPF.PlainGeometry.Utils
             return (Math.PI / 180) * angle;
         }
 
-        public static double GetAngle(PlainPoint point0, PlainPoint point1, PlainPoint point2)
-        {
-            if (point0 == null || point1 == null || point2 == null)
-            {
-                LogUtil.Log.Debug("GetAngle: PlainPoint 不能为 null");
-                return 0;
-            }
-            else
-            {
-                // A null point gives 0 and a debug log instead of throwing, so callers cannot tell
-                // "no angle" from a real 0.
-                return GetAngle(point0.Point, point1.Point, point2.Point);
-            }
-        }
         /// <summary>
         /// 获取 p1o 与 p2o 之间的夹角 ,以顺时针方向为正
         /// 范围 (-180, 180]
@@ -91,6 +77,21 @@ namespace RG.WPF.PlainGeometry.Utils
                 // Vector.AngleBetween gives signed degrees; with WPF's y-down screen axis a
                 // positive value appears clockwise on screen.
                 return Vector.AngleBetween(vector1, vector2);
+            }
+        }
+
+        public static double GetAngle(PlainPoint point0, PlainPoint point1, PlainPoint point2)
+        {
+            if (point0 == null || point1 == null || point2 == null)
+            {
+                LogUtil.Log.Debug("GetAngle: PlainPoint 不能为 null");
+                return 0;
+            }
+            else
+            {
+                // A null point gives 0 and a debug log instead of throwing, so callers cannot tell
+                // "no angle" from a real 0.
+                return GetAngle(point0.Point, point1.Point, point2.Point);
             }
         }
 
@@ -138,7 +139,7 @@ namespace RG.WPF.PlainGeometry.Utils
         /// </summary>
         /// <param name="points"></param>
         /// <returns></returns>
-        public static Rect GetBound(IEnumerable<Point> points)
+        public static Rect GetBound(this IEnumerable<Point> points)
         {
             // An empty or null input yields an empty rectangle at the origin rather than throwing.
             if (points == null || points.Count() == 0)
@@ -247,23 +248,14 @@ namespace RG.WPF.PlainGeometry.Utils
         /// <summary>
         /// 判断线段之间是否相交
         /// </summary>
-        /// <param name="l1"></param>
-        /// <param name="l2"></param>
         /// <returns></returns>
-        public static bool IsIntersection(Line l1, Line l2)
+        public static bool IsIntersection(Point l1p1, Point l1p2, Point l2p1, Point l2p2)//p1、p2、p3、p4四个点  
         {
             Point pp = new Point();
             pp.X = pp.Y = 0;
 
-            Point l1p1, l1p2, l2p1, l2p2;//p1、p2、p3、p4四个点  
 
-            l1p1 = new Point(l1.X1, l1.Y1);
-            l1p2 = new Point(l1.X2, l1.Y2);
-            l2p1 = new Point(l2.X1, l2.Y1);
-            l2p2 = new Point(l2.X2, l2.Y2);
-
-
-            if ((Math.Abs(l1p2.X - l1p1.Y) + Math.Abs(l1p2.X - l1p1.X)
+            if ((Math.Abs(l1p2.Y - l1p1.Y) + Math.Abs(l1p2.X - l1p1.X)
                 + Math.Abs(l2p2.Y - l2p1.Y) + Math.Abs(l2p2.X - l2p1.X)) == 0)
                 return false;
 
@@ -305,6 +297,11 @@ namespace RG.WPF.PlainGeometry.Utils
             }
 
             return false;
+        }
+
+        public static bool IsIntersection(Line l1, Line l2)
+        {
+            return IsIntersection(new Point(l1.X1, l1.Y1), new Point(l1.X2, l1.Y2), new Point(l2.X1, l2.Y1), new Point(l2.X2, l2.Y2));
         }
     }
 }

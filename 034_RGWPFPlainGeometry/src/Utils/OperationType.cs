@@ -17,5 +17,8 @@ namespace RG.WPF.PlainGeometry.Utils
         RotateGeometry,
         RotatePoint,
         DragPointInPie,
+        Scale = ScaleGeometry,
+        Rotate = RotateGeometry,
+        AdjustLocation = DragGeometry,
     }
 }

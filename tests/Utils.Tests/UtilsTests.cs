@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Com.Zenvelin.Constant;
+using Com.Zenvelin.Utils;
+using Xunit;
+
+namespace Utils.Tests
+{
+    public class FileUtilIniTests
+    {
+        [Fact]
+        public void WriteSysIni_UpdatesOneSection_AndGetSysIniReadsItBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "a.ini");
+            Assert.Empty(FileUtil.GetSysIni(file, "Default"));
+
+            FileUtil.WriteSysIni(new Dictionary<string, string> { { "Other", "x" } }, file, "Other");
+            FileUtil.WriteSysIni(new Dictionary<string, string> { { "IsScreen", "1" }, { "Name", "白板" } }, file, "Default");
+            FileUtil.WriteSysIni(new Dictionary<string, string> { { "isscreen", "0" }, { "Name", null }, { "New", "n" } }, file, "Default");
+
+            Dictionary<string, string> read = FileUtil.GetSysIni(file, "Default");
+            Assert.Equal("0", read["isscreen"]);
+            Assert.False(read.ContainsKey("Name"));
+            Assert.Equal("n", read["New"]);
+            Assert.Equal("x", FileUtil.GetSysIni(file, "Other")["Other"]);
+            // A rewrite keeps the file as it was, with no lines added.
+            string before = File.ReadAllText(file);
+            FileUtil.WriteSysIni(read, file, "Default");
+            Assert.Equal(before, File.ReadAllText(file));
+        }
+    }
+
+    public class GlobalConfigTests
+    {
+        /// <summary>
+        /// Points the data folder (program folder Config\config.ini, DataFolder) at a temp folder and
+        /// gives iibMate.ini the service settings, before Constants is first read.
+        /// </summary>
+        private static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "UtilsTests" + Guid.NewGuid().ToString("N"));
+
+        static GlobalConfigTests()
+        {
+            string local = AppDomain.CurrentDomain.BaseDirectory;
+            FileUtil.WriteSysIni(new Dictionary<string, string> { { "DataFolder", DataFolder } }, Path.Combine(local, "Config", "config.ini"), "Default");
+            FileUtil.WriteSysIni(new Dictionary<string, string>
+            {
+                { "IsZenvelin", "0" }, { "IsScreen", "0" }, { "BaseService", "127.0.0.1" }, { "MqHostPort", "1883" },
+            }, Path.Combine(DataFolder, "Config", "iibMate.ini"), "Default");
+        }
+
+        [Fact]
+        public void SettingsComeFromIibMateIni_AndGlobalConfigWritesBack()
+        {
+            Assert.Equal(Path.Combine(DataFolder, "Config"), Constants.ConfigFolder);
+            Assert.Equal("https://127.0.0.1", Constants.BaseUrl);
+            Assert.Equal(1883, Constants.MqHostPort);
+
+            GlobalConfig.InitConfig();
+            Assert.False(GlobalConfig.IsScreen);
+            Assert.True(GlobalConfig.IsAutoUpdate);
+
+            GlobalConfig.IsAutoUpdate = false;
+            GlobalConfig.UpdateConfig("TestKey", "v1");
+            string ini = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
+            Assert.Equal("0", FileUtil.GetSysIni(ini, "Default")["IsAutoUpdate"]);
+            Assert.Equal("v1", FileUtil.GetSysIni(ini, "Default")["TestKey"]);
+
+            GlobalConfig.InitConfig();
+            Assert.False(GlobalConfig.IsAutoUpdate);
+            Assert.Equal("v1", GlobalConfig.GetNewestConfigValue("TestKey", null));
+        }
+    }
+
+    public class BasicUtilTests
+    {
+        [Fact]
+        public void CompareToVersion_ComparesNumericParts()
+        {
+            Assert.Equal(-1, BasicUtil.CompareToVersion("2.1.9", "2.1.10"));
+            Assert.Equal(0, BasicUtil.CompareToVersion("V2.1", "2.1.0"));
+            Assert.Equal(1, BasicUtil.CompareToVersion("3.0", "2.9.9", ""));
+        }
+    }
+
+    public class StartUpTests
+    {
+        [Fact]
+        public void HandleRestart_WaitsForTheOldProcessOnlyForARestartList()
+        {
+            Assert.False(StartUp.HandleRestart(new[] { "11" }, "6"));
+            Assert.False(StartUp.HandleRestart(new string[0], "6"));
+
+            using (Process old = Process.Start(new ProcessStartInfo("sleep", "1") { UseShellExecute = false }))
+            {
+                string[] args = { "6", "2", old.Id.ToString() };
+                Assert.True(StartUp.HandleRestart(args, "6"));
+                Assert.True(old.HasExited);
+                Assert.Equal(2, StartUp.GetRestartCount(args));
+            }
+        }
+    }
+
+    public class NetWorkUtilTests
+    {
+        [Fact]
+        public void GetQueryString_SplitsPairsAtTheFirstEquals()
+        {
+            var query = NetWorkUtil.GetQueryString("?a=1&B=x=y&c&a=2&d=4&");
+            Assert.Equal("2", query["A"]);
+            Assert.Equal("x=y", query["b"]);
+            Assert.Null(query["c"]);
+            Assert.Equal("4", query["d"]);
+        }
+    }
+}
