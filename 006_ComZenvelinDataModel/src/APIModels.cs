@@ -74,6 +74,30 @@ namespace Com.Zenvelin.DataModel
         /// <summary>
         /// 同步出错
         /// </summary>
-        SyncError
+        SyncError,
+        AddShape,
+        DeleteShape,
+        MoveShape,
+        UpdateShape,
+        CloudPPT_Open,
+        DELETEFILE,
+        DISMISS,
+        OPERATESUCCESS,
+        REGISTEREDFILE,
+        UPLOADSUCCESS,
+        UpdateProgress,
+        WB_PPTSaveForTOCloud,
+        CancelUpload,
+        CloseSyncCloudProgress,
+        SaveAsName,
+        SetCloudMyResUploading,
+        SyncCloud,
+        SyncCloudError,
+        CloudProgress,
+        CloudSaveStart,
+        LocalFileSaveFail,
+        LocalFileSaveStart,
+        LocalFileSaveSuccess,
+        StartPost
     }
 }

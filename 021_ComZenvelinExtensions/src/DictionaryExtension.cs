@@ -48,7 +48,7 @@ namespace Com.Zenvelin.Extensions
         /// <param name="key"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public static TValue GetValue<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue defaultValue)
+        public static TValue GetValue<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default)
         {
             // Two lookups; the default is returned only for a missing key, not for a stored null.
             if (!dict.ContainsKey(key))

@@ -47,6 +47,21 @@ namespace Com.Zenvelin
         readonly List<object> curUploadObjs = new List<object>();
         private ServiceInteraction() : base(Constants.BaseUrl, 100) { }
         /// <summary>
+        /// 按当前的服务地址初始化（服务地址登录后由服务端下发）
+        /// </summary>
+        public void Init()
+        {
+            SetSevice(Constants.BaseUrl);
+        }
+        /// <summary>
+        /// 停止：清除令牌与未完成的日志上传
+        /// </summary>
+        public void UnInit()
+        {
+            SetToken(null);
+            logFiles.Clear();
+        }
+        /// <summary>
         /// 本埋点上传接口
         /// </summary>
         /// <param name="dotMsg"></param>

@@ -56,9 +56,12 @@ namespace Com.Zenvelin.MQTTInteraction
         /// </summary>
         private AutoResetEvent a1 = new AutoResetEvent(false);
 
-        private static readonly string MqHostName = "192.168.51.227";
+        /// <summary>
+        /// 默认的服务器与端口取自设置(iibMate.ini 的 BaseService、MqHostPort，登录后由服务端下发)
+        /// </summary>
+        private static string MqHostName => Constants.BaseService;
 
-        private static readonly int MqHostPort = 1884;
+        private static int MqHostPort => Constants.MqHostPort;
 
         private string hostName;
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
-using uPLibrary = uPLibrary.Networking.M2Mqtt;
+using M2Mqtt = uPLibrary.Networking.M2Mqtt;
 
 namespace Com.Zenvelin.MQTTInteraction
 {
@@ -13,7 +13,7 @@ namespace Com.Zenvelin.MQTTInteraction
         private static readonly MethodInfo _close;
 
         static MqttClientReflection() {
-            MqttClient = Assembly.GetAssembly(typeof(uPLibrary.MqttClient)).GetType("uPLibrary.Networking.M2Mqtt.MqttClient");
+            MqttClient = Assembly.GetAssembly(typeof(M2Mqtt.MqttClient)).GetType("uPLibrary.Networking.M2Mqtt.MqttClient");
 
             _close = MqttClient.GetMethod("Close", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
         }
@@ -24,7 +24,7 @@ namespace Com.Zenvelin.MQTTInteraction
         /// Close runs on its own task and is waited on for at most three seconds. The method always
         /// returns null.
         /// </summary>
-        public static object Close(uPLibrary.MqttClient mqttClient) {
+        public static object Close(M2Mqtt.MqttClient mqttClient) {
 
             var task = new Task(() => {
                 _close.Invoke(mqttClient, new object[] { });

@@ -5,7 +5,7 @@ using Com.Zenvelin.SC.Network.RDEP.Packet;
 using Com.Zenvelin.Utils;
 using log4net;
 using Newtonsoft.Json;
-using Zenvelin.Extensions;
+using Com.Zenvelin.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -175,14 +175,12 @@ namespace Com.Zenvelin.NamedPipe
                 socket = null;
             }
             // Keys are copied first because Dispose can raise Closed, and Comm_Closed removes
-            // entries from comms, which would break enumeration of the live dictionary.
+            // entries from comms, which would break enumeration of the live dictionary. The copy is
+            // one CopyTo, not an enumeration: the socket closed above already makes the receive
+            // threads remove their peers meanwhile.
             if (comms != null)
             {
-                var keys = new List<Communicator>();
-                foreach (var key in comms)
-                {
-                    keys.Add(key.Key);
-                }
+                var keys = new List<Communicator>(comms.Keys);
                 foreach (var key in keys)
                 {
                     if (key != null)
@@ -478,8 +476,8 @@ namespace Com.Zenvelin.NamedPipe
                 // Both ends must agree on isCryptoChecked, since an AES handshake cannot complete
                 // against the default one.
                 var processor = isCryptoChecked ?
-                    new AESHandshakeProcessor(comm, isServer ? HandshakeRole.Server : HandshakeRole.Client, Settings.DefaultEncoding.GetBytes(password)) as IHandshakeProcessor :
-                    new DefaultHandshakeProcessor(comm, isServer ? HandshakeRole.Server : HandshakeRole.Client);
+                    new AESHandshakeProcessor(comm, isServer ? HandshakeRole.Receiver : HandshakeRole.Initiator, Settings.DefaultEncoding.GetBytes(password)) as IHandshakeProcessor :
+                    new DefaultHandshakeProcessor(comm, isServer ? HandshakeRole.Receiver : HandshakeRole.Initiator);
                 // Blocks on Receive until the handshake processor reports completion; a failed
                 // read ends in the catch and closes the stream.
                 while (!processor.Completed)

@@ -705,7 +705,7 @@ namespace Com.Zenvelin.NamedPipe
         /// receiver can tell which way the message travelled. This is why types are built as uint
         /// flags.
         /// </summary>
-        public void SendToken(string token, Communicator comm = null)
+        public void SendToken(string token = "", Communicator comm = null)
         {
             try
             {
@@ -1721,6 +1721,50 @@ namespace Com.Zenvelin.NamedPipe
             catch (Exception ex)
             {
                 Log.Error("SendEditUserInfo", ex);
+            }
+        }
+
+        /// <summary>
+        /// 显示PC端主窗口
+        /// </summary>
+        public void SendShowPCMainWindow(Communicator comm = null)
+        {
+            try
+            {
+                if (isInit)
+                {
+                    var text = JsonConvert.SerializeObject(new Dictionary<string, object>
+                    {
+                        { "type", (uint)PipeMsgType.ShowMainWindow | (service!=null && service.IsServer ? (uint)PipeMsgType.FromService : 0) },
+                    });
+                    SendMsg(text, comm);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("SendShowPCMainWindow", ex);
+            }
+        }
+
+        /// <summary>
+        /// 通知各进程重新读取配置
+        /// </summary>
+        public void SendSyncConfigMsg(Communicator comm = null)
+        {
+            try
+            {
+                if (isInit)
+                {
+                    var text = JsonConvert.SerializeObject(new Dictionary<string, object>
+                    {
+                        { "type", (uint)PipeMsgType.SyncConfig | (service!=null && service.IsServer ? (uint)PipeMsgType.FromService : 0) },
+                    });
+                    SendMsg(text, comm);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("SendSyncConfigMsg", ex);
             }
         }
 

@@ -2,20 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Entity;
 using Com.Zenvelin.Event;
-using Com.Zenvelin.Http;
-using Com.Zenvelin.MQTT.Interaction;
 using Com.Zenvelin.MQTT.Msgs;
-using Com.Zenvelin.MQTT.RemoteControl;
-using Com.Zenvelin.MQTT.Shape;
 using Com.Zenvelin.Utils;
 using EventCore;
 using Newtonsoft.Json.Converters;
 using Com.Zenvelin.MQTTInteraction;
 using Com.Zenvelin.MQTTInteraction.Model;
-using Com.Zenvelin.MQTTInteraction.MsgHandle;
-using com.Zenvelin.Utils;
 using Newtonsoft.Json;
 using System.Threading;
 using System.Dynamic;
@@ -286,6 +279,14 @@ namespace Com.Zenvelin.Login.Msgs
             }
             // This wakes the push thread at once instead of waiting up to 5 seconds.
             a1.Set();
+        }
+
+        /// <summary>
+        /// 以消息的KeyId添加推送
+        /// </summary>
+        public void PushMsg(MqttMsg msg)
+        {
+            PushMsg(msg.KeyId, msg);
         }
 
         #region IDisposable 成员

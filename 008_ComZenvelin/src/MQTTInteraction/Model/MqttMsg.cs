@@ -119,6 +119,7 @@ namespace Com.Zenvelin.MQTTInteraction.Model
         UserAnotherLogin = 97,
         ClientAnotherLogin = 98,
         DeleteUser = 99,
+        Other_MobileLogin = 100, //手机端登录
         CurstomType = 1000,
 
         /// <summary>
@@ -137,10 +138,22 @@ namespace Com.Zenvelin.MQTTInteraction.Model
 
         PPTStartPlay2App = 1004,
         PPTStopPlay2App = 1005,
+        RemoteOperation = 2001, //远程操控
+        CommandResponse = 2002, //操控命令应答
         PPTCommand = 2003, //PPT操控命令
+        PubPPTState = 2004, //发布PPT播放状态
         PhotoTransport = 2007, //图片传输
         PhotoTransportNew = 2008, //图片传输
         PhotoTransportState = 2009, //图片状态消息
         DocumentCommand = 2010, //文档控制命令
+
+        //互动课堂消息，按名称(字符串)传输
+        mt_saveInteractionInfo = 3001,
+        mt_updateInteractionInfo = 3002,
+        mt_updatePageInfo = 3003,
+        PushMessage = 3004,
+        InitialMessage = 3005,
+        FinalMessage = 3006,
+        AcceptMessageEnd = 3007,
     }
 }

@@ -41,4 +41,14 @@ namespace Com.Zenvelin.Web.Model {
         public long? LastModifiedTime { get; set; }
 
     }
+
+    /// <summary>
+    /// 带返回内容的结果
+    /// </summary>
+    public class ResultBase<T> : ResultBase {
+        /// <summary>
+        /// 返回内容
+        /// </summary>
+        public virtual T Content { get; set; }
+    }
 }
