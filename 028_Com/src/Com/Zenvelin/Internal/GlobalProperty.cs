@@ -1,4 +1,5 @@
 using Com.Zenvelin.Internal.Ink;
+using Com.Zenvelin.Utils;
 using MateLuncher.Communication;
 using MateLuncher.Data;
 using MateLuncher.Data.Screen;
@@ -297,11 +298,11 @@ namespace Com.Zenvelin.Internal
                 // Returns before building a message, so the device keeps its previous regions when
                 // no control matches.
                 if (inks == null || inks.Count() < 1) return;
-                Utils.LogUtil.Log.Debug("______________________________inks.Count:" + inks.Count());
+                LogUtil.Log.Debug("______________________________inks.Count:" + inks.Count());
                 // Scales from DPI base coordinates to a 1920x1080 space; a base width of 2560
                 // gives 1920/2560 = 0.75.
-                double scalx = Math.Round(1920f / Utils.DpiUtil.BaseSize.Width, 5);
-                double scaly = Math.Round(1080f / Utils.DpiUtil.BaseSize.Height, 5);
+                double scalx = Math.Round(1920f / DpiUtil.BaseSize.Width, 5);
+                double scaly = Math.Round(1080f / DpiUtil.BaseSize.Height, 5);
                 foreach (var item in inks)
                 {
                     // Skips empty pen bounds and keeps only the first control for each RegionId,
@@ -323,11 +324,11 @@ namespace Com.Zenvelin.Internal
                 var json = new ProtocolJsonData<Object>
                 {
                     Id = TalteNia.RGCommon.Id++,
-                    Cmd = CmdDataType.SET_TURBO_REGIONS,
+                    Cmd = CmdDataType.turbo_region,
                     Params = pairs
                 };
                 string request = json.ToString();
-                Utils.LogUtil.Log.Debug("SendTurboRegion:" + request);
+                LogUtil.Log.Debug("SendTurboRegion:" + request);
                 // async void: exceptions from SendJson are not returned to the caller, and calls
                 // may overlap.
                 await TcpClient.SendJson(0, this._dstDevServiceId, request, 0, 1);
@@ -354,30 +355,31 @@ namespace Com.Zenvelin.Internal
                 var json = new ProtocolJsonData<Object>
                 {
                     Id = TalteNia.RGCommon.Id++,
-                    Cmd = CmdDataType.SET_TURBO_REGIONS,
+                    Cmd = CmdDataType.turbo_region,
                     Params = pairs
                 };
                 string request = json.ToString();
-                Utils.LogUtil.Log.Debug("SendTurboRegion:" + request);
+                LogUtil.Log.Debug("SendTurboRegion:" + request);
                 await TcpClient.SendJson(0, this._dstDevServiceId, request, 0, 1);
             }
         }
 
 
         //写方法发Json区域内大小 
-        public async void SendUnTurboRegion(bool @add = true, bool isSingleRegion = false, bool isFullTrubo = false)
+        /// <param name="inkControls">只发送这些墨迹控件的跳过区域，为 null 时发送全部</param>
+        public async void SendUnTurboRegion(bool @add = true, bool isSingleRegion = false, bool isFullTrubo = false, List<InkControl> inkControls = null)
         {
             if (TcpClient != null && TcpClient.Connected)
             {
-                List<InkControl> inks = GetInkControls();
+                List<InkControl> inks = inkControls ?? GetInkControls();
                 // isFullTrubo picks the RegionId 0 controls; otherwise controls with a non-zero
                 // RegionId.
                 if (isFullTrubo)
                     inks = inks.Where(p => p.RegionId == 0).ToList();
                 else
                     inks = inks.Where(p => p.RegionId != 0).ToList();
-                double scalx = Math.Round(1920f / Utils.DpiUtil.BaseSize.Width, 5);
-                double scaly = Math.Round(1080f / Utils.DpiUtil.BaseSize.Height, 5);
+                double scalx = Math.Round(1920f / DpiUtil.BaseSize.Width, 5);
+                double scaly = Math.Round(1080f / DpiUtil.BaseSize.Height, 5);
 
                 List<UnTurboRegion> unTurboRegionModel = new List<UnTurboRegion>();
                 // A single-region request sends region 3 with an empty skip list, which with
@@ -428,11 +430,11 @@ namespace Com.Zenvelin.Internal
                 var json = new ProtocolJsonData<Object>
                 {
                     Id = TalteNia.RGCommon.Id++,
-                    Cmd = CmdDataType.SET_TURBO_SKIP_REGIONS,
+                    Cmd = CmdDataType.turbo_skip,
                     Params = pairs
                 };
                 string request = json.ToString();
-                Utils.LogUtil.Log.Debug("SendUnTurboRegion:" + request);
+                LogUtil.Log.Debug("SendUnTurboRegion:" + request);
                 await TcpClient.SendJson(0, this._dstDevServiceId, request, 0, 1);
             }
         }

@@ -966,7 +966,7 @@ namespace Com.Zenvelin.Internal
             ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
             {
                 Id = RGCommon.Id++,
-                Cmd = CmdDataType.TURBO_START,
+                Cmd = CmdDataType.turbo_start,
                 Params = model
             };
             string json = jsonData.ToString();
@@ -986,7 +986,7 @@ namespace Com.Zenvelin.Internal
 
             if (_isSendByUClassSE)
             {
-                SendPenTurboMsgToUClass(CmdDataType.TURBO_START.ToString(), jsonData);
+                SendPenTurboMsgToUClass(CmdDataType.turbo_start.ToString(), jsonData);
                 log.Debug($"PenTurbo_SE_start turbo:" + json);
             }
 
@@ -1025,7 +1025,7 @@ namespace Com.Zenvelin.Internal
                 ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
                 {
                     Id = RGCommon.Id++,
-                    Cmd = CmdDataType.TURBO_STOP,
+                    Cmd = CmdDataType.turbo_stop,
                     Params = param
                 };
 
@@ -1038,7 +1038,7 @@ namespace Com.Zenvelin.Internal
                 
                 if (_isSendByUClassSE)
                 {
-                    SendPenTurboMsgToUClass(CmdDataType.TURBO_STOP.ToString(), jsonData);
+                    SendPenTurboMsgToUClass(CmdDataType.turbo_stop.ToString(), jsonData);
                     log.Debug($"PenTurbo_SE_stop turbo:" + json);
                 }
             }
@@ -1107,7 +1107,7 @@ namespace Com.Zenvelin.Internal
                 ProtocolJsonData<KeepliveModel> jsonData = new ProtocolJsonData<KeepliveModel>
                 {
                     Id = RGCommon.Id++,
-                    Cmd = CmdDataType.TURBO_KEEPALIVE,
+                    Cmd = CmdDataType.turbo_keepalive,
                     Params = new KeepliveModel { time = BasicUtil.GetTickTimes() }
                 };
 
@@ -1120,7 +1120,7 @@ namespace Com.Zenvelin.Internal
 
                 if (_isSendByUClassSE)
                 {
-                    SendPenTurboMsgToUClass(CmdDataType.TURBO_KEEPALIVE.ToString(), jsonData);
+                    SendPenTurboMsgToUClass(CmdDataType.turbo_keepalive.ToString(), jsonData);
                     log.Debug($"PenTurbo_SE_keepalive:" + json);
                 }
             }
@@ -1170,7 +1170,7 @@ namespace Com.Zenvelin.Internal
                             ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
                             {
                                 Id = RGCommon.Id++,
-                                Cmd = CmdDataType.TURBO_QUERY,
+                                Cmd = CmdDataType.turbo_query,
                                 Params = dictionary
                             };
 
@@ -1185,7 +1185,7 @@ namespace Com.Zenvelin.Internal
 
                             if (_isSendByUClassSE)
                             {
-                                SendPenTurboMsgToUClass(CmdDataType.TURBO_QUERY.ToString(), jsonData);
+                                SendPenTurboMsgToUClass(CmdDataType.turbo_query.ToString(), jsonData);
                                 log.Debug($"PenTurbo_SE_query:{json} 剩余重试次数：{turboQueryTimes}");
                             }
                             Thread.Sleep(3000);
@@ -1207,7 +1207,7 @@ namespace Com.Zenvelin.Internal
         {
             // Any TURBO_QUERY message from the service is taken as a positive reply. It enables
             // support and serial sending, and starts the keep-alive loop.
-            if (json.JsonData.Cmd == CmdDataType.TURBO_QUERY)
+            if (json.JsonData.Cmd == CmdDataType.turbo_query)
             {
                 log.Info("PenTurbo_当前支持书写加速");
                 Application.Current.Dispatcher.Invoke(() =>
@@ -1261,7 +1261,7 @@ namespace Com.Zenvelin.Internal
                     }
                 });
             }
-            else if (json.JsonData.Cmd == CmdDataType.TURBO_STOP_LINE)
+            else if (json.JsonData.Cmd == CmdDataType.turbo_stop_line)
             {
                 log.Debug("PenTurbo_JsonData:turbo_stop_line");
                 Application.Current.Dispatcher.Invoke(() =>
@@ -1310,7 +1310,7 @@ namespace Com.Zenvelin.Internal
                 ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
                 {
                     Id = RGCommon.Id++,
-                    Cmd = CmdDataType.TURBO_CLEAR,
+                    Cmd = CmdDataType.turbo_clear,
                     Params = null
                 };
 
@@ -1322,7 +1322,7 @@ namespace Com.Zenvelin.Internal
                 }
                 if (_isSendByUClassSE)
                 {
-                    SendPenTurboMsgToUClass(CmdDataType.TURBO_CLEAR.ToString(), jsonData);
+                    SendPenTurboMsgToUClass(CmdDataType.turbo_clear.ToString(), jsonData);
                     log.Debug($"PenTurbo_SE_clear:" + json);
                 }
                 
@@ -1336,7 +1336,7 @@ namespace Com.Zenvelin.Internal
                 ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
                 {
                     Id = RGCommon.Id++,
-                    Cmd = CmdDataType.TURBO_CHANGE_MODE,
+                    Cmd = CmdDataType.mode_change,
                     Params = isSplitView ? 2 : 1,
                 };
 
@@ -1360,7 +1360,7 @@ namespace Com.Zenvelin.Internal
                 ProtocolJsonData<object> jsonData = new ProtocolJsonData<object>
                 {
                     Id = RGCommon.Id++,
-                    Cmd = CmdDataType.TURBO_CHANGE_STYLUS_TYPE,
+                    Cmd = CmdDataType.turbo_stylusType,
                     Params = keyValues,
                 };
 
@@ -1529,7 +1529,7 @@ namespace Com.Zenvelin.Internal
                         var json = new ProtocolJsonData<object>
                         {
                             Id = RGCommon.Id++,
-                            Cmd = CmdDataType.TURBO_MULTI_START,
+                            Cmd = CmdDataType.turbo_region,
                             Params = regions
                         };
 
@@ -1537,7 +1537,7 @@ namespace Com.Zenvelin.Internal
                         if (_isSendByUClassSE)
                         {
                             log.Info($"PenTurbo_SE_set turbo region: " + result);
-                            SendPenTurboMsgToUClass(CmdDataType.TURBO_MULTI_START.ToString(), json);
+                            SendPenTurboMsgToUClass(CmdDataType.turbo_region.ToString(), json);
                         }
                         if (_isTcpConnected && _isOnSerial)
                         {
@@ -1610,7 +1610,7 @@ namespace Com.Zenvelin.Internal
                         var json = new ProtocolJsonData<object>
                         {
                             Id = RGCommon.Id++,
-                            Cmd = CmdDataType.TURBO_MULTI_START,
+                            Cmd = CmdDataType.turbo_region,
                             Params = regions
                         };
 
@@ -1625,7 +1625,7 @@ namespace Com.Zenvelin.Internal
                         if (_isSendByUClassSE)
                         {   
                             log.Info($"PenTurbo_SE_set turbo region: " + result);
-                            SendPenTurboMsgToUClass(CmdDataType.TURBO_MULTI_START.ToString(), json);
+                            SendPenTurboMsgToUClass(CmdDataType.turbo_region.ToString(), json);
                         }
                     }
                     catch (Exception ex)
@@ -1667,7 +1667,7 @@ namespace Com.Zenvelin.Internal
                         var json = new ProtocolJsonData<object>
                         {
                             Id = RGCommon.Id++,
-                            Cmd = CmdDataType.TURBO_MULTI_START,
+                            Cmd = CmdDataType.turbo_region,
                             Params = regions
                         };
 
@@ -1683,7 +1683,7 @@ namespace Com.Zenvelin.Internal
                         if (_isSendByUClassSE)
                         {
                             log.Info($"PenTurbo_SE_set turbo region: " + result);
-                            SendPenTurboMsgToUClass(CmdDataType.TURBO_MULTI_START.ToString(), json);
+                            SendPenTurboMsgToUClass(CmdDataType.turbo_region.ToString(), json);
                         }
                     }
                     catch (Exception ex)
@@ -2493,6 +2493,17 @@ namespace Com.Zenvelin.Internal
             PDF = 5,            //PDF
             Demo = 6,           //Demo
             Other = 7,          //其他类型，不希望红色的加号图标显示
+            WhiteBoard = 8,     //白板
+            PPT = 9,            //PPT
+            Document = 10,      //文档
+            OfficeDocument = 11,
+            DocShow = 12,       //文档展示
+            Jxzx = 13,
+            Com_Zenvelin_DocumentViewer_Word = 14,
+            CrossPlatForm = 15, //跨平台（PPT插件）
+            Calculator = 16,
+            Film = 17,
+            GeneralDeviceFormat = 18,
         }
 
         #region SplitView相关设置
@@ -2753,7 +2764,7 @@ namespace Com.Zenvelin.Internal
                     return;
                 }
 
-                if (json.Cmd == CmdDataType.TURBO_QUERY)
+                if (json.Cmd == CmdDataType.turbo_query)
                 {
                     log.Info("PenTurbo_SE_当前支持书写加速");
                     Application.Current.Dispatcher.Invoke(() =>
@@ -2809,7 +2820,7 @@ namespace Com.Zenvelin.Internal
                         }
                     });
                 }
-                else if (json.Cmd == CmdDataType.TURBO_STOP_LINE)
+                else if (json.Cmd == CmdDataType.turbo_stop_line)
                 {
                     log.Debug("PenTurbo_SE_JsonData:turbo_stop_line");
                     Application.Current.Dispatcher.Invoke(() =>
@@ -2879,7 +2890,7 @@ namespace Com.Zenvelin.Internal
                             var jsonData = new ProtocolJsonData<object>
                             {
                                 Id = RGCommon.Id++,
-                                Cmd = CmdDataType.TURBO_QUERY,
+                                Cmd = CmdDataType.turbo_query,
                                 Params = dictionary
                             };
 
@@ -2889,7 +2900,7 @@ namespace Com.Zenvelin.Internal
 
                             if (_isSendByUClassSE)
                             {
-                                SendPenTurboMsgToUClass(CmdDataType.TURBO_QUERY.ToString(), jsonData);
+                                SendPenTurboMsgToUClass(CmdDataType.turbo_query.ToString(), jsonData);
                                 log.Debug($"PenTurbo_SE_query:{json} 剩余重试次数：{turboQueryTimes}");
                             }
 

@@ -64,6 +64,26 @@ namespace Zenvelin.Internal.Ink.Utils
             result = new GestureRecognize();
         }
         #endregion
+        #region public methods
+        private static GestureRecognition instance;
+
+        /// <summary>
+        /// 把一组触点依次送入全局的手势识别，返回最后的识别结果
+        /// </summary>
+        public static GestureRecognize SetGestureRecognition(List<TouchPositionInfo> touchPositions)
+        {
+            if (instance == null)
+            {
+                instance = new GestureRecognition();
+            }
+            GestureRecognize ret = instance.result;
+            foreach (var touch in touchPositions)
+            {
+                ret = instance.Input(touch.TouchId, touch.Timestamp, touch.Point, touch.PointState);
+            }
+            return ret;
+        }
+        #endregion
         #region private methods
         private GestureRecognize Input(int id, int timestamp, Point point, PointState pointState)
         {

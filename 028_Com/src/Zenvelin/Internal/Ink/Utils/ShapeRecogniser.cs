@@ -6,7 +6,6 @@ namespace Zenvelin.Internal.Ink.Utils
     using System.Windows;
     using System.Windows.Ink;
     using System.Windows.Media;
-    using Zenvelin.Utils;
     using Zenvelin.Internal.Ink;
     using Com.Zenvelin.Utils;
     using System.Reflection;
