@@ -11,7 +11,7 @@ namespace Com.Zenvelin.Constant
     /// <summary>
     /// 全局常量：文件夹与文件、服务地址、版本、运行状态。
     /// 程序目录下 Config\config.ini 的 DataFolder 指定数据目录；服务地址、端口与环境取自数据目录
-    /// Config\iibMate.ini 的 Default 节(IsTest、BaseService、MqHostPort、AuthBaseUrl、AIServiceAddress、HelpUrl)
+    /// Config\iibMate.ini 的 Default 节(IsTest、BaseService、MqHostPort、AuthBaseUrl、AIServiceAddress、HandwritingAddress、HelpUrl)
     /// </summary>
     public static class Constants
     {
@@ -274,6 +274,11 @@ namespace Com.Zenvelin.Constant
         public static string AuthBaseUrl => GetSetting("AuthBaseUrl") ?? BaseUrl;
 
         public static string AIServiceAddress => GetSetting("AIServiceAddress") ?? BaseUrl;
+
+        /// <summary>
+        /// 手写识别服务地址(iibMate.ini 的 HandwritingAddress)，未设置时为null，由调用方用自己的地址
+        /// </summary>
+        public static string HandwritingAddress => GetSetting("HandwritingAddress");
 
         public static string HelpUrl => GetSetting("HelpUrl") ?? BaseUrl + "/help";
         #endregion

@@ -81,8 +81,9 @@ namespace Com.Zenvelin.AiApi
             try
             {
                 // The token is derived from sk itself, so each distinct sk yields a different
-                // token; sk and lang go into the query unescaped.
-                var client = new RestClient($"http://handwriting.dwinput.com:4556/3rd/?user=YOUR_DW_USER&token={GetDWToken(sk)}&sk={sk}&lang={lang}&os=windows&json=1&box=0&multi=0&count=10");
+                // token; sk and lang go into the query unescaped. The HandwritingAddress setting
+                // replaces the service host.
+                var client = new RestClient($"{Constant.Constants.HandwritingAddress ?? "http://handwriting.dwinput.com:4556"}/3rd/?user=YOUR_DW_USER&token={GetDWToken(sk)}&sk={sk}&lang={lang}&os=windows&json=1&box=0&multi=0&count=10");
                 client.Timeout = 3000;
                 // Reuses the signed multipart request although this endpoint takes all input in
                 // the query string.

@@ -34,8 +34,8 @@ namespace Com.Zenvelin.AiApi.Model
     }
 
     /// <summary>
-    /// Values 1 to 9 are text categories, 1000 and above are shapes; the Dev entries pair with the
-    /// shape of the same name.
+    /// Values below 1000 are text and content categories, 1000 and above are shapes; the Dev entries
+    /// pair with the shape of the same name.
     /// </summary>
     public enum AIType
     {
@@ -48,6 +48,15 @@ namespace Com.Zenvelin.AiApi.Model
         Pinyin = 7, //录入的拼音
         ChineseEnglishAndNumber = 8, //录入的常用中英文词
         ChineseAndEnglish = 9, //中英文混合
+        Hanzi = 10, //汉字
+        Word = 11, //词语
+        English = 12, //英文
+        Shape = 13, //图形
+        Chart = 14, //图表
+        Formula = 15, //公式
+        FreeWriting = 16, //自由书写
+        MathSketchPad = 17, //数学画板
+        PptSwitchPage = 18, //ppt-切换页面
 
         Cone = 1000,//圆锥体 
         ConeDev = 1001,//前台圆锥体
@@ -60,6 +69,8 @@ namespace Com.Zenvelin.AiApi.Model
         Quadrilateral = 1008, //四边形
         Sphere = 1009,  //球
         Triangle = 1010, //三角形
-        Wedge = 1011 //长方体
+        Wedge = 1011, //长方体
+        Cuboid = Wedge,
+        PentagonalPrism = 1012 //五棱柱
     }
 }
