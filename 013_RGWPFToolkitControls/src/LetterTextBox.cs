@@ -52,6 +52,15 @@ namespace RG.WPF.Toolkit.Controls
             HandWriting = 1,
             Show = 2,
             KeyInput = 3,
+            // The states the letter card (LetterControl) and its hosts switch between.
+            Normal,
+            Text,
+            TextEdit,
+            OverType,
+            Letter,
+            Preview,
+            Stop,
+            View,
         }
         public static readonly DependencyProperty ModeProperty = DependencyProperty.Register("Mode", typeof(LetterMode), typeof(LetterTextBox), new PropertyMetadata(LetterMode.Default, new PropertyChangedCallback(OnLetterModeChanged)));
         public LetterMode Mode

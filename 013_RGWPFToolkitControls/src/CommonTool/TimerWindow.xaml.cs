@@ -8,10 +8,8 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Zenvelin.Utils;
 using RG.WPF.Toolkit.Controls.Helper;
 using Com.Zenvelin;
-using Zenvelin.Extensions;
 using Com.Zenvelin.Utils;
 
 namespace RG.WPF.Toolkit.Controls.CommonTool

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Permissions;
 using System.Windows.Input;
+using Com.Zenvelin.Utils;
 
 namespace RG.WPF.Toolkit.Controls.Helper
 {

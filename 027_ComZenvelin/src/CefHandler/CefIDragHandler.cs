@@ -1,6 +1,5 @@
 using CefSharp;
 using CefSharp.Enums;
-using CefSharp.Internals;
 using System.Collections.Generic;
 
 namespace Com.Zenvelin.CefHandler

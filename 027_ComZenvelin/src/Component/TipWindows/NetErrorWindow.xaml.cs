@@ -29,7 +29,7 @@ namespace Com.Zenvelin.Component.TipWindows
         /// <summary>
         /// Always returns None; the return type only matches the message box API.
         /// </summary>
-        public static MessageBoxResult Show(string msg, FrameworkElement owner, int showtime = 0, bool isCenter = true, double left = 0, double top = 0)
+        public static MessageBoxResult Show(string msg, FrameworkElement owner = null, int showtime = 0, bool isCenter = true, double left = 0, double top = 0)
         {
             if (Application.Current == null)
             {

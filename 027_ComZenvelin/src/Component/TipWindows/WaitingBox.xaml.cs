@@ -1,3 +1,4 @@
+using Com.Zenvelin.Component.Tras;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.UserControls;
 using Com.Zenvelin.Utils;
