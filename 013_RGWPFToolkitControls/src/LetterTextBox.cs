@@ -182,6 +182,14 @@ namespace RG.WPF.Toolkit.Controls
 
         FrameworkElementAutomationPeer frameworkElementAutomationPeer;
         TextBoxAutomationPeer textBoxAutomationPeer;
+        /// <summary>
+        /// The four-line template with its caret, back button and handwriting tip comes from
+        /// Themes/Generic.xaml.
+        /// </summary>
+        static LetterTextBox()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(LetterTextBox), new FrameworkPropertyMetadata(typeof(LetterTextBox)));
+        }
         public LetterTextBox()
         {
             frameworkElementAutomationPeer = new FrameworkElementAutomationPeer(this);

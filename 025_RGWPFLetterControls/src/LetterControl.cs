@@ -244,6 +244,15 @@ namespace RG.WPF.Letter.Controls
             regconizePointList = new ArrayList();
             tokenSource = new CancellationTokenSource();
             border = GetTemplateChild("Border") as Border;
+            inkCanvas = GetTemplateChild("inkCanvas") as System.Windows.Controls.InkCanvas;
+            if (inkCanvas != null)
+            {
+                inkCanvas.PreviewStylusDown += InkCanvas_PreviewStylusDown;
+                inkCanvas.PreviewStylusUp += InkCanvas_PreviewStylusUp;
+                inkCanvas.PreviewMouseLeftButtonDown += InkCanvas_PreviewMouseLeftButtonDown;
+                inkCanvas.PreviewMouseLeftButtonUp += InkCanvas_PreviewMouseLeftButtonUp;
+                inkCanvas.StrokeCollected += InkCanvas_StrokeCollected;
+            }
         }
 
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
@@ -787,7 +796,7 @@ namespace RG.WPF.Letter.Controls
             int index = Items.IndexOf(letter);
             switch (eventInfo.EventMode)
             {
-                case LetterTextBox.LetterTextBoxEvent.Enter:
+                case LetterTextBox.LetterTextBoxEvent.EnterKeyDown:
                     nextLetter = new LetterTextBox();
                     nextLetter.ApplyTemplate();
                     // Enter in the middle splits the line at the caret. At position 0, including
@@ -821,7 +830,7 @@ namespace RG.WPF.Letter.Controls
                     };
                     nextLetter.Loaded += eventHandler;
                     break;
-                case LetterTextBox.LetterTextBoxEvent.Up:
+                case LetterTextBox.LetterTextBoxEvent.UpKeyDown:
                     if (index > 0)
                     {
                         nextLetter = Items[index - 1] as LetterTextBox;
@@ -829,7 +838,7 @@ namespace RG.WPF.Letter.Controls
                         nextLetter.SelectionStart = nextLetter.Text.Length;
                     }
                     break;
-                case LetterTextBox.LetterTextBoxEvent.Down:
+                case LetterTextBox.LetterTextBoxEvent.DownKeyDown:
                     if (index < Items.Count - 1)
                     {
                         nextLetter = Items[index + 1] as LetterTextBox;
@@ -837,7 +846,7 @@ namespace RG.WPF.Letter.Controls
                         nextLetter.SelectionStart = 0;
                     }
                     break;
-                case LetterTextBox.LetterTextBoxEvent.Backspace:
+                case LetterTextBox.LetterTextBoxEvent.BackKeyDown:
                     // Backspace at the start of a line appends its text to the previous line and
                     // puts the caret at the join. The first line is never merged.
                     if (Items.Count > 1 && index != 0)
@@ -854,7 +863,7 @@ namespace RG.WPF.Letter.Controls
                         nextLetter.CirculationRefreshViewSize();
                     }
                     break;
-                case LetterTextBox.LetterTextBoxEvent.LeftDirection:
+                case LetterTextBox.LetterTextBoxEvent.LeftKeyDown:
                     if (index > 0)
                     {
                         nextLetter = Items[index - 1] as LetterTextBox;
@@ -866,7 +875,7 @@ namespace RG.WPF.Letter.Controls
                             : letter.SelectionStart;
                     }
                     break;
-                case LetterTextBox.LetterTextBoxEvent.RightDirection:
+                case LetterTextBox.LetterTextBoxEvent.RightKeyDown:
                     if (index < Items.Count - 1)
                     {
                         nextLetter = Items[index + 1] as LetterTextBox;
@@ -876,7 +885,7 @@ namespace RG.WPF.Letter.Controls
                             : letter.SelectionStart;
                     }
                     break;
-                case LetterTextBox.LetterTextBoxEvent.TextChange:
+                case LetterTextBox.LetterTextBoxEvent.TextChanged:
                     LetterTextChangedEvent?.Invoke();
                     break;
             }
