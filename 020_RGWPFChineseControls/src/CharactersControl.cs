@@ -20,7 +20,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using RG.WPF.Toolkit.Actions;
 using JiebaNet.Segmenter;
-using Com.Zenvelin.Interaction;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Reflection;
@@ -31,8 +30,11 @@ using System.Speech.Synthesis;
 using System.Media;
 using System.Runtime.InteropServices;
 using RG.WPF.Chinese.BLL;
+using Com.Zenvelin.SQLite.Bll;
+using Com.Zenvelin.SQLite.Model;
 using log4net;
 using Path = System.IO.Path;
+using Constants = Com.Zenvelin.Constant.Constants;
 
 namespace RG.WPF.Chinese.Controls
 {
@@ -250,41 +252,7 @@ namespace RG.WPF.Chinese.Controls
                     result = await bllChinesePhrases.FindAllAsync("Phrase", cutResut.ToArray());
                 }
 
-                exacts = ExtractPinyinExact(cutResut.ToList(), result);
-            }
-            catch (Exception e)
-            {
-                log.Error(e.StackTrace);
-            }
-            return exacts;
-        }
-
-        /// <summary>
-        /// 将对应的拼音提取出来
-        /// </summary>
-        /// <param name="cuts"></param>
-        /// <param name="phrases"></param>
-        /// <returns></returns>
-        public List<PinyinExact> ExtractPinyinExact(List<string> cuts, List<Phrases> phrases)
-        {
-            var exacts = new List<PinyinExact>();
-            try
-            {
-                Dictionary<string, string> phraseDic = phrases?.ToDictionary(it => it.Phrase, it => it.Pinyin);
-                cuts.ForEach(cut =>
-                {
-                    var curPinyins = phraseDic.ContainsKey(cut) ? phraseDic[cut] : "";
-                    for (int i = 0; i < cut.ToArray().Length; i++)
-                    {
-                        PinyinExact pinyinExact = new PinyinExact()
-                        {
-                            Phrase = cut,
-                            Character = cut.ToArray()[i].ToString(),
-                            Pinyin = curPinyins.Split(' ').Length > i ? curPinyins.Split(' ')[i] : "",
-                        };
-                        exacts.Add(pinyinExact);
-                    }
-                });
+                exacts = BLLChinesePhrases.ExtractPinyinExact(cutResut.ToList(), result);
             }
             catch (Exception e)
             {
@@ -1789,7 +1757,7 @@ namespace RG.WPF.Chinese.Controls
             {
                 if (disposing)
                 {
-                    HanziManager.MediaPlayer.Stop();
+                    HanziManager.MediaPlayer?.Stop();
 
                     foreach (var item in Items)
                     {
