@@ -38,6 +38,8 @@ namespace RG.WPF.Poetry.Controls
         private bool isUndoRedo = false;
         public int SelectedIndex = -1;
         private int poetryNetErrorPopupShowTime = 0;
+        // 加载旋转动画（XAML 资源 LoadingStoryboard）
+        private Storyboard storyboard => loadingBorder.Resources["LoadingStoryboard"] as Storyboard;
         private bool ishiden = false;
         public Window OwnerWindow;
 
@@ -142,7 +144,7 @@ namespace RG.WPF.Poetry.Controls
                 sliderPosition.Value = PoetryMediaPlayer.BGMSeconds;
 
             }
-            if (e.PropertyName == "BGMTotalSeconds")                                 //背景音乐时间
+            if (e.PropertyName == "BgmTotalSeconds")                                 //背景音乐时间
             {
                 this.Dispatcher.Invoke(() =>
                 {

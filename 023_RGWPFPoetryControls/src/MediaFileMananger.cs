@@ -75,6 +75,7 @@ namespace RG.WPF.Poetry.Controls
             // Partial .temp files left from an earlier run are removed before any new download
             // starts. Directory.GetFiles returns paths that already include the folder, so
             // GetAbsolutePath passes them through unchanged.
+            FileUtil.CreateDirectory(Constants.PoetryResources);
             var oldtemps = Directory.GetFiles(audiofilepath, "*.temp");
             foreach (var item in oldtemps)
             {

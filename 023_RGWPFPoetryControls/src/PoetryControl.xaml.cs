@@ -1,7 +1,5 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.SQLite.Model;
-using Com.Zenvelin.Plugin.Utils;
-using Zenvelin.Utils;
 using RG.WPF.Poetry.Controls.Enum;
 using System;
 using System.Collections.Generic;

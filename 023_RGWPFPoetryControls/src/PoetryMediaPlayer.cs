@@ -1,5 +1,4 @@
 using log4net;
-using RG.WPF.Poetry.IData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -232,7 +232,7 @@ namespace RG.WPF.Poetry.Controls
       // CheckChange, which goes back through OnSelectCardChange and rebuilds the selection list.
       foreach (var it in this.list_current_page_selected_index)
       {
-        if (it >= 0 && it <= this.poetry_card_list_content.Count)
+        if (it >= 0 && it < this.poetry_card_list_content.Count)
         {
           this.poetry_card_list_content[it].SetCardCheck(true);
         }
@@ -267,7 +267,7 @@ namespace RG.WPF.Poetry.Controls
 
       foreach (var it in this.list_current_page_selected_index)
       {
-        if (it >= 0 && it <= this.poetry_card_list_author_poetry.Count)
+        if (it >= 0 && it < this.poetry_card_list_author_poetry.Count)
         {
           this.poetry_card_list_author_poetry[it].SetCardCheck(true);
         }

@@ -2,8 +2,6 @@ using Com.Zenvelin;
 using Com.Zenvelin.Utils;
 using log4net;
 using Newtonsoft.Json;
-using RG.WPF.Poetry.Controls.Dao;
-using RG.WPF.Poetry.Controls.Entity;
 using RG.WPF.Poetry.Controls.Model;
 using RG.WPF.Toolkit.Controls;
 using RG.WPF.Toolkit.Controls.Helper;
@@ -1987,7 +1985,7 @@ namespace RG.WPF.Poetry.Controls
                         button.Visibility = Visibility.Visible;
                     }
                 }
-                poetImage.Source = new BitmapImage(new Uri("Resources/Images/icon_up_block.png", UriKind.Relative));
+                poetImage.Source = new BitmapImage(new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Resources/Images/icon_up_block.png"));
                 PoetFlag = true;
             }
             else    //收起
@@ -2001,7 +1999,7 @@ namespace RG.WPF.Poetry.Controls
                         button.Visibility = Visibility.Collapsed;
                     }
                 }
-                poetImage.Source = new BitmapImage(new Uri("Resources/Images/icon_down_block.png", UriKind.Relative));
+                poetImage.Source = new BitmapImage(new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Resources/Images/icon_down_block.png"));
                 PoetFlag = false;
             }
             PoetButtonClick?.Invoke(this);
@@ -2014,7 +2012,7 @@ namespace RG.WPF.Poetry.Controls
             {
                 titleBorder.BorderThickness = new Thickness(1);
                 titleBorder.Height = stackPanelTitleDescription.ActualHeight + 10;
-                titleImage.Source = new BitmapImage(new Uri("Resources/Images/icon_up_block.png", UriKind.Relative));
+                titleImage.Source = new BitmapImage(new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Resources/Images/icon_up_block.png"));
                 TitleFlag = true;
 
                 SplitAboutButton();
@@ -2038,7 +2036,7 @@ namespace RG.WPF.Poetry.Controls
             {
                 titleBorder.BorderThickness = new Thickness(0);
                 titleBorder.Height = 0;
-                titleImage.Source = new BitmapImage(new Uri("Resources/Images/icon_down_block.png", UriKind.Relative));
+                titleImage.Source = new BitmapImage(new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Resources/Images/icon_down_block.png"));
                 TitleFlag = false;
                 foreach (UIElement button in stackPanelTitleButton.Children)
                 {
