@@ -1,4 +1,3 @@
-using RG.WPF.Chemist.Factories;
 using RG.WPF.Chemist.Interfaces;
 using RG.WPF.Chemist.Models;
 using RG.WPF.Chemist.Utils;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using RG.WPF.Chemist.Annotations;
 using RG.WPF.Chemist.Controls.BridgeControl;
 using RG.WPF.Chemist.Converters;
 using RG.WPF.Chemist.Enums;

@@ -58,7 +58,7 @@ namespace RG.WPF.Chemist.Controls
             // nothing.
             if (this.StylusPoints.Count > 0)
             {
-                InkOperation.CreateGeometry(this.StylusPoints, DrawingAttributes, true, ref _geometry, ref rect);
+                InkOperation.CreateGeometry(this.StylusPoints, DrawingAttributes, true, out _geometry, out rect);
             }           
         }
     }

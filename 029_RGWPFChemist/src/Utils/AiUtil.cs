@@ -20,7 +20,7 @@ namespace RG.WPF.Chemist.Utils
         /// <summary>
         /// Joins in order with no separator. An empty sequence gives "".
         /// </summary>
-        public static string ContactTexts(IEnumerable<string> texts)
+        public static string ContactTexts(this IEnumerable<string> texts)
         {
             var result = "";
             foreach (var text in texts)
@@ -34,7 +34,7 @@ namespace RG.WPF.Chemist.Utils
         /// Returns null, not an empty sequence, for null or "". Only spaces split. For example "H2
         /// +  O2" gives "H2", "+", "O2".
         /// </summary>
-        public static IEnumerable<string> SplitEmpty(string text)
+        public static IEnumerable<string> SplitEmpty(this string text)
         {
             if (string.IsNullOrEmpty(text)) return null;
             return text.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -44,7 +44,7 @@ namespace RG.WPF.Chemist.Utils
         /// Runs of letters and digits become one token, and every other character is its own token.
         /// A newline only ends the current run. For example "2H2+O2\n" gives "2H2", "+", "O2".
         /// </summary>
-        public static IEnumerable<string> GetSingleElements(string text)
+        public static IEnumerable<string> GetSingleElements(this string text)
         {
             if (string.IsNullOrEmpty(text)) return null;
 
@@ -77,7 +77,7 @@ namespace RG.WPF.Chemist.Utils
         /// Key = 字符
         /// Value = 个数
         /// </summary>
-        public static Dictionary<char, int> ArrangeText(string text)
+        public static Dictionary<char, int> ArrangeText(this string text)
         {
             var dict = new Dictionary<char, int>();
             if (!string.IsNullOrEmpty(text))
