@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using Com.Zenvelin;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
 using log4net;
@@ -22,7 +21,6 @@ using Newtonsoft.Json.Linq;
 using RG.WPF.Math.Controls.Enum;
 using RG.WPF.Math.Controls.Model;
 using RG.WPF.Math.Controls.Tool;
-using RG.WPF.Math.Controls.Views.InsertResource;
 using RG.WPF.Toolkit.Controls;
 using Application = System.Windows.Application;
 using Point = System.Windows.Point;
@@ -209,11 +207,10 @@ namespace RG.WPF.Math.Controls
             var data = result;
             await Task.Run(() => 
             {
-                // The wait runs on a pool thread, so the UI thread is not blocked while code is
-                // still unset.
-                while (data == null )
+                // No code fetched: code stays unset, and the callers' polling shows the retry panel.
+                if (data == null )
                 {
-                    Thread.Sleep(1000);
+                    return;
                 }
                 // code is static, so every instance of this control shares the same value.
                 code = data.ToString();
@@ -284,67 +281,8 @@ namespace RG.WPF.Math.Controls
                                            return;
                                        }
 
-                                       ObservableCollection<ClassModel> Classmodels = new ObservableCollection<ClassModel>();
-                                       foreach (ClassModel first in listClass)
-                                       {
-                                           // Only the path 知识点 → level → 数学 is kept. Below it, two
-                                           // tree levels are shown: topics and their subtopics.
-                                           if (first.Name == "知识点")
-                                           {
-                                               foreach (ClassModel second in first.Childrens)
-                                               {
-                                                   if (second.Name == realGrade)
-                                                   {
-                                                       foreach (ClassModel third in second.Childrens)
-                                                       {
-                                                           if (third.Name == "数学")
-                                                           {
-                                                               foreach (ClassModel forth in third.Childrens)
-                                                               {
-                                                                   // A node is kept only when it has children
-                                                                   // (Is_parent == 1) and at least one work. Empty
-                                                                   // branches never reach the tree.
-                                                                   if (forth.Is_parent == 1 && forth.Works_count > 0)
-                                                                   {
-                                                                       var forthHeader = new ClassModel
-                                                                       {
-                                                                           Id = forth.Id,
-                                                                           Is_parent = forth.Is_parent,
-                                                                           Name = forth.Name,
-                                                                           Parent_id = forth.Parent_id,
-                                                                           Works_count = forth.Works_count,
-                                                                           Childrens = forth.Childrens
-                                                                       };
-                                                                       // The header is a new copy, so clearing its children
-                                                                       // below leaves the parsed model untouched.
-                                                                       forthHeader.IsHeader = true;
-                                                                       // Only filtered fifth-level nodes go under the
-                                                                       // header; deeper levels are dropped.
-                                                                       forthHeader.Childrens = new ObservableCollection<ClassModel>();
-                                                                       Classmodels.Add(forthHeader);
-                                                                       foreach (ClassModel fifth in forth.Childrens)
-                                                                       {
-                                                                           if (fifth.Is_parent == 1 && fifth.Works_count > 0)
-                                                                           {
-                                                                               var fifthHeader = new ClassModel
-                                                                               {
-                                                                                   Id = fifth.Id,
-                                                                                   Is_parent = fifth.Is_parent,
-                                                                                   Name = fifth.Name,
-                                                                                   Parent_id = fifth.Parent_id,
-                                                                                   Works_count = fifth.Works_count
-                                                                               };
-                                                                               forthHeader.Childrens.Add(fifthHeader);
-                                                                           }
-                                                                       }
-                                                                   }
-                                                               }
-                                                           }
-                                                       }
-                                                   }
-                                               }
-                                           }
-                                       }
+                                       // Only 知识点 → level → 数学 is kept, as filtered there.
+                                       ObservableCollection<ClassModel> Classmodels = ClassModel.GetMathTree(listClass, realGrade);
                                        // An empty result is not cached, so the next visit to this
                                        // level asks the server again.
                                        if (Classmodels.Count > 0)
