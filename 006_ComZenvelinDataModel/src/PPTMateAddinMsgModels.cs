@@ -230,7 +230,12 @@ namespace Com.Zenvelin.DataModel
             /// <summary>
             /// 提示SlideShow进程 出现幻灯片链接或者视频问题窗口
             /// </summary>
-            SlideBeginShowProblemWindow
+            SlideBeginShowProblemWindow,
+
+            /// <summary>
+            /// 无消息(登录程序只拉起教学黑板，不转发)
+            /// </summary>
+            None
         }
 
         #endregion 教学黑板关系枚举

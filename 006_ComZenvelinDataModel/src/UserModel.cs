@@ -441,6 +441,11 @@ namespace Com.Zenvelin.DataModel
 
         public bool IsLogin { get => !IsEmpty(); }
 
+        /// <summary>
+        /// 是否已选择把PPT上传到云端(PPT横幅的提示据此选择)
+        /// </summary>
+        public bool IsUpCloud { get; set; }
+
         public string JoinSchoolStr
         {
             get

@@ -1,7 +1,6 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.MyMessage;
+using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.SC.Network.RDEP;
 using Com.Zenvelin.Utils;
 using System;
 using System.Diagnostics;
@@ -12,7 +11,7 @@ using log4net;
 
 namespace Com.Zenvelin.Login
 {
-    public class LoginTask : NotifyProperty
+    public class LoginAppTask : NotifyObject
     {
         private Process process;
 
@@ -32,7 +31,7 @@ namespace Com.Zenvelin.Login
 
         private readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public LoginTask()
+        public LoginAppTask()
         {
 #if DEBUG
             log4net.Config.XmlConfigurator.Configure();
@@ -77,11 +76,11 @@ namespace Com.Zenvelin.Login
             PipeInterfaces.UnInstances();
         }
 
-        private static LoginTask loginTaskInt;
+        private static LoginAppTask loginTaskInt;
 
-        public static LoginTask GetLoginTaskInt()
+        public static LoginAppTask GetLoginTaskInt()
         {
-            return loginTaskInt ?? (loginTaskInt = new LoginTask());
+            return loginTaskInt ?? (loginTaskInt = new LoginAppTask());
         }
 
         /// <summary>
@@ -154,10 +153,23 @@ namespace Com.Zenvelin.Login
                             Arguments = path,
                         }
                     };
-                    process.EnableRaisingEvents = true;
-                    process.Disposed += new EventHandler(Process_Exited);
                     process.Start();
                     Thread.Sleep(100);
+                    // explorer.exe 只负责拉起登录程序，退出监听挂在登录程序自己的进程上
+                    for (int i = 0; i < 50 && processes == null; i++)
+                    {
+                        processes = BasicUtil.RunningInstance(Path.GetFileNameWithoutExtension("LoginMain.exe"));
+                        if (processes == null)
+                        {
+                            Thread.Sleep(100);
+                        }
+                    }
+                }
+                if (processes != null)
+                {
+                    process = processes[0];
+                    process.EnableRaisingEvents = true;
+                    process.Exited += new EventHandler(Process_Exited);
                 }
                 StartPipe(true);
             }
@@ -235,7 +247,7 @@ namespace Com.Zenvelin.Login
             {
                 if (!PipeInterfaces.Instances().IsConnected)
                 {
-                    PipeInterfaces.Instances().Start("LoginMainPipe");
+                    PipeInterfaces.Instances().Start(38406, false);
                 }
                 PipeInterfaces.Instances().SendToken();
             }

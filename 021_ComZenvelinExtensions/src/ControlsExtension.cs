@@ -7,6 +7,22 @@ namespace Com.Zenvelin.Extensions
     public static class ControlsExtension
     {
         /// <summary>
+        /// 向上查找指定类型的父控件 (可视树; 没有可视父级时取逻辑父级)
+        /// </summary>
+        public static T FindVisualParent<T>(this DependencyObject obj, bool includeSelf = false) where T : DependencyObject
+        {
+            if (obj != null && !includeSelf)
+            {
+                obj = VisualTreeHelper.GetParent(obj) ?? (obj as FrameworkElement)?.Parent;
+            }
+            while (obj != null && !(obj is T))
+            {
+                obj = VisualTreeHelper.GetParent(obj) ?? (obj as FrameworkElement)?.Parent;
+            }
+            return obj as T;
+        }
+
+        /// <summary>
         /// 查找弹出窗过程树
         /// </summary>
         /// <param name="child"></param>

@@ -37,6 +37,9 @@ namespace Com.Zenvelin.Constant
         MainWindow,       //主窗口打开
         WiThComputer,     //电脑模式窗口内
         WindowCenter,     //窗口中央
+        右下角 = LowerRight,
+        右上角 = 8,
+        不修改原坐标 = 9,
     }
 
     /// <summary>

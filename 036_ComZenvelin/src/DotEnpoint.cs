@@ -108,6 +108,11 @@ namespace Com.Zenvelin
         MOVE = 9,
         Other = 10,
         cloud = 11,
+
+        //资源库的预览、保存到我的资源、打开
+        预览 = Preview,
+        保存 = 12,
+        打开 = Open,
     }
 
     /// <summary>

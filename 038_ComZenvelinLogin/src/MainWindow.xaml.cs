@@ -7,12 +7,10 @@ using System.Windows.Input;
 using Com.Zenvelin.Login.Events;
 using log4net;
 using Microsoft.Win32;
-using Com.Zenvelin.Login.Models;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Login.AssistantSrvInteraction;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Login.UserControls;
@@ -22,19 +20,15 @@ using Com.Zenvelin.Login.Windows;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.SQLite.Model;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.Config;
-using Com.Zenvelin.Utils.Kits;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 using Com.Zenvelin.Web.Model;
 using EventCore;
-using Com.Zenvelin.Login.WebInteraction.WebInterfaces;
 using System.Threading.Tasks;
 using Zenvelin.LogUpLoad;
 using System.Windows.Threading;
 using Com.Zenvelin.Login.DataModel;
 using System.Threading;
 using System.Linq;
-using Com.Zenvelin.Users;
 using System.Windows.Forms;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
@@ -948,7 +942,7 @@ namespace Com.Zenvelin.Login
 			}
 		}
 
-		private void SystemEvents_DisplaySettingsChanged(object sender, DisPlayEvenArgs e)
+		private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
 		{
 			App.InitScale();
 			Width = windowWidth * App.ScreenScale;

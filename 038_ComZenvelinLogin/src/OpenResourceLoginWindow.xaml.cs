@@ -328,7 +328,7 @@ namespace Com.Zenvelin.Login
             var rdep = PipeInterfaces.Instances();
             // Tells the other process over the named pipe before the main window appears; the 300
             // ms delay gives it time to react.
-            rdep.SendWhiteCloseResource(false);
+            rdep.SendWhiteCloseResource(false, 0, false, 0, 0, 1920, 1080, false);
             _ = Task.Delay(300).ContinueWith(t =>
             {
                     App.Current.Dispatcher.BeginInvoke(new Action(() =>

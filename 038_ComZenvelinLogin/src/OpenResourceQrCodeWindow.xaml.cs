@@ -320,7 +320,7 @@ namespace Com.Zenvelin.Login
 			// A zero handle is ignored so an unset value never clears an existing owner.
 			if (tempHandle != IntPtr.Zero)
 			{
-				window.SetOwnerHandle(tempHandle);
+				WindowUtil.SetOwnerHandle(window, tempHandle);
 				if (window.Owner == null)
 				{
 					log.Info($"OpenResourceWindow SetOwner is Failed");

@@ -1,7 +1,7 @@
 using System;
 using Com.Zenvelin.Login;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 
 namespace Com.Zenvelin.Login
 {

@@ -13,6 +13,10 @@ namespace Com.Zenvelin.Event
         /// 解压完成
         /// </summary>
         UnZipComplete = 1,
+        /// <summary>
+        /// 下载成功(下载器的完成状态，同DownLoadComplete)
+        /// </summary>
+        SUCCESS = DownLoadComplete,
 
     }
 }

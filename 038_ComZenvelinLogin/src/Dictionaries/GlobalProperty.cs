@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Com.Zenvelin.DataModel;
 using System.Management;
-using Com.Zenvelin.Signal;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Event;
 using Com.Zenvelin.Login.DataModel;
@@ -13,15 +12,10 @@ using Com.Zenvelin.Login.MQTTInteraction;
 using Com.Zenvelin.MQTT.Msgs;
 using Com.Zenvelin.Login.Events;
 using EventCore;
-using Com.Zenvelin.Login.Authenticate;
 using System.Collections.ObjectModel;
-using Log;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Login.Msgs;
-using Zenvelin.Extensions;
-using PlayVideoShare;
 using Com.Zenvelin.Net;
-using PlayVideoShare.Interface;
 
 namespace Com.Zenvelin.Login.Dictionaries
 {

@@ -1,4 +1,3 @@
-using Msgs;
 
 namespace Com.Zenvelin.Login.MQTTInteraction
 {

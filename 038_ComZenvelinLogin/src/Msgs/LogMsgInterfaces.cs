@@ -1,32 +1,24 @@
 using System;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Event;
-using Com.Zenvelin.ExceptionHelper;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Events;
 using Com.Zenvelin.Login.MQTTInteraction;
 using Com.Zenvelin.Login.Tasks;
-using Com.Zenvelin.MQTT;
-using Com.Zenvelin.MQTT.Event;
 using Com.Zenvelin.MQTT.Msgs;
 using EventCore;
-using Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Com.Zenvelin.MQTTInteraction.Model;
 using System.Collections.Generic;
 using Com.Zenvelin.AppInteraction.Interaction.Net.Executers;
 using System.Net.NetworkInformation;
-using Zenvelin.Extensions;
-using MateLuncher;
 using System.Diagnostics;
 using Com.Zenvelin.Constant;
-using Interaction;
-using Msgs;
 
 namespace Com.Zenvelin.Login.Msgs
 {
-    class LogMsgInterfaces : Com.Zenvelin.MQTT.Msgs.MsgInterfaces<LogMsg>
+    class LogMsgInterfaces : MsgInterfaces<LogMsg>
     {
         public LogMsgInterfaces() : base()
         {

@@ -12,7 +12,6 @@ using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.SC.Network.RDEP;
 using EventCore;
 using Zenvelin.LogUpLoad;
-using Trinet.Core.IO.Ntfs;
 
 namespace Com.Zenvelin.Login.Tasks
 {
@@ -31,6 +30,7 @@ namespace Com.Zenvelin.Login.Tasks
             }
         }
         private bool isStart = false;
+        private readonly System.Collections.Generic.List<string> topics = new System.Collections.Generic.List<string>();
 
         public MqttTask()
         {
@@ -53,8 +53,13 @@ namespace Com.Zenvelin.Login.Tasks
 
                 EventBus.GetInstance().Register<MqttMsgEventData<LogMsg>>(new BusEventHanlder(MqttMsgEvent));
                                 
-                LogMsgInterfaces.Instances().Subscribe("client/logUpload/" + GlobalProperty.Instance.CurUser.Id.ToString() , (byte)MqttConst.EnumQosLevel.exactlyOnce);
-                LogMsgInterfaces.Instances().Subscribe("client/broadcast/" + GlobalProperty.Instance.CurUser.Id.ToString() , (byte)MqttConst.EnumQosLevel.exactlyOnce);
+                topics.Clear();
+                topics.Add("client/logUpload/" + GlobalProperty.Instance.CurUser.Id.ToString());
+                topics.Add("client/broadcast/" + GlobalProperty.Instance.CurUser.Id.ToString());
+                foreach (var topic in topics)
+                {
+                    LogMsgInterfaces.Instances().Subscribe(topic, (byte)MqttConst.EnumQosLevel.exactlyOnce);
+                }
                 isStart = true;
             }
             catch (Exception ex)
@@ -71,7 +76,10 @@ namespace Com.Zenvelin.Login.Tasks
                         
             isStart = false;
             EventBus.GetInstance().UnRegister<MqttMsgEventData<LogMsg>>(new BusEventHanlder(MqttMsgEvent));
-            LogMsgInterfaces.Instances().Unsubscribe("client/#");
+            foreach (var topic in topics)
+            {
+                LogMsgInterfaces.Instances().Unsubscribe(topic);
+            }
             MsgInterfaces.UnInstances();
           
         }

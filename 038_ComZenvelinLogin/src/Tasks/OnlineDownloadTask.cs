@@ -216,7 +216,7 @@ namespace Com.Zenvelin.Login.Tasks
                 return false;
             }
             //数据合法性检测
-            if (!Constants.CheckDataIsNeedDownload(Constants.OnlineDownloadTypes.CEFSHARP))
+            if (!Constants.CheckDataIsNeedDownload(downloadType))
             {
                 UpdateDownloadInfo(downloadType, Constants.OnlineDownloadSteps.ONLINE_DOWNLOAD_COMPLETED, 100);
                 SendDownloadMessage(downloadType, Constants.OnlineDownloadSteps.ONLINE_DOWNLOAD_COMPLETED, 100);

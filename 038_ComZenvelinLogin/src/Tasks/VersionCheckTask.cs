@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Threading;
-using Com.Zenvelin.Component.Interaction.WebApi.Version;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Windows;
 using Com.Zenvelin.Login.Tasks.VersionTask;

@@ -64,14 +64,12 @@ namespace Com.Zenvelin.Login.UserControls
             if (GlobalConfig.IsScreen == false)
             {
                 TipWindow.Show(SR.GetString("Login.Choice.PC"), this,
-                    delayTime: 3,
-                    isPositionAtBottom: true);
+                    showtime: 3);
             }
             else
             {
                 TipWindow.Show(SR.GetString("Login.Choice.Screen"), this,
-                    delayTime: 3,
-                    isPositionAtBottom: true);
+                    showtime: 3);
                 // Only screen mode gets a shortcut.
                 UtilsTools.CreateShortcut(true);
 

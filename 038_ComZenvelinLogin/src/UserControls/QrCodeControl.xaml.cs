@@ -1,9 +1,4 @@
-using Com.Zenvelin.DataModel.ConstDefine;
-using Com.Zenvelin.Dot.Model;
-using Com.Zenvelin.Interaction.Consts;
-using Com.Zenvelin.Language.strings;
 using Com.Zenvelin.Login.ViewModels;
-using Com.Zenvelin.SQLite.DataAccess.Cache;
 using Com.Zenvelin.Utils;
 using log4net;
 using System;

@@ -33,7 +33,7 @@ namespace Com.Zenvelin.Login.UserControls
 
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)
         {
-            Utils.LogUtil.Log.Info("刷新二维码令牌");
+            Com.Zenvelin.Utils.LogUtil.Log.Info("刷新二维码令牌");
             LoginViewModel.LoginFailTip = false;
             LoginViewModel.NeedNoNetTips = false;
             LoginViewModel.NeedManualRefresh = false;

@@ -1,13 +1,5 @@
-using Com.Zenvelin.DataModel.ConstDefine;
-using Com.Zenvelin.Dot.Model;
-using Com.Zenvelin.DotExtensions;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Interaction.Consts;
-using Com.Zenvelin.Livechat;
-using Com.Zenvelin.Login.Models;
 using Com.Zenvelin.Login.ViewModels;
-using Com.Zenvelin.Network.Session;
-using Com.Zenvelin.SQLite.DataAccess.Cache;
 using Com.Zenvelin.UserControls;
 using Com.Zenvelin.Utils;
 using log4net;
@@ -171,7 +163,7 @@ namespace Com.Zenvelin.Login.UserControls
             // 将组合框设置为无选中状态
             txtPhone.SelectedIndex = -1;
             // Non-numeric text is rejected. This only filters typing, not paste.
-            e.Handled = !e.Text.IsNumber();
+            e.Handled = !RegularUtil.IsNumber(e.Text);
         }
 
         private void TxtPhone_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -207,7 +199,7 @@ namespace Com.Zenvelin.Login.UserControls
             LoginView.IsInput = true;
             // 将组合框设置为无选中状态
             txtLoginPhone.SelectedIndex = -1;
-            e.Handled = !e.Text.IsNumber();
+            e.Handled = !RegularUtil.IsNumber(e.Text);
         }
 
         private void TxtLoginPhone_SelectionChanged(object sender, SelectionChangedEventArgs e)

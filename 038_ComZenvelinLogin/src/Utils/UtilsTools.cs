@@ -1,7 +1,6 @@
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.Interface;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
@@ -14,7 +13,6 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using SC.Network;
 
 namespace Com.Zenvelin.Login.Utils
 {

@@ -4,16 +4,15 @@ using Com.Zenvelin.Component;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Dot;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Events;
 using Com.Zenvelin.Login.Interaction;
 using Com.Zenvelin.Login.Interaction.Net;
-using Com.Zenvelin.Login.Interaction.Net.Dictionaries;
 using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
+using Com.Zenvelin.Mate.Event;
 using Com.Zenvelin.Login.Msgs;
-using Com.Zenvelin.Login.Net.NetMsgModel;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Login.UserControls;
 using Com.Zenvelin.Login.Utils;
@@ -39,7 +38,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using Com.Zenvelin.Login.DataModel;
-using Zenvelin.Utils;
 
 namespace Com.Zenvelin.Login.ViewModels
 {
@@ -803,18 +801,18 @@ namespace Com.Zenvelin.Login.ViewModels
         {
             this.Log.Debug(string.Format("Type: {0}, Params:{1}", type, msgParams));
             // A type with the PIPE_PACK bit set is routed by the same case as its bare type; the
-            // bit is stripped before the switch. Example: PIPE_PACK | LOGIN reaches the LOGIN
+            // bit is stripped before the switch. Example: PIPE_PACK | Login reaches the Login
             // case.
             PipeMsgType pipeType = (PipeMsgType)((type & (int)PipeMsgType.PIPE_PACK) == (int)PipeMsgType.PIPE_PACK ? type & (~(int)PipeMsgType.PIPE_PACK) : type);
             switch (pipeType)
             {
-                case PipeMsgType.LOGIN:
+                case PipeMsgType.Login:
                     this.Login(sender as Communicator);
                     break;
-                case PipeMsgType.WHITE_LOGIN:
+                case PipeMsgType.OpenWhiteBoardLogin:
                     this.WhiteBoradLogin(sender as Communicator, msgParams);
                     break;
-                case PipeMsgType.WHITE_BOARD_LOGIN_WINDOW_CLOSE:
+                case PipeMsgType.CloseWhiteBoardLogin:
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (this.WhiteBoardQrCodeWindow != null)
@@ -824,7 +822,7 @@ namespace Com.Zenvelin.Login.ViewModels
                     }));
 
                     break;
-                case PipeMsgType.LOGOUT:
+                case PipeMsgType.Logout:
                     // Defaults to showing the window. When parameters are present, a non-screen
                     // device is always forced to show the login window; otherwise it is shown only
                     // when NeedToShowLoginWindow parses to 1.
@@ -843,13 +841,13 @@ namespace Com.Zenvelin.Login.ViewModels
                     }
                     this.Logout();
                     break;
-                case PipeMsgType.GET_TOKEN:
+                case PipeMsgType.PushToken:
                     this.GetToken(sender as Communicator);
                     break;
                 case PipeMsgType.GET_USER_INFO:
                     SendUserInfo(sender as Communicator);
                     break;
-                case PipeMsgType.REFLESH_TOKEN:
+                case PipeMsgType.TokenInvalid:
                     // The refresh is honoured only when the caller's token matches the current
                     // one; if it matches, the token is cleared and a new one is fetched. A caller
                     // holding an older token just gets the current token sent back. A message
@@ -872,13 +870,13 @@ namespace Com.Zenvelin.Login.ViewModels
                         }
                     }
                     break;
-                case PipeMsgType.EXIT:
+                case PipeMsgType.Exit:
                     this.SendExit();
                     break;
-                case PipeMsgType.CHECK_VERSION:
+                case PipeMsgType.CheckVersion:
                     this.CheckVersion(sender as Communicator);
                     break;
-                case PipeMsgType.SHOWUPDATE_WINS://显示更新窗口
+                case PipeMsgType.ShowUpdateWindow://显示更新窗口
                     Dictionary<string, object> dicupdatewindow = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
                     object sttlocationupdatewindow = null;
 
@@ -893,7 +891,7 @@ namespace Com.Zenvelin.Login.ViewModels
                     dicupdatewindow.TryGetValue("Handle", out oParentHUpdateWin);
                     VersionCheckTask.Instance().ShowNotyWindow(true, Convert.ToInt32(oParentHUpdateWin));
                     break;
-                case PipeMsgType.SHOWABOUT_WINS://显示关于窗口
+                case PipeMsgType.ShowUAboutWindow://显示关于窗口
                     Dictionary<string, object> dicaboutwindow = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
                     object sttlocationaboutwindow = null;
 
@@ -915,7 +913,7 @@ namespace Com.Zenvelin.Login.ViewModels
                 case PipeMsgType.CLOUD_LOGIN://云端消息
                     this.OnCloudMsgRecevied(msgParams);
                     break;
-                case PipeMsgType.WHITEBOARD_VISIBLE_CHADNGED://白板状态变化
+                case PipeMsgType.WhiteboardVisible://白板状态变化
                     this.OnWhiteboardVisibleChanged(msgParams);
 
                     //transpond to mate
@@ -930,31 +928,31 @@ namespace Com.Zenvelin.Login.ViewModels
                 case PipeMsgType.WHITEBOARD_WINSTATECHG:
                     OnMateWinStateChanged(msgParams);
                     break;
-                case PipeMsgType.SHARE_OPEN_LOGIN:
+                case PipeMsgType.OpenResourceLogin:
                     this.ResourceLogin(sender as Communicator, msgParams);
                     break;
-                case PipeMsgType.SHARE_OPEN_LOGIN_CLOSE:
+                case PipeMsgType.SendMateActionLWindow:
                     this.CloseResourceLogin();
                     break;
                 case PipeMsgType.WHITEBOARD_SEND_MSG:
                     this.OnReceviedToWhritBoard(msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_PPT_OPEN_LOGIN:
+                case PipeMsgType.SendIsPPTOpenLoginWindow:
                     this.OnPPTOpenLogin(msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_GET_USER_CONFIG:
+                case PipeMsgType.SendShareToolConfig:
                     this.GetUserConfig(sender as Communicator, msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_SET_USER_CONFIG:
+                case PipeMsgType.ResSetShareToolConfig:
                     this.SetUserConfig(msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_TRAYICON_VISIBLECHANGE:
+                case PipeMsgType.SendNotifyIconVisible:
                     this.SetNotifyIcon(msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_WHITEBOARD_ISLOAD:
+                case PipeMsgType.SendWhiteBoardIsLoad:
                     this.SetWhiteBoardIsLoad(msgParams);
                     break;
-                case PipeMsgType.MATE_MSG_MODULE_ISLOAD:
+                case PipeMsgType.SendModulesIsLoad:
                     this.SetModulesIsLoad(msgParams);
                     break;
                 case PipeMsgType.MATE_MSG_USER_NAME_EDIT:
@@ -972,7 +970,7 @@ namespace Com.Zenvelin.Login.ViewModels
                 case PipeMsgType.MATE_MSG_REQ_ONLINE_DOWNLOAD:
                     OnlineDownloadTask.Instance.StartOnlineDownloadMsg(msgParams);
                     break;
-                case PipeMsgType.USER_EDIT_INFO:
+                case PipeMsgType.EditUserInfo:
                     EditUserInfo(msgParams);
                     break;
                 case PipeMsgType.MATE_MSG_DEFAULT_OPEN_WAY:
@@ -1211,10 +1209,11 @@ namespace Com.Zenvelin.Login.ViewModels
         {
             Dictionary<string, object> msgDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
             object wbType;
+            WhiteboardType type = WhiteboardType.NONE;
             // The type is looked at only when the key exists and parses as a WhiteboardType; All
             // queries every known whiteboard type.
             bool getWBTypeSuccess = msgDic.TryGetValue("WhiteboardType", out wbType) &&
-                Enum.TryParse(wbType.ToString(), out WhiteboardType type);
+                Enum.TryParse(wbType.ToString(), out type);
             if (getWBTypeSuccess)
             {
                 if (type == WhiteboardType.All)
@@ -1862,7 +1861,7 @@ namespace Com.Zenvelin.Login.ViewModels
                 this.Logout();
                 MateMessageBox.Show(new MsgInfo
                 {
-                    FirstMsg = Utils.SR.GetString("此账号已在另一台设备登录，如非本人操作请及时修改密码"),
+                    FirstMsg = SR.GetString("此账号已在另一台设备登录，如非本人操作请及时修改密码"),
                     Owner = this.mainWindow,
                     BtnType = MessageBoxButton.OK,
                     BIcon = MessageBoxImage.None,

@@ -1,4 +1,3 @@
-using Com.Zenvelin.Login.Language;
 using Com.Zenvelin.Login.WebInteraction;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;

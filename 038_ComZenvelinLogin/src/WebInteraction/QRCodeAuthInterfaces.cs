@@ -1,10 +1,7 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Interaction;
-using Com.Zenvelin.Languages;
 using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.SC.Network;
 using Com.Zenvelin.Web;
 using Com.Zenvelin.Web.Model;
 using Newtonsoft.Json;
@@ -57,7 +54,7 @@ namespace Com.Zenvelin.Login.WebInteraction
             {
                 Dictionary<string, object> dict = new Dictionary<string, object>()
                 {
-                    { "client_id", ClientID },
+                    { "client_id", clientid },
                     { "response_type", "device_code" },
                 };
                 Auth2QrCode auth2Token = await PostUrlMetod<Auth2QrCode>("/auth/v1/device/code", dict);
@@ -82,8 +79,8 @@ namespace Com.Zenvelin.Login.WebInteraction
 
                 Dictionary<String, Object> dict = new Dictionary<String, Object>()
                 {
-                    { "client_id",ClientID },
-                    { "client_secret",ClientSecret },
+                    { "client_id",clientid },
+                    { "client_secret",clientSecret },
                     { "grant_type","authorization_device_code" },
                     { "code",drive_code },
                     {"last",lastCode }

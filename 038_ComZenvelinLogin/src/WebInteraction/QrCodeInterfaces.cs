@@ -35,7 +35,7 @@ namespace Com.Zenvelin.Login.WebInteraction
             {
                 Dictionary<string, object> dict = new Dictionary<string, object>()
                 {
-                    { "client_id", ClientID },
+                    { "client_id", clientid },
                     { "response_type", "device_code" },
                     { "view_name", GlobalProperty.Instance.ViewName }
                 };

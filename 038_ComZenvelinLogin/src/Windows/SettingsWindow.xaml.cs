@@ -35,7 +35,7 @@ namespace Com.Zenvelin.Login.Windows
             {
                 // Runs on every assignment, including the constructor's, and sends 1 for
                 // projection or 0 for office before the field changes.
-                GernerMethod.SendDotModel(Com.Zenvelin.Dot.DotOperaType.CutConnectClick, value ? 1 : 0);
+                GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.CutConnectClick, value ? 1 : 0);
                 isScreenChecked = value;
                 this.PropertyChanged(this, new PropertyChangedEventArgs("IsScreenChecked"));
             }

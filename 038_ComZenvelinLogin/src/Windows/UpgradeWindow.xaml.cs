@@ -5,11 +5,7 @@ using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Login.Tasks.VersionTask;
 using log4net;
-using Com.Zenvelin.Login.Enums;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Properties;
-using Com.Zenvelin.Login.Properties;
-using Com.Zenvelin.Login.Resource;
 
 namespace Com.Zenvelin.Login.Windows
 {

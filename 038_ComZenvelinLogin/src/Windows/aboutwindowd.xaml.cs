@@ -1,7 +1,6 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Event;
 using Com.Zenvelin.Login.DataModel;
-using Com.Zenvelin.Login.Enums;
 using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Login.Tasks.VersionTask;
 using Com.Zenvelin.Login.Utils;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 
@@ -66,6 +67,28 @@ namespace Com.Zenvelin
             if (final != null) { try { final(); } catch (Exception err) { Log.Error("NotifyObject - final" + err?.ToString()); } }
         }
 
+        /// <summary>
+        /// Update with the property named by an expression such as () => Name.
+        /// </summary>
+        public void Update<T>(ref T field, T value, Expression<Func<T>> property
+            , Func<T, T> adjust = null
+            , Action<T, T> before = null
+            , Action<T> after = null
+            , Action final = null
+            ) => Update(ref field, value, GetPropertyName(property), adjust, before, after, final);
+
+        /// <summary>
+        /// Coerce with the property named by an expression such as () => Name.
+        /// </summary>
+        public void Coerce<T>(ref T field, T value, Expression<Func<T>> property
+            , Action<T, T> before = null
+            , Action<T> after = null
+            , Action final = null
+            ) => Coerce(ref field, value, GetPropertyName(property), before, after, final);
+
+        private static string GetPropertyName<T>(Expression<Func<T>> property)
+            => (property?.Body as MemberExpression)?.Member.Name;
+
         public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
            => RaisePropertyChanged(this, propertyName);
 
@@ -80,6 +103,19 @@ namespace Com.Zenvelin
         public void RaisePropertyChanged(object sender, [CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// 按属性表达式通知，如 RaisePropertyChanged(() => Name, () => Count)
+        /// </summary>
+        public void RaisePropertyChanged(params System.Linq.Expressions.Expression<Func<object>>[] properties)
+        {
+            foreach (var property in properties)
+            {
+                // A value-type property arrives wrapped in a boxing conversion.
+                var body = property.Body is System.Linq.Expressions.UnaryExpression unary ? unary.Operand : property.Body;
+                RaisePropertyChanged(this, (body as System.Linq.Expressions.MemberExpression)?.Member.Name);
+            }
         }
     }
 }

@@ -155,5 +155,19 @@ namespace Com.Zenvelin.MQTTInteraction.Model
         InitialMessage = 3005,
         FinalMessage = 3006,
         AcceptMessageEnd = 3007,
+
+        //登录程序(LoginMain)与移动端之间的消息，同一消息的中文名
+        日志记录 = GetLog,
+        移动端截屏 = InfoRequesedFromApp,
+        截屏 = InfoResponseFromScreen,
+        移动端下课 = AfterClass,
+        //指定客户端下课(按消息里的clientId)
+        移动端下课_指定CLIENT = 1006,
+        //由ExecuterManager按[Class(消息号)]交给执行器的移动端命令
+        截屏_启动scrcpy = 2011,
+        画中画_请求启动 = 2012,
+        投屏通知启动投屏 = 2013,
+        程序分享_视频请求 = 2014,
+        程序分享_停止视频 = 2015,
     }
 }

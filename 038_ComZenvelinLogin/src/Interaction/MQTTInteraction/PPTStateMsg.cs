@@ -1,6 +1,5 @@
 using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.Login.MQTTInteraction;
-using Com.Zenvelin.Login.Net.NetMsgModel;
 using Newtonsoft.Json;
 using System;
 

@@ -53,8 +53,6 @@ namespace Com.Zenvelin.Net
 
         private bool _isShowProgress;
 
-        private FileTransferWindow _window;
-
         private FileTransferViewModel _viewmodel;
 
         public FileTransferTask(Socket server, long requestId, string fileName, long fileSize)
@@ -213,8 +211,9 @@ namespace Com.Zenvelin.Net
                     LogUtil.Log.Debug(_filePath + "文件传输失败，因为中途中断了。");
                     File.Delete(_filePath);
                 }
-                // Takes the task out of the server's list whether or not the file completed.
-                FileTransferServer.Instance.Remove(this, true);
+                // Takes the task out of the server's list whether or not the file completed; only a
+                // completed file is reported to the subscribers.
+                FileTransferServer.Instance.Remove(this, _isCompleted);
             }
             catch (Exception ex)
             {
@@ -237,9 +236,9 @@ namespace Com.Zenvelin.Net
             // until it is shown.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                this._window = new FileTransferWindow();
-                _window.DataContext = _viewmodel;
-                _window.Show();
+                var window = new FileTransferWindow();
+                window.DataContext = _viewmodel;
+                window.Show();
             });
         }
         #region Keep Alive 相关

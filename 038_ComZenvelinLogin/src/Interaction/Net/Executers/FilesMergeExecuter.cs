@@ -73,9 +73,9 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 if (fileCount != 0)
                 {
                     // Chunk files are named by their sequence number, so sort numerically by the
-                    // last path segment; a string sort would put "10" before "2". A name that is
-                    // not an integer makes Convert.ToInt32 throw, and no reply is sent.
-                    files = Enumerable.ToList(files.OrderBy(n => Convert.ToInt32(Enumerable.ToList(n.Split('\\')).LastOrDefault()))); // 待合并文件顺序不能搞错
+                    // file name; a string sort would put "10" before "2". A name that is not an
+                    // integer makes Convert.ToInt32 throw, and no reply is sent.
+                    files = Enumerable.ToList(files.OrderBy(n => Convert.ToInt32(Path.GetFileName(n)))); // 待合并文件顺序不能搞错
                     FileStream destFile = new FileStream(destPath, FileMode.Create);
                     BinaryWriter binaryWriter = new BinaryWriter(destFile);
                     FileStream inFile = null;

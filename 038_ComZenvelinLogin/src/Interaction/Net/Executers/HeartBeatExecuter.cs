@@ -5,7 +5,6 @@ using Com.Zenvelin.AppInteraction.Interaction.Net.Executers;
 using Com.Zenvelin.AppInteraction.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Net;
-using Com.Zenvelin.NetMsgs;
 using System;
 
 namespace Com.Zenvelin.Login.Interaction.Net.Executers

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using log4net;
 using System.Drawing;
@@ -12,10 +13,8 @@ using Com.Zenvelin.AppInteraction.Interaction.Net;
 using Com.Zenvelin.AppInteraction.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.AppInteraction.Extentions;
 using Com.Zenvelin.Net;
-using Com.Zenvelin.NetMsgs;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Common.Utils;
 using System.Threading;
 using Com.Zenvelin.NamedPipe;
 using System.Windows;
@@ -26,7 +25,7 @@ using Com.Zenvelin.Login.Events;
 using Com.Zenvelin.AppInteraction.Interaction.Net.Atttributes;
 using Com.Zenvelin.AppInteraction.Interaction.Net.Executers;
 using Com.Zenvelin.Login.Utils;
-using DaLi.ArcLauncher;
+using Com.Zenvelin.WhiteBoard.MsgModel;
 
 namespace Com.Zenvelin.Login.Interaction.Net.Executers
 {
@@ -53,7 +52,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
 
         private async Task<bool> IsMateOpened()
         {
-            UtilsTools.StartVelriVan(StartAppType.SelfMirror.ToString("d"), starOnce: true);
+            UtilsTools.StartVelriVan(StartAppType.SelfMirror.ToString("d"), reStart: false);
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             bool rst = false;
@@ -127,7 +126,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                     System.Threading.Thread.Sleep(100);
                 }
                 string transJson = JsonConvert.SerializeObject(msgObj);
-                PipeInterfaces.Instances().SendMateActionInfo(transJson, type: 1, step: 0);
+                PipeInterfaces.Instances().SendMateActionInfo(transJson, transportType: 1, transportState: 0);
 
                 GlobalProperty.Instance.IsWaitAppTransport = false;
 
@@ -161,7 +160,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             }
 
             string transJson = JsonConvert.SerializeObject(appTransportPicMsgs);
-            PipeInterfaces.Instances().SendMateActionInfo(transJson, type: 0, step: 0);
+            PipeInterfaces.Instances().SendMateActionInfo(transJson, transportType: 0, transportState: 0);
 
             GlobalProperty.Instance.IsWaitAppTcpTransport = false;
 
@@ -247,7 +246,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             }
 
             //完成状态信息
-            PipeInterfaces.Instances().SendMateActionInfo(transJson, type: 1, step: 1);
+            PipeInterfaces.Instances().SendMateActionInfo(transJson, transportType: 1, transportState: 1);
 
         }
 
@@ -288,7 +287,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             string transJson = JsonConvert.SerializeObject(appTransportPicMsgs);
 
             //完成状态信息
-            PipeInterfaces.Instances().SendMateActionInfo(transJson, type: 0, step: 1);
+            PipeInterfaces.Instances().SendMateActionInfo(transJson, transportType: 0, transportState: 1);
 
         }
 
@@ -408,7 +407,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
 
         private async Task<bool> IsMateOpened()
         {
-            UtilsTools.StartVelriVan(StartAppType.SelfMirror.ToString("d"), starOnce: true);
+            UtilsTools.StartVelriVan(StartAppType.SelfMirror.ToString("d"), reStart: false);
 
             //拉起白板，直到白板窗口句柄存在
             Stopwatch stopwatch = new Stopwatch();
@@ -522,7 +521,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                     return;
                 }
 
-                PipeInterfaces.Instances().SendMateActionInfo(JsonConvert.SerializeObject(downLoadedPics), type: 2, step: 0);
+                PipeInterfaces.Instances().SendMateActionInfo(JsonConvert.SerializeObject(downLoadedPics), transportType: 2, transportState: 0);
                 log.Debug("传图给白板数量：" + downLoadedPics.Count.ToString());
                 downLoadedPics.Clear();
             }
@@ -687,6 +686,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
         #endregion
     }
 
+    [Class(3004)]
     class FileCancelExecuter : LogObject, IExecuteTcp
     {
         #region IExecuteTcp 成员

@@ -1,7 +1,6 @@
 using log4net;
 using Com.Zenvelin.AppInteraction.Interaction.Net.Atttributes;
 using Com.Zenvelin.AppInteraction.Interaction.Net.NetMsgModel;
-using Com.Zenvelin.Login.Classroom;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Interaction.Net.Executers;
 using Com.Zenvelin.Login.Msgs;
@@ -105,10 +104,20 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
             try
             {
                 var assembly = Assembly.GetExecutingAssembly();
-                Type[] types = assembly.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // Types that cannot load (a window class whose UI assembly is missing) are
+                    // left out; executers need none of them.
+                    types = e.Types;
+                }
                 foreach (Type item in types)
                 {
-                    if (item.GetInterface("IExecute") != null)
+                    if (item != null && item.GetInterface("IExecute") != null)
                     {
                         object[] att = item.GetCustomAttributes(true);
                         foreach (object at in att)

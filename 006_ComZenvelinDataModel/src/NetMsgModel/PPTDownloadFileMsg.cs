@@ -1,11 +1,10 @@
+// 打开PPT的管道消息：资源库(004)、云盘(024)与登录程序(038)共用这一份
 using System;
 using EventCore;
 using Newtonsoft.Json;
-using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.Interface;
 using Com.Zenvelin.DocumentsShow.Models;
 
-namespace Com.Zenvelin.Login.Net.NetMsgModel
+namespace Com.Zenvelin.DataModel.NetMsgModel
 {
     /// <summary>
     /// OptIn serialization means only members marked JsonProperty go into the JSON.

@@ -1,7 +1,8 @@
+// 打开PPT的管道消息：资源库(004)、云盘(024)与登录程序(038)共用这一份
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-namespace Com.Zenvelin.Login.Net.NetMsgModel
+namespace Com.Zenvelin.DataModel.NetMsgModel
 {
     /// <summary>
     /// 请求状态
@@ -92,6 +93,10 @@ namespace Com.Zenvelin.Login.Net.NetMsgModel
         /// <summary>
         /// 文件被其他程序占用
         /// </summary>
-        FileInUsed = 0x00
+        FileInUsed = 0x00,
+        /// <summary>
+        /// 没有失败
+        /// </summary>
+        DEFAULT = -1,
     }
 }
