@@ -12,5 +12,7 @@ namespace RG.WPF.SolidGeometry.Constans
         Page,//面
         Line,//线
         All,//面和线
+        None,//不填充
+        Temporary,//临时填充（白板选色）
     }
 }

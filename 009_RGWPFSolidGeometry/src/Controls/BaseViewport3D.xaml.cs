@@ -24,7 +24,6 @@ using System.Windows.Threading;
 using static RG.WPF.SolidGeometry.Utils.CameraUtil;
 using System.IO;
 using System.Windows.Controls.Primitives;
-using RG.WPF.Toolkit.Util;
 
 namespace RG.WPF.SolidGeometry.Controls
 {

@@ -2,7 +2,6 @@ using HelixToolkit.Wpf;
 using Newtonsoft.Json;
 using RG.WPF.SolidGeometry.Constans;
 using RG.WPF.SolidGeometry.Model;
-using RG.WPF.SolidGeometry.Secondary;
 using RG.WPF.SolidGeometry.Utils;
 using System.Collections.Generic;
 using System.Windows;

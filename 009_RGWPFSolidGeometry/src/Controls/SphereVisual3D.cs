@@ -1,6 +1,7 @@
 using HelixToolkit.Wpf;
 using RG.WPF.SolidGeometry.Utils;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;

@@ -2,7 +2,6 @@ using HelixToolkit.Wpf;
 using RG.WPF.SolidGeometry.Constans;
 using RG.WPF.SolidGeometry.Controls;
 using RG.WPF.SolidGeometry.Utils;
-using RG.WPF.Toolkit.Commands;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -10,6 +10,7 @@ namespace RG.WPF.SolidGeometry.Utils
         Rotate,//旋转
         Fill,//插入文本或视频
         Unfold,//面展开
+        Animation = Unfold,//展开动画（白板卡片的叫法）
     }
 
 }

@@ -108,7 +108,7 @@ namespace RG.WPF.SolidGeometry.Utils
         {
             if (viewport.TryGetOrthographicCamera(out var orthographic))
             {
-                orthographic.Update(up, look);
+                CameraUtil.Update(orthographic, up, look);
             }
         }
 
@@ -129,7 +129,7 @@ namespace RG.WPF.SolidGeometry.Utils
         {
             if (viewport.TryGetOrthographicCamera(out var orthographic))
             {
-                orthographic.Reset(lookLength, width);
+                CameraUtil.Reset(orthographic, lookLength, width);
             }
         }
     }
