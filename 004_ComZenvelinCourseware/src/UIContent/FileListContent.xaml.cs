@@ -3,9 +3,11 @@ using Com.Zenvelin.CefHandler;
 using Com.Zenvelin.Component;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Courseware.Dictionaries;
 using Com.Zenvelin.Courseware.Events;
 using Com.Zenvelin.Courseware.Interaction.DataModel;
+using Com.Zenvelin.Courseware.Tools;
 using Com.Zenvelin.Courseware.UserControls;
 using Com.Zenvelin.Courseware.ViewModels;
 using Com.Zenvelin.Courseware.WebInteraction;
@@ -916,7 +918,7 @@ namespace Com.Zenvelin.Courseware.UIContent
 
                     try
                     {
-                        pdfDoc = PdfDocument.Load(((object[])param)[0].ToString());
+                        pdfDoc = PdfDocument.Load(((object[])param)[0].ToString(), null);
                     }
                     catch (Exception ex)
                     {
@@ -1218,7 +1220,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                                 if (!PPTUtil.CheckIsInstallOffice() && !IsWpsInstall())
                                 {
                                     winCoursewareFileOpenBox.Close();
-                                    NoPPTMsgBox.ShowMsgBox(Window.GetWindow(this).Owner);
+                                    NoPPTMessageBox.ShowMsgBox(Window.GetWindow(this).Owner);
                                     btnOpen.IsHitTestVisible = true;
                                     return;
                                 }

@@ -3,7 +3,6 @@ using Com.Zenvelin.Courseware.Dictionaries;
 using Com.Zenvelin.Courseware.ViewModels;
 using Com.Zenvelin.Courseware.WebInteraction;
 using Com.Zenvelin.Utils;
-using DataModel;
 using log4net;
 using RG.WPF.Toolkit.Controls.Helper;
 using System;

@@ -45,7 +45,9 @@ namespace Com.Zenvelin.Courseware.ViewModels
                 }
             }
         }
-        private BitmapImage snapThumbsImage;
+        // Held as object: a BitmapImage field would load PresentationCore with the model, also where
+        // only its data is used (web replies, downloads).
+        private object snapThumbsImage;
 
         public BitmapImage SnapThumbsLocal
         {
@@ -60,19 +62,20 @@ namespace Com.Zenvelin.Courseware.ViewModels
                 
                 try
                 {
-                    snapThumbsImage = new BitmapImage();
-                    snapThumbsImage.BeginInit();
+                    BitmapImage image = new BitmapImage();
+                    image.BeginInit();
                     // OnLoad reads the whole file during EndInit, so the image file is not kept
                     // open after loading.
-                    snapThumbsImage.CacheOption = BitmapCacheOption.OnLoad;
-                    snapThumbsImage.UriSource = new Uri(this.SnapThumbsFilePath);
-                    snapThumbsImage.EndInit();
+                    image.CacheOption = BitmapCacheOption.OnLoad;
+                    image.UriSource = new Uri(this.SnapThumbsFilePath);
+                    image.EndInit();
+                    snapThumbsImage = image;
                 }
                 catch (Exception)
                 {
                     snapThumbsImage = null;
                 }
-                return snapThumbsImage;
+                return snapThumbsImage as BitmapImage;
             }
             set
             {

@@ -933,7 +933,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             var fileNames = Directory.GetFiles(strInputDirectory).ToList();
             int count = fileNames.Count();
             fileNames = fileNames
-                .OrderBy(n => Convert.ToInt32(n.Split('\\').ToList().LastOrDefault())).ToList();
+                .OrderBy(n => Convert.ToInt32(Path.GetFileName(n))).ToList();
             Log.Info("开始合成下载的分片：分片总数[" + count + "] 文件名 - 【" + strMergeResultFile + "】");
             // OpenOrCreate writes from offset 0 without truncating. Any bytes already past the
             // merged length stay in place.

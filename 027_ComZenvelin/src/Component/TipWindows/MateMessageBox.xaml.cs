@@ -529,6 +529,7 @@ namespace Com.Zenvelin.Component.TipWindows {
 					break;
 			}
 			Close();
+			_msg?.ButtonOkClickedAction?.Invoke();
 		}
 
 		private void Btn_Cancle(object sender, RoutedEventArgs e) {

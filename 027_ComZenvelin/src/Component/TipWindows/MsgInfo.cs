@@ -37,6 +37,11 @@ namespace Com.Zenvelin.Component.TipWindows
 		public Action MouseHookAction { get; set; }
 
 		/// <summary>
+		/// 点击确定 (OK/Yes) 按钮时执行
+		/// </summary>
+		public Action ButtonOkClickedAction { get; set; }
+
+		/// <summary>
 		/// Backed by a plain field with no range check, so zero or negative values pass through
 		/// unchanged.
 		/// </summary>
