@@ -47,7 +47,7 @@ namespace Com.Zenvelin.Utils
         /// <typeparam name="ChildType"></typeparam>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static ChildType FindVisualChild<ChildType>(DependencyObject obj, bool includeSelf = false) where ChildType : DependencyObject
+        public static ChildType FindVisualChild<ChildType>(this DependencyObject obj, bool includeSelf = false) where ChildType : DependencyObject
         {
             // A null root returns null. The search is depth-first: each child is tested and then
             // its own subtree is searched before moving to the next sibling. The first match in
@@ -340,7 +340,7 @@ namespace Com.Zenvelin.Utils
         /// <typeparam name="T">子图的类型</typeparam>
         /// <param name="obj">要查找子图的对象</param>
         /// <returns>返回所有孩子的列表</returns>
-        public static System.Collections.Generic.List<T> GetChildObjects<T>(DependencyObject obj)
+        public static System.Collections.Generic.List<T> GetChildObjects<T>(this DependencyObject obj)
             where T : FrameworkElement
         {
             DependencyObject child = null;

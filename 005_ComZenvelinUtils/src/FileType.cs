@@ -22,5 +22,9 @@ namespace Com.Zenvelin.Utils
         /// 其它复合文档(OLE)
         /// </summary>
         OLE,
+        /// <summary>
+        /// 未判断或不支持的类型
+        /// </summary>
+        NotSupport,
     }
 }

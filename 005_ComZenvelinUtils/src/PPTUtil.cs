@@ -1307,6 +1307,9 @@ namespace Com.Zenvelin.Utils
             UnLicenseAndCanUse = 2,
             GracePeriodExpired = 3,//试用准备过期
             Office365 = 4,
+            // Other spellings of the states above: not activated, and trial (grace period).
+            NoActivate = UnLicenseAndCanUse,
+            EvaluationMode = GracePeriodExpired,
         }
         #endregion
     }

@@ -77,7 +77,27 @@ namespace Com.Zenvelin.DataModel
             /// <summary>
             /// 已显示工具栏的悬浮提示窗口
             /// </summary>
-            ShownToolbarHideTip
+            ShownToolbarHideTip,
+
+            /// <summary>
+            /// 白板窗口关闭(结束放映)
+            /// </summary>
+            WhiteboardWin__Close,
+
+            /// <summary>
+            /// 白板工具栏已隐藏
+            /// </summary>
+            WhiteBoard_ToolHide,
+
+            /// <summary>
+            /// 白板窗口从最小化恢复显示
+            /// </summary>
+            WhiteBoardWin_WhiteboardShow,
+
+            /// <summary>
+            /// 取消保存到云(本地文件)
+            /// </summary>
+            SaveToFileCancel
         }
 
         /// <summary>
@@ -682,6 +702,46 @@ namespace Com.Zenvelin.DataModel
             /// 化学
             /// </summary>
             Chemist = 10,
+
+            /// <summary>
+            /// 物理运动(选择线性运动或平抛运动)
+            /// </summary>
+            Physics = 11,
+
+            /// <summary>
+            /// 立体几何(选择立方体、圆锥或圆柱)
+            /// </summary>
+            Geometry = 12,
+
+            /// <summary>
+            /// 网页工具(需在线下载)
+            /// </summary>
+            WEBPAGE = 13,
+
+            /// <summary>
+            /// PPT插件的叫法：汉字(同 Hanzi)
+            /// </summary>
+            ChnTool = Hanzi,
+
+            /// <summary>
+            /// PPT插件的叫法：汉字卡片(同 Hanzi)
+            /// </summary>
+            Character = Hanzi,
+
+            /// <summary>
+            /// PPT插件的叫法：英语词典(同 ECDict)
+            /// </summary>
+            Words = ECDict,
+
+            /// <summary>
+            /// PPT插件的叫法：英语单词卡片(同 ECDict)
+            /// </summary>
+            English = ECDict,
+
+            /// <summary>
+            /// PPT插件的叫法：四线三格(同 Letter)
+            /// </summary>
+            Words4Line = Letter,
         }
 
         #endregion

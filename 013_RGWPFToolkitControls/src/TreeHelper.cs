@@ -14,7 +14,7 @@ namespace RG.WPF.Toolkit.Controls
         /// parent, so the walk first climbs its logical parents to the element hosting it, which
         /// itself may be the match (a Run inside a StylusPlugInTextBlock finds that text block).
         /// </summary>
-        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             bool includeSelf = false;
             while (child is ContentElement contentElement)
@@ -28,7 +28,7 @@ namespace RG.WPF.Toolkit.Controls
         /// <summary>
         /// Every descendant of type T in depth-first order; the visual tree is walked either way.
         /// </summary>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject source, bool forceUsingTheVisualTreeOnly) where T : FrameworkElement
+        public static IEnumerable<T> FindChildren<T>(this DependencyObject source, bool forceUsingTheVisualTreeOnly) where T : FrameworkElement
         {
             return source == null ? new List<T>() : ControlsTool.GetChildObjects<T>(source);
         }

@@ -55,6 +55,7 @@ namespace Com.Zenvelin.Constant
         Restart = 6,            //重新启动i学伴
         OutStart = 7,           //命令行启动主程序
         QuickOpen = 8,          //快捷启动，主程序悬浮窗启动
+        whiteboard = 9,         //从白板启动主程序 (启动参数按名字传给 VelriVan)
     }
 
     /// <summary>

@@ -51,6 +51,34 @@ namespace Com.Zenvelin.DocumentsShow.Models
         /// </summary>
         Closing,
 
+        /// <summary>
+        /// 正在打开(云盘 024 的叫法，同 StartLoadOpening)。
+        /// </summary>
+        Opening = StartLoadOpening,
 
+        /// <summary>
+        /// 开始转换格式。
+        /// </summary>
+        ConvertBegin = Closing + 1,
+
+        /// <summary>
+        /// 转换完成。
+        /// </summary>
+        ConvertEd,
+
+        /// <summary>
+        /// 转换失败。
+        /// </summary>
+        ConvertFailed,
+
+        /// <summary>
+        /// 文档已修改。
+        /// </summary>
+        Changed,
+
+        /// <summary>
+        /// 系统不支持打开。
+        /// </summary>
+        SystemNotSupport,
     }
 }

@@ -32,6 +32,11 @@ namespace Com.Zenvelin.Web
         /// </summary>
         public string Token { get { return token; } }
 
+        /// <summary>
+        /// 最近一次请求是否因网络失败
+        /// </summary>
+        public bool IsNetError { get { return isNetError; } }
+
         /// <param name="url">服务地址</param>
         /// <param name="timeout">请求超时，单位秒</param>
         protected HttpInterfaces(string url, double timeout)

@@ -53,6 +53,14 @@ namespace RG.WPF.Toolkit.Controls.Helper
         }
 
         /// <summary>
+        /// 显示或隐藏弹框内容的指示箭头
+        /// </summary>
+        public static void SetContenControlAngleVisibility(this System.Windows.Controls.ContentControl control, Visibility visibility)
+        {
+            SetShowAdor(control, visibility == Visibility.Visible);
+        }
+
+        /// <summary>
         /// 内容边距
         /// </summary>
         public static readonly DependencyProperty ContentThicknessProperty = DependencyProperty.RegisterAttached(

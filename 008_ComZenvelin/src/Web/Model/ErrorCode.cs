@@ -121,5 +121,18 @@ namespace Com.Zenvelin.Web.Model
         /// </summary>
         public const long CHUNK_INVALID = 1514;
 
+        /// <summary>
+        /// 文件列表没有新数据(云盘 024 的叫法，同 NoUpateData)
+        /// </summary>
+        public const long Empty_CloundModel_Return = NoUpateData;
+        /// <summary>
+        /// 令牌失效，停止定时获取(云盘 024 的叫法，同 Unauthorized)
+        /// </summary>
+        public const long Get_UploadId_Fail = Unauthorized;
+        /// <summary>
+        /// 目录不存在(云盘 024 的叫法，同 USER_DIR_NOT_FOUND)
+        /// </summary>
+        public const long LocationNotExist = USER_DIR_NOT_FOUND;
+
     }
 }
