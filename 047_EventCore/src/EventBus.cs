@@ -1,7 +1,10 @@
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 
 namespace EventCore
 {
@@ -13,7 +16,8 @@ namespace EventCore
     /// <summary>
     /// 进程内事件总线（单例）。处理器按事件标识或事件数据类型注册，同一处理器在同一键下只登记一次，
     /// 按注册顺序调用，一个处理器抛出异常只记日志，不影响后面的处理器。
-    /// 异步触发的事件在一个后台队列里依次处理，先触发的先送达。
+    /// 异步触发的事件在一个后台队列里依次处理，先触发的先送达；
+    /// 在界面线程上注册的处理器回到该线程执行（窗口只能在它的线程上操作）。
     /// </summary>
     public class EventBus
     {
@@ -25,6 +29,7 @@ namespace EventCore
         private readonly Dictionary<long, List<BusEventHanlder>> idHandlers = new Dictionary<long, List<BusEventHanlder>>();
         private readonly Dictionary<Type, List<BusEventHanlder>> typeHandlers = new Dictionary<Type, List<BusEventHanlder>>();
         private readonly Queue<Action> asyncQueue = new Queue<Action>();
+        private readonly Dictionary<BusEventHanlder, SynchronizationContext> contexts = new Dictionary<BusEventHanlder, SynchronizationContext>();
         private bool draining;
 
         /// <summary>
@@ -97,7 +102,7 @@ namespace EventCore
         /// </summary>
         public void AsycTriggerId(IEventData data)
         {
-            Post(() => Invoke(Get(idHandlers, data.EventId), data));
+            Post(() => Invoke(Get(idHandlers, data.EventId), data, true));
         }
 
         /// <summary>
@@ -105,7 +110,7 @@ namespace EventCore
         /// </summary>
         public void AsycTriggerAction(IEventData data)
         {
-            Post(() => Invoke(Get(typeHandlers, data.GetType()), data));
+            Post(() => Invoke(Get(typeHandlers, data.GetType()), data, true));
         }
 
         /// <summary>
@@ -113,7 +118,7 @@ namespace EventCore
         /// </summary>
         public void TriggerAction(IEventData data)
         {
-            Invoke(Get(typeHandlers, data.GetType()), data);
+            Invoke(Get(typeHandlers, data.GetType()), data, false);
         }
 
         private void Add<TKey>(Dictionary<TKey, List<BusEventHanlder>> table, TKey key, BusEventHanlder handler)
@@ -129,6 +134,10 @@ namespace EventCore
                 {
                     list.Add(handler);
                 }
+                if (SynchronizationContext.Current is DispatcherSynchronizationContext context)
+                {
+                    contexts[handler] = context;
+                }
             }
         }
 
@@ -139,6 +148,10 @@ namespace EventCore
                 if (table.TryGetValue(key, out var list))
                 {
                     list.Remove(handler);
+                }
+                if (!idHandlers.Values.Any(l => l.Contains(handler)) && !typeHandlers.Values.Any(l => l.Contains(handler)))
+                {
+                    contexts.Remove(handler);
                 }
             }
         }
@@ -154,13 +167,28 @@ namespace EventCore
             }
         }
 
-        private static void Invoke(List<BusEventHanlder> handlers, IEventData data)
+        private void Invoke(List<BusEventHanlder> handlers, IEventData data, bool onOwnerThread)
         {
             foreach (var handler in handlers)
             {
                 try
                 {
-                    handler(data.EventSource, data);
+                    SynchronizationContext context = null;
+                    if (onOwnerThread)
+                    {
+                        lock (syncRoot)
+                        {
+                            contexts.TryGetValue(handler, out context);
+                        }
+                    }
+                    if (context != null && context != SynchronizationContext.Current)
+                    {
+                        context.Send(_ => handler(data.EventSource, data), null);
+                    }
+                    else
+                    {
+                        handler(data.EventSource, data);
+                    }
                 }
                 catch (Exception e)
                 {
