@@ -55,6 +55,11 @@ namespace Com.Zenvelin.Plugin
         bool IsSelect { get; set; }
 
         /// <summary>
+        /// 功能模块是否已初始化
+        /// </summary>
+        bool IsInit { get; }
+
+        /// <summary>
         /// 功能模块初始化
         /// </summary>
         /// <returns></returns>

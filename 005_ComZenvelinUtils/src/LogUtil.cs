@@ -27,6 +27,29 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// 写信息日志；带异常时写错误日志
+        /// </summary>
+        public static void WriteLog(string msg, System.Exception ex = null)
+        {
+            if (ex == null)
+            {
+                Log.Info(msg);
+            }
+            else
+            {
+                Log.Error(msg, ex);
+            }
+        }
+
+        /// <summary>
+        /// 写错误日志
+        /// </summary>
+        public static void WriteError(string msg, System.Exception ex = null)
+        {
+            Log.Error(msg, ex);
+        }
+
+        /// <summary>
         /// 初始化log4net
         /// </summary>
         /// <param name="configfile"></param>

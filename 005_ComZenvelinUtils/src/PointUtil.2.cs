@@ -24,7 +24,7 @@ namespace Com.Zenvelin.Utils
         /// <summary>
         /// 各点是否都靠近首尾两点的连线 (离线距离不超过连线长度的五分之一), 即可以看作一条直线
         /// </summary>
-        public static bool IsPointCanBeLine(Point[] points)
+        public static bool IsPointCanBeLine(this Point[] points)
         {
             if (points == null || points.Length < 2)
             {

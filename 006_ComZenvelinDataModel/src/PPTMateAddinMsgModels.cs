@@ -97,7 +97,27 @@ namespace Com.Zenvelin.DataModel
             /// <summary>
             /// 取消保存到云(本地文件)
             /// </summary>
-            SaveToFileCancel
+            SaveToFileCancel,
+
+            /// <summary>
+            /// 缩略图列表滚到某页(Message为页下标), PPT从这一页起导出缩略图
+            /// </summary>
+            PPTThumChangePage,
+
+            /// <summary>
+            /// 教学黑板已有全部缩略图, PPT停止导出
+            /// </summary>
+            PPTCurr,
+
+            /// <summary>
+            /// PPT插件的叫法：云盘同步请求(同 PPTSyncCloud)
+            /// </summary>
+            PPTSaveToCloud = PPTSyncCloud,
+
+            /// <summary>
+            /// PPT插件的叫法：已显示工具栏的悬浮提示窗口(同 ShownToolbarHideTip)
+            /// </summary>
+            CompletedAction = ShownToolbarHideTip
         }
 
         /// <summary>
@@ -120,6 +140,16 @@ namespace Com.Zenvelin.DataModel
             /// PPT放映窗口
             /// </summary>
             PPTSlideShowWindow = 2,
+
+            /// <summary>
+            /// PPT插件的叫法：放映窗口(同 PPTSlideShowWindow)
+            /// </summary>
+            SetToPPT = PPTSlideShowWindow,
+
+            /// <summary>
+            /// PPT插件的叫法：编辑窗口(同 PPTEditWindow)
+            /// </summary>
+            SetToPPTMain = PPTEditWindow,
         }
 
         #endregion 主进程关系枚举
@@ -255,7 +285,22 @@ namespace Com.Zenvelin.DataModel
             /// <summary>
             /// 无消息(登录程序只拉起教学黑板，不转发)
             /// </summary>
-            None
+            None,
+
+            /// <summary>
+            /// 保存到我的资源：开始上传, 显示进度
+            /// </summary>
+            DoProgress,
+
+            /// <summary>
+            /// 保存到我的资源：另存结果与同步进度
+            /// </summary>
+            SaveAsFile,
+
+            /// <summary>
+            /// PPT插件的叫法：开启教学黑板(同 StartMateAddinExe)
+            /// </summary>
+            AboutToMateAddInStartUp = StartMateAddinExe
         }
 
         #endregion 教学黑板关系枚举

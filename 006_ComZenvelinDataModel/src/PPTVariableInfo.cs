@@ -23,6 +23,11 @@ namespace Com.Zenvelin.DataModel
         public IntPtr PresentationHandle { get; set; } = IntPtr.Zero;
 
         /// <summary>
+        /// 是微软 PowerPoint (false 为WPS，null 为未知)
+        /// </summary>
+        public bool? IsMicrosoftOpenPPT { get; set; }
+
+        /// <summary>
         /// 幻灯片放映窗口句柄
         /// </summary>
         public IntPtr SlideShowHandle { get; set; } = IntPtr.Zero;

@@ -286,7 +286,12 @@ namespace Com.Zenvelin
             // "Foo.Module, Version=..." gives "Foo.Module".
             var thisAss =new StackTrace().GetFrame(1).GetMethod().ReflectedType.Assembly.FullName.Split(new char[] { ',' })[0];
             string tempUriType = $"pack://application:,,,/{thisAss};component/Languages/";;
-            var rds = GetLanguageDic().MergedDictionaries;
+            // Without a language dictionary in the application there is nothing to merge into.
+            var rds = GetLanguageDic()?.MergedDictionaries;
+            if (rds == null)
+            {
+                return;
+            }
             foreach (var item in rds)
             {
                 // Only sources of the form "<culture>\Resources.xaml" split into exactly two

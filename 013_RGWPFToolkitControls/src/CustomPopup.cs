@@ -1,12 +1,12 @@
 using System.Windows;
-using System.Windows.Controls.Primitives;
 
 namespace RG.WPF.Toolkit.Controls
 {
     /// <summary>
     /// Popup that the owner closes when a press lands outside it, if LostFocusClose is set.
+    /// Topmost comes from PopupEx.
     /// </summary>
-    public class CustomPopup : Popup
+    public class CustomPopup : PopupEx
     {
         public static readonly DependencyProperty LostFocusCloseProperty =
             DependencyProperty.Register("LostFocusClose", typeof(bool), typeof(CustomPopup), new PropertyMetadata(true));

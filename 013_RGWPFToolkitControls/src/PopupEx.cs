@@ -38,6 +38,7 @@ namespace RG.WPF.Toolkit.Controls
         protected override void OnOpened(EventArgs e)
         {
             UpdateWindow();
+            base.OnOpened(e);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Com.Zenvelin.Cloud.UIControl;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.Language;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -9,7 +8,7 @@ using System.Windows;
 using System.Windows.Media;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Cloud.WebInteraction;
-using Com.Zenvelin.Cloud.RequestMsg;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.SC.Network.RDEP;
@@ -81,7 +80,7 @@ namespace Com.Zenvelin.Cloud
 
         public override string Name
         {
-            get { return null; }
+            get { return "Cloud"; }
         }
 
         public override string DisplayName
@@ -151,6 +150,7 @@ namespace Com.Zenvelin.Cloud
             InitEvent();
 
             content = new MyFileListControl();
+            content.InitEvent();
 
             return true;
 
@@ -182,6 +182,7 @@ namespace Com.Zenvelin.Cloud
             }
 
             UnInitEvent();
+            content?.UnInitEvent();
 
         }
 

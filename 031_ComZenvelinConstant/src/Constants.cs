@@ -33,6 +33,7 @@ namespace Com.Zenvelin.Constant
             OnlineDownLoad, //课件在线资源
             Stamp,          //印章
             WEBPAGE,        //网页
+            语文 = CEFSHARP, //主程序(046)收到它下载完成时检查并初始化浏览器内核
         }
 
         /// <summary>
@@ -62,6 +63,8 @@ namespace Com.Zenvelin.Constant
             LOAD_BROWSER_FAILURE,
             Cancel,
             Timeout,
+            全部下载完成 = ONLINE_DOWNLOAD_COMPLETED,
+            下载失败 = ONLINE_DOWNLOAD_ERROR,
         }
 
         /// <summary>

@@ -56,6 +56,7 @@ namespace Com.Zenvelin.Constant
         OutStart = 7,           //命令行启动主程序
         QuickOpen = 8,          //快捷启动，主程序悬浮窗启动
         whiteboard = 9,         //从白板启动主程序 (启动参数按名字传给 VelriVan)
+        直接 = 10,              //直接启动主程序
     }
 
     /// <summary>
@@ -96,6 +97,7 @@ namespace Com.Zenvelin.Constant
         IIBMeetingCast = 33,  //会议投屏
         StartFromTeacher = 34,//教师端发起
         StartFromStudent = 35,//学生端发起
+        whiteboard = Mate,    //白板启动主程序时按名字传来的参数(StartType.whiteboard)
     }
 
     /// <summary>

@@ -9,6 +9,16 @@ namespace SollaRo
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// 加载项里没有Run：ThisAddIn在宿主界面线程上创建并启动，窗口都关了也不退出
+        /// </summary>
+        internal void Start()
+        {
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            InitializeComponent();
+            OnStartup(null);
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             // Screen scaling is measured against a 1920 by 1080 base size.

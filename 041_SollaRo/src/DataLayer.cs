@@ -1,9 +1,10 @@
 using Com.Zenvelin;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Login;
+using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.SC.Network.RDEP;
 using Com.Zenvelin.Utils;
@@ -13,7 +14,6 @@ using Newtonsoft.Json;
 using SollaRo;
 using SollaRo.Applications;
 using SollaRo.Dictionaries;
-using SollaRo.Models;
 using SollaRo.Properties;
 using SollaRo.Utils;
 using System;
@@ -186,7 +186,7 @@ namespace SollaRo
             }
             catch (Exception ex)
             {
-                LogUtils.WriteLog("SetConfig", ex);
+                LogUtil.WriteLog("SetConfig", ex);
             }
 
             return true;
@@ -214,7 +214,7 @@ namespace SollaRo
             catch (Exception ex)
             {
                 configs = new Dictionary<string, string>();
-                LogUtils.WriteLog("InitConfigFiles Init", ex);
+                LogUtil.WriteLog("InitConfigFiles Init", ex);
             }
         }
 
@@ -260,7 +260,7 @@ namespace SollaRo
                                 //播放之前先最小化主窗体
                                 if (wnd != IntPtr.Zero)
                                 {
-                                    NativeMethods.ShowWindow(wnd, WindowState.SW_MINIMIZE);
+                                    NativeMethods.ShowWindow(wnd, NativeMethods.WindowState.SW_MINIMIZE);
                                 }
                                 OfficApplication.StartPlay(CurPPTMsg.FullName);
                             });
@@ -314,11 +314,11 @@ namespace SollaRo
             var msgType = (PipeMsgType)type;
             switch (msgType)
             {
-                case PipeMsgType.LogOff:
+                case PipeMsgType.Logout:
                     //退出登录
                     ReceiveLogout();
                     break;
-                case PipeMsgType.SetToken:
+                case PipeMsgType.PushToken:
                     //通知切换环境
                     GetToken(msgParams);
                     break;
@@ -326,26 +326,26 @@ namespace SollaRo
                     //进程联动消息
                     ProcessPPTMsg(msgParams);
                     break;
-                case PipeMsgType.SetUserConfig:
+                case PipeMsgType.ResSetShareToolConfig:
                     SetUserConfig(msgParams);
                     break;
-                case PipeMsgType.OnSystemReboot:
+                case PipeMsgType.SyncConfig:
                     {
                         GlobalConfig.InitConfig();
                     }
                     break;
-                case PipeMsgType.LoginSuccess:
+                case PipeMsgType.PushLoginUser:
                     //登录成功
                     GetUserInfo(msgParams);
                     RefleshLoginStatus();
                     break;
-                case PipeMsgType.WindowMinimized:
+                case PipeMsgType.WindowMizimized:
                     SetWinMinimized(msgParams);
                     break;
-                case PipeMsgType.WhiteBoardWindowClose:
+                case PipeMsgType.ExitCloseWindow:
                     SetWhiteBoardWindowClose(msgParams);
                     break;
-                case PipeMsgType.PPTSaveToCloud:
+                case PipeMsgType.SendPPTSaveToCloud:
                     SetSyncFileMsg(msgParams);
                     break;
             }
@@ -356,7 +356,7 @@ namespace SollaRo
         private static string HideSecretParams(int type, string msgParams)
         {
             var msgType = (PipeMsgType)(type & ~(int)PipeMsgType.Encode);
-            if (msgType == PipeMsgType.SetToken || msgType == PipeMsgType.LoginSuccess)
+            if (msgType == PipeMsgType.PushToken || msgType == PipeMsgType.PushLoginUser)
             {
                 return "***";
             }
@@ -636,7 +636,7 @@ namespace SollaRo
             GlobalProperty.Instance.UserInfo = UserModel.Empty;
             if (Globals.Ribbons.MateRibbon != null && Globals.Ribbons.MateRibbon.RibbonUI != null)
             {
-                Globals.Ribbons.MateRibbon.RibbonUI.ActivateTab("TorlaTraTab");
+                Globals.Ribbons.MateRibbon.RibbonUI.ActivateTab("RgMateTab");
             }
             GlobalConfig.SetParams("UserInfo", UserModel.Empty);
             UpdateRibbon();
@@ -669,7 +669,7 @@ namespace SollaRo
                     }
                     OfficApplication.MinimizePPT();
                     var wnd = OfficApplication.GetPPTFileWnHwnd(OfficApplication.ActivedWindowHandle);
-                    NativeMethods.ShowWindow(wnd, WindowState.SW_MINIMIZE);
+                    NativeMethods.ShowWindow(wnd, NativeMethods.WindowState.SW_MINIMIZE);
                 }
             }
             catch (Exception e)
@@ -741,7 +741,7 @@ namespace SollaRo
             var data = JsonConvert.SerializeObject(new Dictionary<string, object>()
             {
                 { "type", PipeMsgType.AllProcessMsg | PipeMsgType.Encode },
-                { PipeMsgType.AllProcessMsg.ToString(), pptInfoBas }
+                { "PPT", pptInfoBas }
             });
             PipeInterfaces.Instances().SendMsg(data);
             OfficApplication.ReplyBasicInfo();

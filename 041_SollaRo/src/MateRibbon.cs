@@ -12,8 +12,6 @@ using log4net.Core;
 using Newtonsoft.Json;
 using SollaRo.Utils;
 using SollaRo.Applications;
-using SollaRo.Windows;
-using SollaRo.Models;
 using SollaRo.Dictionaries;
 using Com.Zenvelin;
 using Com.Zenvelin.Login;
@@ -22,7 +20,7 @@ using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.SC.Network;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.Utils;
 
 namespace SollaRo
@@ -189,16 +187,16 @@ namespace SollaRo
                 }
             }catch(Exception exp)
             {
-                LogUtils.WriteLog($"Read KillPPT Config Error: {exp.ToString()}");
+                LogUtil.WriteLog($"Read KillPPT Config Error: {exp.ToString()}");
             }
             //兼容冷聊
             if (Constants.IsMicrosoftOpenPPT == null)
             {
-                LogUtils.WriteLog("Constants.IsMicrosoftOpenPPT == null return");
+                LogUtil.WriteLog("Constants.IsMicrosoftOpenPPT == null return");
                 return;
             }
 
-            LogUtils.WriteLog($"关闭ppt进程的配置项：{isCloseType}-{waitTime.ToString()}");
+            LogUtil.WriteLog($"关闭ppt进程的配置项：{isCloseType}-{waitTime.ToString()}");
             // Type 0 never kills anything. Type 1 continues only when the host was not opened as
             // Microsoft PowerPoint, type 2 only when it was, and type 3 or any other value falls
             // through to the wait.
@@ -227,7 +225,7 @@ namespace SollaRo
             are.WaitOne(waitTime);
             are.Dispose();
 
-            LogUtils.WriteLog("执行关闭ppt进程");
+            LogUtil.WriteLog("执行关闭ppt进程");
 
             // Types 1 and 3 end "wpp" processes, and only when the host is not Microsoft
             // PowerPoint.

@@ -1,9 +1,8 @@
 using Com.Zenvelin.VelriVan.Windows;
-using Com.Zenvelin.VelriVan.Utils;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 using Com.Zenvelin.Component.TipWindows;
 using Newtonsoft.Json;
 using System;

@@ -1,17 +1,15 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using Com.Zenvelin.Cloud.HTTP;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Mate;
 using Com.Zenvelin.VelriVan.CommonUtils;
-using Com.Zenvelin.VelriVan.Pane.Game;
 using Com.Zenvelin.VelriVan.Utility;
 using Com.Zenvelin.VelriVan.Windows;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 using System.Threading.Tasks;
 using Com.Zenvelin.NamedPipe;
 using Newtonsoft.Json;

@@ -7,9 +7,9 @@ using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.VelriVan.DataCenter;
 using Com.Zenvelin.VelriVan.MessageCenter;
-using Com.Zenvelin.VelriVan.Protocol;
 using Com.Zenvelin.VelriVan.ViewModels;
 using Com.Zenvelin.VelriVan.WebInteraction;
+using Com.Zenvelin.VelriVan.Windows;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
 using EventCore;
@@ -84,7 +84,7 @@ namespace Com.Zenvelin.VelriVan
             // This is raised only outside screen mode and while the board is open.
             if (GlobalConfig.IsScreen == false && Constants.IsBoardOpend)
             {
-                ModuleEventData eData = new ModuleEventData((long)MsgIdDefination.CloudEventMsgType.CE_BOARD_WINDOW_CHANGE,
+                ModuleEventData eData = new ModuleEventData((long)Com.Zenvelin.MsgCore.ModuleMsgType.OpenResource,
                    "{ Handle:{ value:0},Type:1}");
                 EventBus.GetInstance().AsycTriggerId(eData);
             }
@@ -446,7 +446,7 @@ namespace Com.Zenvelin.VelriVan
                     OnDpiChanged();
                     break;
             }
-            return hwnd;
+            return IntPtr.Zero;
         }
         #endregion
 
@@ -459,7 +459,7 @@ namespace Com.Zenvelin.VelriVan
 
         private void BtnLogout_Click(object sender, RoutedEventArgs e)
         {
-            PipeInterfaces.Instances().SendLogout(null, filterSchool: true);
+            PipeInterfaces.Instances().SendLogout(null, true);
         }
 
         private void BtnAbout_Click(object sender, RoutedEventArgs e)
@@ -475,7 +475,7 @@ namespace Com.Zenvelin.VelriVan
 
             var dict = new Dictionary<string, object>
             {
-                { "type", PipeMsgType.ShowErrorNetConfigWindow },
+                { "type", PipeMsgType.SETWND },
                 { "Handle", (int)winHandle }
             };
 
@@ -642,7 +642,7 @@ namespace Com.Zenvelin.VelriVan
         {
             var dict = new Dictionary<string, object>
             {
-                { "type", PipeMsgType.NotifyUserInfoChanged },
+                { "type", PipeMsgType.MATE_MSG_USER_NAME_EDIT },
                 { "UserInfo", tbEditName.Text.Trim() }
             };
             string outstring = JsonConvert.SerializeObject(dict);

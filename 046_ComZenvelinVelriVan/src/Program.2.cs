@@ -1,8 +1,7 @@
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.VelriVan.CommonUtils;
-using Com.Zenvelin.VelriVan.Utils;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 using System;
 using System.Diagnostics;
 using System.IO;

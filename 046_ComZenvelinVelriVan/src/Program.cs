@@ -2,11 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using Com.Zenvelin.Cloud.HTTP;
 using Com.Zenvelin.VelriVan.CommonUtils;
 using Com.Zenvelin.VelriVan.Windows;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 using System.Diagnostics;
 
 namespace Com.Zenvelin.VelriVan

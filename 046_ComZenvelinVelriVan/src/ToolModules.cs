@@ -221,7 +221,7 @@ namespace Com.Zenvelin.VelriVan
                 case ModuleType.Content:
                     ContentModules.Add(module as IContentModule);
                     break;
-                case ModuleType.Opera:
+                case ModuleType.OperaModule:
                     OperaModules.Add(module as IOperaModule);
                     break;
             }

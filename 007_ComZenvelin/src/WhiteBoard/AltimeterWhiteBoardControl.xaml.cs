@@ -8,27 +8,16 @@ namespace Com.Zenvelin.WhiteBoard
     using System.Windows.Controls.Primitives;
     using System.Windows.Threading;
 
-    using Com.Zenvelin.ApiClients;
-    using Com.Zenvelin.ApiClients.Util;
-    using Com.Zenvelin.Interaction.Events.MouseEvents;
-    using Com.Zenvelin.Language;
     using Com.Zenvelin.Utils;
     using System.Windows.Data;
     using Com.Zenvelin.WhiteBoard.Converters;
-    using Zenvelin.Internal.Ink.InkCore.Encoding.GifEncoding;
     using System.CodeDom;
     using Com.Zenvelin.Constant;
-    using Com.Zenvelin.WhiteBoard.Command;
-    using Com.Zenvelin.Dot;
-    using Com.Zenvelin.Interaction;
     using Com.Zenvelin.Login;
     using Com.Zenvelin.MateFiles.Pages;
 
     using RG.WPF.SolidGeometry;
-    using RG.WPF.SolidGeometry.Shapes;
     using Com.Zenvelin.MateFiles.Pages.Events;
-    using Zenvelin.Internal.Ink.InkCore.Shape;
-    using RG.WPF.Poetry.Controls.Filters;
     using Com.Zenvelin.MateFiles.Shapes;
 
 

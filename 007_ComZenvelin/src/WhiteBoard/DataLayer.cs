@@ -15,7 +15,6 @@ namespace Com.Zenvelin.WhiteBoard
 
     using Com.Zenvelin.Constant;
     using Com.Zenvelin.Utils;
-    using Com.Zenvelin.WhiteBoard.Common.Util;
 
     #endregion using
 

@@ -4,7 +4,6 @@ using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Texts;
-using Com.Zenvelin.AiApi.contracts.DataModel;
 
 namespace Com.Zenvelin.WhiteBoard {
     /// <summary>

@@ -6,7 +6,6 @@ namespace Com.Zenvelin.WhiteBoard
     using System.Windows.Controls;
     using System.Windows.Media;
 
-    using Com.Zenvelin.Interaction.Events.MouseEvents;
     using Com.Zenvelin.MateFiles.Pages;
 
 #endregion using

@@ -13,7 +13,6 @@ using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.MsgCore;
 using EventCore;
-using DotOperaType = Com.Zenvelin.Dot.DotOperaType;
 
 namespace Com.Zenvelin.WhiteBoard
 {
@@ -255,7 +254,7 @@ namespace Com.Zenvelin.WhiteBoard
             // is logged in.
             if (penType == PenType.HighlighterPen)
             {
-                var self = GlobalConfig.GetParams(Params.UserInfo) as UserModel;
+                var self = GlobalConfig.GetParams("UserInfo") as UserModel;
                 if (self == null || self.IsEmpty())
                 {
                     return;
@@ -445,7 +444,7 @@ namespace Com.Zenvelin.WhiteBoard
         {
             GernerMethod.SendDotModel(DotOperaType.DotPagePointClickOneStroke, GlobalNotifyProperty.IsEnableOneStroke ? 1 : 0);
 
-            var self = GlobalConfig.GetParams(Params.UserInfo) as UserModel;
+            var self = GlobalConfig.GetParams("UserInfo") as UserModel;
             if (self == null || self.IsEmpty())
             {
                 return;

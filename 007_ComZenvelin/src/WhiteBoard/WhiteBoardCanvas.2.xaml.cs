@@ -22,21 +22,13 @@ using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.WhiteBoard.CustomDataModel;
-using Com.Zenvelin.WhiteBoard.MyHistory;
-using Com.Zenvelin.WhiteBoard.Plugin;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Utils;
 using RG.WPF.Toolkit.Base;
-using RG.WPF.Toolkit.Converter;
 
-using Com.Zenvelin.MateFiles.Shapes.ShapeEventArgs;
-using Com.Zenvelin.Interaction.VisualWidgets;
 using Com.Zenvelin.Utils;
 using log4net;
 using SimTransfer;
-using Com.Zenvelin.Interaction;
-using Com.Zenvelin.Interaction.PlayerControls;
 
 namespace Com.Zenvelin.WhiteBoard
 {

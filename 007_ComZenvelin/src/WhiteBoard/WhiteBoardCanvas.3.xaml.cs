@@ -412,7 +412,7 @@ namespace Com.Zenvelin.WhiteBoard
                     EActionType = Com.Zenvelin.WhiteBoard.UndoRedo.ActionType.ChangePageDeepMode,
                     EObjectType = Com.Zenvelin.WhiteBoard.UndoRedo.ObjectType.Page
                 };
-                PushUndoList(undoObject);
+                PushNewUro2UndoList(undoObject);
             }
 
             log.InfoFormat("ChangeCurPageColor :Change Shape Count is {0}", changeNum);
@@ -464,7 +464,7 @@ namespace Com.Zenvelin.WhiteBoard
                         }
                         else
                         {
-                            CreateThumbNow(CurPage, isReplayScene: false, new Dictionary<string, string>());
+                            CreateThumbNow(CurPage, isFirst: false, new Dictionary<string, string>());
                         }
                     }
                     else
@@ -559,7 +559,7 @@ namespace Com.Zenvelin.WhiteBoard
                     }
                     else
                     {
-                        CreateThumbNow(CurPage, isReplayScene: false, dictionary);
+                        CreateThumbNow(CurPage, isFirst: false, dictionary);
                     }
                 }));
             }
@@ -710,7 +710,7 @@ namespace Com.Zenvelin.WhiteBoard
 
             if (splitView == null)
             {
-                ActiveTool.MouseDown(point, isDown: false);
+                ActiveTool.MouseDown(point, isDouble: false);
             }
             else
             {
@@ -757,7 +757,7 @@ namespace Com.Zenvelin.WhiteBoard
                 SetActiveTool(InkType.text.ToString() ?? "");
             }
 
-            ActiveTool.MouseDown(point, isDown: true);
+            ActiveTool.MouseDown(point, isDouble: true);
             SetPropretyChanged(this, "MenuType");
         }
     }

@@ -1,17 +1,8 @@
-using Com.Zenvelin.ClassInteraction;
-using Com.Zenvelin.ClassInteraction.Globals;
-using Com.Zenvelin.ClassInteraction.Globals.Constants;
-using Com.Zenvelin.ClassInteraction.UserInfo;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MsgCore;
-using Com.Zenvelin.RTS.Utils;
-using Com.Zenvelin.RTS.Utils.Helper;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.WhiteBoard.Assist;
-using Com.Zenvelin.WhiteBoard.Constans;
 using Com.Zenvelin.WhiteBoard.Msgs;
-using Com.Zenvelin.WhiteBoard.Stores;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
@@ -25,7 +16,6 @@ using RG.WPF.SolidGeometry.Controls;
 using RG.WPF.Toolkit.Base;
 using RG.WPF.Toolkit.Controls;
 using RG.WPF.Toolkit.Controls.Helper;
-using RG.WPF.Toolkit.Threads;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -78,7 +68,7 @@ namespace Com.Zenvelin.WhiteBoard
         private void PastImages(bool isCtrlV = false, params string[] files)
         {
             CheckSlideScal(2.4, 500);
-            GernerMethod.SendDotModel(DotConstant.MENU_OPER_ADD_IMG, (int)EnumChange.FileType.Image);
+            GernerMethod.SendDotModel(DotOperaType.InsertImage);
             double w = Com.Zenvelin.MateFiles.Shapes.Image.DefaultMaxSize.Width;
             double h = Com.Zenvelin.MateFiles.Shapes.Image.DefaultMaxSize.Height;
             Point point = isCtrlV ? new Point((ActualWidth - w) / 2, (ActualHeight - h) / 2) : Mouse.GetPosition(this);
@@ -107,7 +97,7 @@ namespace Com.Zenvelin.WhiteBoard
                     Atom atom = new Atom() { Shape = image };
                     AddIAtom(atom, false);
                     batchUro.Add(CreateUndoObject(atom, ActionType.add, false));
-                    ShapeEventData d = new ShapeEventData(ModifyType.shapeAdd, atom, this)
+                    ShapeEventData d = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED, atom, this)
                     {
                         PageId = CurPage.Id,
                         ShapeIndex = -1
@@ -280,13 +270,13 @@ namespace Com.Zenvelin.WhiteBoard
                             log.Debug("CheckToChangePage 滚动区域 Left");
                             //下一页
                             AutomationPeerHelper.InvokeIt(OwnerControl.nextPage);
-                            GernerMethod.SendDotModel(DotConstant.SCROLL_PPT);
+                            GernerMethod.SendDotModel(DotOperaType.PPT_Zoom_Roll);
                             break;
                         case ApplicationGesture.Right:
                             log.Debug("CheckToChangePage 滚动区域 Right");
                             //上一页
                             AutomationPeerHelper.InvokeIt(OwnerControl.prePage);
-                            GernerMethod.SendDotModel(DotConstant.SCROLL_PPT);
+                            GernerMethod.SendDotModel(DotOperaType.PPT_Zoom_Roll);
                             break;
                     }
 
@@ -338,12 +328,12 @@ namespace Com.Zenvelin.WhiteBoard
                     case ApplicationGesture.Left:
                         AutomationPeerHelper.InvokeIt(OwnerControl.nextPage);
                         log.Debug("CheckToChangePage 非内容区域 Left ");
-                        GernerMethod.SendDotModel(DotConstant.SCROLL_PPT);
+                        GernerMethod.SendDotModel(DotOperaType.PPT_Zoom_Roll);
                         break;
                     case ApplicationGesture.Right:
                         AutomationPeerHelper.InvokeIt(OwnerControl.prePage);
                         log.Debug("CheckToChangePage 非内容区域 Right ");
-                        GernerMethod.SendDotModel(DotConstant.SCROLL_PPT);
+                        GernerMethod.SendDotModel(DotOperaType.PPT_Zoom_Roll);
                         break;
                 }
             }

@@ -1,6 +1,3 @@
-using Com.Zenvelin.oBoundos.CalenderPlan;
-using Com.Zenvelin.WhiteBoard.Background;
-using Com.Zenvelin.WhiteBoard.MediaKits;
 using Com.Zenvelin.WhiteBoard.Msgs;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
@@ -11,51 +8,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Com.Zenvelin.ApplicationBase;
-using ApplicationBase.Runtime.Common;
-using Com.Zenvelin.WhiteBoard.Dot;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.MediaProxy;
 using EventCore;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Zenvelin.Internal.Ink;
-using ApplicationBase.Log;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
-using Com.Zenvelin.WhiteBoard.Mathematics.LottieFiles;
-using Com.Zenvelin.WhiteBoard.Tools.ImageEdit;
 using RG.WPF.Math.Controls.Enum;
 using RG.WPF.Math.Controls;
-using Com.Zenvelin.WhiteBoard.UI;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using RG.WPF.Mathematics.Controls;
 using System.Windows.Documents;
-using Com.Zenvelin.WhiteBoard.Tools.TeachAss;
-using SC.NetWork.Base.Interface;
-using SC.NetWork.Base.Interface.protocol;
 using System.Windows.Media.Effects;
 using RG.WPF.Chemist;
-using Com.Zenvelin.WhiteBoard.Tools.Wind;
 using static System.Net.Mime.MediaTypeNames;
 using Com.Zenvelin.SQLite;
-using Com.Zenvelin.Dot;
 using System.Diagnostics;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.WhiteBoard.Tools.Ink;
-using Com.Zenvelin.WhiteBoard.Tools.ClassTools.Tool2020;
-using RG.WPF.Toolkit.Base.Enums;
-using ApplicationBase;
-using Com.Zenvelin.Interaction;
-using Com.Zenvelin.WhiteBoard.Tools.Ink.Shape;
-using Zenvelin.Extensions;
 using RG.WPF.Toolkit.Controls.Helper;
 using RG.WPF.Toolkit.Controls;
 using RG.WPF.Toolkit.Base;
-using RG.WPF.Toolkit.Base.Collections;
 using RG.WPF.Physics.Controls;
-using RG.WPF.Physics.Controls.Enum;
 using RG.WPF.Physics.Controls.Model;
 using System.Windows.Interop;
 
@@ -505,7 +479,7 @@ namespace Com.Zenvelin.WhiteBoard
             Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
             {
                 {
-                    ShapeEventData eventData = new ShapeEventData((long)ExecuteType.ExecuteType_Insert, atom, this)
+                    ShapeEventData eventData = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_INSERTED, atom, this)
                     {
                         PageId = CurPage.Id,
                         ShapeIndex = -1
@@ -640,7 +614,7 @@ namespace Com.Zenvelin.WhiteBoard
         }
         #endregion
 
-        private void AddClassTool(ClassToolBase card)
+        internal void AddClassTool(ClassToolBase card)
         {
             // A null card records nothing, adds nothing and is not synced.
             if (card == null) return;

@@ -2,38 +2,22 @@ using CefSharp;
 using CefSharp.Wpf;
 using Com.Zenvelin.Component;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.MateFile;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.Resources;
-using Com.Zenvelin.MateFiles.Resources.Wraps;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Texts;
-using Com.Zenvelin.MateFiles.Utils;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.SQLite.Service;
-using Com.Zenvelin.WhiteBoard.Dialogs;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.Gestures;
-using Com.Zenvelin.WhiteBoard.JsonModel;
 using Com.Zenvelin.WhiteBoard.Msgs;
-using Com.Zenvelin.WhiteBoard.OtherView;
 using Com.Zenvelin.WhiteBoard.Properties;
-using Com.Zenvelin.WhiteBoard.Services;
-using Com.Zenvelin.WhiteBoard.Strokes;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
-using Com.Zenvelin.WhiteBoard.UtilITy;
 using Com.Zenvelin.WhiteBoard.Utils;
 using Com.Zenvelin.WhiteBoard.ViewModels;
 using EventCore;
 using log4net;
 using RG.WPF.English.Controls;
-using ShouquAndlaZhisLib;
-using ShouquAndlaZhisLib.MouseControll;
-using ShouquAndlaZhisLib.Rectify;
-using SQLiteEnhancer.SQLiteDotNet.Service;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -288,9 +272,9 @@ namespace Com.Zenvelin.WhiteBoard
             string mcode = await RG.WPF.Math.Controls.Tool.NetPadWebInterfaces.Main.GetCode();
             await Task.Run(() =>
             {
-                while (mcode == null)
+                if (mcode == null)
                 {
-                    Thread.Sleep(1000);
+                    return;
                 }
                 MathCode = mcode.ToString();
             });
@@ -460,19 +444,19 @@ namespace Com.Zenvelin.WhiteBoard
                 return;
             }
             // insert keeps AddShape. Any unlisted type logs and returns before anything changes.
-            long msgType = (long)MsgType.AddShape;
+            long msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED;
             switch (type)
             {
                 case ActionType.delete:
-                    msgType = (long)MsgType.DeleteShape;
+                    msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED;
                     break;
                 case ActionType.insert:
                     break;
                 case ActionType.update:
-                    msgType = (long)MsgType.UpdateShape;
+                    msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED;
                     break;
                 case ActionType.move:
-                    msgType = (long)MsgType.MoveShape;
+                    msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_MOVED;
                     break;
                 default:
                     log.Error(string.Format("OperaAtoms Could Support the Type: {0}", type));
@@ -555,7 +539,7 @@ namespace Com.Zenvelin.WhiteBoard
         {
             // Returns -1 when CloudOpera gives a negative index or anything throws. Otherwise it
             // returns the message type, which is AddShape for insert and for unlisted types.
-            long msgType = (long)MsgType.AddShape;
+            long msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED;
             try
             {
                 int shapeIndex = CloudOpera(atom, type, param, isInnerOperation, pushUndoList);
@@ -566,7 +550,7 @@ namespace Com.Zenvelin.WhiteBoard
                 switch (type)
                 {
                     case ActionType.delete:
-                        msgType = (long)MsgType.DeleteShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED;
                         // A deleted poetry card has its playback set to the paused state.
                         PoetryCard poetry = atom as PoetryCard;
                         if (poetry != null)
@@ -575,10 +559,10 @@ namespace Com.Zenvelin.WhiteBoard
                         }
                         break;
                     case ActionType.update:
-                        msgType = (long)MsgType.UpdateShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED;
                         break;
                     case ActionType.move:
-                        msgType = (long)MsgType.MoveShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_MOVED;
                         break;
                 }
                 //记录当前图形的拷贝
@@ -625,7 +609,7 @@ namespace Com.Zenvelin.WhiteBoard
         /// </summary>
         public long UpdateAtoms(ref ShapesEventData shapes, IAtom atom, ActionType type = ActionType.update, object param = null, bool isInnerOperation = false, bool pushUndoList = true)
         {
-            long msgType = (long)MsgType.AddShape;
+            long msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED;
             try
             {
                 int shapeIndex = CloudOpera(atom, type, param, isInnerOperation, pushUndoList);
@@ -636,13 +620,13 @@ namespace Com.Zenvelin.WhiteBoard
                 switch (type)
                 {
                     case ActionType.delete:
-                        msgType = (long)MsgType.DeleteShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED;
                         break;
                     case ActionType.update:
-                        msgType = (long)MsgType.UpdateShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED;
                         break;
                     case ActionType.move:
-                        msgType = (long)MsgType.MoveShape;
+                        msgType = EventBusConst.EVENT_VALUE_ID_SHAPE_MOVED;
                         break;
                 }
                 //记录当前图形的拷贝

@@ -1,11 +1,5 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.DataModel.Const;
-using Com.Zenvelin.MsgCore.Msg;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.Plugin.Interface;
-using Com.Zenvelin.Plugin.Msg;
-using Com.Zenvelin.Plugin.Tools;
-using Com.Zenvelin.Plugin.UndoRedo;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.Msgs;
 using EventCore;
@@ -23,11 +17,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
-using Com.Zenvelin.Plugin.Msg.ToUiMsg;
-using Com.Zenvelin.WhiteBoard.Func;
 using Com.Zenvelin.WhiteBoard.MsgModel;
-using Com.Zenvelin.WhiteBoard.Tools.ClassEbnul;
-using Com.Zenvelin.Plugin.Tools.Msg.AP.WB;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
 using Application = System.Windows.Application;
 using Rectangle = System.Windows.Shapes.Rectangle;
@@ -36,7 +26,6 @@ using WinForms = System.Windows.Forms;
 using System.ComponentModel;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
-using Com.Zenvelin.WhiteBoard.Tools.Msg;
 
 namespace Com.Zenvelin.WhiteBoard {
     public partial class WhiteBoardCanvas : Canvas, IUnTurbo, INotifyPropertyChanged, IDisposable,IPageCanvas {
@@ -472,7 +461,7 @@ namespace Com.Zenvelin.WhiteBoard {
                 EventBus.GetInstance().AsycTriggerId(shapes);
                 SetActiveTool("pointer");
                 log.Debug("AddCloudImages End...");
-                GernerMethod.SendDotModel(DotOperaType.GENERCIC_CLICK_EVENT, new object[] { DotEvent.cloud });
+                GernerMethod.SendDotModel(DotOperaType.GENERCIC_CLICK_EVENT, new object[] { "cloud" });
                 return newAtom;
             }
             catch (Exception ex) {
@@ -514,7 +503,7 @@ namespace Com.Zenvelin.WhiteBoard {
                     window.Visibility = Visibility.Visible;
                     window.Activate();
                 }
-                GernerMethod.SendDotModel(DotOperaType.GENERCIC_CLICK_EVENT, new object[] { DotEvent.AppPPT });
+                GernerMethod.SendDotModel(DotOperaType.GENERCIC_CLICK_EVENT, new object[] { "AppPPT" });
                 log.Debug("AddAppToWhriteBoardImages Begin：图片数量：" + imgMsg.Images.Count.ToString());
                 //保留手机上传白板之前白板的工具状态
                 var inktype = ToolManager.ActiveTool.InkType;

@@ -1,20 +1,14 @@
 using log4net;
 using RG.WPF.Chemist.Controls;
-using RG.WPF.Chemist.Data;
-using RG.WPF.Chinese.Data;
 using RG.WPF.English.Controls;
-using RG.WPF.English.Data;
 using RG.WPF.Math.Controls;
-using RG.WPF.Math.Data;
 using RG.WPF.Physics.Controls;
-using RG.WPF.Physics.Data;
 using RG.WPF.Poetry.Controls;
 using RG.WPF.Toolkit.Controls;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Internal;
 using Com.Zenvelin.Internal.Ink;
 using Com.Zenvelin.Login.Msgs;
-using Com.Zenvelin.MateFiles.Geometries;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
@@ -24,14 +18,10 @@ using Com.Zenvelin.WhiteBoard.Msgs;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
-using Com.Zenvelin.WhiteBoardUtil;
-using Com.Zenvelin.WhiteBoardUtil.Msgs;
 using EventCore;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SC.Common;
-using SC.Network;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -50,12 +40,9 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Point = System.Windows.Point;
-using RPoint = Com.Zenvelin.MateFiles.Geometries.LPoint;
-using StrokeCollection = Com.Zenvelin.Internal.Ink.StrokeCollection;
 using Com.Zenvelin.Constant;
 using RG.WPF.Toolkit.Base;
 using System.ComponentModel;
-using Com.Zenvelin.WhiteBoard.Tools.ClassTools.PolarCoordinateGraph;
 using System.Windows.Markup;
 
 namespace Com.Zenvelin.WhiteBoard {
@@ -131,11 +118,11 @@ namespace Com.Zenvelin.WhiteBoard {
                         // The cloud has it, the local page doesn't, and a push for it is still
                         // queued. It was deleted locally, so re-adding it would bring it back.
                         // Poetry cards and previews are exempt and always re-added.
-                        if (iAtom is not PoetryCard && iAtom is not PoemPreview && MsgInterfaces.Instances().CheckIsPushing(iAtom.Id)) {
+                        if (iAtom is not PoetryCard && iAtom is not Tools.ClassTools.PoemPreview && MsgInterfaces.Instances().CheckIsPushing(iAtom.Id)) {
                             log.Debug("本地没有 云端有，本地MQ队列里也有，应该是删除了。");
                             continue;
                         }
-                        if (GlobalConfig.MsgInterfaceDic.Keys.Any() && iAtom is not PoetryCard && iAtom is not PoemPreview
+                        if (GlobalConfig.MsgInterfaceDic.Keys.Any() && iAtom is not PoetryCard && iAtom is not Tools.ClassTools.PoemPreview
                             && GlobalConfig.MsgInterfaceDic.Keys.Count(x => x.Contains(iAtom.Id)) > 0) //该步骤 在mqtt 队列中数据上传完毕后 关闭小诗回显时出现
                         { 
                             log.Debug("本地没有 但 Mate  队列数据还在上传中，应该是删除了");

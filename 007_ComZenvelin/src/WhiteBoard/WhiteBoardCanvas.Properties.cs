@@ -12,36 +12,26 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Ink;
 using Com.Zenvelin.Utils;
+using Com.Zenvelin.Extensions;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.Internal;
 using Com.Zenvelin.Internal.Event;
-using Com.Zenvelin.Attachments;
-using Com.Zenvelin.DataModel.Constants;
-using RG.WPF.Toolkit.Controls.Events;
 using Newtonsoft.Json;
-using ColorConvertHelper = Com.Zenvelin.Utils.ColorConvertHelper;
 using Timer = System.Threading.Timer;
 using System.Windows.Threading;
 using System.Windows.Media;
 using System.Windows.Documents;
 using RG.WPF.Toolkit.Controls;
-using Com.Zenvelin.Dot;
 using static Com.Zenvelin.Internal.InkControl;
-using Com.Zenvelin.Code.Ocr;
-using Com.Zenvelin.Code.AI;
 using Com.Zenvelin.WhiteBoard;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.Html;
 using RG.WPF.Toolkit.Base;
 using RG.WPF.Toolkit.Controls.Helper;
 using System.Collections.ObjectModel;
 using System.Drawing.Printing;
-using Zenvelin.Extensions;
-using LineStyle = RG.WPF.Math.Controls.LineStyle;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Size = System.Windows.Size;
-using Com.Zenvelin.Login.ChangeUserInfo;
 using System.Drawing;
 using RG.WPF.Toolkit;
 using System.Timers;
@@ -103,7 +93,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // local tool manager is not read.
                 if (!IsMySelf)
                 {
-                    return CurActiveTarget.ToolMode;
+                    return (ToolType)CurActiveTarget.ToolMode;
                 }
                 return toolType;
             }
@@ -644,7 +634,7 @@ namespace Com.Zenvelin.WhiteBoard
                                 if (Math.Abs(v.Length) < 15)
                                     continue;
                                 Point[] ps = points.ToArray();
-                                if (!Utils.PointUtil.IsPointCanBeLine(ps))
+                                if (!Com.Zenvelin.Utils.PointUtil.IsPointCanBeLine(ps))
                                     continue;
                                 gesture = GetGesture(ps.First(), ps.Last());
                                 break;
@@ -693,7 +683,7 @@ namespace Com.Zenvelin.WhiteBoard
             //先发dot
             if (Constants.GestureEnableList.Contains(gesture))
             {
-                GernerMethod.SendDotModel(ConstantsDot.DotOpera.WhiteboardCanvasGestures);
+                GernerMethod.SendDotModel(DotOperaType.MulitGetsureInWhiteBoard);
                 // isChangingPage stays set for about 500 ms after a gesture. The flag is reset on
                 // a thread pool thread, not on the dispatcher.
                 isChangingPage = true;
@@ -791,7 +781,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // through and reports whether an eraser was already active.
                 if (TouchesOver.Count() == 1)
                 {
-                    GernerMethod.SendDotModel(ConstantsDot.DotOpera.WhiteboardCanvasPenEraser);
+                    GernerMethod.SendDotModel(DotOperaType.StylusEraser);
                     // Ends the stroke the active tool had begun at this point before the eraser
                     // takes over, so the palm does not leave a line behind.
                     ActiveTool.MouseUp(touchPoint.Position);
@@ -908,7 +898,7 @@ namespace Com.Zenvelin.WhiteBoard
             }
             // The usage dot is sent on every call that gets past the early returns, even when no
             // eraser was started.
-            GernerMethod.SendDotModel(IsPPT ? ConstantsDot.DotOpera.WhiteboardCanvasEraserPPT : ConstantsDot.DotOpera.WhiteboardCanvasEraser);
+            GernerMethod.SendDotModel(IsPPT ? DotOperaType.EraserManualInPPT : DotOperaType.EraserManual);
 
             return splitViewInfo.SplitEraser != null;
         }

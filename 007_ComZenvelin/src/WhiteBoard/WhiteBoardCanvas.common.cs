@@ -1,38 +1,23 @@
 using CefSharp;
 using CefSharp.Wpf;
 using Com.Zenvelin.Component;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.MateFile;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.Resources;
-using Com.Zenvelin.MateFiles.Resources.Wraps;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Texts;
-using Com.Zenvelin.MateFiles.Utils;
-using Com.Zenvelin.SQLite.Service;
-using Com.Zenvelin.WhiteBoard.Dialogs;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.Gestures;
-using Com.Zenvelin.WhiteBoard.JsonModel;
 using Com.Zenvelin.WhiteBoard.Msgs;
-using Com.Zenvelin.WhiteBoard.OtherView;
 using Com.Zenvelin.WhiteBoard.Properties;
-using Com.Zenvelin.WhiteBoard.Services;
-using Com.Zenvelin.WhiteBoard.Strokes;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
-using Com.Zenvelin.WhiteBoard.UtilITy;
 using Com.Zenvelin.WhiteBoard.Utils;
 using Com.Zenvelin.WhiteBoard.ViewModels;
 using EventCore;
 using log4net;
 using RG.WPF.English.Controls;
-using ShouquAndlaZhisLib;
-using ShouquAndlaZhisLib.MouseControll;
-using ShouquAndlaZhisLib.Rectify;
-using SQLiteEnhancer.SQLiteDotNet.Service;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -194,7 +179,7 @@ namespace Com.Zenvelin.WhiteBoard
                         // MultiAtoms, so Shift-click adds to it.
                         if (!(SelectAtom is MultiAtoms))
                         {
-                            MultiAtoms muAtom = new Pages.MultiAtoms(new List<IAtom>())
+                            MultiAtoms muAtom = new MultiAtoms(new List<IAtom>())
                             {
                                 OwnerCanvas = this
                             };
@@ -498,7 +483,7 @@ namespace Com.Zenvelin.WhiteBoard
                     // both reports carry the same id.
                     uuidWhiteBoard = Guid.NewGuid().ToString("N");
                     GernerMethod.SendDotModel(DotOperaType.白板工具打开, uuidWhiteBoard);
-                    ChangeWinState(sender, ChangeType.EnterWhiteboard);
+                    ChangeWinState(sender, ChangeType.VisibilityChange);
                 }
                 else
                 {
@@ -506,7 +491,7 @@ namespace Com.Zenvelin.WhiteBoard
                     {
                         GernerMethod.SendDotModel(DotOperaType.白板工具打开, uuidWhiteBoard);
                     }
-                    ChangeWinState(sender, ChangeType.ExitWhiteboard);
+                    ChangeWinState(sender, ChangeType.VisibilityChange);
                 }
                 if (false.Equals(e.NewValue))
                 {

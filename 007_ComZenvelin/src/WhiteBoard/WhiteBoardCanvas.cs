@@ -1,6 +1,5 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Dot;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
@@ -336,8 +335,6 @@ namespace Com.Zenvelin.WhiteBoard
 
         private int lastType = -1;
 
-        private List<OperaData> operaDatas = new List<OperaData>();
-
         private HashSet<int> disableStylusIds = new HashSet<int>();
 
         /// <summary>
@@ -348,8 +345,6 @@ namespace Com.Zenvelin.WhiteBoard
         private bool needUpdateThums = true;
 
         public Point? PPTModePoemPreviewDownPoint = new Point(0, 0);
-
-        private Visibility loadingVisibility = Visibility.Collapsed;
 
         public Dictionary<int, List<Point>> MovePointsLists = new Dictionary<int, List<Point>>();
 
@@ -378,8 +373,6 @@ namespace Com.Zenvelin.WhiteBoard
         private int curIndex = -1;
 
         private bool showAtomMenu = true;
-
-        private bool isPenWriting = true;
 
         private bool isCurentUpdate = true;
 
@@ -771,8 +764,8 @@ namespace Com.Zenvelin.WhiteBoard
                 this.ownerWindow.IsVisibleChanged += WhiteBoardCanvas_IsVisibleChanged;
                 this.ownerWindow.Activated += OwnerWindow_Activated;
                 this.ownerWindow.Deactivated += OwnerWindow_Deactivated;
-                ChangeWinState(sender, ChangeType.Show);
-                ChangeWinState(sender, ChangeType.Resize);
+                ChangeWinState(sender, ChangeType.Visable);
+                ChangeWinState(sender, ChangeType.SizeChange);
                 // The whiteboard id is made once per instance and reported once. A later reload
                 // keeps the same id.
                 if (string.IsNullOrEmpty(uuidWhiteBoard))

@@ -13,17 +13,14 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Dot;
 using Com.Zenvelin.Internal;
 using Com.Zenvelin.Internal.Ink;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.Interface;
 using Com.Zenvelin.WhiteBoard.MsgModel;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
-using Com.Zenvelin.WhiteBoard.UserControls;
 using log4net;
 using RG.WPF.Chemist;
 using RG.WPF.Toolkit.Base;
@@ -60,7 +57,6 @@ namespace Com.Zenvelin.WhiteBoard
         private Guid beginSplitGuid;
         public const double MinEraserTouchSize = 40;
 
-        private const int MaxUndoListCount = 20;
         private Tools.EraserTool tempEraTool;
         private double distance;
         private Point? downPoint;
@@ -85,15 +81,11 @@ namespace Com.Zenvelin.WhiteBoard
         private Cursor spaceCursor;
         private int curType;
         public PenSettingWindow PenSetting;
-        private object lastClipObject;
         private bool otherStylusUpCanChangePage;
         public const double ZoomInRate = 0.6;
         public const double ZoomOutRate = 1.4;
-        private bool isHanziEditing;
         public bool IsShowSixiansangeEditTipShown;
-        private bool isShowSixiansangeEditTip;
         public bool IsGettingPenSizeAndColor;
-        private MenuType menuType;
         private ToolManager toolManager;
 
         public int SupportMaxTouch
@@ -118,7 +110,6 @@ namespace Com.Zenvelin.WhiteBoard
                 return supportMaxTouch;
             }
         }
-        private IAtom selectAtom;
         private bool isAddImgScaling;
         private SizeGripContext resizingContext;
         private IBaseAtom curAtomClone;
@@ -223,7 +214,6 @@ namespace Com.Zenvelin.WhiteBoard
         #region ist版本
 
         private bool isSlideChanged;
-        private bool isKeyboardInput;
         private RecognizedShape recognizedShape;
         private Path currentPath;
         private PoetryCardControl poetryCardControl;
@@ -248,20 +238,9 @@ namespace Com.Zenvelin.WhiteBoard
 
         #region 界面元素
 
-        internal WhiteBoardCanvas canvas;
-        internal ContextMenu gridCM;
-        internal Border rectangle;
-        internal Canvas bdCanvas;
-        internal Canvas ToolCanvas;
-        internal Border pageBorder;
-        internal TextBlock showMsg;
-        internal CheckBox cbShowMsg;
-        public InkControl inkControl;
-        internal LassoControl lasso;
-        internal MultiSelectControl mulitSelect;
-        internal Grid gdSplit;
-        public InkControl inkControlSplitView_1;
-        public InkControl inkControlSplitView_2;
+        // canvas, gridCM, rectangle, bdCanvas, ToolCanvas, pageBorder, showMsg, cbShowMsg, inkControl, lasso,
+        // mulitSelect, gdSplit, inkControlSplitView_1 and inkControlSplitView_2 are the named elements of
+        // WhiteBoardCanvas.xaml.
 
         #endregion
 
@@ -779,7 +758,7 @@ namespace Com.Zenvelin.WhiteBoard
         private void OwnerWindow_Activated(object sender, EventArgs e)
         {
             KeyFoucsOnWin();
-            ChangeWinState(sender, ChangeType.focusOnWin);
+            ChangeWinState(sender, ChangeType.Active);
             SetPenType((int)inkDA.PenType);
         }
 

@@ -1,26 +1,19 @@
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
-using Com.Zenvelin.Dot;
-using Com.Zenvelin.EventArg;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.FileOpt;
-using Com.Zenvelin.Internal.InkControl;
-using Com.Zenvelin.Language;
+using static Com.Zenvelin.Internal.InkControl;
 using Com.Zenvelin.Login;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.WhiteBoard.Cmds;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.EventHandler;
 using Com.Zenvelin.WhiteBoard.Msgs;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.UIControls;
-using Com.Zenvelin.WhiteBoard.Uniti;
 using Com.Zenvelin.WhiteBoard.Utils;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
 using Com.Zenvelin.Utils;
@@ -1935,7 +1928,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // popup menu; a null tool yields null, not false, and leaves it alone.
                 if (boardCanvas.CurrentLassoTool?.IsPopupMouseOver() == false)
                 {
-                    boardCanvas.CurrentLassoTool?.Clear();
+                    boardCanvas.CurrentLassoTool?.Clear(true);
                 }
             }
         }
@@ -2184,7 +2177,7 @@ namespace Com.Zenvelin.WhiteBoard
             GernerMethod.SendDotModel(DotOperaType.Text_BlankPage_Click);
         }
 
-        public void SetToolsClick(object sender, RoutedEventArgs e)
+        public void SetToolsClick(object sender, RoutedEventArgs e = null)
         {
             // With no event args the sender itself is the source, which lets code call this with a
             // button such as btnPointer to switch tools programmatically.

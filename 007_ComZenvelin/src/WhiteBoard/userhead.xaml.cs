@@ -17,6 +17,7 @@ using RG.WPF.Toolkit.Controls;
 using RG.WPF.Toolkit.Controls.CommonTool;
 using RG.WPF.Toolkit.Controls.Helper;
 using System;
+using Image = System.Windows.Controls.Image;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -780,7 +781,7 @@ namespace Com.Zenvelin.WhiteBoard
                 {
                     if (resultIsMin)
                     {
-                        NativeMethods.ShowWindow(resultHandle, WindowState.Restore);
+                        NativeMethods.ShowWindow(resultHandle, NativeMethods.WindowState.Restore);
                         await Task.Delay(500);
                     }
                     NativeMethods.SetForegroundWindow(resultHandle);

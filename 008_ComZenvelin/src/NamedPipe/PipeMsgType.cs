@@ -113,10 +113,10 @@ namespace Com.Zenvelin.NamedPipe
         WhiteBoardIsLoad = 37,
         //输入完姓名确认
         UserNameEdit = 38,
-        //PPT给云课本发消息
-        PPTToMateAddinMsg = 39,
-        //云课本插件发消息给PPT
-        MateAddinToPPTMsg = 40,
+        //PPT给云课本发消息(经登录程序原样转给MateAddin，同 MATE_MSG_OPEN_MATE_WPS_OR_EXE)
+        PPTToMateAddinMsg = MATE_MSG_OPEN_MATE_WPS_OR_EXE,
+        //云课本插件发消息给PPT(经登录程序原样转给PPT，同 MATE_MSG_MATE_ADDIN_TO_PPT)
+        MateAddinToPPTMsg = MATE_MSG_MATE_ADDIN_TO_PPT,
         //插件服务同步当前配置
         SyncConfig = 41,
 
@@ -263,7 +263,7 @@ namespace Com.Zenvelin.NamedPipe
         ShowHabook = 155,
 
         //白板插件(MateAddin)收发
-        ToMateAddinMsgType = 156,
+        ToMateAddinMsgType = MATE_MSG_OPEN_MATE_WPS_OR_EXE, //PPT的消息，登录程序原样转来
         GetToken = 157,
         PipeMsgUserInfo = 158,
         AddImgToWhiteboard = 159,
@@ -281,7 +281,7 @@ namespace Com.Zenvelin.NamedPipe
         //PPT插件收发
         LogOff = 170,
         SetToken = 171,
-        AllProcessMsg = 172,
+        AllProcessMsg = CLOUD_PPT, //PPT进程联动消息("PPT")，登录程序按 CLOUD_PPT 读
         OnSystemReboot = 173,
         LoginSuccess = 174,
         WhiteBoardWindowClose = 175,

@@ -391,10 +391,9 @@ namespace Com.Zenvelin.Cloud.Dictionaries
         #region Event
 
         /// <summary>
-        /// Created already cancelled; the watcher loop polls for as long as the token reports
-        /// cancellation.
+        /// Never cancelled; the watcher loop polls until the token reports cancellation.
         /// </summary>
-        public CancellationToken ShowWindowToken = new CancellationToken(true);
+        public CancellationToken ShowWindowToken = new CancellationToken(false);
 
         /// <summary>
         /// 构造方法
@@ -543,7 +542,7 @@ namespace Com.Zenvelin.Cloud.Dictionaries
         private void ShowPPTMsgWindow(CancellationToken token)
         {Task.Run(() =>
             {
-                while (token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     if (Constants.IsCheckNUIDialog)
                     {

@@ -1,13 +1,9 @@
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.Function.DelegateCommand;
-using Com.Zenvelin.Cloud.Interface;
 using Com.Zenvelin.Cloud.ViewModels;
-using Com.Zenvelin.Cloud.ViewModels.WebModel;
-using Com.Zenvelin.Cloud.WebInteraction.CloudDiskWebInterfaces;
+using static Com.Zenvelin.Cloud.WebInteraction.CloudDiskWebInterfaces;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Dot.Consts;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.Utils;
@@ -219,6 +215,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 
                 InitLoginMsgEvent();
                 InitScrollTimer();
+                DataLayer.CloudIsLoaded = true;
             }
             catch (Exception exp)
             {

@@ -12,17 +12,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.Methods;
-using Com.Zenvelin.Cloud.SDK;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Plugin.EventArgs;
 using Com.Zenvelin.SQLite.Bll;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
-using SC.Network;
-using SC.Network.PacketModel;
 
 namespace Com.Zenvelin.Cloud.UIControl
 {

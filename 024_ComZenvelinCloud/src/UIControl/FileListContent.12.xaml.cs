@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.RequestMsg;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Component.TipWindows;

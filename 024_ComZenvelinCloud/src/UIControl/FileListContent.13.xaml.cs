@@ -10,7 +10,6 @@ using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Utils;
 using RG.WPF.Toolkit.Controls;
 using Com.Zenvelin.Component.TipWindows;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Web.Model;
 

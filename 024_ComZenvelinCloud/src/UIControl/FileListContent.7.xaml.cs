@@ -1,6 +1,5 @@
 using log4net;
 using RG.WPF.Toolkit.MouseHook;
-using Zenvelin.Extensions;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Utils;
 using System;
@@ -17,7 +16,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.Basic;
 using RG.WPF.Toolkit.Controls;
 
 namespace Com.Zenvelin.Cloud.UIControl

@@ -10,10 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Com.Zenvelin.Cloud;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.NetDisk.Model;
-using Com.Zenvelin.Cloud.RequestMsg;
-using Com.Zenvelin.Cloud.UIControl.Controls;
-using Com.Zenvelin.Cloud.UIControl.NetDiskView;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Component.TipWindows;
@@ -21,7 +18,6 @@ using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.DocumentsShow.Models;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
@@ -715,7 +711,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                 Id = item.Id,
                 FileName = item.Name,
                 ActualPath = item.ActualPath,
-                State = Com.Zenvelin.Cloud.RequestMsg.State.Exist,
+                State = Com.Zenvelin.DataModel.NetMsgModel.State.Exist,
                 ISource = 1,
                 CurDownMode = DownloadMode.CLoud,
                 MD5 = item.Md5

@@ -1,7 +1,5 @@
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.PPT;
-using Com.Zenvelin.Cloud.RequestMsg;
-using Com.Zenvelin.Cloud.UIControl.Converts;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.Windows;
 using Com.Zenvelin.Component.TipWindows;
@@ -41,6 +39,7 @@ namespace Com.Zenvelin.Cloud.UIControl
     {
         private readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         public ObservableCollection<Crumb> CrumbPaths = new ObservableCollection<Crumb>();
+        private NativeFileListViewModel fileListViewModel => (NativeFileListViewModel)Resources["fileListViewModel"];
 
         private NativeFileModel selFile;
         int lastIndex;
@@ -68,6 +67,7 @@ namespace Com.Zenvelin.Cloud.UIControl
             this.bootPath = folderPath;
             this.isNativeDriver = isNative;
             InitializeComponent();
+            Crumb.Follow(breadPath);
 
             this.Loaded += FileListContent_Loaded;
             this.Unloaded += FileListContent_Unloaded;
@@ -110,7 +110,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         {
             if (this.breadPath.SelectedIndex > 0)
             {
-              var dot=  GernerMethod.SendDotModel(DotOperaType.Driver_FolderClick, SelectFileType.Directory);
+                GernerMethod.SendDotModel(DotOperaType.Driver_FolderClick, SelectFileType.Directory);
                 // This is set before SelectedIndex changes, because BreadPath_SelectionChanged
                 // ignores any change made while the flag is false.
                 isLastbreadPath = true;
@@ -348,7 +348,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         /// </summary>
         private void CbStyleTypeChanged(object sender, RoutedEventArgs e)
         {
-            var dot = GernerMethod.SendDotModel(DotOperaType.Driver_SwitchViewModel, cbStyleType.IsChecked == true ? 1 : 2);
+            GernerMethod.SendDotModel(DotOperaType.Driver_SwitchViewModel, cbStyleType.IsChecked == true ? 1 : 2);
         }
 
         #endregion

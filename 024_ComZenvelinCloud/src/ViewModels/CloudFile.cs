@@ -35,6 +35,15 @@ namespace Com.Zenvelin.Cloud.ViewModels
         /// </summary>
         StopSync,
 
+        /// <summary>
+        /// 只在云端、本地未下载(同 Cloud)
+        /// </summary>
+        No = Cloud,
+
+        /// <summary>
+        /// 云端文件(同 Cloud)
+        /// </summary>
+        Select = Cloud,
     }
     /// <summary>
     /// Implicit values 0 to 5, so order matters if they are stored or compared as numbers.

@@ -6,7 +6,6 @@ using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Cloud.UIControl;
 using System.Windows;
 using System.Windows.Controls;
-using Zenvelin.Utils;
 namespace Com.Zenvelin.Cloud.ViewModels
 {
     /// <summary>

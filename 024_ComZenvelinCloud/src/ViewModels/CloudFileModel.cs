@@ -1,5 +1,3 @@
-using Com.Zenvelin.DataModel.CloudDocModel;
-using Com.Zenvelin.SQLite.Model;
 using Com.Zenvelin.Utils;
 using Newtonsoft.Json;
 using System;
@@ -9,13 +7,9 @@ using Com.Zenvelin.Constant;
 using Com.Zenvelin.Cloud.Dictionaries;
 using System.Collections.ObjectModel;
 using Com.Zenvelin.Cloud.UIControl;
-using ZVykUtil.Utils;
 using Com.Zenvelin.DataModel;
 using System.Windows.Media.Imaging;
 using System.Linq;
-using Com.Zenvelin.Interaction.CloudInt.Server;
-using Com.Zenvelin.Interaction.MediaInt.MediaCommon;
-using Com.Zenvelin.Plugin.NamedPipe;
 
 namespace Com.Zenvelin.Cloud.ViewModels
 {
@@ -41,7 +35,8 @@ namespace Com.Zenvelin.Cloud.ViewModels
         /// </summary>
         private string snapThumbsFilePath;
 
-        private BitmapImage snapThumbsImage;
+        // dynamic (object in metadata), so the model loads where PresentationCore is absent (the tests under Mono)
+        private dynamic snapThumbsImage;
 
         /// <summary>
         /// 是否PPT请求
@@ -1442,7 +1437,7 @@ namespace Com.Zenvelin.Cloud.ViewModels
                 PreviewAddress = this.PreviewAddress,
                 FileAddress = this.FileAddress,
                 Md5 = this.Md5,
-                HasSync = this.HasSync,
+                HasSync = (Com.Zenvelin.SQLite.Model.HasSync)this.HasSync,
                 ActualPath = this.ActualPath,
                 ParentId = this.ParentId,
                 UploadId = this.UploadId

@@ -10,17 +10,14 @@ using log4net;
 using Newtonsoft.Json;
 using RG.WPF.Toolkit;
 
-using Zenvelin.Extensions;
-using Zenvelin.Utils;
 
 using Com.Zenvelin.Component;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Cloud.UIControl;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.Utils.ControlsTool;
+using static Com.Zenvelin.Utils.ControlsTool;
 using Com.Zenvelin.Cloud.ThumbsUtils;
 using Com.Zenvelin.Utils;
 
@@ -417,7 +414,7 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     // Images are shrunk to 207×123, one pixel taller than presentation thumbnails.
                     // If SaveImage returns false, nothing is marked as failed, so the file is
                     // tried again on the next pass.
-                    if (ImageUtil.SaveImage(ImageUtil.GetReducedBitmapImage(model.ActualPath, 207, 123), tempPath, Com.Zenvelin.Utils.ControlsTool.ImageFormat.Png))
+                    if (ImageUtil.SaveImage(ImageUtil.GetReducedBitmapImage(model.ActualPath, 207, 123), tempPath, Com.Zenvelin.Utils.ControlsTool.ImageFormat.PNG))
                     {
                         if (File.Exists(tempPath))
                         {

@@ -6,15 +6,12 @@ using System.Windows.Media.Imaging;
 
 using log4net;
 
-using Zenvelin.Extensions;
 using Newtonsoft.Json;
-using Zenvelin.Utils;
 
 using Com.Zenvelin.Component;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Language;
 
 namespace Com.Zenvelin.Cloud.ViewModels
 {

@@ -12,7 +12,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.Enumeration;
 using Com.Zenvelin.Cloud.Events;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction.Model;
@@ -22,6 +21,8 @@ using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web;
 using Com.Zenvelin.Web.Model;
+using DownloadPartModel = Com.Zenvelin.Cloud.WebInteraction.Model.DownloadPartModel;
+using DownChunkModel = Com.Zenvelin.Cloud.WebInteraction.Model.DownChunkModel;
 using System.Security;
 using EventCore;
 using Newtonsoft.Json;
@@ -407,7 +408,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             var result = new ResultBase<CloudFileModel>();
             try
             {
-                var getData = await PostFileAsync("service-file/userFile/upload", fileName, savePath, parentId);
+                var getData = await PostFileAsync("/service-file/userFile/upload", fileName, savePath, parentId);
                 if (getData.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<CloudFileModel>>
@@ -1242,12 +1243,12 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                         // cancelled.
                         if (progressCount != lastProgress && !CloudGlobal.Instance.CancleFiles.Contains(cloudFileModel.Id))
                         {
-                            var data = new Cloud.RequestMsg.PPTDownloadFileMsg()
+                            var data = new DataModel.NetMsgModel.PPTDownloadFileMsg()
                             {
                                 Id = cloudFileModel.Id,
                                 FileName = cloudFileModel.Name,
                                 ActualPath = cloudFileModel.ActualPath,
-                                State = Cloud.RequestMsg.State.Downloading,
+                                State = DataModel.NetMsgModel.State.Downloading,
                                 ISource = 1,
                                 Progress = progressCount
                             };
@@ -1283,7 +1284,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             var parts = files.Count;
             // The part files are sorted by their numeric names, so "10" comes after "9" rather
             // than after "1". Every file in the folder must have a number as its name.
-            files = files.OrderBy(n => Convert.ToInt32(n.Split('\\').ToList().LastOrDefault())).ToList();
+            files = files.OrderBy(n => Convert.ToInt32(Path.GetFileName(n))).ToList();
             Log.Info("开始合成下载的分片：分片总数[" + parts + "] 文件名 - 【" + strMergeResultFile + "】");
             // OpenOrCreate does not truncate, so a longer existing file keeps its tail bytes
             // beyond the merged length.

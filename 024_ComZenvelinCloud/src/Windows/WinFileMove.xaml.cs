@@ -16,7 +16,6 @@ using System.Timers;
 using System.Text.RegularExpressions;
 using RG.WPF.Toolkit.Controls;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Component.Control;
 using Com.Zenvelin.Component.TipWindows;
 
 namespace Com.Zenvelin.Cloud.Windows
@@ -317,7 +316,7 @@ namespace Com.Zenvelin.Cloud.Windows
         private void GetAllFolder()
         {
 
-            CloudDiskWebInterfaces.Main.GetUserFileList().ContinueWith(this.GetListEnd);
+            CloudDiskWebInterfaces.Main.GetUserFileList(null).ContinueWith(this.GetListEnd);
         }
 
         private void GetListEnd(Task<Web.Model.ResultBase<CloudFileCollection>> obj)

@@ -1,5 +1,4 @@
 using EventCore;
-using EventCore.Utils;
 using System.Windows.Input;
 
 namespace Com.Zenvelin.Events

@@ -9,7 +9,6 @@ using log4net;
 using Com.Zenvelin.Mate.ViewModels;
 using Com.Zenvelin.Mate.Windows;
 using Com.Zenvelin.Mate.Dictionaries;
-using Com.Zenvelin.Room.Constants;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.MateFiles.FileHelpers;
@@ -142,14 +141,14 @@ namespace Com.Zenvelin.Mate
         }
         private void InitEvent()
         {
-            EventBus.GetInstance().Register((long)InnerEvent.SetToken, SetTokenHandler);
-            EventBus.GetInstance().Register((long)InnerEvent.SetUser, SetUserHandler);
+            EventBus.GetInstance().Register(ModuleMsgType.SetToken, SetTokenHandler);
+            EventBus.GetInstance().Register(ModuleMsgType.SetUserInfo, SetUserHandler);
         }
 
         private void UnInitEvent()
         {
-            EventBus.GetInstance().UnRegister((long)InnerEvent.SetToken, SetTokenHandler);
-            EventBus.GetInstance().UnRegister((long)InnerEvent.SetUser, SetUserHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.SetToken, SetTokenHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.SetUserInfo, SetUserHandler);
         }
 
         private void SetTokenHandler(object sender, IEventData eventData)

@@ -31,59 +31,21 @@ namespace Com.Zenvelin.DocumentsShow.Models
         /// 通过应用打开。
         /// 应用共享 或 从文件夹的应用文件列表打开。
         /// </summary>
-        App
-    }
-
-    /// <summary>
-    /// 文档打开状态
-    /// </summary>
-    public enum OpenDocumentStates
-    {
-        /// <summary>
-        /// 无状态。
-        /// </summary>
-        None,
+        App,
 
         /// <summary>
-        /// 文件不存在。
+        /// 从云盘文件列表打开。
         /// </summary>
-        FileNotExists,
+        CloudDisk,
 
         /// <summary>
-        /// 文件无效的格式。
+        /// 白板打开时从本地文件列表打开。
         /// </summary>
-        IncorrectFormat,
+        WhiteBoard,
 
         /// <summary>
-        /// 需要进一步操作的文档，例如转换格式操作。
+        /// 白板打开时从云盘文件列表打开。
         /// </summary>
-        NeedOperate,
-
-        /// <summary>
-        /// 开始文档的打开过程。
-        /// </summary>
-        StartLoadOpening,
-
-        /// <summary>
-        /// 等待用户输入密码。
-        /// </summary>
-        InputPassword,
-
-        /// <summary>
-        /// 打开失败。
-        /// </summary>
-        OpenFail,
-
-        /// <summary>
-        /// 已打开状态。
-        /// </summary>
-        Opened,
-
-        /// <summary>
-        /// 正在关闭中。
-        /// </summary>
-        Closing,
-
-
+        FromCloudPPT
     }
 }

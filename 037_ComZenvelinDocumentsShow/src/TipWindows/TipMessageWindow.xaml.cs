@@ -20,7 +20,7 @@ namespace Com.Zenvelin.DocumentsShow.TipWindows
         /// Always returns None. The showtime value is in seconds, and 0 or less means the tip stays
         /// until CloseMsg is called. Calls from other threads block until the tip is shown.
         /// </summary>
-        public static MessageBoxResult Show(string msg, string secondMsg, FrameworkElement owner,
+        public static MessageBoxResult Show(string msg, string secondMsg, FrameworkElement owner = null,
             int showtime = 0, bool isCenter = true, int left = 0, int top = 0)
         {
             if (Application.Current == null)

@@ -84,7 +84,7 @@ namespace Com.Zenvelin.DocumentsShow.UIControls
                 if (hwnd != IntPtr.Zero)
                 {
                     NativeMethods.SetForegroundWindow(hwnd);
-                    NativeMethods.ShowWindow(hwnd, WindowState.SW_SHOWMAXIMIZED);
+                    NativeMethods.ShowWindow(hwnd, NativeMethods.WindowState.SW_SHOWMAXIMIZED);
                     // 3 is SW_SHOWMAXIMIZED among the Win32 ShowWindow values.
                     NativeMethods.ShowWindowAsync(hwnd, 3);
                     NativeMethods.SetForegroundWindow(hwnd);

@@ -251,7 +251,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
                                 {
                                     if (!miniHandles.Contains(proc.MainWindowHandle))
                                     {
-                                        NativeMethods.ShowWindow(proc.MainWindowHandle, WindowState.SW_MINIMIZE);
+                                        NativeMethods.ShowWindow(proc.MainWindowHandle, NativeMethods.WindowState.SW_MINIMIZE);
                                         miniHandles.Add(proc.MainWindowHandle);
                                     }
                                 }

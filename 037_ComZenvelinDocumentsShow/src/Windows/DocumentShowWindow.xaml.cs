@@ -35,7 +35,7 @@ using System.Windows.Media.Effects;
 using WdExportFormat = Microsoft.Office.Interop.Word.WdExportFormat;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Internal.InkControl;
+using static Com.Zenvelin.Internal.InkControl;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;
 using DpiUtil = Com.Zenvelin.Utils.DpiUtil;
@@ -182,7 +182,7 @@ namespace Com.Zenvelin.DocumentsShow.Windows
                 }
                 try
                 {
-                    if (DocumentShowHelper.Instance.GetDocumentInfo(OpenFilePath).FileType == FileType.Word)
+                    if (DocumentShowHelper.Instance.GetDocumentInfo(OpenFilePath).FileType == FileType.OFFICE)
                     {
                         ShowWord(password);
                     }
@@ -524,7 +524,7 @@ namespace Com.Zenvelin.DocumentsShow.Windows
                 switch (variables.EventParams)
                 {
                     case "smartCircle":
-                        LoginData login = GlobalProperty.Instance.UserInfo;
+                        DataModel.UserModel login = GlobalProperty.Instance.UserInfo;
                         if (!string.IsNullOrEmpty(GlobalProperty.Instance.Token))
                         {
                             var isChecked = GlobalConfig.GetParams("smartCircle" + login.Id.ToString(), null);
@@ -960,7 +960,7 @@ namespace Com.Zenvelin.DocumentsShow.Windows
 
         private void DocumentShowWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            boardControl.AddExtTool(new Altimeter(), false);
+            boardControl.AddExtTool(new UIControls.Altimeter(), false);
             this.boardCanvas.UserHead.btnClose.Content = "结束放映";
             this.boardControl.SetUserBinding(new Binding() { Source = GlobalProperty.Instance, Path = new PropertyPath("UserInfo"), Mode = BindingMode.OneWay });
             InitEventBus();

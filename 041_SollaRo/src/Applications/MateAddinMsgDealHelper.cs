@@ -5,10 +5,9 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using Com.Zenvelin;
-using Com.Zenvelin.Component;
+using TipWindows = Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
-using Com.Zenvelin.DataModel.TimerModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
 
@@ -17,10 +16,10 @@ using Newtonsoft.Json;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 
-using SollaRo.Models;
 using SollaRo.Utils;
 
 using SlideShowWindow = Microsoft.Office.Interop.PowerPoint.SlideShowWindow;
+using IPCCmd = Com.Zenvelin.NamedPipe.PipeMsgType;
 
 namespace SollaRo.Applications
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
-using Zenvelin.Extensions;
+using Com.Zenvelin.Utils;
 using ms2003 = Microsoft.Office.Interop.PowerPoint;
 using msw = Microsoft.Vbe.Interop.Forms;
 using Constants = Com.Zenvelin.Constant.Constants;
@@ -234,7 +234,7 @@ namespace SollaRo.Utils
             {
                 if (!System.IO.File.Exists(imagePath))
                 {
-                    LogUtils.WriteError("InsertPicture imagePath Not Exists");
+                    LogUtil.WriteError("InsertPicture imagePath Not Exists");
                     return false;
                 }
 
@@ -246,7 +246,7 @@ namespace SollaRo.Utils
                     silde = RgApp.GetInstance().AddSlide(1, Globals.ThisAddIn.Application.ActivePresentation);
                     if (silde == null)
                     {
-                        LogUtils.WriteError("InsertPicture Error: Slide Is Null");
+                        LogUtil.WriteError("InsertPicture Error: Slide Is Null");
                         return false;
                     }
                 }
@@ -316,7 +316,7 @@ namespace SollaRo.Utils
                 }
                 catch (Exception ex)
                 {
-                    LogUtils.WriteError("InsertPicture SelectShape Error", ex);
+                    LogUtil.WriteError("InsertPicture SelectShape Error", ex);
                 }
                 //WPS 强制显示ClassTooltab
                 if (Constants.IsMicrosoftOpenPPT != true)
@@ -347,7 +347,7 @@ namespace SollaRo.Utils
             }
             catch (Exception ex)
             {
-                LogUtils.WriteError("InsertPicture Error", ex);
+                LogUtil.WriteError("InsertPicture Error", ex);
                 return false;
             }
             finally
@@ -411,7 +411,7 @@ namespace SollaRo.Utils
             }
             catch (Exception ex)
             {
-                LogUtils.WriteError("AdjustPoetryPostionAndSize Error: " + ex.GetBaseException()?.ToString());
+                LogUtil.WriteError("AdjustPoetryPostionAndSize Error: " + ex.GetBaseException()?.ToString());
             }
 
         }
@@ -446,7 +446,7 @@ namespace SollaRo.Utils
             }
             catch (Exception ex)
             {
-                LogUtils.WriteError("DeleteClasstoolAnimate Error: " + ex.GetBaseException()?.ToString());
+                LogUtil.WriteError("DeleteClasstoolAnimate Error: " + ex.GetBaseException()?.ToString());
                 return false;
             }
         }

@@ -1,16 +1,12 @@
 using Com.Zenvelin.MQTTInteraction;
-using Com.Zenvelin.MQTTInteraction.Message;
 using Com.Zenvelin.MQTTInteraction.Model;
-using Com.Zenvelin.MQTTInteraction.QOS;
 using Com.Zenvelin.MsgCore;
+using Com.Zenvelin.Login.Msgs;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.VelriVan.DataCenter;
-using Com.Zenvelin.VelriVan.Msgs;
-using Com.Zenvelin.VelriVan.NetWork.HttpHandler;
 using Com.Zenvelin.VelriVan.TaskCenter;
 using EventCore;
 using Newtonsoft.Json;
-using Zenvelin.Extensions;
 using Com.Zenvelin.SC.Network.RDEP;
 using System;
 using System.Collections.Generic;
@@ -145,6 +141,10 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 return;
             }
 
+            if (GlobalProperty.Instance.BannerWin == null)
+            {
+                return;
+            }
             GlobalProperty.Instance.BannerWin.gridBanner.Visibility = Visibility.Collapsed;
 
             // The parameter "更新文件检测云空间" selects the centred standalone dialog in the else branch.

@@ -11,6 +11,7 @@ using Com.Zenvelin.VelriVan.WebInteraction;
 using Com.Zenvelin.VelriVan.Windows;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
+using Com.Zenvelin.Extensions;
 using EventCore;
 using Newtonsoft.Json;
 using System;
@@ -22,12 +23,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Com.Zenvelin.Cloud.Event;
 using static Com.Zenvelin.Cloud.DataLayer;
-using Com.Zenvelin.Language.Panels;
 using Com.Zenvelin.Login.Msgs;
 using Com.Zenvelin.Mate.Utils;
-using Com.Zenvelin.Mate.Resource.DataLinkLayer;
-using Com.Zenvelin.Mate.Resource.Events;
-using Com.Zenvelin.Utils.EventDefine;
 
 namespace Com.Zenvelin.VelriVan.MessageCenter
 {
@@ -127,7 +124,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                     // Token需转给模块
                     MsgInterfaces.Pwd = token;
 
-                    PipeInterfaces.Instances().CheckVersion();
+                    PipeInterfaces.Instances().CheckVersion("");
                 }
             }
         }
@@ -410,9 +407,8 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                     w.Close();
                 }
             }
-            // UserInfo is nulled before the module send, so modules receive an empty string as the
-            // user. After this point, callers that read UserInfo.Id or IsLogin without a null
-            // check will throw.
+            // UserInfo is set to null, which GlobalProperty keeps as the empty user
+            // (UserModel.Empty), so modules receive that user before the empty token.
             GlobalProperty.Instance.UserInfo = null;
 
             GlobalProperty.Instance.Token = "";
@@ -517,25 +513,25 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             PipeMsgType msgType = (PipeMsgType)((type & 0x1000) == 0x1000 ? type & ~0x1000 : type);
             switch ((PipeMsgType)msgType)
             {
-                case PipeMsgType.MSG_PIPE_TYPE_LOGOUT:
+                case PipeMsgType.Logout:
                     Logout();
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_SEND_TOKEN:
+                case PipeMsgType.PushToken:
                     GetToken(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_TOKEN_INVILAD:
+                case PipeMsgType.TokenInvalid:
                     TokenInvalid();
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_EXIT_TO_UPDATE:
+                case PipeMsgType.Exit:
                     ExitToUpdate();
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_CHECK_VERSION:
+                case PipeMsgType.CheckVersion:
                     CheckVersion(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_SEND_LOGIN_USER:
+                case PipeMsgType.PushLoginUser:
                     GetUserInfo(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_SHOW_MAIN_WINDOW:
+                case PipeMsgType.ShowMainWindow:
                     ShowMainWindow();
                     break;
                 case PipeMsgType.MSG_PIPE_SHOW_SCREEN_SHOT:
@@ -566,64 +562,69 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.MSG_PIPE_ALIMETER_WHITE_BOARD:
                     OnAlimeterMsgRcv(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_PRIMARY_SCREEN:
+                case PipeMsgType.PrimaryScreen:
                     OnPrimaryScreen(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_PPT_MUTEX_VIEW:
+                case PipeMsgType.PPTPlyedMuetex:
                     OnPPTMutex(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_APP_PHOTOSHOT_DISPLAY_WB:
+                case PipeMsgType.SendAppPhotoDisplayInWb:
                     {
                         log.Debug("AppPhotoDisplayInWb Begin");
                         ModuleEventData data = new ModuleEventData(16L, msgParams);
                         EventBus.GetInstance().AsycTriggerId(data);
                     }
                     break;
-                case PipeMsgType.MSG_PIPE_OPEN_RESOURCE:
+                case PipeMsgType.OpenResource:
                     OnOpenResource(msgParams);
                     break;
                 case PipeMsgType.MSG_PIPE_TOKEN_CHECK_FAILED:
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        // The returned Task is not awaited, so this line does not delay anything.
-                        // Only the first ShowWindows found is closed.
-                        Task.Delay(100);
-                        foreach (Window w in Application.Current.Windows)
-                        {
-                            if (w.GetType().FullName == "Com.Zenvelin.Mate.Windows.ShowWindows")
-                            {
-                                w.Close();
-                                return;
-                            }
-                        }
-                    }));
+                    CloseMateWindow();
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_SET_USERCONFIG:
+                case PipeMsgType.ResSetShareToolConfig:
                     SetUserConfig(msgParams);
                     break;
 
-                case PipeMsgType.MSG_SEND_SAVE_TO_CLOUD:
+                case PipeMsgType.SendPPTSaveToCloud:
                     OnSendSaveToCloud(msgParams);
                     break;
 
-                case PipeMsgType.MSG_PIPE_TYPE_WINDOWMINIMIZED:
+                case PipeMsgType.WindowMizimized:
                     SetWinMinimized(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_WHITEBOARTD_CLOSE:
+                case PipeMsgType.ExitCloseWindow:
                     SetWhiteBoardWindowClose(msgParams);
                     break;
 
-                case PipeMsgType.MSG_PIPE_TYPE_NET_ERROR:
+                case PipeMsgType.SendIsNetError:
                     SetNetError(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_ONNLINE_DOWNLOAD:
+                case PipeMsgType.ONLINE_DOWNLOAD_PROGRESS_NOTICE:
                     OnlineDownloadSendMsg(msgParams);
                     break;
-                case PipeMsgType.MSG_PIPE_TYPE_USER_INFO_EDIT:
+                case PipeMsgType.EditUserInfo:
                     EditUserInfo(msgParams);
                     break;
             }
             return "";
+        }
+
+        void CloseMateWindow()
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                // The returned Task is not awaited, so this line does not delay anything.
+                // Only the first ShowWindows found is closed.
+                Task.Delay(100);
+                foreach (Window w in Application.Current.Windows)
+                {
+                    if (w.GetType().FullName == "Com.Zenvelin.Mate.Windows.ShowWindows")
+                    {
+                        w.Close();
+                        return;
+                    }
+                }
+            }));
         }
 
         /// <summary>

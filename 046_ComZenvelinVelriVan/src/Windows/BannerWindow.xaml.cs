@@ -1,6 +1,5 @@
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Interaction;
 using Com.Zenvelin.VelriVan.DataCenter;
 using Com.Zenvelin.VelriVan.WebInteraction;
 using Newtonsoft.Json;
@@ -127,7 +126,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                 if (response.Success)
                 {
                     GlobalProperty.Instance.UserInfo.IsUpCloud = true;
-                    NamedPipe.PipeInterfaces.Instances().SendEditUserInfo("IsUpCloud", GlobalProperty.Instance.UserInfo.IsUpCloud);
+                    NamedPipe.PipeInterfaces.Instances().SendEditUserInfo("IsUpCloud", GlobalProperty.Instance.UserInfo.IsUpCloud, "");
                     Hide();
                     gridGoBanner.Visibility = Visibility.Hidden;
                     Owner?.Activate();

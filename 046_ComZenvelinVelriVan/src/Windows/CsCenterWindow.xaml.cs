@@ -8,10 +8,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Com.Zenvelin.CefHandler;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Constant.CommonConstants;
 using Com.Zenvelin.VelriVan.CommonUtils;
 using Com.Zenvelin.VelriVan.DataCenter;
-using Com.Zenvelin.Utils.LogUtil;
+using Com.Zenvelin.WhiteBoard.Utils;
+using Com.Zenvelin.Utils;
 using CefSharp;
 using CefSharp.Wpf;
 
@@ -239,7 +239,7 @@ namespace Com.Zenvelin.VelriVan.Windows
     /// <param name="windowState">0:加载完成;1:在线加载;2:在线加载失败;3:网络错误</param>
     /// <param name="desc">文字描述</param>
     /// <param name="secondDesc">第二行文字</param>
-    private void AdjustControlsState(int windowState, string desc, string secondDesc = "")
+    private void AdjustControlsState(int windowState, string desc = "", string secondDesc = "")
     {
       // Download and browser callbacks can arrive off the UI thread, so the call is re-dispatched
       // there before any control is touched.

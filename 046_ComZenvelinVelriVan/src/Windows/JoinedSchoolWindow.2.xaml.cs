@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Com.Zenvelin.Language.Lang;
 using Com.Zenvelin.Component.TipWindows;
-using Com.Zenvelin.Utils.LogUtil;
+using static Com.Zenvelin.Utils.LogUtil;
 
 namespace Com.Zenvelin.VelriVan.Windows {
     /// <summary>

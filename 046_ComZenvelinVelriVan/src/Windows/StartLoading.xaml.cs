@@ -171,10 +171,12 @@ namespace Com.Zenvelin.VelriVan.Windows
 					switch (type)
 					{
 					case Com.Zenvelin.Constant.StartAppType.Main:
+					case Com.Zenvelin.Constant.StartAppType.Second:
 						StartMainWindow();
 						break;
 					case Com.Zenvelin.Constant.StartAppType.Mate:
 					case Com.Zenvelin.Constant.StartAppType.PPTMate:
+					case Com.Zenvelin.Constant.StartAppType.FullScreen:
 						StartMateWindow();
 						break;
 					case Com.Zenvelin.Constant.StartAppType.Resource:
@@ -214,7 +216,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 				InitModeules();
 				InitEvent();
 				StartTask();
-				PipeInterfaces.Instances().SendModulesIsLoad(loaded: true);
+				PipeInterfaces.Instances().SendModulesIsLoad(isLoad: true);
 				IsInitEnd = true;
 			}
 		}
@@ -288,7 +290,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 
 		private void StartMateWindow()
 		{
-			PipeInterfaces.Instances().SendNotifyIconVisible(visible: true);
+			PipeInterfaces.Instances().SendNotifyIconVisible(isVisible: true);
 			if (!Com.Zenvelin.VelriVan.DataCenter.GlobalProperty.Instance.UserInfo.IsEmpty())
 			{
 				log.Info("token不为空，应该是登录之后打开过白板又双击了桌面快捷方式");
@@ -340,13 +342,13 @@ namespace Com.Zenvelin.VelriVan.Windows
 
 		private void StartMainWindow()
 		{
-			PipeInterfaces.Instances().SendNotifyIconVisible(visible: true);
+			PipeInterfaces.Instances().SendNotifyIconVisible(isVisible: true);
 			if (Com.Zenvelin.VelriVan.DataCenter.GlobalProperty.Instance.UserInfo.IsEmpty())
 			{
 				log.Info($"GlobalProperty.Instance.UserInfo.IsEmpty 应该要打开登陆窗体");
 				EventBus.GetInstance().Register<LoginEventData>(LoginEventHandler);
 				LoginAppTask.GetLoginTaskInt().GetLoginInfo();
-				PipeInterfaces.Instances().SendIsPPTOpenLoginWindow(isPPTOpenLoginWindow: false);
+				PipeInterfaces.Instances().SendIsPPTOpenLoginWindow(isPPT: false);
 				if (unRegisterTimer == null)
 				{
 					unRegisterTimer = BasicUtil.SetTimers(delegate
@@ -440,7 +442,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 								if (File.Exists(text))
 								{
 									LogUtil.Log.Debug("桌面启动文档，进行放映：" + text);
-									EventBus.GetInstance().AsycTriggerId(new EventData<string>(305L, text));
+									EventBus.GetInstance().AsycTriggerId(new EventCore.EventData<string>(305L, text));
 								}
 								else
 								{
@@ -691,7 +693,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 		{
 			if (winOpen != null)
 			{
-				winOpen.Close(isRealClose: true);
+				winOpen.Close(flag: true);
 				winOpen = null;
 			}
 			if (!string.IsNullOrEmpty(lastSelectModule))
@@ -772,7 +774,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 			{
 				StartWindow((Com.Zenvelin.Constant.StartAppType)(int)(long)wParam);
 			}
-			return hwnd;
+			return IntPtr.Zero;
 		}
 
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]

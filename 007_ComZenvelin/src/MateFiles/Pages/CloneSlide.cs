@@ -1,6 +1,5 @@
 #region
 
-using RG.WPF.SolidGeometry.Shapes;
 
 #endregion
 
@@ -10,7 +9,6 @@ namespace Com.Zenvelin.MateFiles.Pages
 
     using System.Drawing.Text;
     using System.Windows;
-    using RG.WPF.Toolkit.Controls.Chart;
     using Newtonsoft.Json;
 
     using Com.Zenvelin.Utils;

@@ -66,6 +66,11 @@ namespace Com.Zenvelin.MateFiles.Pages
             }
         }
 
+        /// <summary>
+        /// 图片图元的备份文件夹 (Image 的 BakFile 存在这里)
+        /// </summary>
+        public static string ImagesFolder => Path.Combine(TempFolder, "images");
+
         public static double DefaultSize = 200;
         public static float DefaultPolygonRate = 0.25f;
         public static float DefaultPolygonRate125 = 0.125f;

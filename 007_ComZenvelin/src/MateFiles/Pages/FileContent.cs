@@ -1,6 +1,5 @@
 #region using
 
-using RG.WPF.SolidGeometry.Shapes;
 
 #endregion
 

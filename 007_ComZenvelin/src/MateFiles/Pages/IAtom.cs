@@ -15,13 +15,13 @@ using System.Windows.Ink;
 using log4net;
 using System.Reflection;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.WhiteBoard.Tasks;
-using Com.Zenvelin.WhiteBoard.Services;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
-using Tools = Com.Zenvelin.WhiteBoard.Tools;
 
 namespace Com.Zenvelin.MateFiles.Pages
 {
+    // Inside the namespace so it wins over the namespace Com.Zenvelin.Tools (036).
+    using Tools = Com.Zenvelin.WhiteBoard.Tools;
+
     /// <summary>
     /// Board element that wraps one Shape and forwards most state to it. Only members marked with
     /// JsonProperty are written by ToString, because serialization is opt-in.
@@ -29,7 +29,7 @@ namespace Com.Zenvelin.MateFiles.Pages
     [Serializable]
     [AtomIgnore]
     [JsonObject(MemberSerialization.OptIn)]
-    public class Atom : UIElement, IAtom, ICloneFeature
+    public class Atom : UIElement, IAtom, ICloneFeature, ICopyFeature
     {
         private readonly ILog log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
@@ -700,6 +700,30 @@ namespace Com.Zenvelin.MateFiles.Pages
             }
             return temp;
         }
+
+        #region 复制粘贴
+
+        /// <summary>
+        /// 图元的副本立即可用, 不会发出 (只有卡片等待内容就绪)
+        /// </summary>
+        public event EventHandler CopyAtomAdded;
+
+        public IAtom Copy()
+        {
+            return Clone() as IAtom;
+        }
+
+        public IAtom Paste(Point location, Vector vector, WhiteBoard.WhiteBoardCanvas owner)
+        {
+            var atom = Clone(this, location);
+            if (atom?.Shape != null)
+            {
+                atom.Shape.Owner = owner;
+            }
+            return atom;
+        }
+
+        #endregion
 
         public virtual void MoveTo(Rect newRect, int index = 0)
         {

@@ -2,7 +2,6 @@ using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.WhiteBoard;
-using Com.Zenvelin.WhiteBoard.Common;
 using Com.Zenvelin.WhiteBoard.Enums;
 using log4net;
 using Newtonsoft.Json;

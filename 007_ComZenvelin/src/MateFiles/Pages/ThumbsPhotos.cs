@@ -7,7 +7,6 @@ namespace Com.Zenvelin.MateFiles.Pages
     using System.Windows;
     using System.Windows.Media;
 
-    using Com.Zenvelin.Interaction.Events.MouseEvents;
     using System.Collections.ObjectModel;
     using Com.Zenvelin.MateFiles.Shapes;
     using Com.Zenvelin.Utils;

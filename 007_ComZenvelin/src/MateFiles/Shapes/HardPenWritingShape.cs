@@ -3,7 +3,6 @@ using Com.Zenvelin.Internal;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Shapes.Multipoint;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.Geometry;
 using Com.Zenvelin.WhiteBoard.Enums;
 using log4net;
 using Newtonsoft.Json;

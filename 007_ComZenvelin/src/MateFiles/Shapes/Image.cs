@@ -2,7 +2,7 @@ using Com.Zenvelin.Internal;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes.Multipoint;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.ControlsTool;
+using static Com.Zenvelin.Utils.ControlsTool;
 using Com.Zenvelin.WhiteBoard.Enums;
 using log4net;
 using Newtonsoft.Json;
@@ -14,7 +14,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Com.Zenvelin.Utils.Geometry;
 
 namespace Com.Zenvelin.MateFiles.Shapes
 {
@@ -473,7 +472,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 {
                     string path = Path.GetDirectoryName(fullFile);
                     FileUtil.CreateDirectory(path);
-                    ImageFormat format = ImageFormat.png;
+                    ImageFormat format = ImageFormat.PNG;
                     // The index in this list is cast to ImageFormat, so the order must match that
                     // enum; other extensions are saved as PNG.
                     List<string> list = new List<string> { ".jpg", ".bmp", ".png", ".gif", ".tif" };

@@ -5,7 +5,6 @@ using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Newtonsoft.Json;
-using RG.Utility.Math;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.WhiteBoard.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -49,5 +49,7 @@ namespace Com.Zenvelin.MateFiles.Shapes {
         mathCard,
 
         chemist,
+
+        bgImageCard,
     }
 }

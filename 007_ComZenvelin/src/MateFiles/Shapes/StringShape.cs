@@ -1,6 +1,4 @@
-using Com.Zenvelin.CefUtils;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.MateFiles.Atoms;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.WhiteBoard.Enums;
@@ -11,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Com.Zenvelin.WhiteBoard.Common;
 
 namespace Com.Zenvelin.MateFiles.Shapes
 {

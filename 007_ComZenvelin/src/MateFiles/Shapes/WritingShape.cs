@@ -1,7 +1,6 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Internal;
-using Com.Zenvelin.WhiteBoard.Common;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.Utils;
 using Newtonsoft.Json;

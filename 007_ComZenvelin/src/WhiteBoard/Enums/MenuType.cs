@@ -106,6 +106,42 @@ namespace Com.Zenvelin.WhiteBoard.Enums {
         /// defined ability. The enum has no Flags attribute, so ToString on a combined value gives
         /// a number rather than names.
         /// </summary>
-        CanAll = 0xffffff
+        CanAll = 0xffffff,
+
+        // 其它版本的菜单名: 都是上面按钮的别名 (组合), 没有按钮的操作 (移动、缩放、板擦、撤销) 为 CanNone
+        None = CanNone,
+        Atom = CanNone,
+        Move = CanNone,
+        Resize = CanNone,
+        Zoom = CanNone,
+        Eraser = CanNone,
+        CanEditSize = CanNone,
+        CanCut = CanNone,
+        suoFang = CanNone,
+        yinCang = CanNone,
+        menuType_whiteBoardRevert = CanNone,
+        menuType_whiteBoardForward = CanNone,
+        Delete = CanDelete,
+        close = CanDelete,
+        Rotating = CanRoate,
+        CanEditColor = CanColorful,
+        Common = CanCopy | CanClone | CanDelete,
+        Text = CanEdit | CanColor,
+        Rectangle = CanColor,
+        menuType_whiteBoardCopyPaste = CanCopy | CanPaste,
+        menuType_whiteBoardViewCopy = CanClone,
+        menuType_whiteBoardUp = CanBring,
+        menuType_whiteBoardLayerTop = CanBring,
+        menuType_whiteBoardDown = CanBring,
+        menuType_whiteBoardGroup = CanDelete,
+        PlainGeometry = Can2DLine,
+        ShapomEdit = CanEdit,
+        ShapomProperty = CanColor,
+        ChemistEdit = CanClassToolEdit,
+        shouQi = Can3DFold,
+        SolidGeometryUnExpandMenu = Can3DStretch | Can3DRotate | Can3DFill | Can3DExpand | CanClone | CanDelete,
+        SolidGeometryMenu = SolidGeometryUnExpandMenu | Can3DFold,
+        SolidGeometryMenu2 = Can3DExpand | Can3DFold | CanDelete,
+        MoreBtnOneModel = Separator,
     }
 }

@@ -8,6 +8,10 @@ namespace Com.Zenvelin.WhiteBoard.Enums
         Pointer = 0,
         Pen,
         Eraser,
-        Lasso
+        Lasso,
+        /// <summary>
+        /// 没有画图工具 (即指针)
+        /// </summary>
+        None = Pointer,
     }
 }

@@ -8,6 +8,9 @@ using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 
 namespace Com.Zenvelin.WhiteBoard.Features
 {
+    // Com.Zenvelin.Utils.LogUtil, not the whiteboard's own Utils namespace
+    using Utils = Com.Zenvelin.Utils;
+
     /// <summary>
 	/// the interface is for copy album atoms to other place
 	/// </summary>
@@ -70,7 +73,7 @@ namespace Com.Zenvelin.WhiteBoard.Features
             copyPageId = pageId;
             //对协同施加影响
 			System.Windows.Clipboard.Clear();
-			GernerMethod.SendDotModel(DotUtility.DotDicationary.DotOperaType.whiteboard_copy);
+			GernerMethod.SendDotModel(DotOperaType.whiteboard_copy);
         }
         public void Reset()
         {

@@ -9,7 +9,7 @@ namespace Com.Zenvelin.WhiteBoard.Msgs
     /// </summary>
     public class ShapesEventData : List<ShapeEventData>, IEventData
     {
-        public long EventId => 115L;
+        public virtual long EventId => 115L;
 
         public System.DateTime EventTime { get; protected set; }
 

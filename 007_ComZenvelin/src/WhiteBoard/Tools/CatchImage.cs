@@ -1,5 +1,6 @@
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Utils;
+using Zenvelin.Internal.Ink.Utils;
 using System;
 using System.Windows;
 using System.Windows.Controls;

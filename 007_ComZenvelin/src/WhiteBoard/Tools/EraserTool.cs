@@ -2,6 +2,7 @@ using Com.Zenvelin.Internal;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
+using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
 using log4net;
 using System;
@@ -16,7 +17,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Com.Zenvelin.Constant.Log;
 
 namespace Com.Zenvelin.WhiteBoard.Tools
 {

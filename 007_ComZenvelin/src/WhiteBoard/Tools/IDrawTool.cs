@@ -3,7 +3,6 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.Ruis.Gestures.Shape;
 using Com.Zenvelin.WhiteBoard.Features;
 
 namespace Com.Zenvelin.WhiteBoard.Tools {

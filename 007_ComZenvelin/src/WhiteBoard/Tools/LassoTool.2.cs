@@ -3,14 +3,7 @@ using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.WhiteBoard.Features;
-using Com.Zenvelin.WhiteBoard.Features.ImageLibraryFeatures;
 using log4net;
-using Component;
-using Com.Zenvelin.AiApi.contracts.DataModel;
-using Com.Zenvelin.AiApi.contracts.Params.HttpInputParam;
-using Com.Zenvelin.AiApi.contracts.Params.HttpOutputParam;
-using UIControls;
-using Radiux.Shpplus;
 using Com.Zenvelin.Login;
 
 namespace Com.Zenvelin.WhiteBoard.Tools {

@@ -1,11 +1,8 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Dot;
-using Com.Zenvelin.GlobalUtils;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.WhiteBoard.Utils;
-using Com.Zenvelin.WhiteBoard.Wnds;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Texts;
 using Com.Zenvelin.MateFiles.Shapes;
-using Com.Zenvelin.MateFiles.Canvas;
 using Com.Zenvelin.WhiteBoard.UIControls;
 using System;
 using System.Reflection;

@@ -277,7 +277,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
                     EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                     {
                         ChangeObj = geometryWindow,
-                        WinChangeType = ChangeType.Hide
+                        WinChangeType = ChangeType.Hidden
                     });
 
                 }
@@ -372,7 +372,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
                     EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                     {
                         ChangeObj = Window.GetWindow(this),
-                        WinChangeType = ChangeType.Hide
+                        WinChangeType = ChangeType.Hidden
                     });
                 }
             }

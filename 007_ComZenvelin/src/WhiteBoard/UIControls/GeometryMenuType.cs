@@ -3,25 +3,17 @@ using System.Speech.Synthesis;
 using System.Windows;
 using System.Windows.Controls;
 using Com.Zenvelin.AiApi;
-using Com.Zenvelin.AiApi.contracts.DataModel;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Pages.Events;
 using Com.Zenvelin.MateFiles.Shapes;
-using Com.Zenvelin.Ruis.Gestures.Shape;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
-using Com.Zenvelin.WhiteBoard.UIControls.BaseControls;
-using lib.Ink.Shpplus;
 using RG.WPF.SolidGeometry;
-using Component;
 using log4net;
-using RG.WPF.Geometry.Model;
-using Common.Utils;
 using RG.WPF.PlainGeometry;
-using SC.Network;
 using Com.Zenvelin.Login;
 
 namespace Com.Zenvelin.WhiteBoard.UIControls {

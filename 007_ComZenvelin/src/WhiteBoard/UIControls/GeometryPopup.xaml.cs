@@ -142,7 +142,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.Close
+                WinChangeType = ChangeType.DeActive
             });
         }
         private void GeometryPopup_Activated(object sender, EventArgs e)
@@ -151,7 +151,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.Open
+                WinChangeType = ChangeType.Visable
             });
         }
 
@@ -160,7 +160,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.Hide
+                WinChangeType = ChangeType.Hidden
             });
         }
 
@@ -171,7 +171,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
                 EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                 {
                     ChangeObj = this,
-                    WinChangeType = ChangeType.Enable
+                    WinChangeType = ChangeType.VisibilityChange
                 });
             }
             else
@@ -179,7 +179,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
                 EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                 {
                     ChangeObj = this,
-                    WinChangeType = ChangeType.UnEnable
+                    WinChangeType = ChangeType.VisibilityChange
                 });
             }
         }

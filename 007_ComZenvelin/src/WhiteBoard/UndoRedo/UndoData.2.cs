@@ -73,7 +73,15 @@ namespace Com.Zenvelin.WhiteBoard.UndoRedo {
         /// <summary>
         /// 更改页面橡皮擦模式
         /// </summary>
-        ChangePageDeepMode = 12
+        ChangePageDeepMode = 12,
+
+        // 同步消息的操作名 (030 的图元、页面消息以字符串发出)
+        Save = 13,
+        Move = 14,
+        Delete = 15,
+        Order = 16,
+        Update = 17,
+        clearShape = 18
     }
 
 
@@ -119,7 +127,11 @@ namespace Com.Zenvelin.WhiteBoard.UndoRedo {
         /// <summary>
         /// 替换页
         /// </summary>
-        replace
+        replace,
+
+        // 同步消息的页面操作名 (030 的页面消息以字符串发出)
+        change,
+        UpdatePageAttribute
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Com.Zenvelin.Interaction;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.SC.Network.RDEP;
 using Com.Zenvelin.Utils;

@@ -50,8 +50,8 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
 
             // Unregistering first keeps a repeated Initial call from leaving the handler
             // subscribed twice.
-            EventBus.GetInstance().UnRegister((long)ModuleEventCode.OnlineDownloadEvent, OnlineDownloadHandler);
-            EventBus.GetInstance().Register((long)ModuleEventCode.OnlineDownloadEvent, OnlineDownloadHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.OnlineDownloadSendMsg, OnlineDownloadHandler);
+            EventBus.GetInstance().Register(ModuleMsgType.OnlineDownloadSendMsg, OnlineDownloadHandler);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
         public void Dispose() {
             onlineDownladProgressAction = null;
             timerOutAction = null;
-            EventBus.GetInstance().UnRegister((long)ModuleEventCode.OnlineDownloadEvent, OnlineDownloadHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.OnlineDownloadSendMsg, OnlineDownloadHandler);
             checkDownloadActivates.Clear();
             if (downloadActivateTimer != null) {
                 downloadActivateTimer.Stop();

@@ -28,7 +28,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
                     // Attaching to the foreground thread's input lets SetForegroundWindow take
                     // focus from another app. Passing 0 at the end detaches it again.
                     NativeMethods.AttachThreadInput(currentThreadId, windowThreadProcessId, 1);
-                    NativeMethods.ShowWindow(mainWindowHandle, WindowState.Maximize);
+                    NativeMethods.ShowWindow(mainWindowHandle, NativeMethods.WindowState.Maximize);
                     NativeMethods.ShowWindowAsync(mainWindowHandle, 3);
                     // -1 makes the window topmost and -2 clears that flag, which leaves it on top
                     // without pinning it there.

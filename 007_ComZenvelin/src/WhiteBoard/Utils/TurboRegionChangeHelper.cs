@@ -94,7 +94,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                 TurboWinInfo turboInfo = unTurboRegions[hashCode];
                 switch (data.WinChangeType)
                 {
-                    case ChangeType.SuspendlState:
+                    case ChangeType.Active:
                         {
                             // Clearing every other active flag first keeps at most one entry
                             // active, which the SingleOrDefault lookup in SendTurboRegion relies
@@ -120,7 +120,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                             }
                             break;
                         }
-                    case ChangeType.Activated:
+                    case ChangeType.DeActive:
                         {
                             // Activated clears the active flag but keeps the entry while the
                             // element is still visible, so its holes remain in later sends.
@@ -131,13 +131,13 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                             }
                             break;
                         }
-                    case ChangeType.Appear:
+                    case ChangeType.Visable:
                         {
                             turboInfo.IsVisiable = true;
                             SendTurboRegion(turboInfo, isNewWin, null, true);
                             break;
                         }
-                    case ChangeType.Closed:
+                    case ChangeType.Hidden:
                         {
                             turboInfo.IsVisiable = false;
                             // The entry is removed before sending, so the closed window's holes
@@ -146,7 +146,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                             SendTurboRegion(null, isNewWin, null, true);
                             break;
                         }
-                    case ChangeType.LocateChange:
+                    case ChangeType.ClickUp:
                         {
                             // needSend is false here, so a move is sent only when
                             // CanSendUpdateRegionMsg finds a changed or new region.
@@ -308,7 +308,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
             if (win != null) { item.IsVisiable = win.IsVisible; }
             // Activated and Closed never switch the target. isTruboRegionChange becomes true only
             // when the canvas or chemist window being tracked changes.
-            if (data.WinChangeType != ChangeType.Activated && data.WinChangeType != ChangeType.Closed)
+            if (data.WinChangeType != ChangeType.DeActive && data.WinChangeType != ChangeType.Hidden)
             {
                 if (item.ChangeWin is WhiteBoardCanvas || item.ChangeWin is ChemistWindow)
                 {

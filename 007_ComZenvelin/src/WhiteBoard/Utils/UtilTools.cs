@@ -19,7 +19,20 @@ using Size = System.Drawing.Size;
 using SystemInformation = System.Windows.Forms.SystemInformation;
 
 namespace Com.Zenvelin.WhiteBoard.Utils {
-    public class UtilTools {
+    public static class UtilTools {
+        /// <summary>
+        /// 按比较函数去重, 相同的只保留第一个
+        /// </summary>
+        public static IEnumerable<T> Distinct<T>(this IEnumerable<T> source, Func<T, T, bool> comparer) {
+            var result = new List<T>();
+            foreach (var item in source) {
+                if (!result.Exists(x => comparer(x, item))) {
+                    result.Add(item);
+                }
+            }
+            return result;
+        }
+
         /// <summary>
         /// Registers .iwb under HKEY_CLASSES_ROOT with the ProgID "Exec", opened by this
         /// executable. Writing there usually needs administrator rights. Any failure is caught and
@@ -177,7 +190,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
         /// Returns the bounding-box diagonal, not the length along the points: (0,0), (3,4), (0,4)
         /// gives 5. Fewer than two points gives 1.0.
         /// </summary>
-        public static double GetLength(List<System.Windows.Point> points) {
+        public static double GetLength(this List<System.Windows.Point> points) {
             if (points.Count < 2) {
                 return 1.0;
             }
@@ -212,7 +225,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
             return result;
         }
 
-        public static bool CheckDoubleValueIsLegal(double value) {
+        public static bool CheckDoubleValueIsLegal(this double value) {
             return !double.IsNaN(value) && !double.IsInfinity(value);
         }
 

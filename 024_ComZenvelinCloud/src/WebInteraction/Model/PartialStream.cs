@@ -31,8 +31,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
         }
 
         /// <summary>
-        /// Only a changed value seeks. The seek is relative to the current position, so the window
-        /// lands on the value only when the file is still at offset 0.
+        /// Only a changed value seeks, to the absolute file offset where the window begins.
         /// </summary>
         public long BgnPosition
         {
@@ -45,7 +44,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
                 if (value != bgnPosition)
                 {
                     bgnPosition = value;
-                    base.Seek(bgnPosition, SeekOrigin.Current);
+                    base.Seek(bgnPosition, SeekOrigin.Begin);
                 }
             }
         }

@@ -140,6 +140,11 @@ namespace Com.Zenvelin.Component.TipWindows
             myBox.lblMsg.Foreground = textForeground;
         }
 
+        public static void SetFontWeight(System.Windows.FontWeight fontWeight)
+        {
+            myBox.lblMsg.FontWeight = fontWeight;
+        }
+
         /// <summary>
         /// Runs on a timer thread, so it reposts itself to the UI thread before touching the
         /// window.

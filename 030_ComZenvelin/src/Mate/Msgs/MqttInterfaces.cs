@@ -25,6 +25,7 @@ using Com.Zenvelin.Utils;
 using Com.Zenvelin.Constant;
 using log4net;
 using Com.Zenvelin.Web.Model;
+using MqttType = Com.Zenvelin.MQTTInteraction.Model.MqttType;
 
 namespace Com.Zenvelin.Mate.Msgs
 {
@@ -177,7 +178,7 @@ namespace Com.Zenvelin.Mate.Msgs
         {
             return new MqttMsgModel()
             {
-                CommandType = msg.CommandType,
+                CommandType = (Com.Zenvelin.SQLite.Model.MqttType)msg.CommandType,
                 MessageId = msg.MessageId,
                 PushTopic = msg.PushTopic,
                 MessageType = msg.GetType().ToString(),
@@ -646,9 +647,11 @@ namespace Com.Zenvelin.Mate.Msgs
                 // once, 2 seconds after the first such clear.
                 case (long)EventDefines.DeleteAllShapes:
                     var pageEvent = eventData as PageEventMsg;
-                    if (pageEvent != null && pageEvent.Content != null)
+                    // The whiteboard sends the clear as a ShapeEventData without an atom, with the
+                    // page in PageId.
+                    string id = pageEvent?.Content?.Id ?? (eventData as ShapeEventData)?.PageId;
+                    if (id != null)
                     {
-                        string id = pageEvent.Content.Id;
                         deleteMessagesList = GlobalConfig.MqttTextMsgs.Where(x => x.Contains(id)).ToList();
                         foreach (string json in deleteMessagesList)
                         {

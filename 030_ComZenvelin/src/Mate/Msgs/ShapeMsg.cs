@@ -158,7 +158,7 @@ namespace Com.Zenvelin.Mate.Msgs
             }
             catch (Exception e)
             {
-                Utils.LogUtil.Log.Error(e);
+                Com.Zenvelin.Utils.LogUtil.Log.Error(e);
             }
         }
     }

@@ -43,6 +43,8 @@ namespace Com.Zenvelin.Mate.UIControls {
 
         private bool isInit = false;
 
+        private ViewModels.FilesModel filesModel => (ViewModels.FilesModel)this.Resources["filesModel"];
+
         public bool IsInit {
             get {
                 return isInit;
@@ -93,10 +95,10 @@ namespace Com.Zenvelin.Mate.UIControls {
                 // A new id is made each time the control is shown, and the same id is sent again
                 // when it is hidden, pairing the two events.
                 uuidFileListControl = System.Guid.NewGuid().ToString("N");
-                GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_UPLOAD_ID, uuidFileListControl);
+                GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_UPLOAD_ID, uuidFileListControl);
             } else {
                 if (!String.IsNullOrEmpty(uuidFileListControl)) {
-                    GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_UPLOAD_ID, uuidFileListControl);
+                    GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_UPLOAD_ID, uuidFileListControl);
                 }
             }
 
@@ -128,8 +130,8 @@ namespace Com.Zenvelin.Mate.UIControls {
 
                 BasicUtil.SetThreads(GetFilePages);
 
-                EventBus.GetInstance().Register(TokenEventDataConstants.StateFrame, SetUserHandler);
-                EventBus.GetInstance().Register(AtomEventDataConstants.PcModeDeleteWhiteBoardPage, PcModeDeleteWhiteBoardPage);
+                EventBus.GetInstance().Register(ModuleMsgType.SetUserInfo, SetUserHandler);
+                EventBus.GetInstance().Register(ModuleMsgType.PcModeWhiteBoardDeletePage, PcModeDeleteWhiteBoardPage);
 
                 this.InitTimer();
                 this.pageList.PageCanvas = this;
@@ -147,10 +149,10 @@ namespace Com.Zenvelin.Mate.UIControls {
             this.isInit = false;
             this.UnInitTimer();
             this.pageList.CbSel.IsChecked = false;
-            this.pageList.SetFile(null);
+            this.pageList.SetFile((FileContent)null);
 
-            EventBus.GetInstance().UnRegister(TokenEventDataConstants.StateFrame, SetUserHandler);
-            EventBus.GetInstance().UnRegister(AtomEventDataConstants.PcModeDeleteWhiteBoardPage, PcModeDeleteWhiteBoardPage);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.SetUserInfo, SetUserHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.PcModeWhiteBoardDeletePage, PcModeDeleteWhiteBoardPage);
         }
 
         public void Dispose() {
@@ -189,7 +191,7 @@ namespace Com.Zenvelin.Mate.UIControls {
                     FullScreenHelper.StartFullScreen(this.ShowWindow);
                 }, EditControlValue.renderCanvas);
             }
-            GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_PREVIEW_AND_OPEN_TYPE, 2);
+            GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_PREVIEW_AND_OPEN_TYPE, 2);
         }
 
         public void ResetShowWindow() {
@@ -225,7 +227,7 @@ namespace Com.Zenvelin.Mate.UIControls {
             EditControlValue.renderCanvas.AddPage(index);
             this.ShowWindow.SetContent(EditControlValue);
             this.ShowWindow.Show();
-            GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_ADD_TYPE);
+            GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_ADD_TYPE);
         }
 
         public void GotoPage(int index) {
@@ -251,7 +253,7 @@ namespace Com.Zenvelin.Mate.UIControls {
             EditControlValue.renderCanvas.GotoPage(index);
             this.ShowWindow.SetContent(EditControlValue);
             this.ShowWindow.Show();
-            GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_PREVIEW_AND_OPEN_TYPE, 1);
+            GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_PREVIEW_AND_OPEN_TYPE, 1);
         }
 
         public void DeletePages(params int[] indexs) {
@@ -272,7 +274,7 @@ namespace Com.Zenvelin.Mate.UIControls {
             PagesEventMsg pagesData = new PagesEventMsg(this);
             foreach (var page in pageDict) {
                 file.SlidePages.Remove(page.Value);
-                PageEventMsg pageEData = new PageEventMsg(AtomEventDataConstants.DelPageCommand, page.Value, this) {
+                PageEventMsg pageEData = new PageEventMsg((long)EventDefines.RemovePage, page.Value, this) {
                     PageIndex = page.Key
                 };
                 pagesData.Add(pageEData);
@@ -280,7 +282,7 @@ namespace Com.Zenvelin.Mate.UIControls {
 
             EventBus.GetInstance().AsycTriggerId(pagesData);
             // The count sent is the number of indexes asked for, including skipped ones.
-            GernerMethod.SendDotModel(Com.Zenvelin.Interaction.DotOperaType.PAGE_DEL_TYPE, 2, indexs.Length);
+            GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.PAGE_DEL_TYPE, 2, indexs.Length);
         }
 
         private void DownLoadThumbnailImg(SlidePages oldFiles) {
@@ -407,18 +409,19 @@ namespace Com.Zenvelin.Mate.UIControls {
                 t1.Wait();
                 log.Info("GetWhiteboardList End");
                 WaitingBox.CloseMsg(true);
-                var result = (ResultBase<FileCollection>)(object)t1.Result;
+                var result = t1.Result;
+                var files = result.Content as FileCollection;
                 //获取列表页
                 if (result.Success) {
                     lastCheckTime = result.LastModifiedTime;
                     FileContent file = null;
                     // An empty list means the user has no whiteboard yet, so a new file is made
                     // and local offline pages are uploaded into it.
-                    if (result.Content.Count > 0) {
+                    if (files.Count > 0) {
                         //获取文件的详细信息
                         WaitingBox.ShowTransparent(this, SR.GetString("Mate_Loading"));
 
-                        file = result.Content[0];
+                        file = files[0];
                         MateGlobal.Instance.CurrentFile = file;
                         this.GetPages(file.FileId);
                     } else {
@@ -613,13 +616,13 @@ namespace Com.Zenvelin.Mate.UIControls {
                                 canvas.CurFile.SlidePages[i].Ext.PageMatrix = canvas.CurFile.SlidePages[i].PagePara.Matrix;
                                 log.Info("上传第" + (i + 1).ToString() + "页");
                                 canvas.CurFile.SlidePages[i].PageVer += 1;
-                                EventBus.GetInstance().AsycTriggerId(new PageEventMsg(AtomEventDataConstants.AddPageCommand, canvas.CurFile.SlidePages[i], this) {
+                                EventBus.GetInstance().AsycTriggerId(new PageEventMsg((long)EventDefines.AddPage, canvas.CurFile.SlidePages[i], this) {
                                     PageIndex = i
                                 });
                                 // A thumbnail is uploaded only when its cached file exists on
                                 // disk; pages without one are still added.
                                 if (File.Exists(canvas.CurFile.SlidePages[i].SnapThumbsFilePath)) {
-                                    PageEventMsg pageEventMsg = new PageEventMsg(AtomEventDataConstants.UpdateAtomFileCommand, canvas.CurFile.SlidePages[i], this) {
+                                    PageEventMsg pageEventMsg = new PageEventMsg((long)EventDefines.UpdatePageThumPath, canvas.CurFile.SlidePages[i], this) {
                                         PageIndex = i
                                     };
                                     pageEventMsg.UpFiles.Add(canvas.CurFile.SlidePages[i].Id, canvas.CurFile.SlidePages[i].SnapThumbsFilePath);
@@ -633,7 +636,7 @@ namespace Com.Zenvelin.Mate.UIControls {
                                 // All atoms of a page go out as one batched ShapesEventData. A
                                 // page with no atoms sends no shapes event at all.
                                 foreach (IAtom atom in canvas.CurFile.SlidePages[i].Atoms) {
-                                    ShapeEventData shapeData = new ShapeEventData(AtomEventDataConstants.AddAtomCommand, atom, this) {
+                                    ShapeEventData shapeData = new ShapeEventData((long)EventDefines.AddShape, atom, this) {
                                         ShapeIndex = canvas.CurFile.SlidePages[i].Atoms.IndexOf(atom),
                                         PageId = canvas.CurFile.SlidePages[i].Id
                                     };

@@ -1,11 +1,9 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Component;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.Mate.UIControls;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.Room.Constants;
 using log4net;
 using log4net.Appender;
 using log4net.Config;

@@ -1,4 +1,3 @@
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.Mate.UIControls;
 using Com.Zenvelin.MateFiles;
@@ -6,7 +5,6 @@ using Com.Zenvelin.MateFiles.Pages;
 using EventCore;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RG.Widgets;
 using System;
 using System.Security.Principal;
 using System.Threading;

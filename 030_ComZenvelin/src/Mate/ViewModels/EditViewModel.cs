@@ -5,8 +5,6 @@ using static Com.Zenvelin.Utils.BasicUtil;
 using Com.Zenvelin.Mate.Dictionaries;
 using EventCore;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.WhiteBoard.Data;
-using Com.Zenvelin.WhiteBoard.Data.DataModes;
 
 namespace Com.Zenvelin.Mate.ViewModels
 {

@@ -1,12 +1,9 @@
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.Mate.WebInteraction;
-using Com.Zenvelin.MateFiles.Files;
 using Com.Zenvelin.MateFiles.Pages;
 using EventCore;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RG.Widgets;
 using System.Collections.ObjectModel;
 
 namespace Com.Zenvelin.Mate.ViewModels

@@ -59,6 +59,15 @@ namespace Com.Zenvelin.Mate.WebInteraction
         #endregion
 
         #region [Method]
+        /// <summary>
+        /// 释放客户端，下次取 Main 时重建
+        /// </summary>
+        public void Dispose()
+        {
+            MainClient.Dispose();
+            main = null;
+        }
+
         #region - 白板 -
         /// <summary>
         /// 将图片拖到白板上

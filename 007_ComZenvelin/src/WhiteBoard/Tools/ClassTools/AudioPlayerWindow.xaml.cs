@@ -1,10 +1,6 @@
 using Com.Zenvelin.Internal;
-using Com.Zenvelin.WhiteBoard.NotifyMess;
-using Com.Zenvelin.WhiteBoard.NotifyMess.InnerMessage;
-using Com.Zenvelin.WhiteBoard.NotifyMess.NotifyMessage;
 using Com.Zenvelin.Utils;
 using log4net;
-using RG.WPF.Poetry.Core;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -657,7 +657,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             // above other atoms, and the board selection is cleared.
             geometry.OnOperating += (sender, e) =>
             {
-                SetValue(ZIndexProperty, 10);
+                SetValue(Panel.ZIndexProperty, 10);
                 foreach (var item in UnionAtoms)
                 {
                     if (item.Shape is LineShape)
@@ -1060,7 +1060,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             }
 
             // The control takes hit tests only while the board is in pointer mode.
-            _control.SetBinding(IsHitTestVisibleProperty, new System.Windows.Data.Binding(nameof(IsPointer))
+            _control.SetBinding(IsHitTestVisibleProperty, new System.Windows.Data.Binding(nameof(WhiteBoardCanvas.IsPointer))
             {
                 Source = _owner,
             });

@@ -18,7 +18,6 @@ using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.WhiteBoard.UndoRedo;
-using Com.Zenvelin.WhiteBoard.UI;
 
 namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 {

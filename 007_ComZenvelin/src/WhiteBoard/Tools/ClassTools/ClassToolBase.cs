@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.Pages.Event;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
@@ -28,7 +27,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
     /// rotation, draws the selection highlight, renders snapshots to PNG for sync and carries ink
     /// lines drawn over it in UnionAtoms.
     /// </summary>
-    public class ClassToolBase : UserControl, IAtom, IBaseAtom, IDisposable, IClassTool, ICommentsFollow
+    public class ClassToolBase : UserControl, IAtom, IBaseAtom, IDisposable, IClassTool, ICommentsFollow, Features.ICopyFeature
     {
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected",
             typeof(bool), typeof(ClassToolBase), new PropertyMetadata(false, IsSelectedPropertyChanged));
@@ -212,6 +211,14 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             object param = BeforeSaveFile();
             RenderImage(file, control);
             AfterSaveFile(param);
+        }
+
+        /// <summary>
+        /// 内容变了 (如改色) 后重新生成快照, 同步时带上新的图片
+        /// </summary>
+        public void SetMustHref()
+        {
+            SaveFile(ClassToolControl);
         }
 
         /// <summary>
@@ -507,6 +514,48 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             return null;
         }
+
+        #region 复制粘贴
+
+        /// <summary>
+        /// 粘贴的卡片加载完成 (内容就绪) 时发出, 剪贴板这时才把它同步到云端
+        /// </summary>
+        public event EventHandler CopyAtomAdded;
+
+        protected void RaiseCopyAtomAdded(object sender)
+        {
+            CopyAtomAdded?.Invoke(sender, EventArgs.Empty);
+        }
+
+        public virtual IAtom Copy()
+        {
+            return Clone() as IAtom;
+        }
+
+        /// <summary>
+        /// 以副本 (新 Id) 放到 location; 加载完成后发出 CopyAtomAdded
+        /// </summary>
+        public virtual IAtom Paste(Point location, Vector vector, WhiteBoardCanvas owner)
+        {
+            var card = Clone() as ClassToolBase;
+            if (card == null)
+            {
+                return null;
+            }
+            card.Id = Guid.NewGuid().ToString();
+            card.Owner = owner;
+            card.Location = location;
+            RoutedEventHandler loaded = null;
+            loaded = (s, e) =>
+            {
+                card.Loaded -= loaded;
+                card.RaiseCopyAtomAdded(card);
+            };
+            card.Loaded += loaded;
+            return card;
+        }
+
+        #endregion
 
         /// <summary>
         /// Hit test reports 10 whenever the pointer or stylus is over the control, and -1

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.Pages.Event;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;

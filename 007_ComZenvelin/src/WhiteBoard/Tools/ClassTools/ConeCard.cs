@@ -5,7 +5,6 @@ using Com.Zenvelin.WhiteBoard;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.Enums;
-using Com.Zenvelin.WhiteBoard.Controls;
 
 namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 {

@@ -220,7 +220,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.Deactivated
+                WinChangeType = ChangeType.DeActive
             });
         }
 
@@ -229,7 +229,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.Activated
+                WinChangeType = ChangeType.Active
             });
         }
 
@@ -238,7 +238,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
             {
                 ChangeObj = this,
-                WinChangeType = ChangeType.MouseLeftButtonUp
+                WinChangeType = ChangeType.ClickUp
             });
         }
 
@@ -249,7 +249,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                 {
                     ChangeObj = this,
-                    WinChangeType = ChangeType.Visible
+                    WinChangeType = ChangeType.Visable
                 });
             }
             else
@@ -257,7 +257,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 EventBus.Instance.TriggerAction(new UnturboWinChangeEventData()
                 {
                     ChangeObj = this,
-                    WinChangeType = ChangeType.UnVisible
+                    WinChangeType = ChangeType.Hidden
                 });
             }
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Com.Zenvelin.Ruis.Gestures.Shape;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.WhiteBoard.Enums;

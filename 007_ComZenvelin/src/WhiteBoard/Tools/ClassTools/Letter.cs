@@ -14,7 +14,7 @@ using log4net;
 using Newtonsoft.Json;
 using RG.WPF.Letter.Controls;
 using RG.WPF.Letter.Model;
-using RG.WPF.Toolkit.Controls.LetterTextBox;
+using static RG.WPF.Toolkit.Controls.LetterTextBox;
 
 namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 {
@@ -499,7 +499,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 					_classtool.Mode = LetterMode.Letter;
 					break;
 				case ClassToolEditMode.Penwriting:
-					_classtool.Mode = LetterMode.Letter;
+					_classtool.Mode = LetterMode.HandWriting;
 					this.Focus();
 					break;
 				default:

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.Pen;
 using RG.WPF.PlainGeometry.Controls;
 using RG.WPF.PlainGeometry.Model;
 

@@ -6,7 +6,6 @@ using log4net;
 using Newtonsoft.Json;
 using RG.WPF.Math.Controls;
 using RG.WPF.Math.Controls.Model;
-using RG.WPF.Math.Controls.Tool.NetPadWebInterfaces;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -203,13 +202,12 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         private async void GetCode() {
             string result = await global::RG.WPF.Math.Controls.Tool.NetPadWebInterfaces.Main.GetCode();
-            // result is a local value that is already assigned, so the loop either exits at once
-            // or never ends.
+            // GetCode returns null when the request fails; the code is then left unset.
             await System.Threading.Tasks.Task.Run(delegate
             {
-                while (result == null)
+                if (result == null)
                 {
-                    System.Threading.Thread.Sleep(1000);
+                    return;
                 }
                 this.Code = result.ToString();
             });

@@ -9,7 +9,6 @@ using CefSharp.Wpf;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.CefHandler;
-using Com.Zenvelin.DataModel.Net.DataModel;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.Utils;
 using RG.WPF.Toolkit;
@@ -331,14 +330,12 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             string result = await NetPadWebInterfaces.Main.GetCode();
 
-            // result is a local that is already assigned once the await returns, so the loop only
-            // matters when GetCode returned null. In that case it spins on a worker thread and
-            // code stays null.
+            // GetCode returns null when the request fails; code then stays null.
             await Task.Run(() =>
             {
-                while (result == null)
+                if (result == null)
                 {
-                    System.Threading.Thread.Sleep(1000);
+                    return;
                 }
                 this.code = result.ToString();
             });

@@ -1,7 +1,6 @@
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Utils;
 using EventCore;
 using RG.WPF.Math.Controls;
@@ -127,29 +126,29 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 		{
 			// Every visibility, activation and click change is published so the host can track
 			// this window.
-			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.WIN_CLICK });
+			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.ClickUp });
 		}
 
 		private void MathWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			if ((bool)e.NewValue)
 			{
-				EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.WIN_SHOW });
+				EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.Visable });
 			}
 			else
 			{
-				EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.WIN_HIDE });
+				EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.Hidden });
 			}
 		}
 
 		private void MathWindow_Deactivated(object sender, EventArgs e)
 		{
-			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.WIN_DEACTIVE });
+			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.DeActive });
 		}
 
 		private void MathWindow_Activated(object sender, EventArgs e)
 		{
-			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.WIN_ACTIVE });
+			EventBus.Instance.TriggerAction(new UnturboWinChangeEventData() { ChangeObj = this, WinChangeType = ChangeType.Active });
 		}
 		#endregion
 

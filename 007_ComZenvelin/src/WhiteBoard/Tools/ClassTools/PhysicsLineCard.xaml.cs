@@ -8,7 +8,6 @@ using Com.Zenvelin.WhiteBoard.UndoRedo;
 using System.Windows.Automation.Peers;
 using Newtonsoft.Json;
 using Com.Zenvelin.WhiteBoard.Features;
-using RG.JSMath;
 using RG.WPF.Physics.Controls;
 using RG.WPF.Physics.Controls.Model;
 

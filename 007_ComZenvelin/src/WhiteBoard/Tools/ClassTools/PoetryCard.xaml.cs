@@ -418,8 +418,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             if (info != null && !info.Equals(_info))
             {
-                // The argument is cast with as, so data of another type reaches SetInfo as null.
-                PoetrySmallCardControl.SetInfo(info as RG.WPF.Chinese.Model.SaveCharacterInfo);
+                PoetrySmallCardControl.SetInfo(info);
                 if (isLocal)
                 {
                     CloudAsync(PoetrySmallCardControl);

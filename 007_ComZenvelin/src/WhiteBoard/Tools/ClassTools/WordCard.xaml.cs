@@ -1,13 +1,11 @@
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.WhiteBoard.Pages;
 using Com.Zenvelin.WhiteBoard.Utils;
 using log4net;
 using Newtonsoft.Json;
 using RG.WPF.English.Controls;
 using RG.WPF.English.Model;
-using RG.WPF.English.Util;
 using System;
 using System.Reflection;
 using System.Threading.Tasks;

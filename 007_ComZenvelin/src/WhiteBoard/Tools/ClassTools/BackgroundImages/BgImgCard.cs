@@ -1,7 +1,5 @@
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MateFiles.Pages;
-using Com.Zenvelin.MateFiles.ShapeExtensions;
-using Com.Zenvelin.MateFiles.SyncShape;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.Enums;

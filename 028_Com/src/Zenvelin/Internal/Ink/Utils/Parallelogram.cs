@@ -7,6 +7,21 @@ namespace Zenvelin.Internal.Ink.Utils
     /// </summary>
     public class Parallelogram
     {
+        public Parallelogram()
+        {
+        }
+
+        /// <summary>
+        /// 由矩形的四个角围成
+        /// </summary>
+        public Parallelogram(Rect rect)
+        {
+            TopLeft = rect.TopLeft;
+            TopRight = rect.TopRight;
+            BottomRight = rect.BottomRight;
+            BottomLeft = rect.BottomLeft;
+        }
+
         public Point TopLeft { get; set; }
         public Point TopRight { get; set; }
         public Point BottomRight { get; set; }
