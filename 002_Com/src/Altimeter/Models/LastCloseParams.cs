@@ -69,9 +69,7 @@ namespace Altimeter.Models {
         fileName = Constants.ParameterRecord;
       }
 
-      // Serializes the global LastParams instance, not this object, so calling Save on any
-      // instance writes the same shared state.
-      var json = JsonConvert.SerializeObject(GlobalProperty.Instance.LastParams);
+      var json = JsonConvert.SerializeObject(this);
       FileUtil.WriteFile(fileName, json, null);
     }
 

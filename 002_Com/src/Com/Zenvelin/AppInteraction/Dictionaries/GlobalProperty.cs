@@ -72,6 +72,7 @@ namespace Com.Zenvelin.AppInteraction.Dictionaries
 
 		private GlobalProperty()
 		{
+			InitConfigFiles();
 		}
 
 		public string Token { get; set; }

@@ -12,7 +12,6 @@ using Com.Zenvelin.AppInteraction.Dictionaries;
 using Com.Zenvelin.AppInteraction.Event;
 using Com.Zenvelin.AppInteraction.Windows;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Dot;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;

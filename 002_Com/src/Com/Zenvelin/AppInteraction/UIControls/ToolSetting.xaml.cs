@@ -1,8 +1,6 @@
 using Com.Zenvelin.AppInteraction.Dictionaries;
-using Com.Zenvelin.AppInteraction.Utils;
 using Com.Zenvelin.AppInteraction.Windows;
 using log4net;
-using RG.WPF.Toolkit.Animation.FlipImage;
 using System;
 using System.ComponentModel;
 using System.Reflection;
@@ -14,10 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Windows.Devices.Enumeration;
-using WBAltimeterHandler;
-using Com.Zenvelin.Com.Zenvelin.AppInteraction.Utils;
-using Com.Zenvelin.Dot.AppGenerateEvent;
-using Com.Zenvelin.Language;
 
 namespace Com.Zenvelin.AppInteraction.UIControls
 {

@@ -1,15 +1,12 @@
 using Altimeter.Models;
 using Com.Zenvelin.AppInteraction.Dictionaries;
 using Com.Zenvelin.AppInteraction.Event;
-using Com.Zenvelin.AppInteraction.Inteface;
 using Com.Zenvelin.AppInteraction.Models;
 using Com.Zenvelin.AppInteraction.UIControls;
-using Com.Zenvelin.AppInteraction.Utilities;
 using Com.Zenvelin.AppInteraction.Windows;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.Model;
 using Com.Zenvelin.Event;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
@@ -42,6 +39,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Timer = System.Timers.Timer;
+using DisPlayEvenArgs = System.EventArgs;
 
 namespace Com.Zenvelin.AppInteraction.Windows
 {
@@ -360,7 +358,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             // capture so the 51st photo is never taken.
             if (this.boardCanvas.SlidesCount >= 51)
             {
-                TipStoryboardWindow.ShowMsg("抱歉！拍照次数已达最大50张上限！", this, icon: "icon_warn", offset: 270);
+                TipStoryboardWindow.ShowMsg("抱歉！拍照次数已达最大50张上限！", this, icon: "icon_warn", width: 270);
                 return;
             }
             await camControl.CapturePhoto();
@@ -567,7 +565,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             KeyEventMsg keyEventMsg = eventData as KeyEventMsg;
             if (keyEventMsg != null)
             {
-                DoSomethingByKey(keyEventMsg.KeyValue);
+                Dispatcher.Invoke(() => DoSomethingByKey(keyEventMsg.KeyValue));
             }
         }
 
@@ -576,7 +574,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             ChangePhotoEventMsg changePhotoEventMsg = eventData as ChangePhotoEventMsg;
             if (changePhotoEventMsg != null)
             {
-                altimeterWhiteBoardControl.ChangeSlideIndex(changePhotoEventMsg.Index);
+                Dispatcher.Invoke(() => altimeterWhiteBoardControl.ChangeSlideIndex(changePhotoEventMsg.Index));
             }
         }
 
@@ -874,7 +872,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             // SetForegroundWindow is called before and after the maximize calls, since showing the
             // window can change which window is in front.
             NativeMethods.SetForegroundWindow(CurrentWinPrt);
-            NativeMethods.ShowWindow(CurrentWinPrt, global::WindowState.ShowMaximized);
+            NativeMethods.ShowWindow(CurrentWinPrt, NativeMethods.WindowState.ShowMaximized);
             NativeMethods.ShowWindowAsync(CurrentWinPrt, 3);
             NativeMethods.SetForegroundWindow(CurrentWinPrt);
             Activate();
@@ -964,7 +962,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             {
                 GlobalConfig.SetParams("oneStroke" + GlobalProperty.Instance.CurUser.Id, true);
                 PipeInterfaces.Instances().SendSetUserConfig("oneStroke", true, null);
-                altimeterWhiteBoardControl.HideGesturePopup();
+                Dispatcher.Invoke(() => altimeterWhiteBoardControl.HideGesturePopup());
             }
         }
 
@@ -1291,7 +1289,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             if (!closeTrue)
             {//仅收起
                 WindowState = WindowState.Minimized;
-                NativeMethods.ShowWindow(CurrentWinPrt, global::WindowState.Hide);
+                NativeMethods.ShowWindow(CurrentWinPrt, NativeMethods.WindowState.Hide);
                 Visibility = Visibility.Collapsed;
             }
             FindPopupAndClose(this);

@@ -79,12 +79,13 @@ namespace Com.Zenvelin.Login.KeyMonitor
         }
 
         /// <summary>
-        /// Tears down the key listener before the device listener.
+        /// Tears down the key listener before the device listener, so a later Init starts both again.
         /// </summary>
         public void UnInit()
         {
             EloamDll.EloamGlobal_DeinitHidDev();
             EloamDll.EloamGlobal_DeinitDevs();
+            isInited = false;
         }
 
         private void CheckMateLuncher()
