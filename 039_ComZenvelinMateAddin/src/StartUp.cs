@@ -3,7 +3,7 @@ namespace Com.Zenvelin.MateAddin
     /// <summary>
     /// App 启动
     /// </summary>
-    public class StartUp : Utils.SingletonStartUp<global::MateAddin.App>
+    public class StartUp : Com.Zenvelin.Utils.SingletonStartUp<global::MateAddin.App>
     {
     }
 

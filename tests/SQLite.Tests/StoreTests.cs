@@ -36,11 +36,22 @@ namespace SQLite.Tests
         /// <summary>The BLLs write from a background thread: wait until the reload shows the change.</summary>
         private static T Eventually<T>(Func<T> read, Func<T, bool> done)
         {
-            var value = read();
-            for (int i = 0; i < 200 && !done(value); i++)
+            var value = default(T);
+            for (int i = 0; i < 200; i++)
             {
+                try
+                {
+                    value = read();
+                    if (done(value))
+                    {
+                        break;
+                    }
+                }
+                catch (SQLiteException e) when (e.ResultCode == SQLiteErrorCode.Busy)
+                {
+                    // the writer holds the file for a moment: read again
+                }
                 Thread.Sleep(50);
-                value = read();
             }
             return value;
         }

@@ -6,7 +6,7 @@ namespace Com.Zenvelin.DocumentsShow.Events
     /// <summary>
     /// 图片事件
     /// </summary>
-    class ImageEventData : EventData
+    public class ImageEventData : EventData
     {
         /// <summary>
         /// 图片文件路径

@@ -3,10 +3,11 @@ using log4net;
 using RG.WPF.Chinese.Model;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.MateAddin;
 using Com.Zenvelin.MateAddin.Dictionaries;
-using Com.Zenvelin.MateAddin.Interaction.WebInteraction;
+using Com.Zenvelin.DocumentsShow.Models;
+using Com.Zenvelin.DocumentsShow.Interaction.WebInteraction;
 using Com.Zenvelin.MateAddin.Models;
 using Com.Zenvelin.MateAddin.Utils;
 using Com.Zenvelin.MateAddin.Windows;
@@ -202,7 +203,7 @@ namespace MateAddin
                 PipeMsgType msgType = (PipeMsgType)((type & (int)PipeMsgType.MsgArgId) == (int)PipeMsgType.MsgArgId ? type & ~(int)PipeMsgType.MsgArgId : type);
                 switch (msgType)
                 {
-                    case PipeMsgType.GetToken:
+                    case PipeMsgType.PushToken:
                         //login到plugin(登录的用户信息)
                         DataLayer.Instance.GetToken(msgParams);
                         break;
@@ -214,35 +215,35 @@ namespace MateAddin
                     case PipeMsgType.TokenInvalid:
                         DataLayer.Instance.TokenInvalid();
                         break;
-                    case PipeMsgType.PipeMsgUserInfo:
+                    case PipeMsgType.PushLoginUser:
                         DataLayer.Instance.GetUserInfo(msgParams);
                         break;
-                    case PipeMsgType.AddImgToWhiteboard:
+                    case PipeMsgType.WHITEBOARD_SEND_MSG:
                         DataLayer.Instance.AddImgToWhriteBoard(msgParams);
                         break;
-                    case PipeMsgType.SetUserConfig:
+                    case PipeMsgType.ResSetShareToolConfig:
                         DataLayer.Instance.SetUserConfig(msgParams);
                         break;
-                    case PipeMsgType.SetupConfigInfo:
+                    case PipeMsgType.SyncConfig:
                         GlobalConfig.InitConfig();
                         GlobalConfig.LogConfig();
                         break;
-                    case PipeMsgType.SetWhriteBoardBK:
+                    case PipeMsgType.OpenResource:
                         DataLayer.Instance.SetWhriteBoardBackground(msgParams);
                         break;
-                    case PipeMsgType.SetSyncFileMsg:
+                    case PipeMsgType.SendPPTSaveToCloud:
                         SetSyncFileMsg(msgParams);
                         break;
-                    case PipeMsgType.SetNetError:
+                    case PipeMsgType.SendIsNetError:
                         SetNetError(msgParams);
                         break;
-                    case PipeMsgType.ALToWBAttention:
+                    case PipeMsgType.DLPNotifyPPTShareStatus:
                         WhiteboardBackToPPTHelper.Instance.ActiveSlide(msgParams);
                         break;
-                    case PipeMsgType.MateAddinShowToWB:
+                    case PipeMsgType.WhiteboardVisible:
                         WhiteboardBackToPPTHelper.Instance.WhiteboardVisibleChanged(msgParams);
                         break;
-                    case PipeMsgType.OnlineDownloadStep:
+                    case PipeMsgType.ONLINE_DOWNLOAD_PROGRESS_NOTICE:
                         OnlineDownloadSendMsg(msgParams);
                         break;
                     case PipeMsgType.PPTSaveShareErrorExit:
@@ -613,7 +614,7 @@ namespace MateAddin
         {
             string msgParams = JsonConvert.SerializeObject(new Dictionary<string, object>
             {
-                { "type", PipeMsgType.SetMateAddinMsgToLogin},
+                { "type", PipeMsgType.MATE_MSG_MATE_ADDIN_MSG},
                 { "MateAddinToLoginMsg", pipeConnected }
             });
             PipeInterfaces.Instances().SendMsg(msgParams);
@@ -654,7 +655,7 @@ namespace MateAddin
         {
             if (DeviceUtil.HasSuccessRegisterTableDevice() == false && GlobalConfig.IsScreen == true)
             {
-                StartUp.Restart(this);
+                Com.Zenvelin.MateAddin.StartUp.Restart(this);
             }
         }
     }

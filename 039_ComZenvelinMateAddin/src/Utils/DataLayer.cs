@@ -13,13 +13,16 @@ using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Login;
 using Com.Zenvelin.MateAddin.Dictionaries;
+using Com.Zenvelin.DocumentsShow.Models;
+using Com.Zenvelin.DocumentsShow.Events;
 using Com.Zenvelin.MateAddin.Events;
 using Com.Zenvelin.MateAddin.Interaction.MQTTInteraction;
 using Com.Zenvelin.MateAddin.Interaction.MQTTInteraction.Msgs;
-using Com.Zenvelin.MateAddin.Interaction.WebInteraction;
+using Com.Zenvelin.DocumentsShow.Interaction.WebInteraction;
 using Com.Zenvelin.MateAddin.Models;
 using Com.Zenvelin.MateAddin.Windows;
 using Com.Zenvelin.MQTT.Msgs;
+using Com.Zenvelin.Login.Msgs;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.SQLite;
@@ -98,8 +101,8 @@ namespace Com.Zenvelin.MateAddin.Utils
                 if (!string.IsNullOrEmpty(token))
                 {
                     GlobalProperty.Instance.Token = token;
-                    Com.Zenvelin.MateAddin.Interaction.WebInteraction.MateWebInterfaces.Main.SetSevice(Constants.BaseUrl);
-                    Com.Zenvelin.MateAddin.Interaction.WebInteraction.MateWebInterfaces.Main.SetToken(token);
+                    Com.Zenvelin.DocumentsShow.Interaction.WebInteraction.MateWebInterfaces.Main.SetSevice(Constants.BaseUrl);
+                    Com.Zenvelin.DocumentsShow.Interaction.WebInteraction.MateWebInterfaces.Main.SetToken(token);
                 }
                 else
                 {
@@ -684,7 +687,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                         {
                             string enter = "\n";
 
-                            str.Replace(enter, Environment.NewLine);
+                            str = str.Replace(enter, Environment.NewLine);
                         }
                     }
                 }

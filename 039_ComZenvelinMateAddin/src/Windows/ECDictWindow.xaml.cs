@@ -174,6 +174,7 @@ namespace Com.Zenvelin.MateAddin.Windows
       this.btnSave.Click += ECDictControl_InsertClickAsync;
       this.btnCancel.Click += ECDictControl_CancelClick;
 
+      ecdictControl.CancelClick += ECDictControl_CancelClick;
       ecdictControl.GenerateClick += EcdictControl_GenerateClick;
       ecdictControl.SizeChanged += EcdictControl_SizeChanged;
 

@@ -85,6 +85,7 @@ namespace Com.Zenvelin.MateAddin.Windows
 
       this.btnInsert.Click += CharacterControl_InsertClick;
       this.btnCancel.Click += CharacterControl_CancelClick;
+      characterControl.CancelClick += CharacterControl_CancelClick;
 
       this.MouseLeftButtonDown += HanziWindow_MouseLeftButtonDown;
     }

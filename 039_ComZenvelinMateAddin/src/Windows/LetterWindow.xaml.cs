@@ -204,6 +204,7 @@ namespace Com.Zenvelin.MateAddin.Windows
 
             btnInsert.Click += LetterControl_InsertClickAsync;
             btnCancel.Click += LetterControl_CancelClick;
+            letterControl.CancelClick += LetterControl_CancelClick;
             letterControl.SizeChanged += LetterControl_SizeChanged;
         }
 

@@ -1,3 +1,4 @@
+using Com.Zenvelin.DataModel;
 using Com.Zenvelin.MateAddin.Models;
 using Com.Zenvelin.MateAddin.Utils;
 using Newtonsoft.Json.Linq;

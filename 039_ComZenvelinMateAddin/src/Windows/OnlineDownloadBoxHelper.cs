@@ -1,5 +1,6 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using Com.Zenvelin.DataModel;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.MateAddin.Models;
 using Com.Zenvelin.MateAddin.Utils;
 using System;

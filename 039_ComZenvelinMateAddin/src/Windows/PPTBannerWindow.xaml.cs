@@ -1,12 +1,10 @@
 using Com.Zenvelin.Component.TipWindows;
-using Com.Zenvelin.Dot;
-using Com.Zenvelin.DotConstant;
 using Com.Zenvelin.MateAddin.Dictionaries;
+using Com.Zenvelin.DocumentsShow.Models;
+using Com.Zenvelin.DocumentsShow.Interaction.WebInteraction;
 using Com.Zenvelin.MateAddin.Interaction.WebInteraction;
-using Com.Zenvelin.MateAddin.Model;
 using Com.Zenvelin.MateAddin.Utils;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.RgConfig;
 using Com.Zenvelin.Web.Model;
 using System.Linq;
 using System.Windows;
@@ -112,7 +110,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                   // Record the upgrade locally and send it over the pipe, so the next showing and
                   // the other process both see it.
                   GlobalProperty.Instance.UserInfo.IsUpCloud = true;
-                  PipeInterfaces.Instances().SendEditUserInfo("IsUpCloud", GlobalProperty.Instance.UserInfo.IsUpCloud);
+                  PipeInterfaces.Instances().SendEditUserInfo("IsUpCloud", GlobalProperty.Instance.UserInfo.IsUpCloud, "");
                   // Hide the content so only the tip shows.
                   this.gridMain.Visibility = Visibility.Hidden;
               }

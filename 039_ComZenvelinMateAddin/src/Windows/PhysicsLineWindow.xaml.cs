@@ -9,7 +9,6 @@ using RG.WPF.Physics.Controls;
 using RG.WPF.Chinese.Controls;
 using System.Windows.Shapes;
 using Newtonsoft.Json;
-using RG.WPF.Toolkit.Helper;
 using RG.WPF.Physics.Controls.Model;
 
 namespace Com.Zenvelin.MateAddin.Windows

@@ -1,8 +1,7 @@
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.MateAddin.Utils;
 using Com.Zenvelin.Utils;
 using RG.WPF.Toolkit.Base;
-using RG.WPF.Toolkit.Helper;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,10 +10,8 @@ using RG.WPF.Poetry.Controls;
 using Com.Zenvelin.Utils;
 using System.Windows.Interop;
 using Com.Zenvelin.SQLite.Model;
-using Com.Zenvelin.WhiteBoard.Model;
 using Newtonsoft.Json;
 using RG.WPF.Toolkit.Base;
-using RG.WPF.Poetry.Controls.DataModel;
 
 namespace Com.Zenvelin.MateAddin.Windows
 {

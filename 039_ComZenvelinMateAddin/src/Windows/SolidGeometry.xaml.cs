@@ -7,12 +7,9 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using Com.Zenvelin.Dot;
-using Com.Zenvelin.DotConstant;
 using Com.Zenvelin.Utils;
 using RG.WPF.SolidGeometry;
 using RG.WPF.SolidGeometry.Constans;
-using RG.WPF.SolidGeometry.UserControls;
 
 namespace Com.Zenvelin.MateAddin.Windows
 {

@@ -3,16 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Com.Zenvelin.Dot;
-using Com.Zenvelin.DotConstant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
 using Newtonsoft.Json;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.WhiteBoard;
 using Com.Zenvelin.MateAddin.Utils;
-using Com.Zenvelin.WbMethod.AddinController;
 using Com.Zenvelin.MateAddin.Dictionaries;
 
 namespace Com.Zenvelin.MateAddin.Windows

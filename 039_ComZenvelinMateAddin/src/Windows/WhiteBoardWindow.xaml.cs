@@ -1,24 +1,25 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
-using Com.Zenvelin.Internal.InkControl;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
+using static Com.Zenvelin.Internal.InkControl;
 using Com.Zenvelin.MateAddin.Dictionaries;
-using Com.Zenvelin.MateAddin.Events;
+using Com.Zenvelin.DocumentsShow.Models;
+using Com.Zenvelin.DocumentsShow.Events;
 using Com.Zenvelin.MateAddin.Interaction.WebInteraction;
-using Com.Zenvelin.MateAddin.Interaction.WebInteraction.Model;
-using Com.Zenvelin.MateAddin.UIControls;
+using Com.Zenvelin.DocumentsShow.Interaction.WebInteraction;
+using Com.Zenvelin.DocumentsShow.Interaction.WebInteraction.Model;
+using Com.Zenvelin.DocumentsShow.UIControls;
 using Com.Zenvelin.MateAddin.Utils; 
+using Com.Zenvelin.DocumentsShow.Utils;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.NamedPipe.ModelObject.RequestModel;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard;
 using Com.Zenvelin.WhiteBoard.PPTAddInEvent;
 using EventCore; 
 using Newtonsoft.Json;
-using Zenvelin.Extensions;
 using RG.WPF.Toolkit.Controls.CommonTool;
 using System;
 using System.Diagnostics;
@@ -637,7 +638,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                     Hide();
                     // Hide() alone may leave the native window shown, so the handle is also hidden
                     // through ShowWindow with SW_HIDE.
-                    NativeMethods.ShowWindow(new WindowInteropHelper(this).Handle, (uint)SHOW_WINDOW_CMD.SW_HIDE);
+                    NativeMethods.ShowWindow(new WindowInteropHelper(this).Handle, NativeMethods.WindowState.Hide);
                     LogUtil.Log.Debug("OnClosing:WhiteboardWin()");
                     IsClosing = false;
                 }));
@@ -782,7 +783,7 @@ namespace Com.Zenvelin.MateAddin.Windows
             {
                 Thread.Sleep(100);
             }
-            UtilTools.DispatcherInvoke(() =>
+            ToolsHelper.DispatcherInvoke(() =>
             {
                 CirclePointWin.Show();
                 LogUtil.Log.Debug("CirclePointWin Show Task");

@@ -28,7 +28,7 @@ using Com.Zenvelin.Mate.Utils;
 
 namespace Com.Zenvelin.VelriVan.MessageCenter
 {
-    class PipeMsgTask : ITask, IDisposable
+    public class PipeMsgTask : ITask, IDisposable
     {
         public bool IsInit => isInit;
 
