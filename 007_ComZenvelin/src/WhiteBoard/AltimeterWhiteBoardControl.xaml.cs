@@ -33,7 +33,10 @@ namespace Com.Zenvelin.WhiteBoard
 
         private Popup curentPop = null;
 
-        private WhiteBoardCanvas boardCanvas;
+        /// <summary>
+        /// The canvas this board hosts is its DataContext (set by Init or the constructor), as in WhiteBoardControl.
+        /// </summary>
+        private WhiteBoardCanvas boardCanvas => this.DataContext as WhiteBoardCanvas;
         public AltimeterWhiteBoardControl()
         {
             this.InitializeComponent();

@@ -95,7 +95,7 @@ namespace Com.Zenvelin.WhiteBoard
             ShareToolName toolName;
             // If the active target handles this shared tool, it takes the call and the board's own
             // tool switch is skipped; only the tool state properties are raised.
-            if (this.CurActiveTarget != null && Enum.TryParse(name, out toolName) && this.CurActiveTarget.ShareToolNames.Contains(toolName))
+            if (this.CurActiveTarget != null && Enum.TryParse(name, true, out toolName) && this.CurActiveTarget.ShareToolNames.Contains(toolName))
             {
                 this.CurActiveTarget.ShareToolInvoke(toolName);
                 this.SetPropretyChanged(this, "ToolType");

@@ -28,7 +28,7 @@ namespace Com.Zenvelin.WhiteBoard
         {
             if (File.Exists(Constants.ECDictDbFile))
             {
-                IsECDictDownloaded = ResourcesStatus.NeedDownloaded;
+                IsECDictDownloaded = ResourcesStatus.Downloaded;
             }
         }
 

@@ -73,12 +73,12 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
 
         public void SendStartDownloadMsg(Constants.OnlineDownloadTypes onlineDownloadType) {
             var msgParams = new Dictionary<string, object>() {
-                {"type",PipeMsgType.OnlineDownload },
+                {"type",PipeMsgType.MATE_MSG_REQ_ONLINE_DOWNLOAD },
                 {"OnlineDownloadType",onlineDownloadType.ToString() }
             };
             var msg = JsonConvert.SerializeObject(msgParams);
             PipeInterfaces.Instances().SendMsg(msg, null, false);
-            StartCheckDownloadActivate(Constants.OnlineDownloadTypes.ClassInCourse);
+            StartCheckDownloadActivate(onlineDownloadType);
         }
 
         private void OnlineDownloadHandler(object sender, IEventData eventData) {
