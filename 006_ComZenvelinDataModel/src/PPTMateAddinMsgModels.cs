@@ -100,14 +100,14 @@ namespace Com.Zenvelin.DataModel
             SaveToFileCancel,
 
             /// <summary>
-            /// 缩略图列表滚到某页(Message为页下标), PPT从这一页起导出缩略图
+            /// PPT插件的叫法：开始加载缩略图(同 StartLoadPPTThums)，Message为页下标，PPT从这一页起导出缩略图
             /// </summary>
-            PPTThumChangePage,
+            PPTThumChangePage = StartLoadPPTThums,
 
             /// <summary>
-            /// 教学黑板已有全部缩略图, PPT停止导出
+            /// PPT插件的叫法：结束加载缩略图(同 StopLoadPPTThums)，PPT停止导出
             /// </summary>
-            PPTCurr,
+            PPTCurr = StopLoadPPTThums,
 
             /// <summary>
             /// PPT插件的叫法：云盘同步请求(同 PPTSyncCloud)

@@ -22,8 +22,11 @@ namespace MateAddin.Tests
         private readonly BlockingCollection<OnlineDownloadHelper.OnlineDownloadInfo> progress = new BlockingCollection<OnlineDownloadHelper.OnlineDownloadInfo>();
         private readonly BlockingCollection<List<Constants.OnlineDownloadTypes>> timeouts = new BlockingCollection<List<Constants.OnlineDownloadTypes>>();
 
-        public OnlineDownloadTests()
+        private readonly TestEnv env;
+
+        public OnlineDownloadTests(TestEnv env)
         {
+            this.env = env;
             helper.Initial(progress.Add, timeouts.Add);
         }
 
@@ -64,6 +67,16 @@ namespace MateAddin.Tests
             Assert.False(timeouts.TryTake(out _, 9000));
             Assert.True(timeouts.TryTake(out var quiet, 15000));
             Assert.Equal(new List<Constants.OnlineDownloadTypes> { Constants.OnlineDownloadTypes.CefSharp }, quiet);
+        }
+
+        [Fact]
+        public void DownloadRequest_ReachesLoginMain_UnderTheTypeItsHandlerTakes()
+        {
+            helper.SendStartDownloadMsg(Constants.OnlineDownloadTypes.WEBPAGE);
+
+            var request = env.Server.Next(Com.Zenvelin.NamedPipe.PipeMsgType.MATE_MSG_REQ_ONLINE_DOWNLOAD);
+            Assert.NotNull(request);
+            Assert.Equal("WEBPAGE", request["OnlineDownloadType"]);
         }
 
         [Fact]

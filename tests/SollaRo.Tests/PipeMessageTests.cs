@@ -110,6 +110,15 @@ namespace SollaRo.Tests
         }
 
         [Fact]
+        public void MateAddinsStopLoadingThumbs_StopsTheExport()
+        {
+            // MateAddin names it StopLoadPPTThums, the add-in's switch PPTCurr
+            OfficeApplication.GetInstance().ThumsTimer = new System.Timers.Timer(60000);
+            SendToPPT(env.Info.PresentationMD5, MateAddinToPPTMsgTypes.StopLoadPPTThums, "");
+            Assert.True(TestEnv.WaitFor(() => OfficeApplication.GetInstance().ThumsTimer == null));
+        }
+
+        [Fact]
         public void PresentationInfo_GoesToLoginMainUnderPPT()
         {
             OfficeApplication.GetInstance().ReplyBasicInfo();

@@ -565,7 +565,7 @@ namespace Com.Zenvelin.WhiteBoard
                             }));
                         }
                         break;
-                    case PipeMsgType.SetCloud:
+                    case PipeMsgType.FrmWhiteLoginHided:
                         UpdateLoginWindowStatus(msgParams);
                         break;
                     case PipeMsgType.RefreshController:

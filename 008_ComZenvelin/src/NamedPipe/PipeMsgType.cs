@@ -276,7 +276,6 @@ namespace Com.Zenvelin.NamedPipe
         OnlineDownloadStep = 166,
         PPTSaveShareErrorExit = 167,
         SetMateAddinMsgToLogin = 168,
-        NOTICE_ADDINS_TO_START_ONLINE_DOWNLOAD = 169,
 
         //PPT插件收发
         LogOff = 170,
@@ -286,11 +285,6 @@ namespace Com.Zenvelin.NamedPipe
         LoginSuccess = 174,
         WhiteBoardWindowClose = 175,
         PPTSaveToCloud = 176,
-
-        //文档展示收发
-        DocumentsShow = 177,
-        WhiteBoardVisibleChanged = 178,
-        WhiteboardActiveSlide = 179,
 
         //云盘收发
         PPTDownloadFile = 180,

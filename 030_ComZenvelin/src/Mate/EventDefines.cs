@@ -42,8 +42,5 @@ namespace Com.Zenvelin.Mate
         UpdateShapes = 115L,
         OrderChanged = 117L,
         UpdateShapeAtribute = 118L,
-
-        //收到的 MQTT 消息 (ModuleEventData，参数为消息的 Json)
-        MqttMessage = 120L,
     }
 }

@@ -29,14 +29,15 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             }
         }
         /// <summary>
-        /// Handlers are registered for event ids 1 (token) and 3 (user). UnInitEvent removes the
-        /// same three.
+        /// Handlers are registered for event ids 1 (token), 3 (user) and 305 (a document opened
+        /// from the desktop to be played). UnInitEvent removes the same four.
         /// </summary>
         public void InitEvent()
         {
             Com.Zenvelin.NamedPipe.PipeInterfaces.Instances().Register(PipeHandler);
             EventBus.GetInstance().Register(1L, SetTokenHandler);
             EventBus.GetInstance().Register(3L, SetUserHandler);
+            EventBus.GetInstance().Register(305L, OpenDocumentPlayHandler);
         }
 
         public void UnInitEvent()
@@ -44,6 +45,17 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             Com.Zenvelin.NamedPipe.PipeInterfaces.Instances().UnRegister(PipeHandler);
             EventBus.GetInstance().UnRegister(1L, SetTokenHandler);
             EventBus.GetInstance().UnRegister(3L, SetUserHandler);
+            EventBus.GetInstance().UnRegister(305L, OpenDocumentPlayHandler);
+        }
+
+        //桌面启动文档放映(主程序 StartLoading 发出，参数为文档路径)
+        private void OpenDocumentPlayHandler(object sender, IEventData eventData)
+        {
+            var docPath = (eventData as EventCore.EventData<string>)?.Content;
+            if (!string.IsNullOrWhiteSpace(docPath))
+            {
+                DocumentShowHelper.Instance.ShowDocument(docPath, OpenDocSourceTypes.NativeFile);
+            }
         }
 
         private void SetUserHandler(object sender, IEventData eventData)
@@ -123,10 +135,10 @@ namespace Com.Zenvelin.DocumentsShow.Utils
                 PipeMsgType pipeType = (PipeMsgType)((type & (int)PipeMsgType.WithReply) == (int)PipeMsgType.WithReply ? (type & ~((int)PipeMsgType.WithReply)) : type);
                 switch (pipeType)
                 {
-                    case PipeMsgType.WhiteBoardVisibleChanged:
+                    case PipeMsgType.WhiteboardVisible:
                         WhiteboardBackToDocumentHelper.Instance.WhiteboardVisibleChanged(msgParams);
                         break;
-                    case PipeMsgType.WhiteboardActiveSlide:
+                    case PipeMsgType.DLPNotifyPPTShareStatus:
                         WhiteboardBackToDocumentHelper.Instance.ActiveSlide(msgParams);
                         break;
                 }

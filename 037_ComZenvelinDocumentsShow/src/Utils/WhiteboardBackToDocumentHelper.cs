@@ -17,7 +17,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
     /// <summary>
     /// Process-wide coordinator that tells the whiteboard over the pipe about open document windows
     /// and slideshow start and end, and picks which document to bring forward when the whiteboard
-    /// hands control back. Every outgoing message carries type DocumentsShow and BackType
+    /// hands control back. Every outgoing message carries type ExcuteSelfEvent and BackType
     /// "Document".
     /// </summary>
     public class WhiteboardBackToDocumentHelper
@@ -112,7 +112,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             // the same way.
             var pipeMsg = JsonConvert.SerializeObject(new Dictionary<string, object>
             {
-                {"type", PipeMsgType.DocumentsShow},
+                {"type", PipeMsgType.ExcuteSelfEvent},
                 {"SlideShowBegin",slideHandle.ToInt32()},
                 {"BackType","Document" }
             });
@@ -137,7 +137,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             {
                 string pipeMsg_1 = JsonConvert.SerializeObject(new Dictionary<string, object>
                 {
-                    {"type", PipeMsgType.DocumentsShow},
+                    {"type", PipeMsgType.ExcuteSelfEvent},
                     {"AllSlideShowEnd",slideHandle.ToInt32()},
                     {"BackType","Document" }
                 });
@@ -147,7 +147,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             }
             var pipeMsg = JsonConvert.SerializeObject(new Dictionary<string, object>
             {
-                {"type", PipeMsgType.DocumentsShow},
+                {"type", PipeMsgType.ExcuteSelfEvent},
                 {"SlideShowEnd",slideHandle.ToInt32()},
                 {"BackType","Document" }
             });
@@ -239,7 +239,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             var handleStr = string.Join(";", handles);
             var pipeMsg = JsonConvert.SerializeObject(new Dictionary<string, object>
             {
-                {"type", PipeMsgType.DocumentsShow},
+                {"type", PipeMsgType.ExcuteSelfEvent},
                 {"WhiteBoardShowed", handleStr },
                 {"BackType","Document" }
             });

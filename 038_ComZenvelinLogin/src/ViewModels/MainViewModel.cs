@@ -934,6 +934,7 @@ namespace Com.Zenvelin.Login.ViewModels
                 case PipeMsgType.SendMateActionLWindow:
                     this.CloseResourceLogin();
                     break;
+                case PipeMsgType.RsSaveImgByCutScreen:
                 case PipeMsgType.WHITEBOARD_SEND_MSG:
                     this.OnReceviedToWhritBoard(msgParams);
                     break;

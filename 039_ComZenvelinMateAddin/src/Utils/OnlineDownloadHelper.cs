@@ -103,7 +103,7 @@ namespace Com.Zenvelin.MateAddin.Utils
             // 发送下载请求信息
             var msgParams = new Dictionary<string, object>()
             {
-                { "type", PipeMsgType.NOTICE_ADDINS_TO_START_ONLINE_DOWNLOAD },
+                { "type", PipeMsgType.MATE_MSG_REQ_ONLINE_DOWNLOAD },
                 { "OnlineDownloadType", onlineDownloadType.ToString() },
             };
             PipeInterfaces.Instances().SendMsg(JsonConvert.SerializeObject(msgParams), null, false);

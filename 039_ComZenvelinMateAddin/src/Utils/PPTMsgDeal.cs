@@ -514,12 +514,12 @@ namespace Com.Zenvelin.MateAddin.Utils
         /// </summary>
         public void StartPowerPointImage(WhiteBoardWindow window, int index)
         {
-            SendMateMsgToPPT(window.PPTMateKey, MateAddinToPPTMsgTypes.PPTThumChangePage, index.ToString());
+            SendMateMsgToPPT(window.PPTMateKey, MateAddinToPPTMsgTypes.StartLoadPPTThums, index.ToString());
         }
 
         public void StopPowerPointImage(WhiteBoardWindow window)
         {
-            SendMateMsgToPPT(window.PPTMateKey, MateAddinToPPTMsgTypes.PPTCurr, string.Empty);
+            SendMateMsgToPPT(window.PPTMateKey, MateAddinToPPTMsgTypes.StopLoadPPTThums, string.Empty);
         }
         #endregion
     }

@@ -224,6 +224,7 @@ namespace SollaRo.Applications
                         SlideShowBegin(pPTModel, pPTVariableInfo);
                     break;
 
+                case MateAddinToPPTMsgTypes.WhiteboardWin__Close:
                 case MateAddinToPPTMsgTypes.SlideShowEnd:
                     {
                         UtilTools.DispatcherInvoke(() =>

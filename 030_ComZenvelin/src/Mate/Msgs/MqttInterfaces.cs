@@ -149,7 +149,7 @@ namespace Com.Zenvelin.Mate.Msgs
                 // Create webMsg before starting WebThread, because the thread reads webMsg.Count
                 // as soon as it runs.
                 webThread = BasicUtil.SetThreads(WebThread, null);
-                EventBus.GetInstance().Register((long)EventDefines.MqttMessage, OnMsgReceived);
+                EventBus.GetInstance().Register<MqttMsgEventData<MqttMsg>>(OnMsgReceived);
             }
             catch (Exception e)
             {
@@ -168,7 +168,7 @@ namespace Com.Zenvelin.Mate.Msgs
             // WebThread loops on isInit, so clear the flag before signalling. The thread then
             // wakes, sees false and leaves its loop.
             weblock.Set();
-            EventBus.GetInstance().UnRegister((long)EventDefines.MqttMessage, OnMsgReceived);
+            EventBus.GetInstance().UnRegister<MqttMsgEventData<MqttMsg>>(OnMsgReceived);
         }
         /// <summary>
         /// Flattens a message for the SQLite table. MessageJson is what gets deserialized again
@@ -785,12 +785,12 @@ namespace Com.Zenvelin.Mate.Msgs
         /// </summary>
         protected void OnMsgReceived(object sender, IEventData eventData)
         {
-            var argData = eventData as ModuleEventData;
+            var argData = eventData as MqttMsgEventData<MqttMsg>;
             if (argData == null)
             {
                 return;
             }
-            var args = argData.EventParams;
+            var args = argData.StrMsg;
             if (String.IsNullOrWhiteSpace(args))
             { return; }
             var mqttMsg = JsonConvert.DeserializeObject<MqttMsg>(args);
