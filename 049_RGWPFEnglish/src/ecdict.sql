@@ -1,4 +1,4 @@
--- 英汉词典库 ecdict.db（Constants.ECDictDbFile，运行时下载）中 BLLECDict 读的表
+-- 英汉词典库 ecdict.db（Constants.ECDictDbFile，程序目录下，随安装程序提供）中 BLLECDict 读的表
 CREATE TABLE IF NOT EXISTS ECDict (
     ID INTEGER PRIMARY KEY,
     -- 单词或词组，词组中的词以空格分隔

@@ -77,7 +77,7 @@ namespace English.Tests
             Assert.Null(await Bll(Db()).FindWord("applepie"));
             Assert.Null(await Bll(Db()).FindValue<string>("Word; DROP TABLE ECDict", "apple"));
 
-            // before the download: no hit, and no empty ecdict.db that would pass for the downloaded one
+            // without the installed file: no hit, and no empty ecdict.db that would pass for the real one
             var missing = Path.Combine(Path.GetTempPath(), "english-tests-" + Guid.NewGuid().ToString("N") + ".db");
             Assert.Null(await Bll(missing).FindWord("apple"));
             Assert.Empty(await Bll(missing).FindPhraseLikeWord("apple", 0, 20));

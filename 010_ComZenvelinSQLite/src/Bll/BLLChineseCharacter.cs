@@ -24,7 +24,7 @@ namespace Com.Zenvelin.SQLite.Bll
         private static BLLChineseCharacter instance;
 
         /// <summary>
-        /// 共用的字库，读下载到本地的 hanzi.db（Constants.HanziDbFile）
+        /// 共用的字库，读程序目录下随安装程序提供的 hanzi.db（Constants.HanziDbFile）
         /// </summary>
         public static BLLChineseCharacter Instance
         {

@@ -13,7 +13,7 @@ using RG.WPF.English.Model;
 namespace RG.WPF.English.BLL
 {
     /// <summary>
-    /// 英汉词典（下载到本地的 ecdict.db 中的 ECDict 表，见 ecdict.sql）
+    /// 英汉词典（程序目录下随安装程序提供的 ecdict.db 中的 ECDict 表，见 ecdict.sql）
     /// </summary>
     public class BLLECDict : BLLBase<ECDict>
     {
