@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using Com.Zenvelin.WhiteBoard;
 using Com.Zenvelin.WhiteBoard.Msgs;
 using Com.Zenvelin.WhiteBoard.MsgModel;
 using Com.Zenvelin.WhiteBoard.Tools;
@@ -46,6 +47,14 @@ namespace WhiteBoard.Tests
             {
                 EventBus.GetInstance().UnRegister(batchId, handler);
             }
+        }
+
+        [Fact]
+        public void OneStrokePenMessages_UseTheIdsTheHostsListenOn()
+        {
+            // 039, 002 and 037 register 18 (ShowGestureHandler, payload "oneStroke") and 130 (OneStrokeSetHandler).
+            Assert.Equal(18L, (long)MsgTypeDef.ClientMsgType_ShowOneStroke);
+            Assert.Equal(130L, (long)MsgTypeDef.ClientMsgType_ClickOneStrokeOnOff);
         }
 
         [Fact]

@@ -786,7 +786,7 @@ namespace Com.Zenvelin.WhiteBoard
                 }
 
                 // 注册EventBus
-                EventBus.GetInstance().Register<UnturboWinChangeEventData>(UnturboWinChangedHandle);
+                TurboRegionChangeHelper.Instance.Init(this);
             }
             catch (Exception ex)
             {

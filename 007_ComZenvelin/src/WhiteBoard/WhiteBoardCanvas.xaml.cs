@@ -21,6 +21,7 @@ using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.WhiteBoard.MsgModel;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
+using Com.Zenvelin.WhiteBoard.Utils;
 using log4net;
 using RG.WPF.Chemist;
 using RG.WPF.Toolkit.Base;
@@ -764,12 +765,7 @@ namespace Com.Zenvelin.WhiteBoard
 
         private void ChangeWinState(object sender, ChangeType type)
         {
-            UnturboWinChangeEventData data = new UnturboWinChangeEventData()
-            {
-                WinChangeType = type,
-                ChangeObj = this
-            };
-            UnturboWinChangedHandle(sender, data);
+            TurboRegionChangeHelper.Instance.WhiteboardChangeWinState(this, type);
         }
 
         #endregion

@@ -1,7 +1,9 @@
 namespace Com.Zenvelin.Mate.UIControls {
     using Com.Zenvelin.Mate.Dictionaries;
+    using Com.Zenvelin.Mate.Msgs;
     using Com.Zenvelin.Mate.WebInteraction;
     using Com.Zenvelin.MateFiles.Pages;
+    using Com.Zenvelin.MQTT.Msgs;
     using EventCore;
     using System;
     using System.Linq;
@@ -10,7 +12,7 @@ namespace Com.Zenvelin.Mate.UIControls {
 
     /// <summary>
     /// 白板编辑控件：画布 renderCanvas 与其工具栏 boardControl，由 FileListControl 放进白板窗口。
-    /// 画布换页时从服务器取当前页的图元并合并到画布上。
+    /// 画布换页或收到白板消息(MqttInterfaces 转发的推送、清页重放的未同步消息)时，从服务器取当前页的图元并合并到画布上。
     /// </summary>
     public partial class EditControl : UserControl, IDisposable {
         public EditControl() {
@@ -25,10 +27,12 @@ namespace Com.Zenvelin.Mate.UIControls {
 
         public void InitEventBus() {
             EventBus.GetInstance().Register((long)EventDefines.SlideChanged, this.SlideChangedHandler);
+            EventBus.GetInstance().Register<MqttMsgEventData<TextMsg>>(this.SlideChangedHandler);
         }
 
         public void UnInitEvent() {
             EventBus.GetInstance().UnRegister((long)EventDefines.SlideChanged, this.SlideChangedHandler);
+            EventBus.GetInstance().UnRegister<MqttMsgEventData<TextMsg>>(this.SlideChangedHandler);
         }
 
         /// <summary>
