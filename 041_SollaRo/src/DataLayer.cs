@@ -1,6 +1,7 @@
 using Com.Zenvelin;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Login;
@@ -304,6 +305,27 @@ namespace SollaRo
 				Log.Error("ProcessPPTMsg:" + e);
 			}
 		}
+        private void ProcessPPTDownloadFileMsg(string msgParams)
+        {
+            try
+            {
+                var msgObj = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
+                object data = null;
+                if (msgObj.TryGetValue(PipeMsgType.PPTDownloadFile.ToString(), out data) || msgObj.TryGetValue(PipeMsgType.CloudDownload.ToString(), out data)
+                    || msgObj.TryGetValue(PipeMsgType.PPTSYNC.ToString(), out data))
+                {
+                    var msg = JsonConvert.DeserializeObject<PPTDownloadFileMsg>(data.ToString());
+                    UtilTools.DispatcherInvoke(() =>
+                    {
+                        OfficApplication.OpenDownloadFile(msg);
+                    });
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error("ProcessPPTDownloadFileMsg:" + e);
+            }
+        }
         private string PipeHandler(object sender, int type, string msgParams)
         {
             Log.Debug(string.Format("Type: {0}, Params:{1}", type, HideSecretParams(type, msgParams)));
@@ -347,6 +369,12 @@ namespace SollaRo
                     break;
                 case PipeMsgType.SendPPTSaveToCloud:
                     SetSyncFileMsg(msgParams);
+                    break;
+                case PipeMsgType.RequestPPTDownloadFile:
+                case PipeMsgType.ALLCloud:
+                case PipeMsgType.CLOUD:
+                    //资源库、云盘打开PPT(登录程序转发给所有客户端)
+                    ProcessPPTDownloadFileMsg(msgParams);
                     break;
             }
 

@@ -1,6 +1,7 @@
 // Plain stand-in for the PowerPoint application object and the presentation types the suite calls. PowerPoint is a
-// host program and is not served: no PowerPoint runs behind these types, and opening a file fails with the
-// COMException a machine without PowerPoint gives.
+// host program and is not served: no PowerPoint runs behind these types. Opening a file that is there gives an
+// in-memory presentation without slides under that name (the file is not read); a file that isn't there fails with
+// PowerPoint's COMException.
 using System.Runtime.InteropServices;
 using Microsoft.Office.Core;
 
@@ -106,6 +107,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public event EApplication_SlideShowEndEventHandler SlideShowEnd;
 
+        public event EApplication_WindowBeforeDoubleClickEventHandler WindowBeforeDoubleClick;
+
         internal void OnPresentationClose(Presentation pres)
         {
             PresentationClose?.Invoke(pres);
@@ -120,6 +123,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal void OnSlideShowNextSlide(SlideShowWindow wn) => SlideShowNextSlide?.Invoke(wn);
 
         internal void OnSlideShowEnd(Presentation pres) => SlideShowEnd?.Invoke(pres);
+
+        internal void OnWindowBeforeDoubleClick(Selection sel, ref bool cancel) => WindowBeforeDoubleClick?.Invoke(sel, ref cancel);
 
         private class PresentationsStandIn : Presentations
         {
@@ -142,9 +147,19 @@ namespace Microsoft.Office.Interop.PowerPoint
                 return pres;
             }
 
+            /// <summary>
+            /// The opened presentation's window becomes the active one, then AfterPresentationOpen.
+            /// </summary>
             public Presentation Open(string FileName, MsoTriState ReadOnly = MsoTriState.msoFalse, MsoTriState Untitled = MsoTriState.msoFalse, MsoTriState WithWindow = MsoTriState.msoTrue)
             {
-                throw new COMException("PowerPoint is not available: " + FileName);
+                if (!System.IO.File.Exists(FileName))
+                {
+                    throw new COMException("PowerPoint can't open the file: " + FileName);
+                }
+                var pres = new PresentationStandIn(application, FileName);
+                pres.Windows[1].Activate();
+                application.AfterPresentationOpen?.Invoke(pres);
+                return pres;
             }
         }
     }

@@ -2,7 +2,8 @@
 // windows, slides, shapes and tags, and the slide show. No PowerPoint runs behind them: they keep in memory what is
 // set on them and draw, render and save nothing (Save and SaveAs only take the new name, Export writes no file). A
 // show is run, turned and ended through SlideShowSettings.Run and the SlideShowView, which raise the application's
-// events as PowerPoint does; window handles are 0 unless a host sets them.
+// events as PowerPoint does; window handles are 0 unless a host sets them. DocumentWindow.DoubleClick stands for the
+// user double-clicking a shape (WindowBeforeDoubleClick).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,6 +48,16 @@ namespace Microsoft.Office.Interop.PowerPoint
     public delegate void EApplication_SlideShowNextSlideEventHandler(SlideShowWindow Wn);
 
     public delegate void EApplication_SlideShowEndEventHandler(Presentation Pres);
+
+    public delegate void EApplication_WindowBeforeDoubleClickEventHandler(Selection Sel, ref bool Cancel);
+
+    public enum PpSelectionType
+    {
+        ppSelectionNone = 0,
+        ppSelectionSlides = 1,
+        ppSelectionShapes = 2,
+        ppSelectionText = 3
+    }
 
     internal class PresentationStandIn : Presentation
     {
@@ -348,6 +359,18 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             Presentation.Application.ActiveWindow = this;
         }
+
+        /// <summary>
+        /// The user double-clicks the shape: it becomes the selection, then WindowBeforeDoubleClick; true when a handler
+        /// cancelled PowerPoint's own action.
+        /// </summary>
+        public bool DoubleClick(Shape shape)
+        {
+            Selection.Shapes = new ShapeRange(shape);
+            bool cancel = false;
+            Presentation.Application.OnWindowBeforeDoubleClick(Selection, ref cancel);
+            return cancel;
+        }
     }
 
     public class View
@@ -360,9 +383,33 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Selection
     {
+        internal ShapeRange Shapes;
+
+        public PpSelectionType Type => Shapes == null ? PpSelectionType.ppSelectionNone : PpSelectionType.ppSelectionShapes;
+
+        /// <summary>
+        /// Fails as in PowerPoint when no shape is selected.
+        /// </summary>
+        public ShapeRange ShapeRange => Shapes ?? throw new COMException("Nothing appropriate is currently selected.");
+
         public void Unselect()
         {
+            Shapes = null;
         }
+    }
+
+    public class ShapeRange
+    {
+        private readonly List<Shape> list;
+
+        internal ShapeRange(params Shape[] shapes)
+        {
+            list = shapes.ToList();
+        }
+
+        public int Count => list.Count;
+
+        public Shape this[object Index] => list[Convert.ToInt32(Index) - 1];
     }
 
     public class SlideShowSettings

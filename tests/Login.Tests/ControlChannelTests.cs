@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Com.Zenvelin.AppInteraction.Extentions;
@@ -10,6 +12,8 @@ using Com.Zenvelin.Constant;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Interaction.Net;
 using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
+using Com.Zenvelin.NamedPipe;
+using EventCore;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -97,6 +101,57 @@ namespace Login.Tests
 
             Send(new NetMainMsg { MsgID = 9999 });
             Assert.Null(Receive(1000));
+        }
+
+        private class PipeClient : PipeInterfaces
+        {
+            public readonly BlockingCollection<string> Received = new BlockingCollection<string>();
+
+            public PipeClient()
+            {
+                Init();
+                Register((sender, type, msg) => { Received.Add(msg); return ""; });
+            }
+        }
+
+        [Fact]
+        public void PPTCommand_ReachesTheAddInsPipeClient_AndTheAddInsStateGoesBackToThePhone()
+        {
+            // LoginMain's pipe hub and the add-in's client on a free loopback port; 2003's bus handler as InitService sets it
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            PipeInterfaces.Instances().Start(port, true);
+            var addIn = new PipeClient { PipeClientName = "MicrosoftOrWPS" };
+            addIn.Start(port);
+            var manager = typeof(AppInteract).Assembly.GetType("Com.Zenvelin.AppInteraction.Interaction.Net.Executers.ExecuterManager");
+            manager.GetMethod("InitInstanceEvent").Invoke(manager.GetProperty("Instance").GetValue(null), new object[] { 2003 });
+            try
+            {
+                Send(new NetMainMsg { MsgID = 2003, Body = Encoding.UTF8.GetBytes("{\"transition\":\"jump\",\"page\":3}") });
+                Assert.True(addIn.Received.TryTake(out string text, 10000));
+                var msg = JsonConvert.DeserializeObject<Dictionary<string, object>>(text);
+                Assert.Equal((long)PipeMsgType.CLOUD_PPT, msg["type"]);
+                var command = JsonConvert.DeserializeObject<Info4Pipe>(msg["PPT"].ToString());
+                Assert.Equal(PPTActionType.Page, command.InfoActionType);
+                Assert.Equal(3, command.CurPageIndex);
+
+                // the add-in's reply as MainViewModel.OnPPTMsgRecevied puts it on the bus
+                EventBus.GetInstance().AsycTriggerAction(new Info4Pipe { InfoActionType = PPTActionType.ResoponseInfo, FullName = Path.Combine("ppt", "lesson.pptx"), CurPageIndex = 3, TotalPageCount = 5 });
+                var reply = Receive();
+                Assert.Equal(2004, reply.MsgID);
+                var state = JsonConvert.DeserializeObject<PPTMsg>(Encoding.UTF8.GetString(reply.Body));
+                Assert.Equal("page", state.Transition);
+                Assert.Equal("lesson.pptx", state.FileName);
+                Assert.Equal(3, state.Page);
+                Assert.Equal(5, state.PageSum);
+            }
+            finally
+            {
+                addIn.Dispose();
+                PipeInterfaces.UnInstances();
+            }
         }
 
         [Fact]

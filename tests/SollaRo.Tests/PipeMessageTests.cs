@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Com.Zenvelin.DataModel;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.NamedPipe;
 using Newtonsoft.Json;
@@ -116,6 +117,24 @@ namespace SollaRo.Tests
             OfficeApplication.GetInstance().ThumsTimer = new System.Timers.Timer(60000);
             SendToPPT(env.Info.PresentationMD5, MateAddinToPPTMsgTypes.StopLoadPPTThums, "");
             Assert.True(TestEnv.WaitFor(() => OfficeApplication.GetInstance().ThumsTimer == null));
+        }
+
+        [Fact]
+        public void APlayRequestFromTheLibrary_OpensTheFileOnActive_AndStartsItsShowOnRequestPlay()
+        {
+            // DataLayer hands each relayed PPTDownloadFileMsg to the controller through the WPF dispatcher
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pptx");
+            File.WriteAllText(path, "");
+            OfficeApplication.GetInstance().OpenDownloadFile(new PPTDownloadFileMsg { ActualPath = path, Request = RequestType.Active });
+            Assert.Equal(path, NextToMate(PPTToMateAddinMsgTypes.AfterPresentationOpen).PPTFullName);
+            OfficeApplication.GetInstance().OpenDownloadFile(new PPTDownloadFileMsg { ActualPath = path, Request = RequestType.RequestPlay });
+            Assert.Equal(path, NextToMate(PPTToMateAddinMsgTypes.SlideShowBegin).PPTFullName);
+
+            var presentation = OfficeApplication.GetInstance().PPTVariableInfos.Single(p => p.PPTFullName == path).PPTPresentation;
+            presentation.SlideShowWindow.View.Exit();
+            NextToMate(PPTToMateAddinMsgTypes.SlideShowEnd);
+            presentation.Close();
+            env.Presentation.Windows[1].Activate();
         }
 
         [Fact]

@@ -2,9 +2,13 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using Com.Zenvelin.NamedPipe;
+using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Newtonsoft.Json;
 using SollaRo.Utils;
 using Xunit;
+using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 
 namespace SollaRo.Tests
 {
@@ -15,11 +19,13 @@ namespace SollaRo.Tests
     [Collection("AddIn")]
     public class ShapeToolsTests
     {
+        private readonly TestEnv env;
         private readonly Slide slide;
         private readonly string png = Path.Combine(Path.GetTempPath(), "SollaRoTests800x600.png");
 
         public ShapeToolsTests(TestEnv env)
         {
+            this.env = env;
             slide = env.Presentation.Slides[1];
             using (var bitmap = new Bitmap(800, 600))
             {
@@ -52,6 +58,31 @@ namespace SollaRo.Tests
             int count = slide.Shapes.Count;
             Assert.False(ShapeTools.InsertPicture(png + ".none", "", "hanzi"));
             Assert.Equal(count, slide.Shapes.Count);
+        }
+
+        [Fact]
+        public void ACardDoubleClicked_IsHiddenAndReopenedWithItsData_AndItsReplacementTakesItsPlace()
+        {
+            Assert.True(ShapeTools.InsertPicture(png, "{\"id\":2}", "PhysicsLine"));
+            Shape card = Last;
+            Assert.True(env.Presentation.Windows[1].DoubleClick(card));
+
+            PPTToMateAddinMsgModel model;
+            do
+            {
+                model = JsonConvert.DeserializeObject<PPTToMateAddinMsgModel>(env.Server.Next(PipeMsgType.MATE_MSG_OPEN_MATE_WPS_OR_EXE)["PPTMateAddinMsgType"].ToString());
+            } while (model.PPTMsgType != PPTToMateAddinMsgTypes.ShowClassTool);
+            var tool = JsonConvert.DeserializeObject<ShowClassToolWindowModel>(model.Message);
+            Assert.Equal(ShowClassToolTypes.PhysicsLine, tool.ShowClassToolType);
+            Assert.Equal("{\"id\":2}", tool.Data);
+            Assert.Same(card, env.Info.EditClassToolShapes[tool.ClassToolKey]);
+            Assert.Equal(MsoTriState.msoFalse, card.Visible);
+
+            // what MateAddinMsgDealHelper.InsertClassTool calls on MateAddin's insert (it then deletes the card, on the WPF dispatcher)
+            Assert.True(ShapeTools.InsertPhysicsLine(png, "{\"id\":3}"));
+            Assert.Equal(card.Left, Last.Left);
+            Assert.Equal(card.Top, Last.Top);
+            Assert.False(ShapeTools.Editing);
         }
 
         [Fact]

@@ -87,6 +87,7 @@ namespace Com.Zenvelin.Login.Msgs
                       case MqttType.投屏通知启动投屏:
                       case MqttType.程序分享_视频请求:
                       case MqttType.程序分享_停止视频:
+                      case MqttType.PPTCommand:
                           ExecuteMqCmd(msg.CommandType, arg2);
                           break;
                       //In this case，电脑端账号在手机APP上登录了，只有在v5.6.1的协议中才上报是否移动端登录

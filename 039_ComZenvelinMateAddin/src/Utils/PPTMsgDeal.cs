@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -14,6 +16,9 @@ using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.PPTAddInEvent;
 using log4net;
 using Newtonsoft.Json;
+using RG.WPF.Chemist;
+using RG.WPF.Chemist.Controls;
+using RG.WPF.Chemist.Models;
 using RG.WPF.SolidGeometry.Constans;
 using static Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using MathWindow = Com.Zenvelin.WhiteBoard.Tools.ClassTools.MathWindow;
@@ -395,6 +400,8 @@ namespace Com.Zenvelin.MateAddin.Utils
                     MathWindow mathWindow = MathWindow.Instance;
                     mathWindow.SetTargetScene(RG.WPF.Math.Controls.Enum.TARGETSCENE.PPT);
                     mathWindow.ParentHandel = owner;
+                    // 单例窗口关闭只是隐藏，先清掉上次打开时的订阅
+                    mathWindow.ClearAllEvent();
                     mathWindow.CancelAction = cancelAction;
                     mathWindow.InsertAction = insertAction;
                     mathWindow.OnInsertPPTClick += (s, e) =>
@@ -404,10 +411,43 @@ namespace Com.Zenvelin.MateAddin.Utils
                     mathWindow.Show();
                     SetOwner(mathWindow, owner);
                     break;
+                case ShowClassToolTypes.Chemist:
+                    ChemistWindow.InitFormulaLibs();
+                    RWord word = string.IsNullOrEmpty(data) ? null : JsonConvert.DeserializeObject<RWord>(data, new JsonRWordConverter());
+                    ChemistWindow.ShowWin(null, word != null, word, null);
+                    ChemistWindow chemistWindow = ChemistWindow.Instance;
+                    // 关闭只是隐藏窗口：关闭时取消，插入后不再取消
+                    CancelEventHandler closing = null;
+                    closing = (s, e) => { chemistWindow.Closing -= closing; cancelAction(); };
+                    chemistWindow.Closing += closing;
+                    chemistWindow.InsertAction = (id, rword, isModified, w) =>
+                    {
+                        chemistWindow.Closing -= closing;
+                        insertAction(JsonConvert.SerializeObject(rword), SaveChemistImage(rword));
+                    };
+                    SetOwner(chemistWindow, owner);
+                    break;
                 default:
                     log.Info("ShowClassTool Not Support: " + tool.ShowClassToolType);
                     break;
             }
+        }
+
+        /// <summary>
+        /// 化学式画成透明底的png，返回路径
+        /// </summary>
+        private static string SaveChemistImage(RWord word)
+        {
+            var document = new BoxDocument(word);
+            document.Measure(document.Size);
+            document.Arrange(new Rect(document.Size));
+            Directory.CreateDirectory(Constants.TempFolder);
+            string path = Path.Combine(Constants.TempFolder, Guid.NewGuid() + ".png");
+            using (var stream = File.Create(path))
+            {
+                ControlsTool.GenerateImage(ControlsTool.RenderVisaulToBitmap(document, (int)Math.Ceiling(document.Size.Width), (int)Math.Ceiling(document.Size.Height)), ControlsTool.ImageFormat.PNG, stream);
+            }
+            return path;
         }
 
         /// <summary>

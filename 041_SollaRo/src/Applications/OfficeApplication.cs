@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Principal;
 using Com.Zenvelin;
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.DataModel.NetMsgModel;
 using Com.Zenvelin.Login.Interaction.Net.NetMsgModel;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
@@ -64,6 +65,7 @@ namespace SollaRo.Applications
             application.SlideShowBegin += OnSlideShowBegin;
             application.SlideShowNextSlide += OnSlideShowNextSlide;
             application.SlideShowEnd += OnSlideShowEnd;
+            application.WindowBeforeDoubleClick += OnWindowBeforeDoubleClick;
         }
 
         public void Dispose()
@@ -78,6 +80,7 @@ namespace SollaRo.Applications
                 application.SlideShowBegin -= OnSlideShowBegin;
                 application.SlideShowNextSlide -= OnSlideShowNextSlide;
                 application.SlideShowEnd -= OnSlideShowEnd;
+                application.WindowBeforeDoubleClick -= OnWindowBeforeDoubleClick;
             }
             SendPPTMsgToMateAddin("", PPTToMateAddinMsgTypes.AddInShutdown, new PPTToMateAddInShutdownModel { IsMicrosoftOpenPPT = Constants.IsMicrosoftOpenPPT }.ToString());
         }
@@ -254,6 +257,29 @@ namespace SollaRo.Applications
                 ActivePPT(info.PPTSlideShowWindow);
             }
         }
+
+        /// <summary>
+        /// 资源库、云盘要打开的PPT：Active 时打开(已打开的激活)，RequestPlay 时打开并放映
+        /// </summary>
+        public void OpenDownloadFile(PPTDownloadFileMsg msg)
+        {
+            if (msg.Request != RequestType.Active && msg.Request != RequestType.RequestPlay)
+            {
+                return;
+            }
+            if (PPTVariableInfos.Any(p => p.PPTPresentation.FullName == msg.ActualPath))
+            {
+                ActivePPT(msg.ActualPath);
+            }
+            else
+            {
+                application.Presentations.Open(msg.ActualPath);
+            }
+            if (msg.Request == RequestType.RequestPlay)
+            {
+                StartPlay(msg.ActualPath);
+            }
+        }
         #endregion
 
         #region 课堂工具
@@ -273,6 +299,34 @@ namespace SollaRo.Applications
             }
             showClassTool.PresentationHandle = info.PresentationWindowHandle;
             SendPPTMsgToMateAddin(info.PresentationMD5, PPTToMateAddinMsgTypes.ShowClassTool, showClassTool.ToString());
+        }
+
+        /// <summary>
+        /// 双击插入的课堂工具图片重新编辑：图片隐藏并按新的课堂工具key记下，教学黑板带着图片上的数据打开它的工具；
+        /// 新图插在它的位置上后删掉它，取消时恢复显示(MateAddinMsgDealHelper)
+        /// </summary>
+        private void OnWindowBeforeDoubleClick(Selection sel, ref bool cancel)
+        {
+            if (sel.Type != PpSelectionType.ppSelectionShapes || sel.ShapeRange.Count != 1 || !sel.ShapeRange[1].Name.StartsWith("classtool-")
+                || !Enum.TryParse(sel.ShapeRange[1].Name.Substring("classtool-".Length), true, out ShowClassToolTypes type))
+            {
+                return;
+            }
+            cancel = true;
+            Shape shape = sel.ShapeRange[1];
+            var showClassTool = new ShowClassToolWindowModel
+            {
+                ClassToolKey = Guid.NewGuid().ToString(),
+                //立体几何图片由几何工具重新生成
+                ShowClassToolType = type == ShowClassToolTypes.Cube || type == ShowClassToolTypes.Cone || type == ShowClassToolTypes.Cylinder ? ShowClassToolTypes.Geometry : type,
+                Data = shape.Tags["data"]
+            };
+            GetPPTVarInfo(application.ActivePresentation).EditClassToolShapes[showClassTool.ClassToolKey] = shape;
+            ShapeTools.Editing = true;
+            ShapeTools.EditShapeLeft = shape.Left;
+            ShapeTools.EditShapeTop = shape.Top;
+            SetShpaeVisible(shape, MsoTriState.msoFalse);
+            ShowClassToolWindow(showClassTool);
         }
 
         /// <summary>

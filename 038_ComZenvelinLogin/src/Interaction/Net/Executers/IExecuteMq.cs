@@ -1,3 +1,5 @@
+using System;
+
 namespace Com.Zenvelin.Login.Interaction.Net.Executers
 {
     /// <summary>
@@ -5,6 +7,11 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
     /// </summary>
     internal interface IExecuteMq : IExecute
     {
+        /// <summary>
+        /// 执行完成事件：参数为回给移动端的消息(PPT状态)，由ExecuterManager经MQTT发布
+        /// </summary>
+        event Action<string> ExecuteMqDoneEvent;
+
         void ExecuteMq(string msg);
     }
 }

@@ -189,6 +189,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
 
         #region IExecuteMq 成员
 
+        public event Action<string> ExecuteMqDoneEvent;
+
         public void ExecuteMq(string msg)
         {
             log.Debug("Photo Transport:ExecuteMq: " + msg);
@@ -313,6 +315,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
         #endregion
 
         #region IExecuteMq 成员
+
+        public event Action<string> ExecuteMqDoneEvent;
 
         public void ExecuteMq(string msg)
         {
@@ -581,6 +585,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
         #endregion
 
         #region IExecuteMq 成员
+
+        public event Action<string> ExecuteMqDoneEvent;
 
         public void ExecuteMq(string msg)
         {

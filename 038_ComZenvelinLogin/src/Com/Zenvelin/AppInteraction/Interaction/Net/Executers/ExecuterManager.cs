@@ -138,6 +138,10 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
                                 }
 
                                 execute = obj as IExecuteMq;
+                                if (execute is IExecuteMq)
+                                {
+                                    (execute as IExecuteMq).ExecuteMqDoneEvent += ExecuterManager_ExecuteMqDoneEvent;
+                                }
                                 // Returns the created object whatever its kind, so a type with
                                 // only IExecute is still cached but is ignored by every Execute
                                 // overload.
