@@ -140,12 +140,11 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
-        /// 指定名称(不含扩展名)的运行中进程，不含当前进程，没有返回null
+        /// 指定名称(不含扩展名)的运行中进程(含当前进程)，没有返回null
         /// </summary>
         public static Process[] RunningInstance(string processName)
         {
-            int currentId = Process.GetCurrentProcess().Id;
-            Process[] processes = Process.GetProcessesByName(processName).Where(p => p.Id != currentId).ToArray();
+            Process[] processes = Process.GetProcessesByName(processName);
             return processes.Length == 0 ? null : processes;
         }
 

@@ -46,6 +46,7 @@ namespace Com.Zenvelin.SQLite
                     var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Com.Zenvelin.SQLite.synccloud.sql");
                     // File.Create truncates an existing file, so a forced rebuild replaces the
                     // whole database with the template.
+                    FileUtil.CreateDirectory(Path.GetDirectoryName(fileName));
                     File.Create(fileName).Close();
                     using (var reader = new StreamReader(stream))
                     using (var conn = GetSQLiteConnection("Data Source=" + fileName))

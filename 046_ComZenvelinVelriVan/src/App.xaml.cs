@@ -197,7 +197,8 @@ namespace Com.Zenvelin.VelriVan
         private void Win_Loaded(object sender, RoutedEventArgs e)
         {
             MainWindow = win;
-            ApplicationCrashRecovery.RegisterApplicationRestart("重启信息", CrashRecoveryApi.RestartFlags.NONE);
+            // 崩溃后按重启参数启动(重启标志 次数)，ParseArgs认得
+            ApplicationCrashRecovery.RegisterApplicationRestart(SRestartFlag + " " + (RestartCount + 1), CrashRecoveryApi.RestartFlags.NONE);
             ApplicationCrashRecovery.RegisterApplicationRecoveryCallback();
             ApplicationCrashRecovery.OnApplicationCrashed += ApplicationCrashRecovery_OnApplicationCrashed;
 

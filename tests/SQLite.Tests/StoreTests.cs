@@ -64,9 +64,10 @@ namespace SQLite.Tests
         }
 
         [Fact]
-        public void SetConnectionString_CreatesStoreAtVersion12()
+        public void SetConnectionString_CreatesStoreAtVersion12_InADataFolderWithNoDatabaseFolderYet()
         {
-            var file = TempDb();
+            // as Constants.DatabaseFile: <data folder>\Database\iibMate.db
+            var file = Path.Combine(Path.GetTempPath(), "sqlite-tests-" + Guid.NewGuid().ToString("N"), "Database", "iibMate.db");
             EvlaTo.SetConnectionString(file);
 
             Assert.True(File.Exists(file));

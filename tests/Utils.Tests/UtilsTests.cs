@@ -82,6 +82,15 @@ namespace Utils.Tests
             Assert.Equal(0, BasicUtil.CompareToVersion("V2.1", "2.1.0"));
             Assert.Equal(1, BasicUtil.CompareToVersion("3.0", "2.9.9", ""));
         }
+
+        [Fact]
+        public void RunningInstance_ByName_CountsTheCurrentProcess()
+        {
+            // as VelriVan asks "is VelriVan running" from inside itself
+            Process current = Process.GetCurrentProcess();
+            Assert.Contains(BasicUtil.RunningInstance(current.ProcessName), p => p.Id == current.Id);
+            Assert.Null(BasicUtil.RunningInstance("no-such-process-" + Guid.NewGuid().ToString("N")));
+        }
     }
 
     public class StartUpTests

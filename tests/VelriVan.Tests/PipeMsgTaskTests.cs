@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Com.Zenvelin.Cloud.Event;
+using Com.Zenvelin.Event;
+using Com.Zenvelin.Mate.Event;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.VelriVan.DataCenter;
@@ -82,6 +84,58 @@ namespace VelriVan.Tests
                 Thread.Sleep(50);
             }
             return condition();
+        }
+
+        /// <summary>What the modules get on the bus under eventId once the hub has sent msg.</summary>
+        private string ToModule(long eventId, Dictionary<string, object> msg)
+        {
+            var got = new BlockingCollection<string>();
+            BusEventHanlder handler = (sender, data) => got.Add(((ModuleEventData)data).EventParams);
+            EventBus.GetInstance().Register(eventId, handler);
+            try
+            {
+                hub.SendMsg(JsonConvert.SerializeObject(msg));
+                return got.TryTake(out string json, 15000) ? json : null;
+            }
+            finally
+            {
+                EventBus.GetInstance().UnRegister(eventId, handler);
+            }
+        }
+
+        [Fact]
+        public void NetErrorFromLoginMain_IsTriggeredToTheModules()
+        {
+            var changes = new BlockingCollection<bool>();
+            BusEventHanlder handler = (sender, data) => changes.Add(((NetChangedEventData)data).IsError);
+            EventBus.GetInstance().Register<NetChangedEventData>(handler);
+            try
+            {
+                hub.SendNetError(true);
+                Assert.True(changes.TryTake(out bool isError, 15000) && isError);
+                hub.SendNetError(false);
+                Assert.True(changes.TryTake(out isError, 15000) && !isError);
+            }
+            finally
+            {
+                EventBus.GetInstance().UnRegister<NetChangedEventData>(handler);
+            }
+        }
+
+        [Fact]
+        public void OpenCloud_RelayedByLoginMain_OpensTheResourceWindowOnTheCloud()
+        {
+            // App.OpenCloud's message, which LoginMain relays unchanged
+            string json = ToModule(ModuleMsgType.OpenResource, new Dictionary<string, object> { { "type", PipeMsgType.MsgTypeExeOpenCloud } });
+            Assert.Equal(2, JsonConvert.DeserializeObject<ParentHandleModel>(json).Type);
+        }
+
+        [Fact]
+        public void AltimeterModeFromLoginMain_GoesToTheConnectModule()
+        {
+            // as LoginMain's Send2WhiteBoard sends it
+            var msg = new Dictionary<string, object> { { "type", PipeMsgType.PIPE_PACK | PipeMsgType.ALIMETER }, { "AlimeterWhiteBoard", new InfoOnAlimeterWhiteBoard { Mode = 3 } } };
+            Assert.Equal(3, JsonConvert.DeserializeObject<InfoOnAlimeterWhiteBoard>(ToModule(ModuleMsgType.InfoOnAlimeterWhiteBoard, msg)).Mode);
         }
 
         [Fact]

@@ -245,9 +245,9 @@ namespace Com.Zenvelin.NamedPipe
         MSG_PIPE_SHOW_MAIN_WINDOW = 137,
         MSG_PIPE_SHOW_SCREEN_SHOT = 138,
         MSG_PIPE_SEND_PPT_TO_CLOUD = 139,
-        MSG_PIPE_GESTURE_CLOUD_REAPTE_WHITEBOARD = 140,
+        MSG_PIPE_GESTURE_CLOUD_REAPTE_WHITEBOARD = MsgTypeExeOpenCloud, //打开云盘(我的资源)，PPTPrimaryNoDesktop启动时主程序经登录程序发给自己
         MSG_PIPE_TYPE_USERGUIDE = 141,
-        MSG_PIPE_ALIMETER_WHITE_BOARD = 142,
+        MSG_PIPE_ALIMETER_WHITE_BOARD = ALIMETER, //展台模式("AlimeterWhiteBoard")，登录程序Send2WhiteBoard发来
         MSG_PIPE_PRIMARY_SCREEN = 143,
         MSG_PIPE_PPT_MUTEX_VIEW = 144,
         MSG_PIPE_APP_PHOTOSHOT_DISPLAY_WB = 145,

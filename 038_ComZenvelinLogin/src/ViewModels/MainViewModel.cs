@@ -1656,7 +1656,7 @@ namespace Com.Zenvelin.Login.ViewModels
             InfoOnAlimeterWhiteBoard msg = new InfoOnAlimeterWhiteBoard();
             msg.Mode = mode;
             msg.Source = 0; //是大屏.
-            string msgStr = JsonConvert.SerializeObject(new Dictionary<string, object> { { "type", PipeMsgType.PIPE_PACK | PipeMsgType.ALIMETER }, { PipeMsgType.ALIMETER.ToString(), msg } });
+            string msgStr = JsonConvert.SerializeObject(new Dictionary<string, object> { { "type", PipeMsgType.PIPE_PACK | PipeMsgType.ALIMETER }, { "AlimeterWhiteBoard", msg } });
             PipeInterfaces.Instances().SendMsg(msgStr, null, false);
         }
 

@@ -1,5 +1,6 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
+using Com.Zenvelin.Event;
 using Com.Zenvelin.VelriVan.EventCenter;
 using Com.Zenvelin.VelriVan.Windows;
 using EventCore;
@@ -17,6 +18,7 @@ namespace Com.Zenvelin.VelriVan.DataCenter
         private string token = "";
         private bool needShowTip;
         private bool isShowBanner;
+        private bool isNetError;
 
         public static GlobalProperty Instance
         {
@@ -125,7 +127,23 @@ namespace Com.Zenvelin.VelriVan.DataCenter
             set { isShowBanner = value; RaisePropertyChanged("IsShowBanner"); }
         }
 
-        public bool IsNetError { get; set; }
+        /// <summary>
+        /// 网络是否异常；改变时通知GlobalNotifyProperty并发出NetChangedEventData
+        /// </summary>
+        public bool IsNetError
+        {
+            get { return isNetError; }
+            set
+            {
+                if (isNetError != value)
+                {
+                    GlobalNotifyProperty.NetError = value;
+                    isNetError = value;
+                    RaisePropertyChanged("IsNetError");
+                    EventBus.GetInstance().TriggerAction(new NetChangedEventData(isNetError));
+                }
+            }
+        }
 
         /// <summary>
         /// 云空间不足不再提示

@@ -108,7 +108,6 @@ namespace Com.Zenvelin.VelriVan.WebInteraction
         {
             base.OnNetChanged(isNetError);
             GlobalProperty.Instance.IsNetError = isNetError;
-            GlobalNotifyProperty.NetError = isNetError;
         }
     }
 }
