@@ -152,7 +152,7 @@ namespace VelriVan.Tests
                 var sent = JsonConvert.DeserializeObject<Dictionary<string, object>>(tokenMsg);
                 Assert.Equal("t-1", sent["Token"]);
                 Assert.Equal("127.0.0.1", sent["service"]);
-                Assert.Equal("t-1", GlobalProperty.Instance.Token);
+                Assert.True(WaitFor(() => GlobalProperty.Instance.Token == "t-1"));
                 Assert.True(WaitFor(() => hub.Received.Any(x => (x.Type & ~0x1000) == (int)PipeMsgType.CheckVersion)));
             }
             finally
