@@ -50,6 +50,10 @@ namespace QUARARIX.Communication
             Connected = tcpClient.Connected;
 
             tokenSource = new CancellationTokenSource();
+        }
+
+        public void Start()
+        {
             //开启接收数据线程
             thread = new Thread(ReceiveData);
             thread.IsBackground = true;

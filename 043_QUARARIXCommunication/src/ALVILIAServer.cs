@@ -101,6 +101,7 @@ namespace QUARARIX.Communication
                         client.MsgEvent += Client_MsgEvent;
                         client.ClientChangedEvent += OnClientChanged;
                         client.RegisterTypeDataEvent += OnRegisterTypeData;
+                        client.Start();
                         lock (clients)
                         {
                             clients.Add(client);
