@@ -62,12 +62,12 @@ namespace Altimeter.Windows
             {
                 return;
             }
-            if (Visibility != Visibility.Visible)
-            {
-                return;
-            }
             this.Dispatcher.Invoke(() =>
             {
+                if (Visibility != Visibility.Visible)
+                {
+                    return;
+                }
                 // Each entry looks like "14:05:09 123:msg" followed by a line break.
                 string content = DateTime.Now.ToString("HH:mm:ss fff") + ":" + msg + " \r\n";
                 txtLog.Text += content;
@@ -80,7 +80,11 @@ namespace Altimeter.Windows
 
             this.Dispatcher.Invoke(() =>
             {
-                int.TryParse(txtSetValue.Text, out settingValue);
+                int parsedValue;
+                if (int.TryParse(txtSetValue.Text, out parsedValue))
+                {
+                    settingValue = parsedValue;
+                }
             });
 
             return settingValue;
