@@ -127,9 +127,14 @@ namespace Com.Zenvelin.AppInteraction.UIControls
         {
             if (DataContext is FileContent content)
             {
-                // Index moves before the lookup, so paging past either end throws from the
-                // collection indexer and Index keeps the out-of-range value.
-                var newIndex = next ? ++Index : --Index;
+                // Paging past either end is ignored and Index keeps its current value.
+                var newIndex = next ? Index + 1 : Index - 1;
+                if (newIndex < 0 || newIndex >= content.SlidePages.Count)
+                {
+                    return;
+                }
+
+                Index = newIndex;
                 log.Debug("Page:CurGotoIndex:" + Index);
                 var file = content.SlidePages[Index];
                 await DisplaySelectedPhoto(file);
