@@ -436,7 +436,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                 {
                     pdfDoc.Dispose();
                 }
-                (cefWebBrowser)?.GetBrowser().StopLoad();
+                (cefWebBrowser)?.GetBrowser()?.StopLoad();
                 cefWebBrowser?.Dispose();
                 gridPPT.Children.Remove(cefWebBrowser);
                 cefWebBrowser = null;
@@ -821,7 +821,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                                     // the address changes.
                                     if (cefWebBrowser != null)
                                     {
-                                        cefWebBrowser.GetBrowser().StopLoad();
+                                        cefWebBrowser.GetBrowser()?.StopLoad();
                                         cefWebBrowser.Address = curPreUrl;
                                     }
                                     else
@@ -851,7 +851,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                 {
                     // On a failed detail request, media types show retry in the player, and other
                     // types show it in the panel.
-                    if ((file as CoursewareModel).ExtensionType != SourceType.其他)
+                    if ((file as CoursewareModel).ExtensionType != SourceType.其他 && (file as CoursewareModel).ExtensionType != SourceType.课件)
                     {
                         player.btnTryagain.Visibility = Visibility.Visible;
                         player.tbLoadingName.Text = "加载失败";
@@ -863,6 +863,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                     }
                     else
                     {
+                        gridLoading.Visibility = Visibility.Visible;
                         btnTryagain.Visibility = Visibility.Visible;
                         tbLoadingName.Text = "加载失败";
                     }
@@ -896,6 +897,11 @@ namespace Com.Zenvelin.Courseware.UIContent
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
             SynchronizationContext.Current.Post(async pl =>
             {
+                CancellationTokenSource cts = tokenSource;
+                if (((object[])param)[1] is CoursewareModel paramModel && paramModel.Id != curSource.Id)
+                {
+                    return;
+                }
                 if (obj.Result.Success)
                 {
                     // The list size is read on the UI thread before rendering moves to the pool,
@@ -941,10 +947,10 @@ namespace Com.Zenvelin.Courseware.UIContent
                             {
                                 // Cancellation surfaces as an exception here, which the catch
                                 // below turns into the end of the page loop.
-                                tokenSource.Token.ThrowIfCancellationRequested();
+                                cts.Token.ThrowIfCancellationRequested();
                                 return RenderPageToMemDC(i, width, height);
 
-                            }, tokenSource.Token);
+                            }, cts.Token);
                             // An anonymous item is enough because the list template binds only to
                             // Source and Height by name; every page row is 880 high.
                             observableObj.Add(new
@@ -966,7 +972,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                     {
                         // Cancellation or any other failure while rendering ends the loop; the
                         // pages already added stay on screen.
-                        tokenSource.Cancel();
+                        cts.Cancel();
                     }
                 }
                 else
