@@ -1007,7 +1007,7 @@ namespace Com.Zenvelin.Courseware.UserControls
 
                 // If the element's source no longer matches playPath, for example after a switch
                 // during the seek, the current path is reopened instead of resumed.
-                if (media.Source != null && !media.Source.ToString().Equals(playPath))
+                if (media.Source != null && !media.Source.ToString().Equals(new Uri(playPath).ToString()))
                 {
                     log.Debug("播放和标题不一致时，重新开启一次！");
                     await media.Open(new Uri(playPath));
@@ -1163,7 +1163,7 @@ namespace Com.Zenvelin.Courseware.UserControls
                 AutoResetEvent notify = new AutoResetEvent(false);
                 Thread t = new Thread((_) => CreateElementThread(hostVisual, notify));
                 t.Name = "WebBrowserw";
-                t.IsBackground = false;
+                t.IsBackground = true;
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
                 notify.WaitOne();
@@ -1190,6 +1190,7 @@ namespace Com.Zenvelin.Courseware.UserControls
             }
             catch (Exception err)
             {
+                notify.Set();
                 log.Error("MultiMediaPlayer_CreateElementThread", err);
             }
         }
