@@ -333,8 +333,8 @@ namespace Com.Zenvelin.Courseware.UserControls
             System.Threading.SynchronizationContext.Current.Post((pl) =>
             {
                 log.Debug("GetCoursewareDataEnd Begin");
-                // Reading Result here rethrows if the request task faulted. Failure results only
-                // write the end log line; the waiting box stays as it is.
+                // Reading Result here rethrows if the request task faulted. Failure results close
+                // the waiting box and write the end log line.
                 if (obj.Result.Success)
                 {
                     CoursewareGlobal.Instance.CoursewareModels = obj.Result.Content;
@@ -358,6 +358,10 @@ namespace Com.Zenvelin.Courseware.UserControls
                         //异步执行下载封面
                         BasicUtil.SetThreads(DownLoadThumbnailImg, CoursewareGlobal.Instance.CoursewareModels);
                     }
+                }
+                else
+                {
+                    WaitingBox.CloseMsg(true);
                 }
                 log.Debug("GetCoursewareDataEnd End");
             }, null);
