@@ -111,7 +111,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     {
                         var stream = await response.Content.ReadAsStreamAsync();
 
-                        using (FileStream fileStream = File.OpenWrite(filePath))
+                        using (FileStream fileStream = File.Create(filePath))
                         {
                             await stream.CopyToAsync(fileStream);
                         }
@@ -447,6 +447,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 BaseAddress = new Uri(downUrl.Scheme + "://" + downUrl.Authority),
                 Timeout = TimeSpan.FromMinutes(10)
             };
+            FileStream fileStream = null;
 
             try
             {
@@ -463,7 +464,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // The destination stream is opened here and passed down the chain. Whichever path
                 // finishes the download (merge, cancel, logout or last-chunk failure) closes it.
-                var fileStream = File.OpenWrite(desFilePath);
+                fileStream = File.OpenWrite(desFilePath);
                 httpClient.DefaultRequestHeaders.Remove("X-Authorization");
                 httpClient.DefaultRequestHeaders.Add("X-Authorization", this.Token);
                 // The token travels in the header, so the URL placeholder for it is stripped.
@@ -494,7 +495,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // Chunked download relies on byte ranges. Without an Accept-Ranges header the
                 // download fails with code 5757 instead of falling back to a single request.
-                if (response.Headers.AcceptRanges != null)
+                if (response.Headers.AcceptRanges.Contains("bytes"))
                 {
                     contentLength = response.Content.Headers.ContentLength;
                 }
@@ -520,15 +521,18 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                         return ret;
                     }
 
+                    fileStream.Close();
                     ret = JsonConvert.DeserializeObject<ResultBase<string>>(response.Content.ReadAsStringAsync().Result);
                     return ret;
                 }
 
+                fileStream.Close();
                 ret.Code = (int) response.StatusCode;
                 ret.Message = "网络异常，请检查网络设置";
             }
             catch (Exception ex)
             {
+                fileStream?.Close();
                 ret.Message = ex.ToString();
             }
             finally
@@ -560,13 +564,16 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 };
                 // A second request for the same path keeps the first model in the dictionary. The
                 // callbacks look models up by this path.
-                if (!downPartTagFiles.ContainsKey(desFilePath))
+                lock (downPartTagFiles)
                 {
-                    downPartTagFiles.Add(desFilePath, downModel);
-                }
-                else
-                {
-                    Log.Debug("资源库 DownloadPartStart: 已存在正在下载的项....." + desFilePath);
+                    if (!downPartTagFiles.ContainsKey(desFilePath))
+                    {
+                        downPartTagFiles.Add(desFilePath, downModel);
+                    }
+                    else
+                    {
+                        Log.Debug("资源库 DownloadPartStart: 已存在正在下载的项....." + desFilePath);
+                    }
                 }
 
                 successPart = 0;
@@ -581,7 +588,10 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // This total accumulates across all files so the progress percentage covers every
                 // concurrent download.
-                CoursewareGlobal.Instance.TotalPartCount += partCount;
+                lock (downPartTagFiles)
+                {
+                    CoursewareGlobal.Instance.TotalPartCount += partCount;
+                }
                 // The GUID suffix gives each run its own chunk folder, so parallel downloads of
                 // the same file name never share part files.
                 string tempPath = Path.Combine(Constants.TempFolder, Path.GetFileName(desFilePath) + Guid.NewGuid().ToString("N"));
@@ -686,9 +696,13 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                         // counted as neither.
                         if (downModel.MaxActiveNum > downModel.CurDownloadObjs.Count)
                         {
-                            var item = downModel.Chunks.First();
-                            downModel.Chunks.Remove(item);
-                            downModel.CurDownloadObjs.Add(item);
+                            DownChunkModel item;
+                            lock (downModel.CurDownloadObjs)
+                            {
+                                item = downModel.Chunks.First();
+                                downModel.Chunks.Remove(item);
+                                downModel.CurDownloadObjs.Add(item);
+                            }
                             DownloadFileing(item, url, partCount, contentLength.Value, fileModel, fileStream, partSizess);
                         }
 
@@ -815,7 +829,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 Log.Debug(msg);
                 // After logout a completed response is treated like a failure. No part file is
                 // written.
-                if (obj.Status == TaskStatus.RanToCompletion &&
+                if (obj.Status == TaskStatus.RanToCompletion && obj.Result.IsSuccessStatusCode &&
                     (long) GlobalConfig.GetParams("UserId", null) != -1)
                 {
                     using (Stream stream = obj.Result.Content.ReadAsStreamAsync().Result)
@@ -863,19 +877,24 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     return;
                 }
 
+                bool isLast;
                 lock (downModel.CurDownloadObjs)
                 {
                     downModel.CurDownloadObjs.Remove(chunk);
+                    isLast = downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1;
                 }
 
                 // This is the last chunk to finish. The destination stream must be closed before
                 // MergeFiles reopens the same path for writing.
-                if (downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1)
+                if (isLast)
                 {
                     ((FileStream) ((object[]) status)[6]).Close();
                     MergeFiles(downModel.PartDir, downModel.FileName);
                     ResultBase<string> ret2 = new ResultBase<string> {Success = true};
-                    downPartTagFiles.Remove(downModel.FileName);
+                    lock (downPartTagFiles)
+                    {
+                        downPartTagFiles.Remove(downModel.FileName);
+                    }
                     downModel.Chunks.Clear();
                     DownloadCoursewareFileSuccessEventData eventData = new DownloadCoursewareFileSuccessEventData(((object[]) status)[4], ret2, downModel.FileName);
                     // 事件发送操作
@@ -907,13 +926,16 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             {
                 if (success)
                 {
-                    successPart++;
-                    CoursewareGlobal.Instance.TotalSuccessPartCount++;
-                    // Progress is a whole percentage across all files, rounded down. For example,
-                    // 37 of 120 parts gives 30.
-                    CoursewareGlobal.Instance.SuccessPartCount =
-                        (int) Math.Floor((double) CoursewareGlobal.Instance.TotalSuccessPartCount /
-                                         CoursewareGlobal.Instance.TotalPartCount * 100.0);
+                    lock (downPartTagFiles)
+                    {
+                        successPart++;
+                        CoursewareGlobal.Instance.TotalSuccessPartCount++;
+                        // Progress is a whole percentage across all files, rounded down. For example,
+                        // 37 of 120 parts gives 30.
+                        CoursewareGlobal.Instance.SuccessPartCount =
+                            (int) Math.Floor((double) CoursewareGlobal.Instance.TotalSuccessPartCount /
+                                             CoursewareGlobal.Instance.TotalPartCount * 100.0);
+                    }
                 }
 
                 if (((object[]) status)[5] is HttpClient client)
@@ -935,9 +957,8 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             fileNames = fileNames
                 .OrderBy(n => Convert.ToInt32(Path.GetFileName(n))).ToList();
             Log.Info("开始合成下载的分片：分片总数[" + count + "] 文件名 - 【" + strMergeResultFile + "】");
-            // OpenOrCreate writes from offset 0 without truncating. Any bytes already past the
-            // merged length stay in place.
-            FileStream writeStream = new FileStream(strMergeResultFile, FileMode.OpenOrCreate);
+            // Create truncates, so no bytes of an existing file remain past the merged length.
+            FileStream writeStream = new FileStream(strMergeResultFile, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(writeStream);
             long partFileNameIndex = 0;
             FileStream readStream = null;
