@@ -374,14 +374,13 @@ namespace Com.Zenvelin.Utils
             for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(obj) - 1; i++)
             {
                 child = VisualTreeHelper.GetChild(obj, i);
-                // The name filter is applied only at this level. The recursive call passes an
-                // empty name, so deeper levels collect every element of type T.
+                // The name filter is applied at this level and passed on to every deeper level.
                 if (child is T && (((T)child).Name == name || string.IsNullOrEmpty(name)))
                 {
                     childList.Add((T)child);
                 }
 
-                childList.AddRange(GetChildObjects<T>(child, ""));
+                childList.AddRange(GetChildObjects<T>(child, name));
             }
             return childList;
         }
