@@ -109,7 +109,7 @@ namespace Com.Zenvelin.Utils
                 window.Background = System.Windows.Media.Brushes.Transparent;
                 window.ShowInTaskbar = false;
                 window.Show();
-                ActualWindowSize = new SizeF((float)window.Width, (float)window.Height);
+                ActualWindowSize = new SizeF((float)window.ActualWidth, (float)window.ActualHeight);
                 window.Close();
             }
             catch (Exception ex)
