@@ -161,11 +161,12 @@ namespace Com.Zenvelin.Utils
         {
             try
             {
-                Image ResourceImage = Image.FromFile(filename);
-
-                // The source image is not disposed here, so the file stays locked by GDI+ until it
-                // is collected.
-                return GetReducedImage(ResourceImage, width, height, targetFilePath);
+                using (Image ResourceImage = Image.FromFile(filename))
+                {
+                    // The source image is disposed on return, which releases the file lock held by
+                    // GDI+.
+                    return GetReducedImage(ResourceImage, width, height, targetFilePath);
+                }
             }
             catch (Exception ex)
             {
@@ -283,8 +284,17 @@ namespace Com.Zenvelin.Utils
                 graphics.DrawImage(fromImage, 0, 0, rect, GraphicsUnit.Pixel);
 
                 // The copy through an HBITMAP lets the local bitmap be disposed; the GDI handle
-                // from GetHbitmap is never deleted here, and FromHbitmap does not keep alpha.
-                Image img = Image.FromHbitmap(bitmap.GetHbitmap());
+                // from GetHbitmap is deleted after the copy, and FromHbitmap does not keep alpha.
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                Image img;
+                try
+                {
+                    img = Image.FromHbitmap(hBitmap);
+                }
+                finally
+                {
+                    NativeMethods.DeleteObject(hBitmap);
+                }
 
                 return img;
             }
@@ -319,18 +329,12 @@ namespace Com.Zenvelin.Utils
             return writeableBitmap;
         }
 
-        /// <summary>
-        /// This one static field is reused by GetSource, GetBitmap and GetImagePros, so these
-        /// loaders are not reentrant across threads.
-        /// </summary>
-        private static FileStream stream = null;
-
         public static BitmapImage GetSource(string filename, double _algle = 0)
         {
             BitmapImage _image = null;
             try
             {
-                using (stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
+                using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     _image = new BitmapImage();
                     _image.BeginInit();
@@ -388,7 +392,7 @@ namespace Com.Zenvelin.Utils
             BitmapImage _image = null;
             // The stream is opened outside the try, so a missing or locked file throws to the
             // caller instead of returning null.
-            stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
             try
             {
                 _image = new BitmapImage();
@@ -469,11 +473,14 @@ namespace Com.Zenvelin.Utils
         public static Bitmap GetBitmap(string filename)
         {
             Bitmap _bitmap = null;
-            // A GDI+ Bitmap built from a stream needs that stream open for its whole lifetime, yet
-            // the using block closes it before the bitmap is returned.
-            using (stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            // A GDI+ Bitmap built from a stream needs that stream open for its whole lifetime, so
+            // the file is copied into a memory stream that the bitmap keeps.
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
-                _bitmap = new Bitmap(stream);
+                var memoryStream = new MemoryStream();
+                stream.CopyTo(memoryStream);
+                memoryStream.Position = 0;
+                _bitmap = new Bitmap(memoryStream);
                 byte value = 0;
                 // Tag 274 is the orientation tag; only value 6 is handled, so other orientations
                 // leave the bitmap as stored.
@@ -617,9 +624,9 @@ namespace Com.Zenvelin.Utils
             {
                 size = imageSource.Size;
                 // Truncating the cast means only whole multiples of 90 count; a negative odd
-                // quarter gives -1 and the sides are not swapped.
+                // quarter gives -1, which also swaps the sides.
                 int i = (int)imageInfo.Angle / 90;
-                if (i % 2 == 1)
+                if (i % 2 != 0)
                 {
                     size = new System.Drawing.Size(size.Height, size.Width);
                 }
@@ -635,7 +642,7 @@ namespace Com.Zenvelin.Utils
         public static BitmapImage GetBitmap(ImageInfo imageInfo)
         {
             BitmapImage _image = null;
-            stream = new FileStream(imageInfo.Filename, FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream(imageInfo.Filename, FileMode.Open, FileAccess.Read);
             try
             {
                 _image = new BitmapImage();
@@ -716,13 +723,10 @@ namespace Com.Zenvelin.Utils
         /// <returns></returns>
         public static Image ByteArrayToImage(byte[] Bytes)
         {
-            // GDI+ needs the source stream for the image's whole life; disposing it here can make
-            // later draws or saves of the image fail.
-            using (MemoryStream ms = new MemoryStream(Bytes))
-            {
-                Image image = Image.FromStream(ms);
-                return image;
-            }
+            // GDI+ needs the source stream for the image's whole life, so it is left open here.
+            MemoryStream ms = new MemoryStream(Bytes);
+            Image image = Image.FromStream(ms);
+            return image;
         }
 
         /// <summary>
@@ -732,17 +736,16 @@ namespace Com.Zenvelin.Utils
         /// <returns></returns>
         public static Bitmap BitmapImageToBitmap(BitmapSource bitmapImage)
         {
-            using (MemoryStream outStream = new MemoryStream())
-            {
-                BitmapEncoder enc = new PngBitmapEncoder();
-                enc.Frames.Add(BitmapFrame.Create(bitmapImage));
-                enc.Save(outStream);
-                // The bitmap keeps reading from the stream, which is disposed at the end of the
-                // using block.
-                Bitmap bitmap = new Bitmap(outStream);
+            MemoryStream outStream = new MemoryStream();
+            BitmapEncoder enc = new PngBitmapEncoder();
+            enc.Frames.Add(BitmapFrame.Create(bitmapImage));
+            enc.Save(outStream);
+            outStream.Position = 0;
+            // The bitmap keeps reading from the stream, which is left open for the bitmap's
+            // lifetime.
+            Bitmap bitmap = new Bitmap(outStream);
 
-                return bitmap;
-            }
+            return bitmap;
         }
 
         /// <summary>
@@ -995,13 +998,12 @@ namespace Com.Zenvelin.Utils
         public static Bitmap CopyBitmap(Bitmap bitmap)
         {
             if (bitmap == null) return null;
-            using (var stream = new MemoryStream())
-            {
-                bitmap.Save(stream, ImageFormat.Png);
-                // Going through PNG makes the copy independent of the original's source stream,
-                // though the new Bitmap still depends on this stream, which is disposed on return.
-                return new Bitmap(stream);
-            }
+            var stream = new MemoryStream();
+            bitmap.Save(stream, ImageFormat.Png);
+            stream.Position = 0;
+            // Going through PNG makes the copy independent of the original's source stream;
+            // the new Bitmap depends on this stream, which is left open for its lifetime.
+            return new Bitmap(stream);
         }
 
         /// <summary>
@@ -1322,7 +1324,7 @@ namespace Com.Zenvelin.Utils
         public static List<ImagePro> GetImagePros(string filename)
         {
             List<ImagePro> list = null;
-            stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
             try
             {
                 // 读前4字节
@@ -1434,8 +1436,8 @@ namespace Com.Zenvelin.Utils
             }
             finally
             {
-                // The static stream field is shared by every loader in this class; calls that
-                // overlap across threads can close or replace each other's stream.
+                // The stream is local to this call, so calls that overlap across threads do not
+                // close or replace each other's stream.
                 stream.Flush();
                 stream.Close();
                 stream.Dispose();
