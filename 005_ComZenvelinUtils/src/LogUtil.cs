@@ -113,6 +113,10 @@ namespace Com.Zenvelin.Utils
                         {
                             defaultFilePath = Path.Combine(defaultFilePath,baseFileName);
                         }
+                        else
+                        {
+                            defaultFilePath = Path.Combine(defaultFilePath, Path.GetFileName(logFile));
+                        }
 
                         rollingFileAppender.File = defaultFilePath;
                         // A changed File takes effect only after ActivateOptions.
