@@ -22,10 +22,8 @@ namespace Com.Zenvelin.Utils
 
         private static void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            // Change events raised while a rebuild is already running are dropped; the rebuild in
-            // progress will pick up the current state.
-            if (_inRefresh)
-                return;
+            // Change events raised while a rebuild is already running wait for it and then rebuild
+            // again, so the cached list reflects the latest state.
             lock (_lockChanged)
             {
                 // Raising the flag before Refresh is what lets Refresh do any work.
@@ -36,8 +34,6 @@ namespace Com.Zenvelin.Utils
 
         private static void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
-            if (_inRefresh)
-                return;
             lock (_lockChanged)
             {
                 _needRefresh = true;
@@ -58,14 +54,15 @@ namespace Com.Zenvelin.Utils
 
             foreach (NetAdapter netAdapter in _allNetAdapters)
             {
-                // These are case-sensitive substring tests on the WMI ServiceName.
-                if (netAdapter.ServiceName.Contains("vmnetadapter")
-                    || netAdapter.ServiceName.Contains("ppoe")
-                    || netAdapter.ServiceName.Contains("bthpan")
-                    || netAdapter.ServiceName.Contains("tapvpn")
-                    || netAdapter.ServiceName.Contains("ndisip")
+                // These are case-insensitive substring tests on the WMI ServiceName.
+                string serviceName = netAdapter.ServiceName.ToLowerInvariant();
+                if (serviceName.Contains("vmnetadapter")
+                    || serviceName.Contains("ppoe")
+                    || serviceName.Contains("bthpan")
+                    || serviceName.Contains("tapvpn")
+                    || serviceName.Contains("ndisip")
 
-                    || netAdapter.ServiceName.Contains("sinforvnic"))  //框护虚拟网卡
+                    || serviceName.Contains("sinforvnic"))  //框护虚拟网卡
                     continue;
 
                 //没有启用的网卡
@@ -158,11 +155,11 @@ namespace Com.Zenvelin.Utils
                     return;
                 }
                 _inRefresh = true;
+                _needRefresh = false;
                 // The list reference is replaced as a whole, so readers see either the old list or
                 // the new one.
                 _allNetAdapters = GetAllNetAdapterCore();
                 _inRefresh = false;
-                _needRefresh = false;
             }
         }
 
