@@ -739,6 +739,10 @@ namespace Com.Zenvelin.Utils
                 {
                     RegistryKey masterKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, v);
                     masterKey = masterKey.OpenSubKey(path, false);
+                    if (masterKey == null)
+                    {
+                        continue;
+                    }
 
                     var subJunNames = masterKey.GetSubKeyNames();
                     foreach (var subJunname in subJunNames)
