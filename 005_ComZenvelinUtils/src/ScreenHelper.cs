@@ -52,7 +52,7 @@ namespace Com.Zenvelin.Utils
                 }
                 catch
                 {
-                    var picture = Graphics.FromHwnd(handle);
+                    var picture = Graphics.FromHwnd(IntPtr.Zero);
                     scale = picture.DpiX / 96.0;
                 }
 
@@ -153,7 +153,8 @@ namespace Com.Zenvelin.Utils
                     // structure.
                     dispDevice.cb = Marshal.SizeOf(typeof(ScreenWinApi.DISPLAY_DEVICE));
                     finished = !User32.EnumDisplayDevices(null, i, ref dispDevice, 0);
-                    devices.Add(dispDevice);
+                    if (!finished)
+                        devices.Add(dispDevice);
                 }
                 catch (Exception)
                 {
