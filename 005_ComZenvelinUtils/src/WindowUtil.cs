@@ -155,9 +155,9 @@ namespace Com.Zenvelin.Utils
 
             // get a .NET image object for it
             System.Drawing.Bitmap bmp = System.Drawing.Image.FromHbitmap(hBitmap);
-            NativeMethods.DeleteDC(hScrDC);
-            NativeMethods.DeleteObject(hBitmap);
+            NativeMethods.ReleaseDC(hWnd, hScrDC);
             NativeMethods.DeleteDC(hMemDC);
+            NativeMethods.DeleteObject(hBitmap);
             return (System.Drawing.Bitmap)bmp;
         }
        
@@ -268,16 +268,14 @@ namespace Com.Zenvelin.Utils
             try
             {
                 // The size comes from GetWindowRect, in screen pixels of the whole window frame,
-                // but PW_CLIENTONLY below copies only the client area into the top-left corner;
-                // the rest of the bitmap keeps whatever CreateCompatibleBitmap put there.
+                // and PrintWindow below copies the whole window, frame included, to fill it.
                 pointbimap = NativeMethods.CreateCompatibleBitmap(hdc,
                                                      Beforrect.Right - Beforrect.Left,
                                                      Beforrect.Bottom - Beforrect.Top);
                 NativeMethods.SelectObject(mdc, pointbimap);
                 NativeMethods.PrintWindow(intp,
                                                     mdc, 
-                                                    (uint)(PrintWindowMode.PW_RENDERFULLCONTENT |
-                                                    PrintWindowMode.PW_CLIENTONLY));
+                                                    (uint)PrintWindowMode.PW_RENDERFULLCONTENT);
                 // On any exception bitmap stays null; the error is logged and null is returned, so
                 // callers must check for null.
                 bitmap = System.Drawing.Image.FromHbitmap(pointbimap);
@@ -291,12 +289,9 @@ namespace Com.Zenvelin.Utils
                 // Selecting the new bitmap back into the memory DC hands back whatever
                 // SelectObject returns, and that return value is what gets deleted here.
                 NativeMethods.DeleteObject(NativeMethods.SelectObject(mdc, pointbimap));
-                NativeMethods.DeleteObject(mdc);
                 NativeMethods.DeleteDC(mdc);
-                NativeMethods.DeleteObject(hdc);
-                NativeMethods.DeleteDC(hdc);
                 NativeMethods.DeleteObject(pointbimap);
-                // Every handle here is released or deleted under more than one call, each call's
+                // The bitmap handle here is deleted under more than one call, each call's
                 // result is ignored, and nothing is cleared between calls, so any cleanup line
                 // added here runs against a handle an earlier line may already have freed.
                 NativeMethods.DeleteDC(pointbimap);
