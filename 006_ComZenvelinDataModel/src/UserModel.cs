@@ -418,10 +418,11 @@ namespace Com.Zenvelin.DataModel
         {
             get
             {
-                if (!String.IsNullOrWhiteSpace(Phone))
+                if (!String.IsNullOrWhiteSpace(Phone) && Phone.Length >= 7)
                 {
                     // Keeps the first 3 characters and everything from index 7 on, so the middle
-                    // four of an 11-digit number become "****". A blank phone gives "".
+                    // four of an 11-digit number become "****". A blank phone, or one shorter than
+                    // 7 characters, gives "".
                     return Phone.Substring(0, 3) + "****" + Phone.Substring(7);
                 }
                 return "";
