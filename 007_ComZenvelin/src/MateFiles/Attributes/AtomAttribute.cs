@@ -133,7 +133,7 @@ namespace Com.Zenvelin.MateFiles.Attributes
         {
             if (baseAttr == null || baseAttr.IsDefault())
             {
-                return overrideAttr.Clone();
+                return overrideAttr != null ? overrideAttr.Clone() : (baseAttr == null ? null : baseAttr.Clone());
             }
             if (overrideAttr == null || overrideAttr.IsDefault())
             {
