@@ -162,6 +162,10 @@ namespace Com.Zenvelin.MateFiles.Pages
                     break;
                 case "poetrycard":
                     var innerPoetryCardPreviewData = Newtonsoft.Json.JsonConvert.DeserializeObject<Com.Zenvelin.SQLite.Model.Poetry>(oldData);
+                    if (innerPoetryCardPreviewData == null)
+                    {
+                        break;
+                    }
                     var poetryData = new RG.WPF.Poetry.Controls.PoetryCardControl();
                     poetryData.Author = innerPoetryCardPreviewData.Author;
                     poetryData.Poetry = innerPoetryCardPreviewData.Info;
@@ -182,6 +186,10 @@ namespace Com.Zenvelin.MateFiles.Pages
                     break;
                 case "poetrypreview":
                     var PoetryCardPreviewData = Newtonsoft.Json.JsonConvert.DeserializeObject<Com.Zenvelin.SQLite.Model.Poetry>(oldData);
+                    if (PoetryCardPreviewData == null)
+                    {
+                        break;
+                    }
                     var POetryData = new RG.WPF.Poetry.Controls.PoetryCardControl();
                     POetryData.Author = PoetryCardPreviewData.Author;
                     POetryData.Poetry = PoetryCardPreviewData.Info;
@@ -237,6 +245,10 @@ namespace Com.Zenvelin.MateFiles.Pages
                     width = 1920;
                     height = 1080;
                     var math = Newtonsoft.Json.JsonConvert.DeserializeObject<SQLite.Model.MathInfo>(oldData);
+                    if (math == null)
+                    {
+                        break;
+                    }
                     classToolBase = new MathCardWindow(math.Code, math.FileID, math.Name, null, false, rect, true);
                     break;
                 case "chemist":
@@ -914,10 +926,11 @@ namespace Com.Zenvelin.MateFiles.Pages
         {
             switch (patternInterface)
             {
-                case System.Windows.Automation.Peers.PatternInterface.Invoke:
                 case System.Windows.Automation.Peers.PatternInterface.Value:
-                case System.Windows.Automation.Peers.PatternInterface.Text:
                     return this;
+                case System.Windows.Automation.Peers.PatternInterface.Text:
+                    if (this is System.Windows.Automation.Provider.ITextProvider) return this;
+                    break;
             }
             return base.GetPattern(patternInterface);
         }
