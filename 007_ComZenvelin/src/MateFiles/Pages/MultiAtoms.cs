@@ -51,7 +51,7 @@ namespace Com.Zenvelin.MateFiles.Pages
                         break;
                     }
                 }
-                return false;
+                return resizable;
             }
         }
 
