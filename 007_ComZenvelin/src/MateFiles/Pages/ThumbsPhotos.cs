@@ -96,6 +96,7 @@ namespace Com.Zenvelin.MateFiles.Pages
         public void Remove(ThumbsItem item)
         {
             Sources.Remove(item);
+            this.Count = Sources.Count;
         }
 
         public bool RemoveAt(int index)
@@ -103,17 +104,20 @@ namespace Com.Zenvelin.MateFiles.Pages
             if (index >= Count || index < 0)
                 return false;
             Sources.RemoveAt(index);
+            this.Count = Sources.Count;
             return true;
         }
 
         public void Add(ThumbsItem item)
         {
             Sources.Add(item);
+            this.Count = Sources.Count;
         }
 
         public void Insert(int index, ThumbsItem item)
         {
             Sources.Insert(index, item);
+            this.Count = Sources.Count;
         }
 
         public void Add(ImageSource image)
@@ -130,6 +134,7 @@ namespace Com.Zenvelin.MateFiles.Pages
         public void Add(string filename, int index, string id)
         {
             Sources.Add(new ThumbsItem(filename, index, id));
+            this.Count = Sources.Count;
             HasPhoto = true;
         }
 
