@@ -146,8 +146,8 @@ namespace Com.Zenvelin.MateFiles.Shapes
             double lastWidth = brushWidth;
             double nowX = 0;
             double nowY = 0;
-            // The last stylus point is never reached, so a single-point stroke draws nothing.
-            for (var i = 0; i < this.StylusPoints.Count - 1; i++)
+            // Every stylus point is visited, so a single-point stroke still stamps once.
+            for (var i = 0; i < this.StylusPoints.Count; i++)
             {
                 Point nowPoint = (Point)this.StylusPoints[i];
                 nowPoint = this.PageTransform.Transform(nowPoint);
