@@ -106,7 +106,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     return 11;
                 }
             }
-            if (ClickGeometry.FillContains(p))
+            if (ClickGeometry != null && ClickGeometry.FillContains(p))
             {
                 if (!IsSelected || Keyboard.Modifiers == ModifierKeys.Shift)
                 {
