@@ -442,6 +442,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
             base.Dispose();
 
             // The file is saved on the thread pool, so Dispose returns before it is written.
+            BitmapSource src = imageSource;
+            if (src != null && !src.IsFrozen && src.CanFreeze)
+            {
+                src.Freeze();
+            }
             ThreadPool.QueueUserWorkItem(obj =>
             {
                 //保存文件
