@@ -146,8 +146,15 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     }
             }
 
+            if (ScaleMatrix.M11 != 0)
+            {
+                drawingContext.Pop();
+            }
             drawingContext.Pop();
-            drawingContext.Pop();
+            if ((lineSize % 2) == 1)
+            {
+                drawingContext.Pop();
+            }
             Dirty = false;
         }
 
@@ -155,6 +162,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
         {
             Shape shape = Shape.TryParse(Name);
             (shape as StringShape).StrGeometry = StrGeometry;
+            (shape as StringShape).erasers = erasers == null ? null : new List<EraserShape>(erasers);
             shape.AtomAttr = AtomAttr.Clone();
             shape.Height = Height;
             shape.Width = Width;
