@@ -50,13 +50,13 @@ namespace Com.Zenvelin.MateFiles.Texts
 
         /// <summary>
         /// The selection is text between Start and End, with End exclusive. A range that is empty,
-        /// reversed, out of bounds, or ends at the last character gives empty text, which TextRange
+        /// reversed or out of bounds gives empty text, which TextRange
         /// reports as "_".
         /// </summary>
         public ITextRangeProvider[] GetSelection()
         {
             var text = "";
-            if (Start > -1 && Start < End && End < TextModel.StrText.Length)
+            if (Start > -1 && Start < End && End <= TextModel.StrText.Length)
             {
                 text = TextModel.StrText.Substring(Start, End - Start);
             }
