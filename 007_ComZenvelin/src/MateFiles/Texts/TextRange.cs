@@ -83,7 +83,7 @@ namespace Com.Zenvelin.MateFiles.Texts
 
         public ITextRangeProvider Clone()
         {
-            return new TextRange(textPattern) { isSelected = isSelected };
+            return new TextRange(textPattern) { isSelected = isSelected, isVisible = isVisible, text = text, endpoint = endpoint, Location = Location };
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace Com.Zenvelin.MateFiles.Texts
                 default:
                     break;
             }
-            // For attributes not handled here, the attribute id itself is returned.
-            return attribute;
+            // For attributes not handled here, the not-supported marker is returned.
+            return System.Windows.Automation.AutomationElementIdentifiers.NotSupported;
         }
 
         public double[] GetBoundingRectangles()
@@ -152,7 +152,7 @@ namespace Com.Zenvelin.MateFiles.Texts
             Point golbalPoint = (this.textPattern as System.Windows.Automation.Peers.UIElementAutomationPeer).Owner.PointToScreen((this.Location));
             var bound = fmt.BuildGeometry(golbalPoint).Bounds;
 
-            return new double[] { bound.Left, bound.Top, bound.Right, bound.Bottom };
+            return new double[] { bound.Left, bound.Top, bound.Width, bound.Height };
         }
 
         public IRawElementProviderSimple[] GetChildren()
