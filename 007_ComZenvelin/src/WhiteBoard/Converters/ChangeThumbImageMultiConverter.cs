@@ -48,7 +48,8 @@ namespace Com.Zenvelin.WhiteBoard.Converters
             {
                 // Matching is done by URI path. Only the shared default thumbnail is replaced by a
                 // variant, and any other image passes through unchanged.
-                if (SlidePage.DefaultImage.UriSource.AbsolutePath
+                if (thumbImage.UriSource != null
+                    && SlidePage.DefaultImage.UriSource.AbsolutePath
                     == thumbImage.UriSource.AbsolutePath)
                 {
                     return GetDefaultImage(isUseVerticalDefalutThumbnail, isUseGrayDefaultThumbnail);
