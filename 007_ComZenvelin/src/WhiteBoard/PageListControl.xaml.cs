@@ -702,8 +702,8 @@ namespace Com.Zenvelin.WhiteBoard
             string.Format("Height:{0}", scrollView.ExtentHeight).WriteToConsoleLine();
             // 163 is one horizontal-layout row (153 thumbnail height plus 10 bottom margin), so
             // the floor gives the index of the first visible row. Example: an offset of 400 gives
-            // row 2. The vertical layout uses 190-high cells, so this row index is off there.
-            var offset = (int)Math.Floor(e.VerticalOffset / 163);
+            // row 2. The vertical layout uses 190-high cells, so its rows are 200 (190 plus 10).
+            var offset = (int)Math.Floor(e.VerticalOffset / (IsVerticalShowThumbnail ? 200 : 163));
             this.pagesModel.ScrollToLine(offset);
             OnScrollChanged(this.pagesModel.ShowIndex);
         }
@@ -781,7 +781,7 @@ namespace Com.Zenvelin.WhiteBoard
 
                 // The multiplication is done in int before the widening to double; with page
                 // counts this size it cannot overflow.
-                double verticaloffset = Math.Max(0, (scrollVal - 2) * 163);
+                double verticaloffset = Math.Max(0, (scrollVal - 2) * (IsVerticalShowThumbnail ? 200 : 163));
                 var scrollView = listFiles.FindVisualChild<ScrollViewer>(false);
                 if (scrollView != null)
                     scrollView.ScrollToVerticalOffset(verticaloffset);
@@ -816,7 +816,7 @@ namespace Com.Zenvelin.WhiteBoard
             // Same row and offset formula as in PageListControl_IsVisibleChanged; keep the two in
             // step.
             int scrollVal = (int)Math.Ceiling(boardCanvas.SlideIndex / (double)this.pagesModel.ColItem);
-            double verticaloffset = Math.Max(0, (scrollVal - 2) * 163);
+            double verticaloffset = Math.Max(0, (scrollVal - 2) * (IsVerticalShowThumbnail ? 200 : 163));
             var scrollView = listFiles.FindVisualChild<ScrollViewer>(false);
             // For PPT or document boards the scroll is delayed by 50 ms and marshalled back to the
             // UI thread, presumably so it lands after the list has its final extent. Other boards
@@ -846,11 +846,23 @@ namespace Com.Zenvelin.WhiteBoard
                 if (System.IO.File.Exists(filePath))
                 {
                     // ShapeConverter is passed so the page's shapes are deserialized correctly.
-                    slide = JsonConvert.DeserializeObject<SlidePage>(FileUtil.ReadFile(filePath, null), new ShapeConverter());
+                    try
+                    {
+                        slide = JsonConvert.DeserializeObject<SlidePage>(FileUtil.ReadFile(filePath, null), new ShapeConverter());
+                    }
+                    catch (Exception exception)
+                    {
+                        this.log.Error((object)nameof(BtnUploadPageClick), exception);
+                        return;
+                    }
                 }
                 else
                 {
                     slide = new SlidePage();
+                }
+                if (slide == null)
+                {
+                    return;
                 }
                 this.pagesModel.FileContent.SlidePages.Add(slide);
                 EventBus.GetInstance().AsycTriggerId(new PageEventMsg(101L, slide, this)
