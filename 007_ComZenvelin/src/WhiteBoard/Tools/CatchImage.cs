@@ -101,6 +101,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
             // lands at 20,30.
             geo.Transform = new TranslateTransform(-renderRect.X, -renderRect.Y);
             Geometry = Geometry.Combine(Geometry, geo, GeometryCombineMode.Exclude, null);
+            dirty = true;
             InvalidateVisual();
         }
         private void OnCompositionTargetRendering(object sender, EventArgs e)
