@@ -441,8 +441,9 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools.BackgroundImages
                 Owner = this.Owner,
                 BgImgType = this.BgImgType,
                 _isClone = true,
-                viewbox = { Width = this.RealWidth, Height = this.RealHeight }
             };
+            card.viewbox.Width = this.RealWidth - card.viewbox.Margin.Left - card.viewbox.Margin.Right;
+            card.viewbox.Height = this.RealHeight - card.viewbox.Margin.Top - card.viewbox.Margin.Bottom;
             return card;
         }
 
