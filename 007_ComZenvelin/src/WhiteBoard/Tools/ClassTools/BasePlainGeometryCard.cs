@@ -453,7 +453,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             int lastIndex = str2.IndexOf(",");
             string str3 = str2.Substring(lastIndex);
             string num = str2.Substring(0, lastIndex);
-            double value = Double.Parse(num);
+            double value = Double.Parse(num, System.Globalization.CultureInfo.InvariantCulture);
             json = str1 + type + ((int)value).ToString() + str3;
             return json;
         }
