@@ -465,7 +465,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             {
                 rect = PagePara.Transform.Inverse.TransformBounds(rect);
                 viewbox.Height = rect.Height;
-                location = PagePara.MatrixInvert.Transform(rect.TopLeft);
+                location = rect.TopLeft;
             }
             else
             {
