@@ -11,17 +11,22 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
     public class BaseSolidGeometryShape:ClassToolSyncShape
     {
         private BaseSolidGeometryCard _solidGeometryCard;
+        private GeometryMode _mode;
         [JsonProperty("geometrymode")]
         public GeometryMode Mode
         {
-            // Forwards to the card, so reading or writing Mode needs a card from the one-argument
-            // constructor.
-            get { return _solidGeometryCard.Mode; }
-            set { _solidGeometryCard.Mode = value; }
+            // Forwards to the card when one exists from the one-argument constructor;
+            // otherwise the value is kept in a local field.
+            get { return _solidGeometryCard != null ? _solidGeometryCard.Mode : _mode; }
+            set
+            {
+                _mode = value;
+                if (_solidGeometryCard != null) _solidGeometryCard.Mode = value;
+            }
         }
 
         /// <summary>
-        /// Leaves the card unset, so Mode throws until a card exists.
+        /// Leaves the card unset, so Mode is kept locally until a card exists.
         /// </summary>
         public BaseSolidGeometryShape() { }
 
