@@ -205,7 +205,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 UpdateUI(false, false);
                 // Index 9 is passed on to Translate unchanged.
                 MoveTo(undoCard.Bound, 9);
-                UpdateData(undoCard._element, true, false);
+                UpdateData(_element, true, false);
             }
         }
 
