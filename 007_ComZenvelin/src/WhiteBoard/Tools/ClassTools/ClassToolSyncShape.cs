@@ -169,10 +169,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         public override object GetPattern(PatternInterface patternInterface)
         {
-            // Invoke and Text are claimed too, though this peer implements only IValueProvider.
-            if (patternInterface == PatternInterface.Invoke ||
-                patternInterface == PatternInterface.Value ||
-                patternInterface == PatternInterface.Text)
+            // Only Value is claimed, as this peer implements only IValueProvider.
+            if (patternInterface == PatternInterface.Value)
             {
                 return this;
             }
