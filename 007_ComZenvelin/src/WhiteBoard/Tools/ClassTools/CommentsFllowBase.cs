@@ -234,7 +234,11 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                     switch (index)
                     {
                         // Types 9 and 11 both scale uniformly about scaleCenter and rotate about
-                        // rotateCenter; every other type is a plain move by vector.
+                        // rotateCenter; type 7 rotates about rotateCenter without scaling; every
+                        // other type is a plain move by vector.
+                        case 7:
+                            shape.Scale(1, 1, scaleCenter, rotateCenter, vector, val, true);
+                            break;
                         case 9:
                             shape.Scale(scale, scale, scaleCenter, rotateCenter, vector, val, true);
                             break;
