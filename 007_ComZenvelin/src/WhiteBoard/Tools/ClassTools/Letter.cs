@@ -394,7 +394,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 		/// </summary>
 		public override IBaseAtom Clone()
 		{
-			var letter = new Letter("", Owner, PagePara);
+			var letter = new Letter("", Owner, PagePara, this.Location);
 			letter.AtomAttr = this.AtomAttr.Clone();
 			letter.ViewboxHeight = this.ViewboxHeight;
 			letter.ViewboxWidth = this.ViewboxWidth;
@@ -409,6 +409,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 			{
 				letter.LetterData = _classtool.GetLetterJsonData(null);
 				this.LetterData = letter.LetterData;
+				letter.SetText(letter.LetterData);
 			}
 			return letter;
 		}
