@@ -78,8 +78,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         public RG.WPF.Math.Controls.MathCardControl _mathCardControl;
         /// <summary>
         /// When needInitializeComponent is false, as in Clone, no MathCardControl is built.
-        /// _mathCardControl then stays null, so GetId, Dispose and UpdateData would throw. The card
-        /// starts Hidden and becomes visible only in Math_Loaded.
+        /// _mathCardControl then stays null: GetId gives null, Dispose does nothing and UpdateData
+        /// would throw. The card starts Hidden and becomes visible only in Math_Loaded.
         /// </summary>
         public MathCardWindow(string code, int fileID, string name, WhiteBoardCanvas owner=null, bool isJson = false, Rect showRect = default(Rect), bool needInitializeComponent = true)
         {
@@ -215,7 +215,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         protected override string GetId()
         {
-            return this._mathCardControl.Id;
+            return this._mathCardControl?.Id;
         }
 
 
@@ -393,7 +393,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         public override void Dispose()
         {
-            this._mathCardControl.Dispose();
+            this._mathCardControl?.Dispose();
         }
     }
 }
