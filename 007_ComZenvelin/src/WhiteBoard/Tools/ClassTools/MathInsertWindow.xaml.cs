@@ -58,17 +58,18 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         /// <summary>
         /// Fire-and-forget; callers wait on NowCode instead of awaiting this. If the fetched code
-        /// is null the background loop never ends and NowCode stays unset.
+        /// is null the fetch is repeated every second until a code arrives.
         /// </summary>
         private async void GetCode()
         {
             string code = await NetPadWebInterfaces.Main.GetCode();
             string key = code;
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
                 while (key == null)
                 {
                     Thread.Sleep(1000);
+                    key = await NetPadWebInterfaces.Main.GetCode();
                 }
                 NowCode = key.ToString();
             });
