@@ -671,7 +671,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         protected override string GetId()
         {
-            return PoemPreviewControl.Id;
+            return (PoemPreviewControl ?? ClassToolControl as PoemPreviewControl)?.Id;
         }
 
         protected override object GetInfo()
