@@ -339,6 +339,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                     }
                     else this._isRedoUndo = false;
                     this._classTool.SetInfo(info as SaveECDictInfo, isLocal);
+                    this._isRedoUndo = false;
                     if (isLocal)
                     {
                         CloudAsync(this._classTool, true, false, false);
