@@ -421,7 +421,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 Application.Current.Dispatcher.BeginInvoke(new Action(() => { UpdateCursor(size); }));
                 return;
             }
-            if (OwnerCanvas != null && OwnerCanvas.CanRender(EraserName)) {
+            if (OwnerCanvas == null || OwnerCanvas.CanRender(EraserName)) {
                 return;
             }
 
