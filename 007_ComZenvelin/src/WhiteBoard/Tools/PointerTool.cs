@@ -494,6 +494,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
             IsLassoAtom = false;
             canMouseMove = false;
             OwnerCanvas.ReleaseStylusCapture();
+            OwnerCanvas.ReleaseMouseCapture();
             // Only gestures that armed canMouseUp hide the frame and commit a selection; a plain
             // click on an element leaves it alone.
             if (canMouseUp)
