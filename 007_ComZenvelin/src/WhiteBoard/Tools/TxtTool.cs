@@ -587,7 +587,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 this.isStoping = true;
                 this.CompleteText();
                 if (textEdit.Parent != null)
-                    textEdit.Visibility = System.Windows.Visibility.Visible;
+                    textEdit.Visibility = System.Windows.Visibility.Hidden;
                 OwnerCanvas.Cursor = Cursors.Arrow;
                 OwnerCanvas.Cursor = null;
                 OwnerCanvas = null;
