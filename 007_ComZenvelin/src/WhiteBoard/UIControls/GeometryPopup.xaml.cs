@@ -46,9 +46,9 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
         {
             get
             {
-                var pt = this.TranslatePoint(new Point(0, 0), MyOwner);
+                var pt = MyOwner.PointFromScreen(this.PointToScreen(new Point(0, 0)));
 
-                var pt1 = this.TranslatePoint(new Point(this.ActualWidth, this.ActualHeight), MyOwner);
+                var pt1 = MyOwner.PointFromScreen(this.PointToScreen(new Point(this.ActualWidth, this.ActualHeight)));
                 return new List<Rect>() { new Rect(pt, pt1) };
             }
             set
