@@ -43,7 +43,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
             {
                 return;
             }
-            if (srcFlw.UnionAtoms?.Count == 0)
+            if (srcFlw.UnionAtoms == null || srcFlw.UnionAtoms.Count == 0)
             {
                 return;
             }
