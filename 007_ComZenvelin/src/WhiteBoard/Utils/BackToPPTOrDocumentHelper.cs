@@ -78,8 +78,11 @@ namespace Com.Zenvelin.WhiteBoard.Utils
             // DealMsg runs first so the timer decision sees the updated list.
             try
             {
-                DealMsg(msgParams);
-                StartCheckTimer(msgParams);
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    DealMsg(msgParams);
+                    StartCheckTimer(msgParams);
+                });
             }
             catch (Exception ex)
             {
@@ -222,6 +225,8 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                         {
                             return;
                         }
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
                         UpdateBackToPPTList();
                         // With nothing left, the target is cleared and the timer is disposed and
                         // nulled, so the finally block leaves it off.
@@ -237,6 +242,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                                 backToPPT_Timer = null;
                             }
                         }
+                        });
                         return;
                     }
                     catch (Exception ex)
