@@ -44,7 +44,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
                 string text = ".iwb";
                 RegistryKey openSubKey = Registry.ClassesRoot.OpenSubKey("", writable: true);
                 if (openSubKey.OpenSubKey(text, writable: true) != null) {
-                    openSubKey.DeleteSubKey(text, throwOnMissingSubKey: true);
+                    openSubKey.DeleteSubKeyTree(text);
                 }
                 openSubKey.CreateSubKey(text);
                 // The extension's default value names the ProgID, and the shell runs
