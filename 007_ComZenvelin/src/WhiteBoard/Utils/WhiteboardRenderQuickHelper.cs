@@ -226,6 +226,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
         {
             if (!IsCanvasStopRenderAtoms)
             {
+                isCreatingImage = false;
                 return;
             }
             LogUtil.Log.Debug("漫游卡顿解决-放开");
