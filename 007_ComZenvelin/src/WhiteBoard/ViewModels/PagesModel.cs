@@ -402,7 +402,8 @@ namespace Com.Zenvelin.WhiteBoard.ViewModels
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    pages.Clear();
+                    pages = null;
+                    showPages.Clear();
                     break;
                 case NotifyCollectionChangedAction.Move:
                     break;
