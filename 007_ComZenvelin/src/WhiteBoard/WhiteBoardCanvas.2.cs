@@ -151,7 +151,7 @@ namespace Com.Zenvelin.WhiteBoard
             if (firstDownTime > 0)
             {
                 //添加橡皮擦只有4个touch不进行漫游，添加普通的Touch
-                if ((DateTime.Now.Ticks - firstDownTime) < 400)
+                if ((BasicUtil.GetTickTimes() - firstDownTime) < 400)
                 {
                     var window = Window.GetWindow(this);
                     var touchs = this.TouchesOver
