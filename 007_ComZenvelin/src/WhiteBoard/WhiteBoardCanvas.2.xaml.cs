@@ -973,7 +973,9 @@ namespace Com.Zenvelin.WhiteBoard
                     if (IsPointer == false) SetActiveTool(null);
                     s.Start();
                     downMatrix = Matrix.Identity;
+                    var beforeScal = this.SlideScal;
                     CanvasScal(new Point(this.ActualWidth / 2.0, this.ActualHeight / 2.0), this.SlideScal - 0.01);
+                    if (this.SlideScal >= beforeScal) break;
 
                     times++;
                     if (times2.Count != 0)
