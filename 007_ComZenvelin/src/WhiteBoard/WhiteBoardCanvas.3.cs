@@ -552,8 +552,8 @@ namespace Com.Zenvelin.WhiteBoard
                 if (SelectAtom == null)
                     return;
 
-                // Each undo entry stores the first atom's index as "before" and the last slot as
-                // "after" for every member, not that member's own index.
+                // Each undo entry stores that member's own index just before its move as "before"
+                // and the last slot as "after".
                 int min = CurPage.IndexOf(SelectAtom);
                 int max = CurPage.Atoms.Count - 1;
                 var multi = SelectAtom as MultiAtoms;
@@ -566,15 +566,15 @@ namespace Com.Zenvelin.WhiteBoard
                     {
                         int oldIndex = CurPage.IndexOf(atom);
                         dic.Add(atom, oldIndex);
-                        UndoRedoObject uro = CreateUndoObject(atom, ActionType.move, false);
-                        uro.OUndoRedoData.OBeforeObject = min;
-                        uro.OUndoRedoData.OAfterObject = max;
-                        uros.Add(uro);
                     }
                     // Members are moved to the top in their original order, lowest index first, so
                     // their relative stacking is kept.
                     foreach (var item in dic.OrderBy(pair => pair.Value))
                     {
+                        UndoRedoObject uro = CreateUndoObject(item.Key, ActionType.move, false);
+                        uro.OUndoRedoData.OBeforeObject = CurPage.IndexOf(item.Key);
+                        uro.OUndoRedoData.OAfterObject = max;
+                        uros.Add(uro);
                         Move(item.Key, max);
                         ShapeEventData msg = new ShapeEventData(116L, item.Key, this)
                         {
