@@ -139,7 +139,6 @@ namespace Com.Zenvelin.WhiteBoard {
                             parent.Children.Remove(ui);
                         }
                         UpdateCommentOwner(iAtom);
-                        Children.Add(ui);
                         // A cloud preview is not shown itself. It is rebuilt at the current window
                         // size with its own AudioPlayer and attached to the shared audio window.
                         // The audio window is positioned from the host window's screen rectangle
@@ -158,6 +157,7 @@ namespace Com.Zenvelin.WhiteBoard {
                             //预估float视窗大小(弹出诗词正文，给底角播放控件预留空间)
                             var pp1 = new PoemPreview(pp.PoetryCardControl, DpiUtil.ActualWindowSize.Width, DpiUtil.ActualWindowSize.Height, pp.TitleClick, pp.PoetClick, pp.OClick, pp.IClick, pp.OffsetX, pp.OffsetY);
                             pp1.IsCloud = true;
+                            pp1.Id = pp.Id;
                             pp1.AudioPlayer = new AudioPlayer() {
                                 PoetryInfo = poetryCardControl.Poetry
                             };
@@ -180,10 +180,13 @@ namespace Com.Zenvelin.WhiteBoard {
                             mc.Owner = this;
                             mc.PagePara = CurPage.PagePara;
                         }
+                        IAtom addedAtom = ui as IAtom ?? iAtom;
+                        addedAtom.PagePara = CurPage.PagePara;
+                        Children.Add(ui);
                         // Index -1 appends the atom at the end of the page.
-                        CurPage.Atoms.Add(iAtom, -1);
-                        iAtom.Dirty = true;
-                        iAtom.InvalidateVisual();
+                        CurPage.Atoms.Add(addedAtom, -1);
+                        addedAtom.Dirty = true;
+                        addedAtom.InvalidateVisual();
                     }
                     //解决 本地filesControl数据删除 再撤销 再云上更新时 会多余多余出来一张图
                     else if (slidePage.Atoms.Where(x => x.Id == localAtom.Id).Count() != 1) {
