@@ -95,12 +95,12 @@ namespace Com.Zenvelin.WhiteBoard
             // caller gets nothing back.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
+                Matrix m = page.PagePara.Matrix;
                 try
                 {
                     // The live page is lent to thumbCanvas with a fit-all matrix. Its matrix and
                     // parent are put back after the upload.
                     page.Parent = thumbCanvas;
-                    Matrix m = page.PagePara.Matrix;
                     page.PagePara.Matrix = GetMostBigMatrix(page);
                     page.Render(true);
                     // The page is laid out at the full 1920x1080 page size and captured at
@@ -130,6 +130,11 @@ namespace Com.Zenvelin.WhiteBoard
                 catch (Exception ex)
                 {
                     log.Error("CreateThumb", ex);
+                }
+                finally
+                {
+                    page.PagePara.Matrix = m;
+                    page.Parent = null;
                 }
             }));
         }
@@ -228,7 +233,7 @@ namespace Com.Zenvelin.WhiteBoard
                                 // image.
                                 var keyGuid =
                                     (tempSubjectInfoDic.Where(q => q.Value == subjectCode).Select(q => q.Key)).FirstOrDefault();
-                                if (keyGuid != null)
+                                if (keyGuid != null && tempSubjectThumbDic.ContainsKey(keyGuid))
                                 {
                                     tempSubjectThumbDic.Add(atom.Id, new SubjectToolTempThumbClass() { Image = tempSubjectThumbDic[keyGuid].Image.Clone() as Image, Json = temp.ToString() });
                                     subjectImage = tempSubjectThumbDic[atom.Id].Image;
@@ -236,7 +241,7 @@ namespace Com.Zenvelin.WhiteBoard
                                 }
                                 else
                                 {
-                                    tempSubjectInfoDic.Add(atom.Id, temp.Info.ToString());
+                                    tempSubjectInfoDic[atom.Id] = temp.Info.ToString();
                                 }
                             }
                             // Snapshot on disk. A missing file skips this atom, and the page
@@ -340,6 +345,7 @@ namespace Com.Zenvelin.WhiteBoard
                 finally
                 {
                     isCreatingThumb = false;
+                    thumbCanvas.Children.Clear();
                     // A full collection after each build frees the render bitmaps and clones.
                     GC.Collect();
                 }
@@ -469,6 +475,7 @@ namespace Com.Zenvelin.WhiteBoard
                 finally
                 {
                     isCreatingThumb = false;
+                    thumbCanvas.Children.Clear();
                     GC.Collect();
                 }
             }));
