@@ -393,6 +393,8 @@ namespace Com.Zenvelin.WhiteBoard
             this.CurActiveTarget = null;
         }
 
+        private IShareToolBar _deactivatedShareToolBar;
+
         private void ShareToolBar_OnDeactivated(object sender, EventArgs e)//响应ShareToolBar_OnActivated
         {
             log.Debug("ShareToolBar_OnDeactivated");
@@ -412,21 +414,23 @@ namespace Com.Zenvelin.WhiteBoard
                 }
                 // One timer is shared by all tool bars. Restarting it on each deactivation means
                 // only the last one within 50 ms is checked.
+                _deactivatedShareToolBar = shareToolBar;
                 if (_shareToolBarTimer == null)
                 {
                     _shareToolBarTimer = new DispatcherTimer();
                     _shareToolBarTimer.Tick += (s, arg) =>
                     {
                         _shareToolBarTimer.Stop();
+                        var deactivatedBar = _deactivatedShareToolBar;
                         IntPtr handle = NativeMethods.GetActiveWindow();
                         // Focus is kept if the newly active window is the tool bar's owner or the
                         // tool bar itself. Any other window clears focus.
-                        if (IsEqual(handle, shareToolBar.Owner))
+                        if (IsEqual(handle, deactivatedBar.Owner))
                         {
                             LogUtil.Log.Debug("当前激活的窗口是 父窗体");
                             return;
                         }
-                        if (IsEqual(handle, shareToolBar as Window))
+                        if (IsEqual(handle, deactivatedBar as Window))
                         {
                             LogUtil.Log.Debug("当前激活的窗口是 自己");
                             return;
