@@ -1303,7 +1303,9 @@ namespace Com.Zenvelin.WhiteBoard
                 // thread.
                 ThreadTask.Delay(millsecondsDelay).ContinueWith(t => Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    this.prePage.Click -= BtnPrePage;
                     this.prePage.Click += BtnPrePage;
+                    this.nextPage.Click -= BtnNextPage;
                     this.nextPage.Click += BtnNextPage;
                 })));
             }
