@@ -652,7 +652,10 @@ namespace Com.Zenvelin.WhiteBoard
                             // Any non-zero number turns multi-person writing on and 0 turns it
                             // off; HandWriteStatus only updates the toggle when the value actually
                             // changes.
-                            HandWriteStatus = intHandWriteStatus == 0 ? false : true;
+                            this.Dispatcher.Invoke(new Action(() =>
+                            {
+                                HandWriteStatus = intHandWriteStatus == 0 ? false : true;
+                            }));
                         }
                     }
                 }
@@ -713,7 +716,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // only a matching window goes on to log in.
                 Dictionary<string, bool> check = new Dictionary<string, bool>()
                 {
-                    { SR.GetString("WindowTitle.WhiteBoard"), OwnerCanvas.IsWhiteBoard == false },
+                    { SR.GetString("WindowTitle.WhiteBoard"), OwnerCanvas.IsWhiteBoard == true },
                     { SR.GetString("WindowTitle.Altimeter"), OwnerCanvas.IsAltimeter == true }
                 };
                 foreach (var item in check)
@@ -743,8 +746,7 @@ namespace Com.Zenvelin.WhiteBoard
                 var notMin = dics.Where(p => p.Item2 == false);
                 // With two or more non-minimised windows, EnumWindows walks windows from top to
                 // bottom and the first known one wins. Otherwise the first non-minimised entry is
-                // used; if all are minimised this is the default tuple, whose null members would
-                // throw.
+                // used; if all are minimised the first visible entry is used and later restored.
                 if (notMin.Count() >= 2)
                 {
                     //枚举界面，取最前面的界面
@@ -764,7 +766,7 @@ namespace Com.Zenvelin.WhiteBoard
                 }
                 else
                 {
-                    var data = notMin.FirstOrDefault();
+                    var data = notMin.FirstOrDefault() ?? dics.FirstOrDefault();
                     resultHandle = data.Item1;
                     resultIsMin = data.Item2;
                     resultMode = data.Item3;
