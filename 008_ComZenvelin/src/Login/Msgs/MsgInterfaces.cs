@@ -89,8 +89,8 @@ namespace Com.Zenvelin.Login.Msgs
             get
             {
                 // The value is true while any message is queued or any message is still awaiting
-                // its publish confirmation.
-                return msgList.Count > 0 || resendMsg.Count > 0;
+                // its publish confirmation or its reply.
+                return msgList.Count > 0 || resendMsg.Count > 0 || sendMsgIds.Count > 0;
             }
         }
 
@@ -537,9 +537,9 @@ namespace Com.Zenvelin.Login.Msgs
                         default:
                             lock (dic_lock)
                             {
-                                // Add throws if another message with the same MessageId is still
-                                // pending; nothing here catches it, so the push thread would end.
-                                sendMsgIds.Add(item.Msg.MessageId, item.Msg);
+                                // A message with the same MessageId that is still pending is
+                                // replaced by this one.
+                                sendMsgIds[item.Msg.MessageId] = item.Msg;
                             }
                             lock (msg_lock)
                             {
@@ -577,18 +577,18 @@ namespace Com.Zenvelin.Login.Msgs
                 Log.Debug("服务器回复消息：" + msg);
                 lock (dic_lock)
                 {
-                    sendMsgIds.Remove(msg2.MessageId);
+                    sendMsgIds.Remove(msg2.MessageId ?? "");
                 }
                 return;
             }
 
             // The echo of our own publish also counts as delivery.
-            if (sendMsgIds.ContainsKey(msg2.MessageId))
+            if (sendMsgIds.ContainsKey(msg2.MessageId ?? ""))
             {
                 Log.Debug("自身发送消息：" + msg);
                 lock (dic_lock)
                 {
-                    sendMsgIds.Remove(msg2.MessageId);
+                    sendMsgIds.Remove(msg2.MessageId ?? "");
                 }
                 return;
             }
