@@ -299,6 +299,9 @@ namespace Com.Zenvelin.MQTTInteraction
 
             UInt16 messageId = mqttClient.Unsubscribe(new[] { topic });
             unsubscribeDictionary.Add(messageId, topic);
+            foreach (UInt16 key in subscribeDictionary.Where(p => p.Value == topic).Select(p => p.Key).ToList()) {
+                subscribeDictionary.Remove(key);
+            }
         }
 
         /// <summary>
@@ -306,7 +309,13 @@ namespace Com.Zenvelin.MQTTInteraction
         /// </summary>
         public void ReconnectByTimeOut() {
 
+            List<string> savedTopics = subscribeDictionary.Values.ToList();
             UnInit();
+            // Saved topics are kept under keys from the top of the range so that message ids of
+            // the new client do not clash with them.
+            for (int i = 0; i < savedTopics.Count; i++) {
+                subscribeDictionary.Add((UInt16)(UInt16.MaxValue - i), savedTopics[i]);
+            }
 
             // The two-second pause separates the teardown from the fresh Init, which reuses the
             // stored ClientId and Pwd.
