@@ -33,6 +33,7 @@ namespace Com.Zenvelin.NamedPipe
         private string pipeName = "testPipe";
         private DuplexNamedPipeStream pipeStream;
         private Dictionary<Communicator, Thread> comms;
+        private readonly object commsLock = new object();
 
 
         private bool isServer;
@@ -85,21 +86,27 @@ namespace Com.Zenvelin.NamedPipe
                 List<Communicator> lst = new List<Communicator>();
                 // The keys are copied first so the dictionary is not enumerated while Comm_Closed
                 // may remove entries from it.
-                foreach (KeyValuePair<Communicator, Thread> item in comms)
+                lock (commsLock)
                 {
-                    lst.Add(item.Key);
+                    foreach (KeyValuePair<Communicator, Thread> item in comms)
+                    {
+                        lst.Add(item.Key);
+                    }
                 }
                 foreach (var comm in lst)
                 {
                     if (comm != null)
                     {
                         Thread thread = null;
-                        comms.TryGetValue(comm, out thread);
+                        lock (commsLock)
+                        {
+                            comms.TryGetValue(comm, out thread);
+                        }
                         if (thread != null)
                         {
                             // Aborting raises ThreadAbortException inside DoReceive, which
                             // disposes the communicator and rethrows.
-                            comms[comm].Abort();
+                            thread.Abort();
                         }
                         comm.Dispose();
                     }
@@ -130,7 +137,12 @@ namespace Com.Zenvelin.NamedPipe
 
             // This broadcasts to every registered peer. An exception from one peer is rethrown and
             // stops sending to the peers after it.
-            foreach (KeyValuePair<Communicator, Thread> item in comms)
+            List<KeyValuePair<Communicator, Thread>> items;
+            lock (commsLock)
+            {
+                items = new List<KeyValuePair<Communicator, Thread>>(comms);
+            }
+            foreach (KeyValuePair<Communicator, Thread> item in items)
             {
                 if (item.Key != null)
                 {
@@ -191,7 +203,7 @@ namespace Com.Zenvelin.NamedPipe
                     log.Info("NamedPipeServer DoRunPipe：" + pipeName + " " + isServer.ToString());
 
                     // A client allows one connection attempt at a time. The flag is cleared by a
-                    // successful OnConnected or by the catch block below. On a server the finally
+                    // successful OnConnected or by a failed connect or handshake. On a server the finally
                     // block clears it after every pass.
                     if (!isServer&&IsConnecting)
                     {
@@ -252,6 +264,10 @@ namespace Com.Zenvelin.NamedPipe
                         }
 
                         Thread.Sleep(10000);
+                        if (pipeName == null)
+                        {
+                            break;
+                        }
                     }
                     else
                     {
@@ -299,7 +315,10 @@ namespace Com.Zenvelin.NamedPipe
             if (comms!=null)
             {
                 // Peers are removed on close, so IsConnected turns false once the last one closes.
-                comms.Remove(sender as Communicator);
+                lock (commsLock)
+                {
+                    comms.Remove(sender as Communicator);
+                }
             }
             OnDisConnected(sender as Communicator);
         }
@@ -310,11 +329,14 @@ namespace Com.Zenvelin.NamedPipe
         /// </summary>
         private void OnReady(Communicator comm_,Thread thread)
         {
-            if (comms == null)
+            lock (commsLock)
             {
-                comms = new Dictionary<Communicator, Thread>();
+                if (comms == null)
+                {
+                    comms = new Dictionary<Communicator, Thread>();
+                }
+                comms[comm_] = thread;
             }
-            comms[comm_] = thread;
             OnConnected(comm_);
         }
 
@@ -357,7 +379,19 @@ namespace Com.Zenvelin.NamedPipe
             catch (Exception e)
             {
                 this.log.Error("StartCommunicator", e);
-                comm.Close();
+                if (comm != null)
+                {
+                    comm.Close();
+                }
+                else if (pipeStream != null)
+                {
+                    pipeStream.Close();
+                }
+                if (!isServer)
+                {
+                    IsConnecting = false;
+                    OnConnected(null, false, "启动管道连接失败");
+                }
             }
         }
 
@@ -461,7 +495,7 @@ namespace Com.Zenvelin.NamedPipe
             try
             {
                 // Only a successful connection clears the client flag here. On failure it is
-                // cleared in DoRunPipe's catch block.
+                // cleared by the caller.
                 if (!isServer&& isConnected)
                 {
                     IsConnecting = false;
