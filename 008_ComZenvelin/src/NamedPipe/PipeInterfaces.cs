@@ -255,13 +255,13 @@ namespace Com.Zenvelin.NamedPipe
             {
                 if (isResend)
                 {
-                    sendMsgs.Add(new PipeMsg { Msg = msg, Comm = comm });
-                    Log.Debug("isResend: " + msg.Substring(0, Math.Min(192, msg.Length)));
+                    lock (sendMsgs) { sendMsgs.Add(new PipeMsg { Msg = msg, Comm = comm }); }
+                    Log.Debug("isResend: Length:" + msg.Length);
                 }
                 return;
             }
             Log.Debug("SendMsg: " + msg.Substring(0, Math.Min(30, msg.Length)));
-            sendMsgs.Add(new PipeMsg { Msg = msg, Comm = comm });
+            lock (sendMsgs) { sendMsgs.Add(new PipeMsg { Msg = msg, Comm = comm }); }
             // Wakes the send thread so it does not sit out the rest of its 5-second wait.
             seauto.Set();
         }
@@ -429,7 +429,7 @@ namespace Com.Zenvelin.NamedPipe
                 string msg = tp.Body.Text;
                 lock (msg_lock)
                 {
-                    Log.Debug(string.Format("{0}:OnReceived:", comm.GetHashCode()) + msg);
+                    Log.Debug(string.Format("{0}:OnReceived: Length:{1}", comm.GetHashCode(), msg?.Length));
                     reciveMsg.Add(new KeyValuePair<Communicator, string>(comm, msg));
                     recvauto.Set();
                 }
@@ -477,7 +477,7 @@ namespace Com.Zenvelin.NamedPipe
                 sendThread = null;
             }
             seauto.Set();
-            sendMsgs.Clear();
+            lock (sendMsgs) { sendMsgs.Clear(); }
             pipeHandlers.Clear();
             commDic.Clear();
             Stop();
@@ -558,7 +558,7 @@ namespace Com.Zenvelin.NamedPipe
                                     {
                                         foreach (var item in nameClientMsg[name])
                                         {
-                                            sendMsgs.Add(new PipeMsg { Msg = item, Comm = reciveItems.Key });
+                                            lock (sendMsgs) { sendMsgs.Add(new PipeMsg { Msg = item, Comm = reciveItems.Key }); }
                                         }
                                         nameClientMsg[name].Clear();
                                         seauto.Set();
@@ -611,15 +611,16 @@ namespace Com.Zenvelin.NamedPipe
                         seauto.WaitOne(5000);
                         continue;
                     }
-                    var sendItems = sendMsgs.First();
+                    PipeMsg sendItems;
+                    lock (sendMsgs) { sendItems = sendMsgs.First(); }
                     tempItems = sendItems;
                     if (sendItems == null)
                     {
                         Log.Debug("SendThread Item Is NULL");
-                        sendMsgs.Remove(sendItems);
+                        lock (sendMsgs) { sendMsgs.Remove(sendItems); }
                         continue;
                     }
-                    Log.Debug($"SendThread: {sendItems.Comm?.GetHashCode()}" + sendItems.Msg.Substring(0, Math.Min(192, sendItems.Msg.Length)));
+                    Log.Debug($"SendThread: {sendItems.Comm?.GetHashCode()} Length:{sendItems.Msg?.Length}");
                     if (service != null)
                     {
                         if (sendItems.Comm != null)
@@ -633,7 +634,7 @@ namespace Com.Zenvelin.NamedPipe
                             service.Send(sendItems.Msg);
                         }
                     }
-                    sendMsgs.Remove(sendItems);
+                    lock (sendMsgs) { sendMsgs.Remove(sendItems); }
                     Thread.Sleep(1);
                 }
                 catch (ObjectDisposedException ex)
@@ -641,7 +642,7 @@ namespace Com.Zenvelin.NamedPipe
                     Log.Error(ex.Message);
                     if (sendMsgs != null)
                     {
-                        sendMsgs.Remove(tempItems);
+                        lock (sendMsgs) { sendMsgs.Remove(tempItems); }
                         GetCommunicators(tempItems.Comm, out List<Communicator> comms);
                         if (comms != null)
                         {
