@@ -10,10 +10,9 @@ namespace Com.Zenvelin.NamedPipe
     public class TCPClient : Socket
     {
         /// <summary>
-        /// One static event is shared by all instances, so two clients connecting at once can wake
-        /// each other's wait.
+        /// Each instance has its own event, so clients connecting at once do not wake each other's wait.
         /// </summary>
-        static ManualResetEvent timeoutObject = new ManualResetEvent(false);
+        ManualResetEvent timeoutObject = new ManualResetEvent(false);
 
         public bool ReConnected
         {
@@ -51,9 +50,8 @@ namespace Com.Zenvelin.NamedPipe
         /// <param name="timeoutMSec">连接超时时间，单位为2秒</param>
         public bool Start(EndPoint tRemoteEP,int timeoutMSec = 2)
         {
-            // Any non-null state, including false while a connect is pending, counts as started,
-            // so repeat calls return true without reconnecting.
-            if (isConnected != null)
+            // Only a live connection counts as started; otherwise a new connect is made.
+            if (isConnected == true && Connected)
             {
                 return true;
             }
@@ -64,11 +62,10 @@ namespace Com.Zenvelin.NamedPipe
                 remoteEP = tRemoteEP;
                 this.timeoutMSec = timeoutMSec;
                 mySocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                // The event is reset before BeginConnect, so an early callback's signal is kept.
+                timeoutObject.Reset();
                 //Socket模型
                 mySocket.BeginConnect(remoteEP, new AsyncCallback(OnSocketConnected), mySocket);
-                // The event is reset after BeginConnect, so a callback that fires before this line
-                // has its signal cleared and the wait runs to the timeout.
-                timeoutObject.Reset();
                 // 等待成功或超时
 
                 if (timeoutObject.WaitOne(timeoutMSec * 2000, false))
@@ -116,10 +113,8 @@ namespace Com.Zenvelin.NamedPipe
         {
             ip = ip ?? "127.0.0.1";
             EndPoint remotepoint = new IPEndPoint(IPAddress.Parse(ip), Convert.ToInt32(port));
-            // The result of the connect is dropped, so this overload returns true even when the
-            // connection failed.
-            Start(remotepoint, timeoutMSec);
-            return true;
+            // The result of the connect is returned to the caller.
+            return Start(remotepoint, timeoutMSec);
         }
 
         /// <summary>
@@ -145,6 +140,12 @@ namespace Com.Zenvelin.NamedPipe
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Dispose();
+                timer = null;
+            }
             if (mySocket != null)
             {
                 mySocket.Close();
@@ -172,11 +173,6 @@ namespace Com.Zenvelin.NamedPipe
             try
             {
 
-                // This is set before the result is checked, so a failed connect still sets true
-                // briefly; the waiting Start can see true and return success.
-                isConnected = true;
-
-               timeoutObject.Set();
                 // 从state对象中提取Socket
 
                 Socket tcpSocket = result.AsyncState as Socket;
@@ -190,6 +186,8 @@ namespace Com.Zenvelin.NamedPipe
                         // EndConnect runs only when the socket reports connected, so the exception
                         // from a failed connect is never observed here.
                         tcpSocket.EndConnect(result);
+                        isConnected = true;
+                        timeoutObject.Set();
                         if (ConnectedCallback != null)
                         {
                             ConnectedCallback.Invoke(result);
@@ -200,12 +198,14 @@ namespace Com.Zenvelin.NamedPipe
                 // No socket or no connection means the attempt failed, so another try is scheduled
                 // in 2 seconds.
                 ResetConnectTimer();
+                timeoutObject.Set();
             }
             catch (Exception error)
             {
                 ResetConnectTimer();
                 LogUtil.Log.Error("OnSocketConnected:" + error.Message);
                 isConnected = null;
+                timeoutObject.Set();
             }
         }
 
