@@ -37,7 +37,7 @@ namespace RG.WPF.SolidGeometry.Controls
         /// <summary>
         /// 短线长度
         /// </summary>
-        public new static readonly DependencyProperty LineLengthProperty = DependencyPropertyEx.Register<double, AnnulusVisual3D>(nameof(LineLength), Math.PI / 16);
+        public new static readonly DependencyProperty LineLengthProperty = DependencyPropertyEx.Register<double, AnnulusVisual3D>(nameof(LineLength), Math.PI / 16, OnGeometryDataChanged);
         /// <summary>
         /// 是否每个 一个短线
         /// </summary>
@@ -262,7 +262,7 @@ namespace RG.WPF.SolidGeometry.Controls
         {
             if (Type == 3)
             {
-                MainBrush = BrushUtil.GetBrushInOpacity(MainBrush, 0.5f);
+                SetValue(MainBrushProperty, BrushUtil.GetBrushInOpacity(MainBrush, 0.5f));
             }
             BrushChanged();
         }
