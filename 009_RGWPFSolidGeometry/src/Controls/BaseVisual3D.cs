@@ -162,9 +162,8 @@ namespace RG.WPF.SolidGeometry.Controls
         {
             var window = Window.GetWindow(this);
             pressPoint = e.GetPosition(window);
-            touchId = e.StylusDevice.Id;
 
-            if (touchId != -1 && touchId != e.StylusDevice.Id)
+            if (_actionMove && touchId != -1 && touchId != e.StylusDevice.Id)
             {
                 var viewport = Visual3DHelper.GetViewport3D(this);
                 if (viewport != null)
@@ -179,6 +178,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 _actionMove = false;
                 return;
             }
+            touchId = e.StylusDevice.Id;
             var currentPoint = e.StylusDevice.GetPosition(Visual3DHelper.GetViewport3D(this));
             DownAction?.Invoke(this, currentPoint);
             if (DownFunc?.Invoke(sender) == true)
