@@ -1,6 +1,7 @@
 using HelixToolkit.Wpf;
 using RG.WPF.SolidGeometry.Utils;
 using System;
+using System.Globalization;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
@@ -59,7 +60,7 @@ namespace RG.WPF.SolidGeometry.Controls
 
                 // Each step adds a rim point at index 2k and an apex copy at 2k+1. dz, dy and dx
                 // become the x, y and z coordinates.
-                points += $"{dz},{dy - y},{dx} 0,{y},0 ";
+                points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} 0,{3},0 ", dz, dy - y, dx, y);
 
                 if (k >= 1)
                 {
