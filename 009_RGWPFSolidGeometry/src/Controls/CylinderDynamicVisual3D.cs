@@ -30,8 +30,8 @@ namespace RG.WPF.SolidGeometry.Controls
             // at x = ±3.14, y = ±1, z = -1.
             if (delta >= 1)
             {
-                points += $"{Math.PI * Radius},{-YHeight},{-Radius} {-Math.PI * Radius},{-YHeight},{-Radius} ";
-                points += $"{-Math.PI * Radius},{YHeight},{-Radius} {Math.PI * Radius},{YHeight},{-Radius}";
+                points += FormattableString.Invariant($"{Math.PI * Radius},{-YHeight},{-Radius} {-Math.PI * Radius},{-YHeight},{-Radius} ");
+                points += FormattableString.Invariant($"{-Math.PI * Radius},{YHeight},{-Radius} {Math.PI * Radius},{YHeight},{-Radius}");
                 triangleIndices += $"0,1,2 2,3,0";
 
                 meshBuilder.AddCylinder(new Point3D(Math.PI * Radius, -YHeight, -Radius), new Point3D(-Math.PI * Radius, -YHeight, -Radius), Diameter, 8);
@@ -54,8 +54,8 @@ namespace RG.WPF.SolidGeometry.Controls
                     var dx = Radius * (1 / (1 - delta)) * (Math.Sin(radian * (1 - delta)));
                     // For each angle the top vertex goes at 2i and the bottom at 2i+1. The two
                     // triangles join it to the previous pair.
-                    points += $"{dx},{YHeight},{dz} ";
-                    points += $"{dx},{-YHeight},{dz} ";
+                    points += FormattableString.Invariant($"{dx},{YHeight},{dz} ");
+                    points += FormattableString.Invariant($"{dx},{-YHeight},{dz} ");
                     if (i >= 1)
                     {
                         var prd = i * 2;
