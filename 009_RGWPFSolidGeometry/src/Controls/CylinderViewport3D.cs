@@ -131,12 +131,11 @@ namespace RG.WPF.SolidGeometry.Controls
                     }
                 }
 
-                // Each cached animation item is cast to IDynamicVisual3D without a null check, so
-                // a null entry here would throw.
+                // Each cached animation item is cast to IDynamicVisual3D; null entries are skipped.
                 foreach (Visual3D dynamicVisual in cylinderViewModel.CacheAnimations)
                 {
                     //处理母线颜色
-                    (dynamicVisual as IDynamicVisual3D).LineBrush = brush;
+                    if (dynamicVisual != null) (dynamicVisual as IDynamicVisual3D).LineBrush = brush;
                 }
             }
             else
@@ -166,7 +165,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 foreach (IDynamicVisual3D dynamicVisual in cylinderViewModel.CacheAnimations)
                 {
                     //处理母线颜色
-                    if (dynamicVisual.LineBrush.ToString() == limitBrush.ToString())
+                    if (dynamicVisual != null && dynamicVisual.LineBrush.ToString() == limitBrush.ToString())
                     {
                         dynamicVisual.LineBrush = brush;
                     }
@@ -292,7 +291,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 }
                 foreach (Visual3D annulu in cylinderViewModel.CacheAnimations)
                 {
-                    ci.Animations[cylinderViewModel.CacheAnimations.IndexOf(annulu)] = (annulu as BaseVisual3D).MainBrush;
+                    if (annulu != null) ci.Animations[cylinderViewModel.CacheAnimations.IndexOf(annulu)] = (annulu as BaseVisual3D).MainBrush;
                 }
             }
         }
