@@ -587,14 +587,15 @@ namespace RG.WPF.SolidGeometry.Model
                     sphere.Operation.Stretch.New = new Vector3D(XHeight, YHeight, ZHeight);
                     sphere.Operation.NewInfo = IsExpand ? IGeometry?.GetViewPortUnfold() : null;
                     IGeometry.Steps.Add(sphere.Operation);
-                    // InOperating is cleared only when a change is recorded; after a press with no
-                    // change, the sphere stays in the operating state.
+                    // InOperating is cleared whether or not a change is recorded.
                     sphere.InOperating = false;
                     UpdateStretchStatus(sphere);
                     OnReleased?.Invoke(true);
                 }
                 else
                 {
+                    sphere.InOperating = false;
+                    UpdateStretchStatus(sphere);
                     OnReleased?.Invoke(false);
                 }
             }
@@ -959,9 +960,13 @@ namespace RG.WPF.SolidGeometry.Model
                     Viewport3DUtil.SetCameraInfo(IGeometry.MainViewport, camera[0], camera[1]);
                     if (IGeometry.IsNotPPTPlugin)
                     {
-                        // This continuation runs on a thread-pool thread, unlike the Stretch case,
-                        // which goes through the Dispatcher.
-                        Task.Delay(50).ContinueWith((t) => IGeometry.ResetViewportState(false));
+                        // Like the Stretch case, this continuation goes through the Dispatcher.
+                        Task.Delay(50).ContinueWith((t) =>
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            IGeometry.ResetViewportState(false);
+                        })
+                        );
                     }
                     UpdateGeometryVisiblity();
                     break;
