@@ -305,7 +305,7 @@ namespace Com.Zenvelin.SQLite.Bll
                                     {
                                         // Converts the column's runtime type to the property type,
                                         // e.g. an Int64 column to an int property.
-                                        pro.SetValue(model, Convert.ChangeType(value, pro.PropertyType), null);
+                                        pro.SetValue(model, Convert.ChangeType(value, Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType), null);
                                     }
                                 }
                             }
@@ -366,7 +366,7 @@ namespace Com.Zenvelin.SQLite.Bll
                                     }
                                     else
                                     {
-                                        pro.SetValue(model, Convert.ChangeType(value, pro.PropertyType), null);
+                                        pro.SetValue(model, Convert.ChangeType(value, Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType), null);
                                     }
                                 }
                             }
@@ -425,7 +425,7 @@ namespace Com.Zenvelin.SQLite.Bll
                                     }
                                     else
                                     {
-                                        pro.SetValue(model, Convert.ChangeType(value, pro.PropertyType), null);
+                                        pro.SetValue(model, Convert.ChangeType(value, Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType), null);
                                     }
                                 }
                             }
