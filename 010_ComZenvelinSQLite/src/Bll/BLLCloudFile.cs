@@ -539,19 +539,27 @@ namespace Com.Zenvelin.SQLite.Bll
                     // next wake-up.
                     var tran = conn.BeginTransaction();
                     Operators oprator = null;
+                    List<Operators> batch;
+                    lock (sqliteCatch)
+                    {
+                        batch = sqliteOperate.ToList();
+                    }
                     try
                     {
-                        while (sqliteOperate.Count > 0)
+                        foreach (var item in batch)
                         {
                             // Operations are taken from the front, so an insert runs before later
                             // updates or deletes of the same record.
-                            oprator = sqliteOperate.First();
+                            oprator = item;
                             if (oprator == null)
                             {
                                 Log.Info("oprator is Null");
                                 // Null entries are discarded so they cannot block the rest of the
                                 // queue.
-                                sqliteOperate.Remove(oprator);
+                                lock (sqliteCatch)
+                                {
+                                    sqliteOperate.Remove(oprator);
+                                }
                                 continue;
                             }
                             switch (oprator.Key)
@@ -574,19 +582,27 @@ namespace Com.Zenvelin.SQLite.Bll
                                     ExecuteNonQuery(cmd, GetDeleteString(oprator.Value));
                                     break;
                             }
-                            // Each operation is removed only after its SQL ran. If a failure rolls
-                            // back earlier statements, those operations are already gone from the
-                            // queue.
-                            sqliteOperate.Remove(oprator);
                         }
                         tran.Commit();
+                        // Operations are removed only after the batch commits, so a rollback
+                        // leaves them queued.
+                        lock (sqliteCatch)
+                        {
+                            foreach (var done in batch)
+                            {
+                                sqliteOperate.Remove(done);
+                            }
+                        }
                     }
                     catch (NullReferenceException ex)
                     {
                         tran.Rollback();
                         Log.Error(oprator);
                         Log.Error("RefleshCatch NullReferenceException:", ex);
-                        sqliteOperate.Remove(oprator);
+                        lock (sqliteCatch)
+                        {
+                            sqliteOperate.Remove(oprator);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -619,7 +635,7 @@ namespace Com.Zenvelin.SQLite.Bll
             StringBuilder sb = new StringBuilder();
             // Matches the row by either localId or id, so a record inserted but not yet given a
             // server id can still be updated.
-            sb.Append(string.Format("UPDATE {0} SET {1} WHERE localId={2} or id = {3}", TableName, datalist, model.LocalId,model.Id));
+            sb.Append(string.Format("UPDATE {0} SET {1} WHERE localId={2} or (id = {3} and id <> 0)", TableName, datalist, model.LocalId,model.Id));
             return sb.ToString();
         }
 
@@ -656,7 +672,7 @@ namespace Com.Zenvelin.SQLite.Bll
         {
             // The placeholder indexes are out of order on purpose: {1} is LocalId, {3} is Id and
             // {2} is loginUserId.
-            return string.Format("Delete From {0} WHERE localId = {1} or id = {3} and userid = {2}", TableName, model.LocalId, loginUserId,model.Id);
+            return string.Format("Delete From {0} WHERE (localId = {1} or (id = {3} and id <> 0)) and userid = {2}", TableName, model.LocalId, loginUserId,model.Id);
         }
 
         /// <summary>
