@@ -89,24 +89,29 @@ namespace Com.Zenvelin.SQLite.Bll
                     }
                     conn.Close();
                 }
+                this.sqliteOperate.RemoveAll(x => x != null && x.Value.UserId == userID);
                 this.sqliteCatch.Clear();
                 this.autoreflesh.Set();
             }
         }
         public void ClearData()
         {
-            using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection())
+            lock (sqliteCatch)
             {
-                using (SQLiteCommand query = conn.CreateCommand())
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection())
                 {
-                    string sql = string.Format("Delete From {0}", TableName);
-                    query.CommandText = sql;
-                    query.ExecuteNonQuery();
+                    using (SQLiteCommand query = conn.CreateCommand())
+                    {
+                        string sql = string.Format("Delete From {0}", TableName);
+                        query.CommandText = sql;
+                        query.ExecuteNonQuery();
+                    }
+                    conn.Close();
                 }
-                conn.Close();
+                this.sqliteOperate.Clear();
+                this.sqliteCatch.Clear();
+                this.autoreflesh.Set();
             }
-            this.sqliteCatch.Clear();
-            this.autoreflesh.Set();
         }
 
         /// <summary>
@@ -250,27 +255,29 @@ namespace Com.Zenvelin.SQLite.Bll
         }
 
         /// <summary>
-        /// Writes every queued operation inside one transaction. An item leaves the queue only
-        /// after its statement has run. A failure rolls back everything written in this pass.
+        /// Writes every queued operation inside one transaction. Items leave the queue only after
+        /// the pass commits. A failure rolls back everything written in this pass.
         /// </summary>
         private void RefleshCatch()
         {
             using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection())
             {
+                lock (sqliteCatch)
                 using (SQLiteCommand query = conn.CreateCommand())
                 {
                     var temp = conn.BeginTransaction();
                     Operators item = null;
+                    int done = 0;
                     try
                     {
-                        while (sqliteOperate.Count > 0)
+                        while (done < sqliteOperate.Count)
                         {
-                            item = sqliteOperate.First();
+                            item = sqliteOperate[done];
 
                             if (item == null)
                             {
                                 Log.Info("oprator is Null");
-                                sqliteOperate.Remove(item);
+                                done++;
                                 continue;
                             }
                             switch (item.Key)
@@ -293,10 +300,11 @@ namespace Com.Zenvelin.SQLite.Bll
                                     ExecuteNonQuery(query, GetDeleteString(item.Value));
                                     break;
                             }
-                            sqliteOperate.Remove(item);
+                            done++;
                         }
 
                         temp.Commit();
+                        sqliteOperate.RemoveRange(0, done);
                     }
                     catch (NullReferenceException ex)
                     {
