@@ -178,7 +178,12 @@ namespace Com.Zenvelin.SQLite
             }
             finally
             {
+                var conn = cmd.Connection;
                 cmd.Dispose();
+                if (conn != null)
+                {
+                    conn.Dispose();
+                }
             }
         }
 
