@@ -70,11 +70,11 @@ namespace Com.Zenvelin.SQLite.Model
         [SQLiteIgnore]
         public string StrPhone
         {
-            // Masks characters 4 to 7, e.g. "13812345678" becomes "138****5678". The phone must
-            // have at least 7 characters or Substring throws.
+            // Masks characters 4 to 7, e.g. "13812345678" becomes "138****5678". A phone shorter
+            // than 7 characters gives null, as an empty one does.
             get
             {
-                if (string.IsNullOrEmpty(Phone))
+                if (string.IsNullOrEmpty(Phone) || Phone.Length < 7)
                 {
                     return null;
                 }
@@ -179,7 +179,7 @@ namespace Com.Zenvelin.SQLite.Model
 
         /// <summary>
         /// Sorts the newest LoginTime first, and entries with no LoginTime go last. Two equal times
-        /// never return 0.
+        /// return 0.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -191,7 +191,7 @@ namespace Com.Zenvelin.SQLite.Model
 
             if (String.IsNullOrWhiteSpace(content.LoginTime))
             {
-                return -1;
+                return String.IsNullOrWhiteSpace(LoginTime) ? 0 : -1;
             }
 
             if (String.IsNullOrWhiteSpace(LoginTime))
@@ -208,7 +208,7 @@ namespace Com.Zenvelin.SQLite.Model
             }
             else
             {
-                return 1;
+                return start1 == start2 ? 0 : 1;
             }
         }
     }
