@@ -182,7 +182,10 @@ namespace Com.Zenvelin
                 }
             }
             string value = null;
-            ErrorMessageDic.TryGetValue(key, out value);
+            if (ErrorMessageDic.TryGetValue(key, out value))
+            {
+                return value;
+            }
             return defaultValue;
         }
         /// <summary>
