@@ -107,9 +107,8 @@ namespace RG.WPF.Toolkit.Controls.CommonTool
 
         private void ThumbsPointWindow_Closed(object sender, EventArgs e)
         {
-            // Throws NullReferenceException if no handler is attached to CloseThumbsEvent when the
-            // window closes.
-            CloseThumbsEvent(this);
+            // Notifies any handler attached to CloseThumbsEvent when the window closes.
+            CloseThumbsEvent?.Invoke(this);
         }
 
         public delegate void KnownClick(object sender, RoutedEventArgs e);
@@ -127,9 +126,9 @@ namespace RG.WPF.Toolkit.Controls.CommonTool
 
         private void BtnKnown_Click(object sender, RoutedEventArgs e)
         {
-            // Throws if KnownClickEvent has no subscriber. The handler runs before Source is
+            // Notifies any KnownClickEvent subscriber. The handler runs before Source is
             // cleared, so it still sees the video loaded.
-            KnownClickEvent(sender, e);
+            KnownClickEvent?.Invoke(sender, e);
             media.Source = null;
         }
 
