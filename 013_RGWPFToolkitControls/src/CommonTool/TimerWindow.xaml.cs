@@ -861,10 +861,19 @@ namespace RG.WPF.Toolkit.Controls.CommonTool
         /// <param name="e"></param>
         void DpiUtil_DisplaySettingsChanged(object sender, EventArgs e)
         {
-            // The size is recomputed from the new window width, then the current state's layout is
-            // applied again so views and sizes agree.
-            UpdateSize(DpiUtil.ActualWindowSize.Width, this.ActualHeight);
-            UpdateTimerWin(TimerWinState);
+            // The window is first brought back to its normal state, the size is recomputed from the
+            // new window size, then the current state is applied again so views and sizes agree.
+            var state = TimerWinState;
+            if (state == TimerWindowState.DownMin || state == TimerWindowState.DownMax)
+            {
+                TimerWinState = TimerWindowState.DownNormal;
+            }
+            if (state == TimerWindowState.UpMin || state == TimerWindowState.UpMax)
+            {
+                TimerWinState = TimerWindowState.UpNormal;
+            }
+            UpdateSize(DpiUtil.ActualWindowSize.Width, DpiUtil.ActualWindowSize.Height);
+            TimerWinState = state;
         }
 
     }
