@@ -298,13 +298,15 @@ namespace RG.WPF.Toolkit.Controls.Helper
             // Handlers are removed as well as the capture entry, so an unloaded viewer keeps no
             // static references.
             _captures.Remove(scroll);
-            scroll.Loaded -= Scroll_Loaded;
+            if (!GetCanRoll(scroll))
+                scroll.Loaded -= Scroll_Loaded;
             scroll.Unloaded -= Scroll_Unload;
             scroll.IsVisibleChanged -= Scroll_IsVisibleChanged;
             scroll.PreviewStylusUp -= Scroll_PreviewStylusUp;
             scroll.PreviewStylusMove -= Scroll_PreviewStylusMove;
             scroll.PreviewStylusDown -= Scroll_PreviewStylusDown;
-            scroll.ManipulationBoundaryFeedback -= Scroll_ManipulationBoundaryFeedback;
+            if (!GetCanRoll(scroll))
+                scroll.ManipulationBoundaryFeedback -= Scroll_ManipulationBoundaryFeedback;
         }
 
         /// <summary>
