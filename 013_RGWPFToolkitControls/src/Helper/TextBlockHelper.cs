@@ -43,9 +43,9 @@ namespace RG.WPF.Toolkit.Controls.Helper
                 //原文本为空时，不进行高亮处理
                 if (string.IsNullOrWhiteSpace(originText))
                     return;
-                // The metadata default is an empty string; an explicit null value would throw
-                // here.
-                string highLightText = e.NewValue.ToString();
+                // The metadata default is an empty string; an explicit null value is treated as
+                // empty.
+                string highLightText = e.NewValue as string;
                 //高亮文本为空的情况
                 if (string.IsNullOrWhiteSpace(highLightText))
                 {
@@ -59,19 +59,21 @@ namespace RG.WPF.Toolkit.Controls.Helper
                 while (originText.Length > 0)
                 {
                     string str = string.Empty;
-                    int index = 0;
+                    int index = -1;
                     //匹配高亮段落
                     foreach (var item in highLiteArrays)
                     {
-                        // Terms are tried in order and the first one found anywhere wins, even if
-                        // a later term would match earlier in the text. With terms "cd","ab" and
-                        // text "abcd", "ab" first becomes plain text, then "cd" is highlighted.
-                        index = originText.IndexOf(item, System.StringComparison.InvariantCultureIgnoreCase);
-                        highLightText = item;
-                        // When no term matches, index ends at -1 and the remaining text becomes
+                        // The term found earliest in the text wins; on a tie the first listed
+                        // term wins. With terms "cd","ab" and text "abcd", "ab" is highlighted,
+                        // then "cd".
+                        int itemIndex = originText.IndexOf(item, System.StringComparison.InvariantCultureIgnoreCase);
+                        // When no term matches, index stays -1 and the remaining text becomes
                         // one plain run.
-                        if (index > 0 || index == 0)
-                            break;
+                        if (itemIndex >= 0 && (index == -1 || itemIndex < index))
+                        {
+                            index = itemIndex;
+                            highLightText = item;
+                        }
                     }
                     // Text before the match is emitted as plain text; the match itself is
                     // highlighted on the next pass, where it starts at index 0.
