@@ -92,10 +92,14 @@ namespace RG.WPF.Toolkit.Controls.Helper
             return (TextTrimming)obj.GetValue(WatermarkTrimmingProperty);
         }
         /// <summary>
-        /// The setter name uses a capital M, unlike the getter; XAML finds attached setters by
-        /// name, so both names must stay as they are.
+        /// This setter name uses a capital M, unlike the getter; it stays for code callers.
+        /// XAML finds attached setters by name, so it uses SetWatermarkTrimming below.
         /// </summary>
         public static void SetWaterMarkTrimming(DependencyObject obj, TextTrimming value)
+        {
+            obj.SetValue(WatermarkTrimmingProperty, value);
+        }
+        public static void SetWatermarkTrimming(DependencyObject obj, TextTrimming value)
         {
             obj.SetValue(WatermarkTrimmingProperty, value);
         }
