@@ -59,7 +59,7 @@ namespace RG.WPF.Toolkit.Controls
             textBlock.Inlines.Clear();
             if (string.IsNullOrWhiteSpace(Word)) return;
             // Keywords are not trimmed, so "cat, dog" looks for " dog" with its leading space.
-            string[] parns = Word.Split(',');
+            string[] parns = Word.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (string.IsNullOrWhiteSpace(Word))
             {
                 textBlock.Inlines.Add(new Run() { Text = txt });
@@ -75,26 +75,28 @@ namespace RG.WPF.Toolkit.Controls
                 int tmpIdx = -1;
                 string szF = "";
                 int tmpI = -1;
-                // The first keyword found whose next character is not a letter or digit wins; a
+                // The earliest keyword found whose next character is not a letter or digit wins; a
                 // keyword at index -1 still reaches the next-character check, which then reads
                 // from the start of txt.
                 foreach (string part in parns)
                 {
-                    tmpIdx = txt.IndexOf(part, StringComparison.InvariantCultureIgnoreCase);
-                    tmpI = tmpIdx;
+                    int partIdx = txt.IndexOf(part, StringComparison.InvariantCultureIgnoreCase);
                     bool isOver = false;
-                    if (txt.Length > tmpIdx + part.Length)
+                    if (txt.Length > partIdx + part.Length)
                     {
-                        isOver = Regex.IsMatch(txt.Substring(tmpIdx + part.Length, 1), @"^[A-Za-z0-9]+$");
+                        isOver = Regex.IsMatch(txt.Substring(partIdx + part.Length, 1), @"^[A-Za-z0-9]+$");
                     }
-                    if (tmpIdx >= 0 && !isOver)
+                    if (partIdx >= 0 && !isOver)
                     {
-                        szF = part;
-                        break;
+                        if (tmpIdx == -1 || partIdx < tmpIdx)
+                        {
+                            tmpIdx = partIdx;
+                            szF = part;
+                        }
                     }
-                    else
+                    else if (partIdx >= 0 && tmpIdx == -1 && (tmpI == -1 || partIdx < tmpI))
                     {
-                        tmpIdx = -1;
+                        tmpI = partIdx;
                         szF = part;
                     }
                 }
