@@ -348,8 +348,8 @@ namespace RG.WPF.Toolkit.Controls
 
         #region TextBox复制粘贴
         /// <summary>
-        /// Paste is filtered after the fact: a render-priority timer polls until the text length
-        /// differs from the length before pasting, then edits the result.
+        /// Paste is filtered after the fact: a render-priority timer checks once, after the paste
+        /// is applied, whether the text differs from before pasting, then edits the result.
         /// </summary>
         private void TextBoxPlus_PastingEvent(object sender, DataObjectPastingEventArgs e)
         {
@@ -364,11 +364,12 @@ namespace RG.WPF.Toolkit.Controls
                 PastingTime.Interval = TimeSpan.FromSeconds(0.01);
                 int lenght = LastTextLength;
                 int start = SelectionStart;
+                string before = Text;
                 PastingTime.Tick += (obj, args) =>
                 {
-                    if (lenght != Text.Length)
+                    PastingTime.Stop();
+                    if (lenght != Text.Length || before != Text)
                     {
-                        PastingTime.Stop();
                         Regex r = new Regex("[A-Za-z,.?!'\"`/;:…&% -]+");
                         if (string.IsNullOrEmpty(Text)) return;
                         Match match = r.Match(content);
@@ -453,13 +454,14 @@ namespace RG.WPF.Toolkit.Controls
             e.Handled = true;
         }
         /// <summary>
-        /// All typed text is handled here; input with no allowed English character is removed from
-        /// the text, otherwise it replaces the selection.
+        /// All typed text is handled here; input with any character other than allowed English ones
+        /// is removed from the text, otherwise it replaces the selection.
         /// </summary>
         private void LetterTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = true;
-            Regex r = new Regex("[A-Za-z,.?!'\"`/;:…&% -]+");
+            if (string.IsNullOrEmpty(e.Text)) return;
+            Regex r = new Regex("^[A-Za-z,.?!'\"`/;:…&% -]+\\z");
             if (string.IsNullOrEmpty(e.Text) || !r.IsMatch(e.Text))//源字符串不能有除英文" "(空格) "-"以及其他英文标点以外的字符
             {
                 int index = Text.IndexOf(e.Text);
@@ -501,7 +503,8 @@ namespace RG.WPF.Toolkit.Controls
         /// </summary>
         public void HandWriting_TextInput(string text)
         {
-            Regex r = new Regex("[A-Za-z,.?!'\"`/;:…&% -]+");
+            if (string.IsNullOrEmpty(text)) return;
+            Regex r = new Regex("^[A-Za-z,.?!'\"`/;:…&% -]+\\z");
             if (string.IsNullOrEmpty(text) || !r.IsMatch(text))//源字符串不能有除英文" "(空格) "-"以及其他英文标点以外的字符
             {
                 int index = Text.IndexOf(text);
