@@ -62,9 +62,10 @@ namespace RG.WPF.Toolkit.Controls
                 if (editMode != null && CanCapture(point))
                 {
                     Stylus.Capture(editMode);
+                    return;
                 }
-                // Unlike the down handler, this one does not return after the first capture. When
-                // both thumbs exist, the Track thumb is captured last and keeps the capture.
+                // As in the down handler, a Thumb held in Tag takes precedence over the Track
+                // child's thumb.
                 var track = Child as Track;
                 if (track != null)
                 {
