@@ -147,7 +147,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Handshake
 
             if (packet.Body.Data != null 
                 && packet.Body.Data.Length>=1
-                && handshakeVersion.SequenceEqual(packet.Body.Data))
+                && HandshakeVersion.SequenceEqual(packet.Body.Data))
             {
                 handshakePacket = CreateHandshakeResponse(true, null);
                 completed = true;
