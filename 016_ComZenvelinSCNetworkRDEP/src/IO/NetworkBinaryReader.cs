@@ -80,7 +80,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing && !leaveOpen)
+            if (disposing && !leaveOpen && this.stream != null)
             {
                 this.stream.Close();
             }
@@ -110,7 +110,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
         {
             byte[] bytes = new byte[numBytes];
             int index = 0;
-            do
+            while (index < numBytes)
             {
                 int readBytes = this.stream.Read(bytes, index, numBytes - index);
                 if (readBytes == 0)
@@ -118,7 +118,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
                     throw new EndOfStreamException("Attempted to read past the end of the stream.");
                 }
                 index += readBytes;
-            } while (index < numBytes);
+            }
             return bytes;
         }
         /// <summary>
