@@ -70,7 +70,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && this.stream != null)
             {
                 if (this.leaveOpen)
                 {
