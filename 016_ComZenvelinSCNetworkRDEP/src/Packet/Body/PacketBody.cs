@@ -34,7 +34,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Body
                 int length = stream.Read(bytes, readedCount, count - readedCount);
                 if (length == 0)
                 {
-                    break;
+                    throw new EndOfStreamException();
                 }
                 readedCount += length;
             }
