@@ -13,6 +13,8 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet
         private static readonly Dictionary<int, Type> allPacketTypes =
             new Dictionary<int, Type>();
 
+        private static volatile bool packetTypesReady;
+
         private static int CalculatePacketTypeCode(byte[] headerBytes)
         {
             return (headerBytes[0] << 8) + headerBytes[2];
@@ -20,7 +22,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet
 
         private static void InitPacketTypes()
         {
-            if (allPacketTypes.Count == 0)
+            if (!packetTypesReady)
             {
                 lock (allPacketTypes)
                 {
@@ -46,6 +48,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet
                             }
                         }
                     }
+                    packetTypesReady = true;
                 }
             }
         }
