@@ -519,7 +519,7 @@ namespace Com.Zenvelin.DocumentViewer.Controls
             }
             this.document.AddPdfFile(fileName, index);
             this.rowPageBounds = this.CalculatePageRowBounds(this.document.PageSizes.ToArray(), this.ViewType);
-            this.TotalPages = this.rowPageBounds.Length;
+            this.TotalPages = this.document.PageSizes.Count();
             pdfPanel.UpdateDocument();
             pdfPanel.UpdateItemsImages();
             pdfPanel.CreateNewItemsSource();
