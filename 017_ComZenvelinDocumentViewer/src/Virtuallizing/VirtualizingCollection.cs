@@ -104,8 +104,8 @@ namespace Com.Zenvelin.DocumentViewer.Virtuallizing
         }
 
         /// <summary>
-        /// A block not yet in the dictionary is added as null before loading, so PopulateItem finds
-        /// a null list and copies nothing into it. An existing block is reloaded only if some entry
+        /// A block not yet in the dictionary is added with Size empty entries before loading, so
+        /// PopulateItem copies the fetched images into it. An existing block is reloaded only if some entry
         /// needs an update and is not already rendering; entries are marked as rendering first so a
         /// repeated request does not load the block twice.
         /// </summary>
@@ -120,7 +120,7 @@ namespace Com.Zenvelin.DocumentViewer.Virtuallizing
 
                     if (!this.items.ContainsKey(index))
                     {
-                        this.items.Add(index, null);
+                        this.items.Add(index, Enumerable.Range(0, this.Size).Select(_ => new PDFImageInfo()).ToList());
                         itemActiveTimes.Add(index, DateTime.UtcNow);
                         this.LoadItem(index);
                     }
@@ -223,13 +223,14 @@ namespace Com.Zenvelin.DocumentViewer.Virtuallizing
         {            
             foreach (var key in new List<int>(this.itemActiveTimes.Keys) )
             {
-                if ((DateTime.UtcNow - this.itemActiveTimes[key]) > this.Timeout )
+                if ((DateTime.UtcNow - this.itemActiveTimes[key]) > this.Timeout && (key < start || key > end))
                 {
                     if (this.items.ContainsKey(key))
                     {
                         foreach (var imageInfos in this.items[key])
                         {
                             imageInfos.ImageSource = null;
+                            imageInfos.NeedUpdate = true;
                         }
                         
                     }                 
