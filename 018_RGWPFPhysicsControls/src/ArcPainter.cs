@@ -52,10 +52,11 @@ namespace RG.WPF.Physics.Controls
                 // The figure is closed and filled: inner arc clockwise out to AngleTo, across to
                 // the outer radius, outer arc back counterclockwise, then back to the start.
                 context.BeginFigure(firstSmall, true, true);
-                // isLargeArc is false, so sweeps over 180 degrees take the short way round.
-                context.ArcTo(secondSmall, firstSmallSize, 0, false, SweepDirection.Clockwise, true, true);
+                // isLargeArc is set for sweeps over 180 degrees so they take the long way round.
+                bool isLargeArc = AngleTo > 180;
+                context.ArcTo(secondSmall, firstSmallSize, 0, isLargeArc, SweepDirection.Clockwise, true, true);
                 context.LineTo(secondBig, true, true);
-                context.ArcTo(firstBig, firstBigSize, 0, false, SweepDirection.Counterclockwise, true, true);
+                context.ArcTo(firstBig, firstBigSize, 0, isLargeArc, SweepDirection.Counterclockwise, true, true);
                 context.LineTo(firstSmall, true, true);
             }
             return geometry;
