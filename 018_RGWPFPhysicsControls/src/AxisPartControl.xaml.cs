@@ -103,20 +103,39 @@ namespace RG.WPF.Physics.Controls
                 y_min -= 1;
             }
 
-            // Above 50 the labels step by 10, so a limit ending in 5 is pushed to the next
-            // multiple of 10. For example, 55 becomes 60.
+            // From 21 to 50 the labels step by 5, so a limit is pushed to the next multiple of 5.
+            // For example, 23 becomes 25.
+            if (x_max > 20 && x_max <= 50 && x_max % 5 != 0)
+            {
+                x_max += 5 - x_max % 5;
+            }
+            if (y_max > 20 && y_max <= 50 && y_max % 5 != 0)
+            {
+                y_max += 5 - y_max % 5;
+            }
+            if (y_min < -20 && y_min >= -50 && y_min % 5 != 0)
+            {
+                y_min -= 5 + y_min % 5;
+            }
+
+            // Above 50 the labels step by 10, so a limit that is not a multiple of 10 is pushed
+            // to the next multiple of 10. For example, 55 becomes 60.
+            if (x_max > 50 && x_max % 10 != 0)
+            {
+                x_max += 10 - x_max % 10;
+            }
             if (y_max > 50)
             {
-                if (y_max % 10 == 5)
+                if (y_max % 10 != 0)
                 {
-                    y_max += 5;
+                    y_max += 10 - y_max % 10;
                 }
             }
             if (y_min < -50)
             {
-                if (y_min % 10 == -5)
+                if (y_min % 10 != 0)
                 {
-                    y_min -= 5;
+                    y_min -= 10 + y_min % 10;
                 }
             }
             this.x_max = x_max;
