@@ -48,9 +48,9 @@ namespace RG.WPF.Physics.Controls
             ball.CornerRadius = new CornerRadius(bulgeDiameter / 2);
             ball.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#3196FA"));
 
-            // Position is set on this ball even when another ball's size is changed.
-            Canvas.SetTop(this, YCoordinate - (bulgeDiameter / 4));
-            Canvas.SetLeft(this, XCoordinate - (bulgeDiameter / 4));
+            // Position is set on the ball whose size is changed.
+            Canvas.SetTop(ball, ball.YCoordinate - (bulgeDiameter / 4));
+            Canvas.SetLeft(ball, ball.XCoordinate - (bulgeDiameter / 4));
         }
 
         public void RecoverBall(BallPainter ball)
@@ -65,8 +65,8 @@ namespace RG.WPF.Physics.Controls
             ball.CornerRadius = new CornerRadius(Diameter / 2);
             ball.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#4B5BA7"));
 
-            Canvas.SetLeft(this, XCoordinate);
-            Canvas.SetTop(this, YCoordinate);
+            Canvas.SetLeft(ball, ball.XCoordinate);
+            Canvas.SetTop(ball, ball.YCoordinate);
         }
 
         public double Diameter { get; set; }
