@@ -247,9 +247,10 @@ namespace RG.WPF.Physics.Controls
             play_storyboard.Seek(TimeSpan.FromSeconds(Timestep));
             play_storyboard.Pause();
             // The area-under-line polygon runs from the line down to the axis at axis_x_y1.
-            // Convert.ToString uses the current culture, and a comma decimal separator would break
-            // the path syntax.
-            shardow_path.Data = Geometry.Parse("M " + Convert.ToString(x1) + "," + Convert.ToString(y1) + " L" + Convert.ToString(x2) + "," + Convert.ToString(y2) + " L" + Convert.ToString(x2) + "," + Convert.ToString(axis_x_y1) + " L" + Convert.ToString(x1) + "," + Convert.ToString(axis_x_y1) + " Z");
+            // Convert.ToString uses the invariant culture, so the path syntax always gets a dot
+            // decimal separator.
+            System.Globalization.CultureInfo inv = System.Globalization.CultureInfo.InvariantCulture;
+            shardow_path.Data = Geometry.Parse("M " + Convert.ToString(x1, inv) + "," + Convert.ToString(y1, inv) + " L" + Convert.ToString(x2, inv) + "," + Convert.ToString(y2, inv) + " L" + Convert.ToString(x2, inv) + "," + Convert.ToString(axis_x_y1, inv) + " L" + Convert.ToString(x1, inv) + "," + Convert.ToString(axis_x_y1, inv) + " Z");
             shardow_path.Visibility = Visibility.Collapsed;
 
         }
@@ -354,6 +355,10 @@ namespace RG.WPF.Physics.Controls
 
         public void play()
         {
+            foreach (StylusPlugInButton item in points)
+            {
+                item.Visibility = Visibility.Collapsed;
+            }
             points[0].Visibility = point_visibility;
             play_storyboard.Begin();
             IsRunning = true;
