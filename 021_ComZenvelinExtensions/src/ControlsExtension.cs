@@ -41,10 +41,10 @@ namespace Com.Zenvelin.Extensions
         /// <returns></returns>
         public static DependencyObject FindPopupRoot(this DependencyObject child)
         {
-            // The search starts at the parent, so a child that is itself the popup root's own
+            // The search starts at the child itself, so a child that is itself the popup root's own
             // child is still found; the loop stops at the first visual ancestor whose logical
             // parent is a Popup.
-            var current = VisualTreeHelper.GetParent(child);
+            var current = child;
             while (current != null)
             {
                 if (LogicalTreeHelper.GetParent(current) is Popup)
@@ -76,7 +76,7 @@ namespace Com.Zenvelin.Extensions
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
                 // Only an exact type match counts; a subclass of T is not matched and is searched
-                // into instead. Children of a matching element are never searched.
+                // into instead. Children of a matching element are searched when its name does not match.
                 if (child.GetType() != typeof(T))
                 {
                     if (TryFindChild(child, childName, out foundChild))
@@ -90,6 +90,8 @@ namespace Com.Zenvelin.Extensions
                         foundChild = child as T;
                         return true;
                     }
+                    if (TryFindChild(child, childName, out foundChild))
+                        return true;
                 }
                 else
                 {
