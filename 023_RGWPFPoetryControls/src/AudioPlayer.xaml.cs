@@ -536,7 +536,7 @@ namespace RG.WPF.Poetry.Controls
             }
             // This is the same condition as in OnPlayerStatsuChanged; in that state the network
             // notice is shown instead of toggling.
-            if (this.poetryMediaPlayer.IsNeterror == true)
+            if (this.poetryMediaPlayer?.IsNeterror == true)
             {
                 if (cbPlayType.SelectedIndex != 2 && !this.poetryMediaPlayer.IsContentPlayerCompleted)
                 {
@@ -564,7 +564,7 @@ namespace RG.WPF.Poetry.Controls
                     GlobalNotifyProperty.LastSystemMutePoetryID = poetryid;
                 }
                 // ControlVolume is on a 0–1 scale, and exactly 0 counts as the player being muted.
-                if (!string.IsNullOrEmpty(poetryid) && poetryid != GlobalNotifyProperty.LastPlayerMutePoetryID && this.poetryMediaPlayer.ControlVolume == 0.0)
+                if (!string.IsNullOrEmpty(poetryid) && poetryid != GlobalNotifyProperty.LastPlayerMutePoetryID && this.poetryMediaPlayer?.ControlVolume == 0.0)
                 {
                     RG.WPF.Toolkit.Controls.Helper.NotificationManager.ShowPlayerMuted("");
                     GlobalNotifyProperty.LastPlayerMutePoetryID = poetryid;
@@ -699,7 +699,10 @@ namespace RG.WPF.Poetry.Controls
 
         private void PopVolumn_Opened(object sender, EventArgs e)
         {
-            this.tbVolumn.Text = (this.PoetryMediaPlayer.ControlVolume * 100.0).ToString("00");
+            if (this.PoetryMediaPlayer != null)
+            {
+                this.tbVolumn.Text = (this.PoetryMediaPlayer.ControlVolume * 100.0).ToString("00");
+            }
         }
 
         private void PopVolume_Closed(object sender, EventArgs e)
