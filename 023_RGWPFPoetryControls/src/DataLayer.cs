@@ -104,9 +104,9 @@ namespace RG.WPF.Poetry.Controls
             }
             catch (Exception ex)
             {
-                // A failed write is only logged, and the method returns true whether or not the
-                // write succeeded.
+                // A failed write is logged, and the method returns false.
                 this.log.Error("SetConfig", ex);
+                return false;
             }
 
             return true;
