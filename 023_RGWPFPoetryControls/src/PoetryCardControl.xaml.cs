@@ -344,14 +344,13 @@ namespace RG.WPF.Poetry.Controls
             {
                 if (card_check.IsChecked == true)
                 {
-                    // The routed event is raised directly, so the handler below runs first and
-                    // then sets IsChecked. Setting IsChecked raises the event a second time, and
-                    // CheckChange fires twice.
-                    card_check.RaiseEvent(new RoutedEventArgs(ToggleButton.UncheckedEvent));
+                    // Setting IsChecked raises the routed event once, and the handler below
+                    // raises CheckChange.
+                    card_check.IsChecked = false;
                 }
                 else
                 {
-                    card_check.RaiseEvent(new RoutedEventArgs(ToggleButton.CheckedEvent));
+                    card_check.IsChecked = true;
                 }
             }
         }
