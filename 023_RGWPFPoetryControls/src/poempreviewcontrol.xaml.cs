@@ -1064,9 +1064,9 @@ namespace RG.WPF.Poetry.Controls
                                     }
                                     statckGridPoem.Children.Add(letter3);
                                 }
-                                // This advances by 66 rather than 82 per original row, but the
-                                // translation block is the taller one here and it drives topFlag.
-                                DangQFlag += qtmp[k].Count * 66;
+                                // This advances by 82 per original row. The translation block is
+                                // the taller one here and it drives topFlag.
+                                DangQFlag += qtmp[k].Count * 82;
                             }
 
                             for (int k = (int)androidylength; k < (androidylength + (int)arrDangY[j]); k++)
