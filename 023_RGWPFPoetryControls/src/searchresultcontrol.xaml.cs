@@ -193,9 +193,10 @@ namespace RG.WPF.Poetry.Controls
             {
                 searchAuthorComplete = true;
                 SearchCompleted();
-                // ItemsSource is set to null after SearchCompleted, and the backing list is left
-                // unchanged. Reset clears it separately afterwards.
+                // ItemsSource is set to null after SearchCompleted, and the backing list is
+                // cleared.
                 itemscontrol_author.ItemsSource = null;
+                poetry_card_list_author.Clear();
                 label_author.Visibility = Visibility.Hidden;
                 return;
             }
@@ -223,6 +224,7 @@ namespace RG.WPF.Poetry.Controls
                 searchPoetryComplete = true;
                 SearchCompleted();
                 itemscontrol_poetry.ItemsSource = null;
+                poetry_card_list_poetry.Clear();
                 label_poetry.Visibility = Visibility.Hidden;
                 return;
             }
@@ -261,6 +263,7 @@ namespace RG.WPF.Poetry.Controls
                 searchThemeComplete = true;
                 SearchCompleted();
                 itemscontrol_theme.ItemsSource = null;
+                poetry_card_list_theme.Clear();
                 label_theme.Visibility = Visibility.Hidden;
                 return;
             }
@@ -296,6 +299,7 @@ namespace RG.WPF.Poetry.Controls
                 searchImageComplete = true;
                 SearchCompleted();
                 itemscontrol_image.ItemsSource = null;
+                poetry_card_list_image.Clear();
                 label_image.Visibility = Visibility.Hidden;
                 return;
             }
@@ -560,10 +564,10 @@ namespace RG.WPF.Poetry.Controls
             itemscontrol_theme.ItemsSource = null;
             itemscontrol_image.ItemsSource = null;
 
-            // WaitingBox is shown only when the keyword is empty or all CJK ideographs in
+            // WaitingBox is shown only when the keyword is non-empty and all CJK ideographs in
             // U+4E00–U+9FA5; "李白" shows it, "li" or "李b" does not. The box is closed only by
             // SearchCompleted, so no box opens for mixed keywords.
-            if (Regex.IsMatch(keyword, @"^[\u4E00-\u9FA5]*$"))
+            if (Regex.IsMatch(keyword, @"^[\u4E00-\u9FA5]+$"))
             {
                 //加载中
                 WaitingBox.Show(owner, "加载中...", null);
@@ -572,7 +576,7 @@ namespace RG.WPF.Poetry.Controls
             // All four queries run one after another on a single pool thread. Each Quest method
             // checks for an empty keyword and returns early, so on an empty keyword no Set*List is
             // queued and no completion flag is set by it.
-            Task.Run(delegate()
+            Task searchTask = Task.Run(delegate()
             {
                 // Flags are reset on the worker thread, and that can happen after a UI-thread
                 // SizeChanged has already set one. Each flag turns true only when its Set*List
@@ -587,10 +591,9 @@ namespace RG.WPF.Poetry.Controls
                 QuestImagePoetryList(keyword);
             });
 
-            // The empty check runs after a fixed 500 ms and does not wait for the query task. If
-            // the queries take longer, the counts it reads may still hold the previous search, or
-            // be partly cleared.
-            Task.Delay(500).ContinueWith(t =>
+            // The empty check runs after the query task has finished and after the result lists
+            // it queued on the dispatcher have been applied.
+            searchTask.ContinueWith(t =>
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -607,7 +610,7 @@ namespace RG.WPF.Poetry.Controls
                         gridEmpty.Visibility = Visibility.Hidden;
                         scrollview.Visibility = Visibility.Visible;
                     }
-                }));
+                }), System.Windows.Threading.DispatcherPriority.Normal);
             });
         }
 
