@@ -82,14 +82,14 @@ namespace Com.Zenvelin.Cloud.UIControl
 										}
 									}
 									(from a in CloudGlobal.Bll.All()
-									 where a.ActualPath.Contains(text)
+									 where a.ActualPath == text || a.ActualPath.StartsWith(text + "\\", StringComparison.Ordinal)
 									 select a).ToList().ForEach(delegate (SQLite.Model.CloudFileModel f)
 									 {
-										// The old path is replaced as a plain substring of each
+										// The old path is replaced as the leading part of each
 										// stored path, so every row under the moved folder is
 										// re-rooted; e.g. "D:\a\x" moved to "D:\b\x" turns
 										// "D:\a\x\f.txt" into "D:\b\x\f.txt".
-										f.ActualPath = f.ActualPath.Replace(text, cloudFileModel.ActualPath);
+										f.ActualPath = cloudFileModel.ActualPath + f.ActualPath.Substring(text.Length);
 										CloudGlobal.Bll.UpdateActualPath(f.Id, f.ActualPath);
 									});
 								}
@@ -159,7 +159,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 		/// by one and replace any file with the same name, and subfolders are merged recursively;
 		/// otherwise the whole directory is moved in one step.
 		/// </summary>
-		private void MoveUpdateDir(string dirPath, string newDirPath)
+		internal static void MoveUpdateDir(string dirPath, string newDirPath)
 		{
 			if (Directory.Exists(newDirPath))
 			{
@@ -246,11 +246,15 @@ namespace Com.Zenvelin.Cloud.UIControl
 								if (f.IsDir && Directory.Exists(f.ActualPath))
 								{
 									DirectoryInfo directoryInfo = new DirectoryInfo(f.ActualPath + "\\");
-									// If a folder of the new name already exists it is not merged;
-									// the source folder is deleted either way.
+									// If a folder of the new name already exists the contents are
+									// merged into it; the source folder is then removed.
 									if (!Directory.Exists(newPath))
 									{
 										directoryInfo.MoveTo(newPath);
+									}
+									else
+									{
+										MoveUpdateDir(f.ActualPath, newPath);
 									}
 									FileUtil.DelectDir(f.ActualPath, true);
 								}
