@@ -51,7 +51,7 @@ namespace Com.Zenvelin.Cloud.UIControl {
                     }
                     // Dropping an item onto the folder it came from skips the server call, but the
                     // refresh below still runs.
-                    if (f.ActualPath != this.moveParentModel.ActualPath) { //查看移动的文件或者文件夹是否重复或者自身拖动
+                    if (this.moveParentModel != null && f.ActualPath != this.moveParentModel.ActualPath) { //查看移动的文件或者文件夹是否重复或者自身拖动
                         //先调用网络，移动文件或者文件夹
                         var ResultT = await CloudDiskWebInterfaces.Main.UserFileMoveTo(f.Id, this.moveParentModel.Id);
                         if (ResultT.Success) {
@@ -70,14 +70,15 @@ namespace Com.Zenvelin.Cloud.UIControl {
                                     FileUtil.CreateDirectory(moveParentModel.ActualPath);
                                 }
 
-                                // A folder that already exists at the target is left in place and
-                                // the source folder is deleted afterwards, so its local contents
-                                // are discarded rather than merged.
+                                // When a folder already exists at the target, the source's
+                                // contents are merged into it before the source is removed.
                                 if (f.IsDir && Directory.Exists(f.ActualPath)) { //移动文件夹
                                     DirectoryInfo di = new DirectoryInfo(f.ActualPath);
 
                                     if (!Directory.Exists(newPath)) {
                                         di.MoveTo(newPath);
+                                    } else {
+                                        MoveUpdateDir(f.ActualPath, newPath);
                                     }
 
                                     FileUtil.DelectDir(f.ActualPath, true);
