@@ -151,13 +151,21 @@ namespace Com.Zenvelin.Cloud.UIControl
             // and the thread polls again after at most one second.
             while (CloudGlobal.Instance.UploadListModels != null)
             {
-                if (CloudGlobal.Instance.UploadListModels.Count < 1
-                    || !CloudGlobal.Instance.UploadListModels.Exists(u => u.HasSync == HasSync.UpLoad || u.HasSync == HasSync.UpLoading))
+                bool isIdle;
+                lock (CloudGlobal.Instance.UploadListModels)
                 {
-                    // Clearing here also drops entries in other states, such as finished ones. New
-                    // files are added under a lock in UploadFileInit, but this clear is not
-                    // locked.
-                    CloudGlobal.Instance.UploadListModels.Clear();//文件列表中没有等待上传的文件 清空上传队列数据
+                    isIdle = CloudGlobal.Instance.UploadListModels.Count < 1
+                        || !CloudGlobal.Instance.UploadListModels.Exists(u => u.HasSync == HasSync.UpLoad || u.HasSync == HasSync.UpLoading);
+                    if (isIdle)
+                    {
+                        // Clearing here also drops entries in other states, such as finished ones. New
+                        // files are added under a lock in UploadFileInit, and this clear takes the
+                        // same lock.
+                        CloudGlobal.Instance.UploadListModels.Clear();//文件列表中没有等待上传的文件 清空上传队列数据
+                    }
+                }
+                if (isIdle)
+                {
                     autoreflesh.WaitOne(1000);
                     continue;
                 }
@@ -228,11 +236,15 @@ namespace Com.Zenvelin.Cloud.UIControl
                     lock (CloudGlobal.Instance.UploadListModels)
                     {
                         TipWindow.Show(oprator.Name + "文件位置已被修改无法上传", this, 3, true, 0, 0);
-                        (this.DataContext as CloudFileModels).UploadCount--;
-                        CloudGlobal.Instance.CloudFileModels.Remove(oprator);
-                        CloudGlobal.Instance.AllModels.Remove(oprator);
                         CloudGlobal.Instance.UploadListModels.Remove(oprator);
                     }
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            (this.DataContext as CloudFileModels).UploadCount--;
+                            CloudGlobal.Instance.CloudFileModels.Remove(oprator);
+                            CloudGlobal.Instance.AllModels.Remove(oprator);
+                        })
+                    );
                 }
             }
             }
@@ -291,37 +303,39 @@ namespace Com.Zenvelin.Cloud.UIControl
         private long CreateDir(CloudFileModel model, string dirName)
         {
             Constants.IsCloudEmpty = false;
-            var dirResult = CloudDiskWebInterfaces.Main.UserDirCreate(model.ParentId, dirName).Result;
-            if (dirResult.Success)
+            while (true)
             {
-                model.Id = dirResult.Content.Id;
-                model.HasSync = HasSync.Normal;
-                model.LastModifiedDate = dirResult.Content.LastModifiedDate;
-                CloudGlobal.Bll.Add(model.ToSqlitModel());
-                return model.Id;
-            }
-            else
-            {
-                log.Info(model.ActualPath + ": 创建文件夹失败，" + dirResult.Message);
-                if (dirResult.Code == 1505)
+                var dirResult = CloudDiskWebInterfaces.Main.UserDirCreate(model.ParentId, dirName).Result;
+                if (dirResult.Success)
                 {
+                    model.Id = dirResult.Content.Id;
                     model.HasSync = HasSync.Normal;
-                    // Code 1505 reuses the Id of the folder that already exists, so the contents
-                    // are uploaded into it.
-                    model.Id = dirResult.Content.ExistFileId;
+                    model.LastModifiedDate = dirResult.Content.LastModifiedDate;
                     CloudGlobal.Bll.Add(model.ToSqlitModel());
                     return model.Id;
                 }
-                else if (dirResult.Code == 1504)
+                else
                 {
-                    // Code 1504 returns Id 0. Files placed under this model then get ParentId 0.
-                    return 0;
+                    log.Info(model.ActualPath + ": 创建文件夹失败，" + dirResult.Message);
+                    if (dirResult.Code == 1505)
+                    {
+                        model.HasSync = HasSync.Normal;
+                        // Code 1505 reuses the Id of the folder that already exists, so the contents
+                        // are uploaded into it.
+                        model.Id = dirResult.Content.ExistFileId;
+                        CloudGlobal.Bll.Add(model.ToSqlitModel());
+                        return model.Id;
+                    }
+                    else if (dirResult.Code == 1504)
+                    {
+                        // Code 1504 returns Id 0. Files placed under this model then get ParentId 0.
+                        return 0;
+                    }
                 }
-            }
 
-            // Any failure code other than 1505 or 1504 retries with no limit or delay, so a
-            // lasting error keeps this thread calling the service.
-            return CreateDir(model, dirName);
+                // Any failure code other than 1505 or 1504 retries with no limit or delay, so a
+                // lasting error keeps this thread calling the service.
+            }
         }
 
         public CloudFileModel UploadFileInit(string file, FileInfo curFile , bool isShow = true, CloudFileModel parentModel = null, bool isWindowsDrop = false,bool isCreat = false,string uuid = "uuid")
@@ -332,23 +346,22 @@ namespace Com.Zenvelin.Cloud.UIControl
                 Constants.IsCloudEmpty = false;
                 string fileName = curFile.Name;
 
-                // parentModel is dereferenced here, so a null parent throws. The exception is
-                // logged by the outer catch and null is returned.
-                if (CloudGlobal.Instance.AllModels.ToList<CloudFileModel>().Exists(e => e.Name.ToLower() == curFile.Name.ToLower() && e.ParentId == parentModel.Id))
+                // A null parent stands for the root, whose children have ParentId 0.
+                if (CloudGlobal.Instance.AllModels.ToList<CloudFileModel>().Exists(e => e.Name.ToLower() == curFile.Name.ToLower() && e.ParentId == (parentModel == null ? 0 : parentModel.Id)))
                 {
                     if (!isWindowsDrop)
                     {
                         // A name clash outside a drop adds " - 副本" and checks for uniqueness
                         // against the visible list. A drop is checked against all siblings under
                         // the parent instead.
-                        fileName = DataLayer.GetName(curFile.Name.Replace(curFile.Extension, " - 副本"), Path.GetExtension(curFile.Name), CloudGlobal.Instance.CloudFileModels.ToList<CloudFileModel>(), 2) + curFile.Extension;
+                        fileName = DataLayer.GetName(string.IsNullOrEmpty(curFile.Extension) ? curFile.Name + " - 副本" : curFile.Name.Replace(curFile.Extension, " - 副本"), Path.GetExtension(curFile.Name), CloudGlobal.Instance.CloudFileModels.ToList<CloudFileModel>(), 2) + curFile.Extension;
                     }
                     else
                     {
                         var eList = (from w in CloudGlobal.Instance.AllModels.ToList<CloudFileModel>()
-                                     where w.ParentId == parentModel.Id
+                                     where w.ParentId == (parentModel == null ? 0 : parentModel.Id)
                                      select w).ToList<CloudFileModel>();
-                        fileName = DataLayer.GetName(curFile.Name.Replace(curFile.Extension,""), Path.GetExtension(curFile.Name), eList, 2) + curFile.Extension;
+                        fileName = DataLayer.GetName(string.IsNullOrEmpty(curFile.Extension) ? curFile.Name : curFile.Name.Replace(curFile.Extension,""), Path.GetExtension(curFile.Name), eList, 2) + curFile.Extension;
                     }
                 }
 
@@ -537,7 +550,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                 if ((curFile.Attributes & FileAttributes.Directory) == FileAttributes.Directory)//文件夹
                 {
                     string fileName = curFile.Name;
-                    if (CloudGlobal.Instance.AllModels.ToList<CloudFileModel>().Exists(e => e.Name.ToLower() == curFile.Name.ToLower() && e.ParentId == parentModel.Id))
+                    if (CloudGlobal.Instance.AllModels.ToList<CloudFileModel>().Exists(e => e.Name.ToLower() == curFile.Name.ToLower() && e.ParentId == (parentModel == null ? 0 : parentModel.Id)))
                     {
                         if (!isWindowsDrop)
                         {
@@ -546,7 +559,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         else
                         {
                             var eList = (from w in CloudGlobal.Instance.AllModels.ToList<CloudFileModel>()
-                                         where w.ParentId == parentModel.Id
+                                         where w.ParentId == (parentModel == null ? 0 : parentModel.Id)
                                          select w).ToList<CloudFileModel>();
                             fileName = DataLayer.GetName(curFile.Name , Path.GetExtension(curFile.Name), eList, 2,true);
                         }
