@@ -224,24 +224,31 @@ namespace Com.Zenvelin.Cloud.UIControl
                     }
                 }
 
+                string localRenamePath = null;
                 // The local folder is moved before the cloud call. If the cloud rename then fails,
-                // the folder keeps its new name on disk.
+                // the local item is moved back to its old name.
                 if (file.IsDir && Directory.Exists(file.ActualPath))
                 {
                     var renamePath = Path.GetDirectoryName(file.ActualPath) + @"\" + newFileName;
                     DirectoryInfo curFolder = new DirectoryInfo(file.ActualPath);
                     // If a folder with the new name already exists, it is kept, and the old folder
-                    // is deleted below instead of being merged.
-                    if (!Directory.Exists(renamePath))
+                    // is left in place instead of being merged.
+                    if (string.Equals(file.ActualPath, renamePath, StringComparison.OrdinalIgnoreCase))
+                    {
+                        MoveLocalDir(file.ActualPath, renamePath);
+                        localRenamePath = renamePath;
+                    }
+                    else if (!Directory.Exists(renamePath))
                     {
                         curFolder.MoveTo(renamePath);
+                        localRenamePath = renamePath;
+                        FileUtil.DelectDir(file.ActualPath, true);
                     }
-
-                    FileUtil.DelectDir(file.ActualPath, true);
                 }
                 else if (System.IO.File.Exists(file.ActualPath) && file.HasSync != HasSync.DownLoad)
                 {
-                    FileUtil.MoveFile(file.ActualPath, System.IO.Path.GetDirectoryName(file.ActualPath) + @"\" + newFileName);
+                    if (FileUtil.MoveFile(file.ActualPath, System.IO.Path.GetDirectoryName(file.ActualPath) + @"\" + newFileName))
+                        localRenamePath = System.IO.Path.GetDirectoryName(file.ActualPath) + @"\" + newFileName;
                 }
 
                 var reslt = await CloudDiskWebInterfaces.Main.UserFileRename(file.Id, newFileName);
@@ -275,6 +282,18 @@ namespace Com.Zenvelin.Cloud.UIControl
                 }
                 else
                 {
+                    if (localRenamePath != null)
+                    {
+                        if (file.IsDir)
+                        {
+                            MoveLocalDir(localRenamePath, file.ActualPath);
+                        }
+                        else
+                        {
+                            FileUtil.MoveFile(localRenamePath, file.ActualPath);
+                        }
+                    }
+
                     GernerMethod.SendDotModel((DotOperaType)3114, operaId);
                     MateMessageBox.Show(new MsgInfo()
                     {
@@ -316,6 +335,17 @@ namespace Com.Zenvelin.Cloud.UIControl
                     TimerData.Start();
                 }
             }
+        }
+
+        private static void MoveLocalDir(string sourcePath, string destPath)
+        {
+            DirectoryInfo folder = new DirectoryInfo(sourcePath);
+            if (string.Equals(sourcePath, destPath, StringComparison.OrdinalIgnoreCase))
+            {
+                folder.MoveTo(destPath + "." + Guid.NewGuid().ToString("N"));
+            }
+
+            folder.MoveTo(destPath);
         }
 
         private void TxtName_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -636,9 +666,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                                 }
                             }
 
-                            // If every crumb from 0 to the last is already hidden, index + 1 can
-                            // reach Count and throw. This step relies on the current crumb still
-                            // fitting on its own.
+                            // Once every crumb up to the last is hidden there is nothing left to fold.
+                            if (index + 1 >= CrumbPaths.Count)
+                            {
+                                break;
+                            }
                             CrumbPaths[index + 1].IsVisibility = false;
                             FormattedText txtString1 = new System.Windows.Media.FormattedText(CrumbPaths[index + 1].Address, Thread.CurrentThread.CurrentCulture, this.FlowDirection, typeface, this.FontSize, this.Foreground);
                             if (txtString1.Width + 15 <= 162)
