@@ -144,6 +144,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                 {
                     OpenFile(file);
                 }
+                else
+                {
+                    isDownEdit = false;
+                }
             }
         }
 
@@ -384,6 +388,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                 GernerMethod.SendDotModel(DotOperaType.主页_编辑的课件是否被实际打开, 0);
                 log.Error("Cloud OpenFile:" + ex.ToString());
             }
+            finally
+            {
+                isDownEdit = false;
+            }
         }
 
         private void AddImageToWhiteBoard(CloudFileModel file, bool isPPTOpen)
@@ -542,6 +550,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                             TryToCreatLocalThumb(updateCloneModel, updateCloneModel.ActualPath, true);
                         }
                     }
+                    else
+                    {
+                        CloudGlobal.Instance.AllModels.Remove(updateModel);
+                        CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
+                    }
                     (DataContext as CloudFileModels).UploadCount += 1;
 
                     updateCloneModel.UploadSuccessPartCount = 0;
@@ -632,6 +645,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                         FileUtil.DeleteFile(updateCloneModel.SnapThumbsFilePath, true);
                         updateCloneModel.SnapThumbsFilePath = null;
                         CloudGlobal.Instance.RaisePropertyChanged(updateCloneModel, "SnapThumbsLocal");
+                    }
+                    else
+                    {
+                        CloudGlobal.Instance.AllModels.Remove(updateModel);
+                        CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
                     }
                     (DataContext as CloudFileModels).UploadCount += 1;
 
