@@ -423,13 +423,13 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     // by swapping the extension; for "a\b.txt" it is "a\b.utmp".
                                     // The placeholder stays until the finished file is copied
                                     // over.
-                                    FileUtil.CreateFile(modeFi.CopyToLocalPath.Replace(Path.GetExtension(modeFi.CopyToLocalPath), ".utmp"));
+                                    FileUtil.CreateFile(Path.ChangeExtension(modeFi.CopyToLocalPath, ".utmp"));
                                 }
 
                                 file.CopyToLocalPath = copyPath;
                                 file.CopyParentModel = (status as object[])[1] as CloudFileModel;
                                 FileUtil.CreateFile(
-                                    file.CopyToLocalPath.Replace(Path.GetExtension(file.CopyToLocalPath), ".utmp"));
+                                    Path.ChangeExtension(file.CopyToLocalPath, ".utmp"));
                             }
                             if (File.Exists(file.ActualPath))
                             {
@@ -442,7 +442,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     if (!downLoadFiles.Exists(e => e.Id == file.Id))
                                     {
                                         FileUtil.CopyFile(file.ActualPath, filePath, true);
-                                        FileUtil.DeleteFile(file.CopyToLocalPath.Replace(Path.GetExtension(file.CopyToLocalPath), ".utmp"), true);
+                                        FileUtil.DeleteFile(Path.ChangeExtension(file.CopyToLocalPath, ".utmp"), true);
                                     }
                                     if (((status as object[])[0] as CloudFileModel).CopyToLocalPath.Contains(Constants.GetMyResourceFolder(CloudGlobal.CloudUserModel.Id)))
                                     {
