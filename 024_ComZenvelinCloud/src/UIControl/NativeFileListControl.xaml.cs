@@ -320,6 +320,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     index = i;
                                 }
                             }
+                            if (index + 1 >= CrumbPaths.Count)
+                            {
+                                break;
+                            }
                             CrumbPaths[index + 1].IsVisibility = false;
                             var widthNext = new FormattedText(CrumbPaths[index + 1].Address, Thread.CurrentThread.CurrentCulture, this.FlowDirection, typeface, this.FontSize, this.Foreground);
                             if (widthNext.Width + 15 <= 162)
@@ -781,7 +785,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                             this.fileListViewModel.Init(iName, iPath);
                         });
                         task.Completed += Task_Completed;
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                     isInit = true;
                 }
             }
