@@ -134,7 +134,7 @@ namespace Com.Zenvelin.Cloud
         #region 监听事件
         /// <summary>
         /// Runs on a watcher thread. The first check is for the marker in the foreground folder;
-        /// then immediate subfolders are searched for FileName, and the first match wins.
+        /// then immediate subfolders are searched for the marker, and the first match wins.
         /// </summary>
         private void OnChanged(object source, FileSystemEventArgs e)
         {
@@ -171,14 +171,14 @@ namespace Com.Zenvelin.Cloud
                         var directions = Directory.GetDirectories(pasteFolder);
                         foreach (string direction in directions)
                         {
-                            var tempPastePaths = Path.Combine(direction, FileName);
+                            var tempPastePaths = Path.Combine(direction, tempFile);
                             if (File.Exists(tempPastePaths))
                             {
 
                                 FileUtil.DeleteFile(tempPastePaths, true);
                                 // Strips the file name to leave the folder with a trailing
                                 // separator: "D:\x\sub\a.txt" becomes "D:\x\sub\".
-                                pastePath = tempPastePaths.Replace(FileName, "");
+                                pastePath = direction + Path.DirectorySeparatorChar;
                                 watcherPasteLog.EnableRaisingEvents = false;
                                 if (File.Exists(Path.Combine(pastePath, FileName)))
                                 {
