@@ -107,9 +107,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                         getData.Content.Headers.ContentType.MediaType == "image/png")
                     {
                         var stream = await getData.Content.ReadAsStreamAsync();
-                        // OpenWrite does not truncate. A shorter thumbnail written over a longer
-                        // existing file keeps that file's old tail bytes.
-                        using (var fileStream = File.OpenWrite(filePath))
+                        // Create truncates, so no tail bytes of an older, longer file remain.
+                        using (var fileStream = File.Create(filePath))
                         {
                             await stream.CopyToAsync(fileStream);
                         }
@@ -346,11 +345,12 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         public async Task<ResultBase<string>> GetUserFile(string url, string dstFilePath)
         {
             ResultBase<string> result = new ResultBase<string>();
+            FileStream fs = null;
             try
             {
                 // The target file is opened before the request is made, so it is created even when
                 // the download fails.
-                var fs = File.OpenWrite(dstFilePath);
+                fs = File.OpenWrite(dstFilePath);
                 // The URL may carry a placeholder for the token. It is removed here because the
                 // client sends the token in a header instead.
                 url = url.Replace("&X-Authorization=${X-Authorization}", "");
@@ -364,9 +364,10 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                         getData.Content.Headers.ContentType.MediaType == "video/mp4")
                     {
                         var stream = await getData.Content.ReadAsStreamAsync();
-                        // OpenWrite does not truncate, so a file that already existed keeps any
-                        // bytes beyond the new length.
+                        // OpenWrite does not truncate, so the file is cut at the new length and no
+                        // bytes of an older, longer file remain.
                         stream.CopyTo(fs);
+                        fs.SetLength(fs.Position);
                         fs.Flush();
                         stream.Close();
                         fs.Close();
@@ -390,6 +391,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             catch (Exception e)
             {
                 Log.Error("", e);
+                fs?.Close();
                 result.Message = "网络异常，请检查网络设置";
             }
 
@@ -651,11 +653,12 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             // A new client is built for the URL's host, because download links may point to a host
             // other than the API base.
             HttpClient httpClien = new HttpClient { BaseAddress = new Uri(uri.Scheme + "://" + uri.Authority), Timeout = TimeSpan.FromMinutes(10) };
+            FileStream fs = null;
 
             try
             {
                 
-                var fs = File.OpenWrite(desFilePath);
+                fs = File.OpenWrite(desFilePath);
                 httpClien.DefaultRequestHeaders.Remove("X-Authorization");
                 httpClien.DefaultRequestHeaders.Add("X-Authorization", Token);
                 Log.Debug("downLoad Url:" + url);
@@ -684,7 +687,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 }
                 // Each chunk is fetched with its own Range request, so a server that sends no
                 // Accept-Ranges header is refused here.
-                if (getData.Headers.AcceptRanges != null) { contentLength = getData.Content.Headers.ContentLength; }
+                if (getData.Headers.AcceptRanges.Contains("bytes")) { contentLength = getData.Content.Headers.ContentLength; }
                 else
                 {
                     result.Success = false;
@@ -723,6 +726,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             }
             catch (Exception e)
             {
+                fs?.Close();
                 result.Code = 5858;
                 result.Message = e.ToString();
             }
@@ -1007,10 +1011,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                         // chunk frees a slot in DownloadingEnd.
                         if (downModel.MaxActiveNum > downModel.CurDownloadObjs.Count)
                         {
-                            var chunk = downModel.Chunks.First();
-                            downModel.Chunks.Remove(chunk);
-                            downModel.CurDownloadObjs.Add(chunk);
-                            DownloadFileing((DownChunkModel)chunk, url, parts, contentLength.Value, fileModel,fileStream, partNewSize);
+                            lock (downModel.CurDownloadObjs)
+                            {
+                                var chunk = downModel.Chunks.First();
+                                downModel.Chunks.Remove(chunk);
+                                downModel.CurDownloadObjs.Add(chunk);
+                                DownloadFileing((DownChunkModel)chunk, url, parts, contentLength.Value, fileModel,fileStream, partNewSize);
+                            }
                         }
                         Thread.Sleep(10);
                     }
@@ -1134,10 +1141,11 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     using (var stream = new FileStream(chMpdel.FileName, FileMode.Create, FileAccess.Write))
                     {
                         // The buffer is sized to the expected chunk length, so a body that fits
-                        // arrives in a few reads.
+                        // arrives in a few reads. An error reply's body is not saved: the part
+                        // stays empty, so the length check after the merge reports the failure.
                         var fileContent = new byte[chMpdel.ReadLength];
                         int read;
-                        while ((read = downStream.Read(fileContent, 0, chMpdel.ReadLength)) > 0)
+                        while (obj.Result.IsSuccessStatusCode && (read = downStream.Read(fileContent, 0, chMpdel.ReadLength)) > 0)
                         {
                             stream.Write(fileContent, 0, read);
                         }
@@ -1172,13 +1180,15 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 }
                 // Callbacks for different chunks run at the same time, so removing from the active
                 // list is locked.
+                bool isLast;
                 lock (downModel.CurDownloadObjs)
                 {
                     downModel.CurDownloadObjs.Remove(chMpdel);
+                    isLast = downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1;
                 }
                 // When no chunks are queued or active, this was the last one. The worker's stream
                 // is closed before the merge opens the same path.
-                if (downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1)
+                if (isLast)
                 {
                     (((object[])status)[6] as FileStream).Close();
                     MergeFiles(downModel.PartDir, downModel.FileName);
@@ -1286,9 +1296,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             // than after "1". Every file in the folder must have a number as its name.
             files = files.OrderBy(n => Convert.ToInt32(Path.GetFileName(n))).ToList();
             Log.Info("开始合成下载的分片：分片总数[" + parts + "] 文件名 - 【" + strMergeResultFile + "】");
-            // OpenOrCreate does not truncate, so a longer existing file keeps its tail bytes
-            // beyond the merged length.
-            FileStream fsOutputFile = new FileStream(strMergeResultFile, FileMode.OpenOrCreate);
+            // Create truncates, so no bytes of an existing file remain beyond the merged length.
+            FileStream fsOutputFile = new FileStream(strMergeResultFile, FileMode.Create);
             var bw = new BinaryWriter(fsOutputFile);
             FileStream fileStream = null;
             BinaryReader br = null;
@@ -1432,9 +1441,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     // when it removes a finished chunk.
                     if (initModel.MaxActiveNum > initModel.CurUploadObjs.Count)
                     {
-                        var chunk = (ChunkModel)initModel.Chunks.First();
-                        initModel.Chunks.Remove(chunk);
-                        initModel.CurUploadObjs.Add(chunk);
+                        ChunkModel chunk;
+                        lock (initModel.CurUploadObjs)
+                        {
+                            chunk = (ChunkModel)initModel.Chunks.First();
+                            initModel.Chunks.Remove(chunk);
+                            initModel.CurUploadObjs.Add(chunk);
+                        }
                         this.UploadStreaming(chunk, (CloudFileModel)(status as object[])[2]);
                     }
                     Thread.Sleep(10);
@@ -1498,15 +1511,15 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 EventBus.GetInstance().AsycTriggerAction(result1);
                 return;
             }
-            // An empty or failed part list is reported to listeners as Success with the file
-            // model, and no chunk is sent.
-            if (!obj.Result.Success || obj.Result.Content.Count == 0)
+            // A failed part list is reported to listeners as a failure with the file model, and
+            // no chunk is sent.
+            if (!obj.Result.Success || obj.Result.Content == null)
             {
-                var result = new UploadSuccessEventData(new ResultBase<CloudFileModel>() { Success = true, Content=(status as object[])[2] as CloudFileModel }, (status as object[])[2], fileInfo.FullName);
+                var result = new UploadSuccessEventData(new ResultBase<CloudFileModel>() { Success = false, Code = obj.Result.Code, Message = obj.Result.Message, Content=(status as object[])[2] as CloudFileModel }, (status as object[])[2], fileInfo.FullName);
                 EventBus.GetInstance().AsycTriggerAction(result);
                 return;
             }
-            var initModel = new FileInitModel() { UploadId = (status as object[])[3].ToString(), ParentId = (long)(status as object[])[1] };
+            var initModel = new FileInitModel() { UploadId = (status as object[])[3].ToString(), ParentId = (long)(status as object[])[1], FilePathTemp = fileInfo.FullName };
             foreach (var il in obj.Result.Content)
             {
                 initModel.Tags.Add(il);
@@ -1594,9 +1607,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                        
                         if (initModel.Chunks.Count > 0)
                         {
-                            var chunk = (ChunkModel)initModel.Chunks.First();
-                            initModel.Chunks.Remove(chunk);
-                            initModel.CurUploadObjs.Add(chunk);
+                            ChunkModel chunk;
+                            lock (initModel.CurUploadObjs)
+                            {
+                                chunk = (ChunkModel)initModel.Chunks.First();
+                                initModel.Chunks.Remove(chunk);
+                                initModel.CurUploadObjs.Add(chunk);
+                            }
                             // A fresh window is opened just before sending, because the stream
                             // made for hashing has been read.
                             PartialStream partStream1 = new PartialStream(fileInfo.FullName, FileMode.Open, FileAccess.Read)
@@ -1755,12 +1772,14 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     }
                     throw new ArgumentException("initModel is Null");
                 }
+                bool isLast;
                 lock (initmodel.CurUploadObjs) {
                     initmodel.CurUploadObjs.Remove(chMpdel);
+                    isLast = initmodel.Chunks.Count + initmodel.CurUploadObjs.Count < 1;
                 }
                 // When no chunks are queued or active, every part has been handled, and the upload
                 // is completed on this thread with a blocking call.
-                if (initmodel.Chunks.Count + initmodel.CurUploadObjs.Count < 1)
+                if (isLast)
                 {
                     Log.Info("调用合并接口合并文件：" + chMpdel.FileName);
                     ResultBase<CloudFileModel> data = MultipartComplete("/service-file/chunk/complete",
@@ -1788,11 +1807,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 // An error after the send still frees the slot. If it was the last chunk, complete
                 // is still called with the tags gathered so far.
                 Log.Error("UploadingEnd:", e);
+                bool isLastErr;
                 lock (initmodel.CurUploadObjs)
                 {
                     initmodel.CurUploadObjs.Remove(chMpdel);
+                    isLastErr = initmodel.Chunks.Count + initmodel.CurUploadObjs.Count < 1;
                 }
-                if (initmodel.Chunks.Count + initmodel.CurUploadObjs.Count < 1)
+                if (isLastErr)
                 {
                     Log.Info("调用合并接口合并文件：" + chMpdel.FileName);
                     ResultBase<CloudFileModel> data = MultipartComplete("/service-file/chunk/complete",
