@@ -85,7 +85,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
 
         /// <summary>
         /// Never reads past the window. Example: PartSize 100, Position 90, count 32 reads at most
-        /// 10. Exceptions are logged and reported as 0, which callers see as end of stream.
+        /// 10. Exceptions are logged and rethrown to the caller.
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {
@@ -105,6 +105,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
             {
                 ex.WriteToConsoleLine();
                 log.Error("PartialStream Read", ex);
+                throw;
             }
             return 0;
         }
