@@ -636,7 +636,7 @@ namespace RG.WPF.Letter.Controls
                     }));
 
                 }
-                catch (TaskCanceledException)
+                catch (OperationCanceledException)
                 {
                 }
                 catch (Exception)
@@ -1308,6 +1308,7 @@ namespace RG.WPF.Letter.Controls
         public IBaseAtom Clone()
         {
             LetterControl control = new LetterControl();
+            control.Items.Clear();
             foreach (LetterTextBox item in Items as ItemCollection)
             {
                 control.Items.Add(new LetterTextBox { Text = (item as LetterTextBox).Text });
