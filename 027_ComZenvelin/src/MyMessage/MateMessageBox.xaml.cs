@@ -257,9 +257,10 @@ namespace Com.Zenvelin.MyMessage {
                             return;
                         }
                         Point topLeft = myBox.PointToScreen(new Point(0, 0));
+                        Point bottomRight = myBox.PointToScreen(new Point(myBox.RenderSize.Width, myBox.RenderSize.Height));
                         // A click outside the window's rendered bounds dismisses it with None, and
                         // the caller's MouseHookAction runs after the close.
-                        if (!PointUtil.IsPointInArea(new Point(ee.Location.X, ee.Location.Y), topLeft, myBox.RenderSize.Width, myBox.RenderSize.Height)) {
+                        if (!PointUtil.IsPointInArea(new Point(ee.Location.X, ee.Location.Y), topLeft, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y)) {
                             myBox.dlgResult = MessageBoxResult.None;
                             myBox.Close();
                             //发送鼠标点击事件

@@ -100,14 +100,14 @@ namespace Com.Zenvelin.Component.TipWindows {
 					return result;
 				}
 				
-				CreateMessageBox(msg);
+				MateMessageBox box = CreateMessageBox(msg);
 				if(msg.IsShowDialog) {
 					// ShowDialog returns false for a window closed without setting DialogResult,
 					// which is how every button here closes it, so the stored choice is returned
 					// on that path.
-					bool? dialogResult = myBox.ShowDialog();
+					bool? dialogResult = box.ShowDialog();
 					if(dialogResult.HasValue && !dialogResult.Value) {
-						return myBox.DlgResult;
+						return box.DlgResult;
 					}
 				} else {
 					// Non-modal boxes report their choice through ReturnAction when Closed fires,
@@ -295,7 +295,8 @@ namespace Com.Zenvelin.Component.TipWindows {
 						}
 						try {
 							Point windowUpperLeft = this.PointToScreen(new Point(0, 0));
-							if(!Utils.PointUtil.IsPointInArea(new Point(ee.Location.X, ee.Location.Y), windowUpperLeft, this.RenderSize.Width, this.RenderSize.Height)) {
+							Point windowLowerRight = this.PointToScreen(new Point(this.RenderSize.Width, this.RenderSize.Height));
+							if(!Utils.PointUtil.IsPointInArea(new Point(ee.Location.X, ee.Location.Y), windowUpperLeft, windowLowerRight.X - windowUpperLeft.X, windowLowerRight.Y - windowUpperLeft.Y)) {
 								DlgResult = MessageBoxResult.None;
 								Close();
 								// The hook action runs after Close, so it sees the box already
@@ -490,7 +491,7 @@ namespace Com.Zenvelin.Component.TipWindows {
 				// means the box is covered.
 				IntPtr mHwnd = Utils.NativeMethods.GetWindow(mHandle, 3);
 				if(mHwnd != IntPtr.Zero) {
-					System.Text.StringBuilder sb = new System.Text.StringBuilder();
+					System.Text.StringBuilder sb = new System.Text.StringBuilder(256);
 
 					Utils.NativeMethods.GetWindowText(mHwnd, sb, 255);
 					Utils.LogUtil.Log.Debug("弹窗被覆盖拉 " + sb);
