@@ -100,7 +100,11 @@ namespace Com.Zenvelin.Component.TipWindows
         private void TipWindow_Loaded(object sender, RoutedEventArgs e)
         {
             if (showtime > 0)
-                Utils.BasicUtil.SetTimers(CloseMsg, showtime * 1000, false);
+                Utils.BasicUtil.SetTimers(() => Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (myBox == this)
+                        Close();
+                })), showtime * 1000, false);
 
         }
         #endregion
