@@ -208,7 +208,14 @@ namespace Com.Zenvelin.Component.TipWindows
                     return;
                 }
                 CreateWin(showParams);
+                bool wasLoaded = win.IsLoaded;
                 win.Show();
+                // A reused window that is already loaded gets no new Loaded event, so its callback
+                // is started here.
+                if (wasLoaded && win.callback != null)
+                {
+                    win.callback.BeginInvoke(win.OnComplate, null);
+                }
             }
             catch (Exception er)
             {
@@ -238,9 +245,8 @@ namespace Com.Zenvelin.Component.TipWindows
             }
             try
             {
-                // A box that was never loaded is left as it is, so a CloseMsg sent before the box
-                // loads has no effect.
-                if (win != null && win.IsLoaded)
+                // A box is hidden or closed even if it has not loaded yet.
+                if (win != null)
                 {
                     LogUtil.Log.Info("WaitingBox CloseMsg:" + win.isLoadend);
                     var wtime = 0;
