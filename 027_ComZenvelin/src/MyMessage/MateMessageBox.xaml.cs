@@ -104,11 +104,11 @@ namespace Com.Zenvelin.MyMessage {
                     return result;
                 }
                 else {
-                    CreateMessageBox(msg);
+                    MateMessageBox box = CreateMessageBox(msg);
                     // Close() without setting DialogResult makes ShowDialog return false, so the
                     // button handlers' dlgResult is what reaches the caller.
-                    if (myBox.ShowDialog() == false) {
-                        return myBox.dlgResult;
+                    if (box.ShowDialog() == false) {
+                        return box.dlgResult;
                     }
                 }
             }
