@@ -137,12 +137,15 @@ namespace Com.Zenvelin.Internal
         public InkControl GetInkControl(Dictionary<InputDevice, StylusPointCollection> keyValuePairs)
         {
             // Compares by reference, so only the exact dictionary passed to AddInputObjs matches.
-            // Reads inputObjects without taking its lock.
-            foreach (var pair in inputObjects)
+            // Reads inputObjects under its lock.
+            lock (inputObjects)
             {
-                if (pair.Value == keyValuePairs)
+                foreach (var pair in inputObjects)
                 {
-                    return pair.Key;
+                    if (pair.Value == keyValuePairs)
+                    {
+                        return pair.Key;
+                    }
                 }
             }
             return null;
