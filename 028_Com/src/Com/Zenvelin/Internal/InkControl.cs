@@ -1046,12 +1046,12 @@ namespace Com.Zenvelin.Internal
 
         private async void StartTurboKeepAliveThread()
         {
-            if (GlobalProperty.Instance.TurboKeepAliveThread == null)
+            if (GlobalProperty.Instance.TurboKeepAliveThread?.IsAlive != true)
             {
                 //额外等待一段时间，有可能有其他控件初始化的快
                 await Task.Delay(500);
             }
-            if (GlobalProperty.Instance.TurboKeepAliveThread != null) return;
+            if (GlobalProperty.Instance.TurboKeepAliveThread?.IsAlive == true) return;
 
             log.Debug("_isSendPenTurbo:" + _isSendPenTurbo.ToString());
             turboKeepAliveThread = new Thread(() =>
