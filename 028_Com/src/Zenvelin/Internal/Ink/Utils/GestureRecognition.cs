@@ -136,8 +136,8 @@ namespace Zenvelin.Internal.Ink.Utils
             fastestId = speedListList.Last().Key;
             // With more than two fingers, slowestId is the last finger in ascending speed order
             // seen before the first one with more than 5 raw points. If the slowest finger already
-            // has more than 5, slowestId stays 0.
-            slowestId = 0;
+            // has more than 5, slowestId stays the slowest finger.
+            slowestId = speedListList[0].Key;
             if (pointNum > 2)
             {
                 foreach (var item in speedListList)
@@ -161,8 +161,8 @@ namespace Zenvelin.Internal.Ink.Utils
             var eachOtherDistances = CalEachOtherDistances(id, distanceMode);
             if (pointNum == 1)
             {
-                farthestId = 0;
-                farFarthestId = 0;
+                farthestId = id;
+                farFarthestId = id;
             }
             else if (pointNum == 2)
             {
@@ -196,8 +196,8 @@ namespace Zenvelin.Internal.Ink.Utils
                 DeleteTrace(id);
                 return result;
             }
-            var prevResamplePointList = resamplePListList[id];
-            var resamplePointList = AppendResamplePoints(prevResamplePointList, point);
+            var prevResamplePointList = resamplePListList[id].ToList();
+            var resamplePointList = AppendResamplePoints(resamplePListList[id], point);
             result.ResamplePoint = resamplePListList[id].LastOrDefault();
             // If the list count did not grow, no new resampled segment was added and no angle is
             // recorded.
@@ -212,7 +212,7 @@ namespace Zenvelin.Internal.Ink.Utils
                 // Every finger's mask moves one step back toward 1 on each new segment. A turn
                 // sets the mask to -(pointNum+1), so the mask stays at or below 0 for about
                 // pointNum+1 steps.
-                foreach (var item in turnPointMaskList)
+                foreach (var item in turnPointMaskList.ToList())
                 {
                     int mask = turnPointMaskList[item.Key];
                     turnPointMaskList[item.Key] = Math.Min(mask + 1, 1);
@@ -247,9 +247,9 @@ namespace Zenvelin.Internal.Ink.Utils
             }
             if (pointNum == 1)
             {
-                // speedList[0] assumes the only finger has touch id 0. Below 0.05 the previous
+                // speedList[id] is the only finger's speed. Below 0.05 the previous
                 // Mode is kept.
-                if (speedList[0] < 0.05)
+                if (speedList[id] < 0.05)
                 {
                 }
                 else
@@ -469,9 +469,9 @@ namespace Zenvelin.Internal.Ink.Utils
             }
             else
             {
-                // The delta is only updated when ps is empty, which means only one tracked finger
-                // remains and it is the farthest.
-                if (ps.Count == 0)
+                // The delta is only updated when ps is non-empty, which means at least one tracked
+                // finger other than the farthest remains.
+                if (ps.Count > 0)
                 {
                     var v = fastest - center;
                     result.GestureDelta.RotateCenter = radius;
@@ -591,7 +591,7 @@ namespace Zenvelin.Internal.Ink.Utils
             {
                 case DistanceMode.Center:
                     // In Center mode the positions are each finger's first touch point, because
-                    // centerPList is set only in InitTrace and is never updated or removed.
+                    // centerPList is set only in InitTrace and is never updated.
                     pList = centerPList;
                     break;
                 case DistanceMode.Last:
@@ -703,9 +703,10 @@ namespace Zenvelin.Internal.Ink.Utils
         private void DeleteTrace(int id)
         {
 
-            // centerPList is not cleared here, so a lifted finger still takes part in Center-mode
-            // distances.
+            // centerPList is cleared here too, so a lifted finger no longer takes part in
+            // Center-mode distances.
             touchIdList.Remove(id);
+            centerPList.Remove(id);
             resamplePListList.Remove(id);
             pListList.Remove(id);
             timeListList.Remove(id);
