@@ -2021,8 +2021,8 @@ namespace RG.WPF.Chemist.Controls
                         line.Remove(normalBox);
                         if (line.Boxes.Count > 0)
                         {
-                            var next = line.Boxes[index];
-                            TrySetBigCaret(next, true);
+                            var next = isDelete ? line.Boxes[index - 1] : line.Boxes[index];
+                            TrySetBigCaret(next, !isDelete);
                         }
                     }
                 }
