@@ -110,6 +110,7 @@ namespace RG.WPF.Chemist.Controls
             if (Owner != null)
             {
                 ResetMouseStatus();
+                AdornerLayer.Clip = null;
                 Owner.Cursor = Cursors.Arrow;
                 Owner = null;
             }
