@@ -44,6 +44,8 @@ namespace RG.WPF.Chemist.Controls
                     // MeasureOverride is called directly so the cached width and height follow the
                     // new font size at once, without waiting for a layout pass.
                     this.MeasureOverride(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    this.InvalidateMeasure();
+                    this.InvalidateVisual();
                 }
             }
         }
@@ -142,6 +144,7 @@ namespace RG.WPF.Chemist.Controls
         public virtual void ClearText()
         {
             this.ColorChars.Clear();
+            this.UpdateText();
             // The layout pass recomputes the cached size for the now-empty list.
             this.InvalidateMeasure();
             this.InvalidateVisual();
