@@ -25,7 +25,7 @@ namespace RG.WPF.Chemist.Controls
             {
                 var offsetLeft = value - _left;
                 // Both blocks move by the delta, so their centring relative to each other is kept.
-                TopBlock.Left += offsetLeft;
+                if (TopBlock != null) TopBlock.Left += offsetLeft;
                 BtmBlock.Left += offsetLeft;
 
                 _left = value;
@@ -42,7 +42,7 @@ namespace RG.WPF.Chemist.Controls
             {
                 // Uses the getter before _top is updated, so the offset is the true move.
                 var offsetTop = value - Top;
-                TopBlock.Top += offsetTop;
+                if (TopBlock != null) TopBlock.Top += offsetTop;
                 BtmBlock.Top += offsetTop;
 
                 _top = value;
@@ -130,9 +130,8 @@ namespace RG.WPF.Chemist.Controls
         /// </summary>
         public override void Update(double left, IBoxLine line)
         {
-            // Throws if the upper block was not restored, since TopBlock is used before its null
-            // check.
-            TopBlock.FontSize = line.SubFontSize;
+            // The upper block may be absent when it was not restored.
+            if (TopBlock != null) TopBlock.FontSize = line.SubFontSize;
             BtmBlock.FontSize = line.BaseFontSize;
 
             double topBlockWidth = 0;
@@ -180,10 +179,10 @@ namespace RG.WPF.Chemist.Controls
 
         public override RBox ToRBox()
         {
-            // Throws when the upper block is absent, since TopBlock is read without a null check.
+            // An absent upper block gives empty upper characters.
             return new RTop()
             {
-                TopColorChars = new ColorChars(TopBlock.ColorChars),
+                TopColorChars = TopBlock == null ? new ColorChars() : new ColorChars(TopBlock.ColorChars),
                 BtmColorChars = new ColorChars(BtmBlock.ColorChars)
             };
         }
