@@ -123,7 +123,7 @@ namespace RG.WPF.Chemist.Utils
                 string.IsNullOrEmpty(text) ? "A" : text,
                 CultureInfo.InvariantCulture,
                 FlowDirection.LeftToRight,
-                new Typeface(DefaultFontFamily.ToString()),
+                new Typeface(DefaultFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
                 fontsize,
                 brush ?? Brushes.Black
             );
