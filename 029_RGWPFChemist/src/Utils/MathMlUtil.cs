@@ -31,7 +31,14 @@ namespace RG.WPF.Chemist.Utils
             var line = new RLine(0);
             // The root must be "math" with exactly one child, an "mrow". Otherwise the result is
             // null.
-            if (IsUnvalid(root, line, "math", 1, "mrow")) return null;
+            if (IsUnvalid(root, line, "math", 1, "mrow"))
+            {
+                lock (_lock)
+                {
+                    Ids.Remove(root);
+                }
+                return null;
+            }
 
             // 第一层节点的 firstchild 开始
             ParseLine(root.FirstChild, line);
