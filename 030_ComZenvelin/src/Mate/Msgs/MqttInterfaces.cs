@@ -264,7 +264,15 @@ namespace Com.Zenvelin.Mate.Msgs
                 if (File.Exists(file.Value))
                 {
                     var task = WebInterfaces.Main.UploadWbPicture(file.Key, file.Value);
-                    task.Wait();
+                    try
+                    {
+                        task.Wait();
+                    }
+                    catch (AggregateException e)
+                    {
+                        this.Log.Error("UploadWbPicture", e);
+                        return false;
+                    }
                     if (task.IsCanceled)
                     {
                         this.Log.Error("UploadWbPicture", task.Exception);
@@ -463,8 +471,7 @@ namespace Com.Zenvelin.Mate.Msgs
         /// <summary>
         /// Runs after UploadFiles. On success it sends the message unless the user has logged out
         /// in the meantime, in which case the message is dropped. On failure it re-queues the
-        /// message under its Id. This re-queue happens outside webobj, and Add throws if the same
-        /// Id was queued again meanwhile.
+        /// message under its Id inside webobj, unless the same Id was queued again meanwhile.
         /// </summary>
         private void UploadPictureEnd(Task<bool> task, object msg)
         {
@@ -478,7 +485,7 @@ namespace Com.Zenvelin.Mate.Msgs
                 this.Log.Error("UploadPictureEnd", task.Exception);
             }
 
-            if (task.Result)
+            if (task.Status == TaskStatus.RanToCompletion && task.Result)
             {
                 log.Debug("UploadPictureEnd:图片上传成功");
                 if (MateGlobal.Instance.UserInfo.IsEmpty())
@@ -490,9 +497,13 @@ namespace Com.Zenvelin.Mate.Msgs
             else
             {
                 log.Debug("UploadPictureEnd:图片上传失败");
-                webMsg.Add(msgSend.Id,msgSend);
-                if (!GlobalConfig.MsgInterfaceDic.ContainsKey(msgSend.Id))
-                    GlobalConfig.MsgInterfaceDic.Add(msgSend.Id, msgSend.ToString());
+                lock (webobj)
+                {
+                    if (!webMsg.ContainsKey(msgSend.Id))
+                        webMsg.Add(msgSend.Id,msgSend);
+                    if (!GlobalConfig.MsgInterfaceDic.ContainsKey(msgSend.Id))
+                        GlobalConfig.MsgInterfaceDic.Add(msgSend.Id, msgSend.ToString());
+                }
             }
         }
 
@@ -612,12 +623,12 @@ namespace Com.Zenvelin.Mate.Msgs
                 // before they are sent.
                 case (long)EventDefines.UpdateShapes:
                     var shapes = eventData as ShapesEventData;
-                    if (shapes == null)
+                    if (shapes == null || MateGlobal.Instance.CurrentFile == null)
                     {
                         return;
                     }
-                    // CurrentFile is dereferenced here without a null check. CreateShapeMsg's null
-                    // check only applies to each shape, later.
+                    // CurrentFile is dereferenced here after the null check above. CreateShapeMsg's
+                    // null check only applies to each shape, later.
                     var batchMsg = new BatchMsg(MateGlobal.Instance.CurrentFile.FileId,shapes.PageId);
                     log.Debug("UpdateShapes: Shape.Count:"+shapes.Count);
                     foreach (var shapeEvent in shapes)
@@ -718,11 +729,10 @@ namespace Com.Zenvelin.Mate.Msgs
             var model = JsonConvert.DeserializeObject<UserModel>(args);
             if (model.IsEmpty())
             {
-                if (null != webMsg && webMsg.Count > 0)
+                if (null != webMsg)
                 {
-                    // This locks webMsg itself, not webobj, so it does not exclude the sender
-                    // thread.
-                    lock (webMsg)
+                    // This locks webobj, so the sender thread cannot change the queue meanwhile.
+                    lock (webobj)
                     {
                         foreach (var item in webMsg)
                         {
@@ -730,20 +740,25 @@ namespace Com.Zenvelin.Mate.Msgs
                             this.Log.Debug(string.Format("加入了一条未上传的MQ到数据库 json = {0}", msgModel.MessageJson));
                             BLLMqttMsg.Add(msgModel);
                         }
-                        if (null != MsgInterfaces.Instances().MsgDic && MsgInterfaces.Instances().MsgDic.Count() > 0)
+                        foreach (var key in webMsg.Keys.ToList())
                         {
-                            List<MqttMsg> sendingMessagesList = MsgInterfaces.Instances().MsgDic.ConvertAll(x => x.Msg);
-                            foreach (var item in sendingMessagesList)
-                            {
-                                if (item is TextMsg)
-                                {
-                                    MqttMsgModel msgModel = GetSqlModelFromMqtt(item as TextMsg);
-                                    this.Log.Debug(string.Format("加入了一条未上传的MQ到数据库 json = {0}", msgModel.MessageJson));
-                                    BLLMqttMsg.Add(msgModel);
-                                }
-
-                            }
+                            GlobalConfig.MsgInterfaceDic.Remove(key);
                         }
+                        webMsg.Clear();
+                    }
+                }
+                if (null != MsgInterfaces.Instances().MsgDic && MsgInterfaces.Instances().MsgDic.Count() > 0)
+                {
+                    List<MqttMsg> sendingMessagesList = MsgInterfaces.Instances().MsgDic.ConvertAll(x => x.Msg);
+                    foreach (var item in sendingMessagesList)
+                    {
+                        if (item is TextMsg)
+                        {
+                            MqttMsgModel msgModel = GetSqlModelFromMqtt(item as TextMsg);
+                            this.Log.Debug(string.Format("加入了一条未上传的MQ到数据库 json = {0}", msgModel.MessageJson));
+                            BLLMqttMsg.Add(msgModel);
+                        }
+
                     }
                 }
             }
@@ -753,17 +768,20 @@ namespace Com.Zenvelin.Mate.Msgs
                 BLLMqttMsg.UpdateLoginUser(model.Id.ToString());
                 if (BLLMqttMsg.All().Count > 0)
                 {
-                    foreach (MqttMsgModel item in BLLMqttMsg.All())
+                    lock (webobj)
                     {
-                        TextMsg textMsg = JsonConvert.DeserializeObject<TextMsg>(item.MessageJson, new TextMsgConverter());
-                        // Reloaded messages are keyed by MessageId, while PoshFile keys them by
-                        // Id.
-                        if (!webMsg.ContainsKey(textMsg.MessageId))
+                        foreach (MqttMsgModel item in BLLMqttMsg.All())
                         {
-                            webMsg.Add(textMsg.MessageId, textMsg);
-                            GlobalConfig.MsgInterfaceDic.Add(textMsg.MessageId, textMsg.ToString());
-                            GlobalConfig.MqttTextMsgs.Add(item.MessageJson);
-                            this.Log.Debug(string.Format("加入了一条未上传的MQ到字典 msgID = {0} json = {1}", item.MessageId, item.MessageJson));
+                            TextMsg textMsg = JsonConvert.DeserializeObject<TextMsg>(item.MessageJson, new TextMsgConverter());
+                            // Reloaded messages are keyed by MessageId, while PoshFile keys them by
+                            // Id.
+                            if (!webMsg.ContainsKey(textMsg.MessageId))
+                            {
+                                webMsg.Add(textMsg.MessageId, textMsg);
+                                GlobalConfig.MsgInterfaceDic.Add(textMsg.MessageId, textMsg.ToString());
+                                GlobalConfig.MqttTextMsgs.Add(item.MessageJson);
+                                this.Log.Debug(string.Format("加入了一条未上传的MQ到字典 msgID = {0} json = {1}", item.MessageId, item.MessageJson));
+                            }
                         }
                     }
                     if (webMsg.Count() > 0)
