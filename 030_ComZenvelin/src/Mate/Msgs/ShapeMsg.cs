@@ -67,7 +67,7 @@ namespace Com.Zenvelin.Mate.Msgs
 
         public override TextMsg Clone()
         {
-            return JsonConvert.DeserializeObject<ShapeMsg>(JsonConvert.SerializeObject(this));
+            return (TextMsg)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(this), GetType());
         }
     }
 
