@@ -79,7 +79,7 @@ namespace Com.Zenvelin.Mate.Msgs
         /// </summary>
         public virtual TextMsg Clone()
         {
-            return JsonConvert.DeserializeObject<TextMsg>(JsonConvert.SerializeObject(this));
+            return (TextMsg)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(this), GetType());
         }
     }
 
