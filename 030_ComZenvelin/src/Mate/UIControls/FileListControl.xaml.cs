@@ -43,6 +43,9 @@ namespace Com.Zenvelin.Mate.UIControls {
 
         private bool isInit = false;
 
+        // Set while the list window is hidden because the editor window is shown.
+        private bool hiddenForEditor = false;
+
         private ViewModels.FilesModel filesModel => (ViewModels.FilesModel)this.Resources["filesModel"];
 
         public bool IsInit {
@@ -164,6 +167,7 @@ namespace Com.Zenvelin.Mate.UIControls {
         }
 
         private void WindowClosed(object sender, EventArgs e) {
+            this.hiddenForEditor = false;
             this.Dispose();
         }
 
@@ -344,7 +348,7 @@ namespace Com.Zenvelin.Mate.UIControls {
                     }
 
                     path = Path.Combine(CloudHelper.Instances().ThumbsFolder, string.Format("{0}_{1}.png", page.Id, page.PageVer));
-                    using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate)) {
+                    using (FileStream stream = new FileStream(path, FileMode.Create)) {
                         obj.Result.CopyTo(stream);
                     }
 
@@ -818,7 +822,7 @@ namespace Com.Zenvelin.Mate.UIControls {
         }
 
         private void ShowWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-            if (!this.isInit) {
+            if (!this.isInit && !this.hiddenForEditor) {
                 return;
             }
 
@@ -827,8 +831,10 @@ namespace Com.Zenvelin.Mate.UIControls {
             // show up.
             if (object.Equals(e.NewValue, true)) {
                 this.UnInitTimer();
+                this.hiddenForEditor = true;
                 Window.GetWindow(this).Hide();
             } else {
+                this.hiddenForEditor = false;
                 this.InitTimer();
                 Window.GetWindow(this).Show();
                 this.GetPages();
