@@ -406,7 +406,7 @@ namespace Com.Zenvelin.Mate.WebInteraction
                         var stream = await response.Content.ReadAsStreamAsync();
                         // The bytes are written straight to filePath. Success is set only after
                         // the copy finishes without throwing.
-                        using (FileStream fileStream = File.OpenWrite(filePath))
+                        using (FileStream fileStream = File.Create(filePath))
                         {
                             await stream.CopyToAsync(fileStream);
                         }
