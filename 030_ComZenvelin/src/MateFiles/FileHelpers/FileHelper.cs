@@ -129,9 +129,9 @@ namespace Com.Zenvelin.MateFiles.FileHelpers
         {
             if (slide == null)
             { slide = new SlidePage(); }
-            // Only 1 to PageCount-1 insert in place. Zero, negative or past-end values append, and
+            // Only 0 to PageCount-1 insert in place. Negative or past-end values append, and
             // index is rewritten to the new last position.
-            if (index > 0 && index < this.CurContent.PageCount)
+            if (index >= 0 && index < this.CurContent.PageCount)
             {
                 this.CurContent.SlidePages.Insert(index, slide);
             }
