@@ -131,7 +131,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     return 11;
                 }
             }
-            if (ClickGeometry.FillContains(p))
+            if (ClickGeometry != null && ClickGeometry.FillContains(p))
             {
                 return 11;
             }

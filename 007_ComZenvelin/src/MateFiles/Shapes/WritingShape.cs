@@ -126,7 +126,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 return (int)HitButton.RotateButtons;
             }
 
-            if (ClickGeometry.FillContains(destPoint) && (!IsSelected || Keyboard.Modifiers == ModifierKeys.Shift))
+            if (ClickGeometry != null && ClickGeometry.FillContains(destPoint) && (!IsSelected || Keyboard.Modifiers == ModifierKeys.Shift))
             {
                 return (int)HitButton.RotateButtons;
             }
