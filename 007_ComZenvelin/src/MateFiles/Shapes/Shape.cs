@@ -520,7 +520,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 return;
             }
             // Odd integer line widths are snapped with a half-pixel guideline so the line stays
-            // crisp. That push is never popped here.
+            // crisp.
             if (Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1)
             {
                 drawingContext.PushGuidelineSet(new GuidelineSet(new double[] { -0.5, 0.5 }, new double[] { 0.5, -0.5 }));
@@ -546,6 +546,10 @@ namespace Com.Zenvelin.MateFiles.Shapes
             DrawOperaPoint(drawingContext);
             drawingContext.Pop();
             drawingContext.Pop();
+            if (Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1)
+            {
+                drawingContext.Pop();
+            }
             Dirty = false;
         }
 
