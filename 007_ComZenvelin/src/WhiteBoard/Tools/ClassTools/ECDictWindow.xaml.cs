@@ -51,8 +51,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             {
                 var ls = new List<Rect>();
                 //取出快捷输入窗的区域
-                var winPoint = viewbox.TranslatePoint(new Point(), MyOwner);
-                var winPoint2 = viewbox.TranslatePoint(new Point(viewbox.ActualWidth, viewbox.ActualHeight), MyOwner);
+                var winPoint = MyOwner.PointFromScreen(viewbox.PointToScreen(new Point()));
+                var winPoint2 = MyOwner.PointFromScreen(viewbox.PointToScreen(new Point(viewbox.ActualWidth, viewbox.ActualHeight)));
                 ls.Add(new Rect(winPoint, winPoint2));
 
                 return ls;

@@ -306,10 +306,10 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 		{
 			get
 			{
-				// Corners in MyOwner's coordinate space; needs MyOwner set and sharing a visual
-				// tree with this window.
-				var min = this.TranslatePoint(new Point(), MyOwner);
-				var max = this.TranslatePoint(new Point(this.ActualWidth, this.ActualHeight), MyOwner);
+				// Corners in MyOwner's coordinate space, mapped through the screen; needs MyOwner
+				// set.
+				var min = MyOwner.PointFromScreen(this.PointToScreen(new Point()));
+				var max = MyOwner.PointFromScreen(this.PointToScreen(new Point(this.ActualWidth, this.ActualHeight)));
 				return new System.Collections.Generic.List<Rect>() { new Rect(min, max) };
 			}
 			set
