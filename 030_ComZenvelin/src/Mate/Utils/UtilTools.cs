@@ -35,9 +35,8 @@ namespace Com.Zenvelin.Mate.Utils
 
                 RegistryKey theKey = Registry.ClassesRoot.OpenSubKey("", true);
                 // Existing keys are deleted and recreated so stale values do not survive.
-                // DeleteSubKey throws if .iwb has child keys, which ends in the catch.
                 if (theKey.OpenSubKey(extension, true) != null)
-                    theKey.DeleteSubKey(extension, true);
+                    theKey.DeleteSubKeyTree(extension);
                 theKey.CreateSubKey(extension);
                 theKey.OpenSubKey(extension, true).SetValue("", "Exec");
 
