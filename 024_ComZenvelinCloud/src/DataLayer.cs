@@ -162,6 +162,7 @@ namespace Com.Zenvelin.Cloud
             catch (Exception e)
             {
                 log.Error("SetConfig", e);
+                return false;
             }
             return true;
         }

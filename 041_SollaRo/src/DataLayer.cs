@@ -188,6 +188,7 @@ namespace SollaRo
             catch (Exception ex)
             {
                 LogUtil.WriteLog("SetConfig", ex);
+                return false;
             }
 
             return true;

@@ -164,13 +164,14 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 string cfgFile = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
                 // The in-memory value is kept even if writing fails. The whole dictionary is
-                // rewritten to the section, and the result is always true.
+                // rewritten to the section, and a failed write returns false.
                 this.configs[key] = value;
                 FileUtil.WriteSysIni(this.configs, cfgFile, Constants.SectionName);
             }
             catch (Exception ex)
             {
                 this.log.Error("SetConfig", ex);
+                return false;
             }
 
             return true;

@@ -162,8 +162,8 @@ namespace Com.Zenvelin.AppInteraction.Dictionaries
 		}
 
 		/// <summary>
-		/// The memory copy changes first, then the whole dictionary is written. Returns true even
-		/// when the write fails. The failure is only logged and the memory value stays changed.
+		/// The memory copy changes first, then the whole dictionary is written. Returns false when
+		/// the write fails. The failure is logged and the memory value stays changed.
 		/// </summary>
 		public bool SetConfig(string key, string value)
 		{
@@ -176,6 +176,7 @@ namespace Com.Zenvelin.AppInteraction.Dictionaries
 			catch (Exception e)
 			{
 				log.Error("SetConfig", e);
+				return false;
 			}
 			return true;
 		}
