@@ -229,7 +229,8 @@ namespace Com.Zenvelin.Utils
             try
             {
                 CreateDirectory(Path.GetDirectoryName(destFileName));
-                if (File.Exists(destFileName))
+                // A rename that changes only the case names the same file, which must not be deleted.
+                if (File.Exists(destFileName) && !string.Equals(sourceFileName, destFileName, StringComparison.OrdinalIgnoreCase))
                 {
                     File.Delete(destFileName);
                 }

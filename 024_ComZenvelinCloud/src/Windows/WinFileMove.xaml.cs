@@ -477,11 +477,14 @@ namespace Com.Zenvelin.Cloud.Windows
                                 {
                                     var dic = new DirectoryInfo(f.ActualPath + "\\");
                                     // If a folder with the new name already exists locally, the
-                                    // move is skipped, but the source folder is still deleted on
-                                    // the next line.
+                                    // contents are merged into it; the source folder is then removed.
                                     if (!Directory.Exists(reNamePath))
                                     {
                                         dic.MoveTo(reNamePath);
+                                    }
+                                    else
+                                    {
+                                        UIControl.FileListContent.MoveUpdateDir(f.ActualPath, reNamePath);
                                     }
 
                                     FileUtil.DelectDir(f.ActualPath, true);
