@@ -507,9 +507,10 @@ namespace Com.Zenvelin.Cloud.UIControl
 				try
 				{
 					Point pf = this.PointToScreen(new Point(0, 0));
+					Point pr = this.PointToScreen(new Point(this.RenderSize.Width, this.RenderSize.Height));
 					// The hook reports screen coordinates, so the pointer is compared with this
 					// control's screen rectangle.
-					if (PointUtil.IsPointInArea(p, pf, this.RenderSize.Width, this.RenderSize.Height))
+					if (PointUtil.IsPointInArea(p, pf, pr.X - pf.X, pr.Y - pf.Y))
 					{
 						AdornerLayer.Update();
 						" AdornerLayer.Update();".WriteToConsoleLine();
