@@ -110,9 +110,13 @@ namespace Com.Zenvelin.DocumentsShow.TipWindows
         {
             if (this.showtime > 0)
             {
-                // For example, a showtime of 3 closes the tip after 3000 ms. The static CloseMsg
-                // closes whichever tip is current when the timer fires.
-                BasicUtil.SetTimers(CloseMsg, this.showtime * 1000, false);
+                // For example, a showtime of 3 closes the tip after 3000 ms. The timer closes only
+                // this tip, and only while it is still the current one.
+                BasicUtil.SetTimers(() => Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (myBox == this)
+                        Close();
+                })), this.showtime * 1000, false);
             }
         }
 
