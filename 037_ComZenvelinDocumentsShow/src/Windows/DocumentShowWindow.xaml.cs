@@ -790,9 +790,9 @@ namespace Com.Zenvelin.DocumentsShow.Windows
                     FileUtil.CreateDirectory(folderPath);
                     image.BakFile = atom.Id + ".png";
                     filename = Path.Combine(folderPath, image.BakFile);
-                    // OpenOrCreate does not truncate the file, so a shorter download over an
-                    // existing file with the same atom id would leave old trailing bytes.
-                    using (FileStream fileStream = new FileStream(filename, FileMode.OpenOrCreate))
+                    // Create truncates, so a shorter download over an existing file with the
+                    // same atom id leaves no old trailing bytes.
+                    using (FileStream fileStream = new FileStream(filename, FileMode.Create))
                     {
                         stream.CopyTo(fileStream);
                     }

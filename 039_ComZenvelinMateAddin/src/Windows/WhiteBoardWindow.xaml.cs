@@ -255,9 +255,8 @@ namespace Com.Zenvelin.MateAddin.Windows
                     path = Path.Combine(FileConstants.ImagesFolder, image.BakFile);
                     FileUtil.CreateDirectory(FileConstants.ImagesFolder);
 
-                    // OpenOrCreate does not truncate, so when an older, longer file exists its
-                    // trailing bytes remain after the copy.
-                    using (var fileStream = new FileStream(path, FileMode.OpenOrCreate))
+                    // Create truncates, so no trailing bytes of an older, longer file remain.
+                    using (var fileStream = new FileStream(path, FileMode.Create))
                     {
                         stream.CopyTo(fileStream);
                     }

@@ -536,9 +536,8 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
             //合成文件
             Log.Info("开始合成下载的分片：分片总数[" + iFileCount.ToString() + "] 文件名 - 【" + strMergeResultFile + "】");
 
-            // OpenOrCreate does not truncate, so a longer existing file keeps its trailing bytes
-            // past the merged data.
-            FileStream fsClient = new FileStream(strMergeResultFile, FileMode.OpenOrCreate);
+            // Create truncates, so no trailing bytes of a longer existing file remain.
+            FileStream fsClient = new FileStream(strMergeResultFile, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(fsClient);
             long initLength = 0;
             FileStream fsInput = null;
