@@ -33,6 +33,7 @@ namespace Com.Zenvelin.NamedPipe
         private DuplexNamedPipeStream pipeStream;
         private string pipeName = "testPipe";
         private Dictionary<Communicator, Thread> comms;
+        private readonly object commsLock = new object();
         private Socket socket;
         private int port = 38406;
         /// <summary>
@@ -174,24 +175,30 @@ namespace Com.Zenvelin.NamedPipe
                 socket.Dispose();
                 socket = null;
             }
-            // Keys are copied first because Dispose can raise Closed, and Comm_Closed removes
-            // entries from comms, which would break enumeration of the live dictionary. The copy is
-            // one CopyTo, not an enumeration: the socket closed above already makes the receive
-            // threads remove their peers meanwhile.
+            // Keys are copied first, under the lock, because Dispose can raise Closed, and
+            // Comm_Closed removes entries from comms, which would break enumeration of the live
+            // dictionary.
             if (comms != null)
             {
-                var keys = new List<Communicator>(comms.Keys);
+                List<Communicator> keys;
+                lock (commsLock)
+                {
+                    keys = new List<Communicator>(comms.Keys);
+                }
                 foreach (var key in keys)
                 {
                     if (key != null)
                     {
                         Thread val = null;
-                        comms.TryGetValue(key, out val);
+                        lock (commsLock)
+                        {
+                            comms.TryGetValue(key, out val);
+                        }
                         if (val != null)
                         {
                             // The abort lands in DoReceive, which closes the communicator and
                             // calls ResetAbort so the thread ends quietly.
-                            comms[key].Abort();
+                            val.Abort();
                         }
                         key.Dispose();
                     }
@@ -206,12 +213,15 @@ namespace Com.Zenvelin.NamedPipe
         {
             if (comms == null)
                 return;
-            // Walks backwards because a failed send can run Comm_Closed and remove the current
-            // entry; counting down keeps the lower indices valid.
-            for (int i = comms.Count - 1; i >= 0; i--)
+            // Walks a copy, because a failed send can run Comm_Closed and remove the current entry.
+            List<Communicator> keys;
+            lock (commsLock)
             {
-                var comm = comms.Keys.ElementAt(i);
-                Send(comm, msg);
+                keys = new List<Communicator>(comms.Keys);
+            }
+            for (int i = keys.Count - 1; i >= 0; i--)
+            {
+                Send(keys[i], msg);
             }
         }
 
@@ -441,19 +451,25 @@ namespace Com.Zenvelin.NamedPipe
             {
                 // sender is the communicator that raised Closed; if it is not a Communicator,
                 // nothing is removed.
-                comms.Remove(sender as Communicator);
+                lock (commsLock)
+                {
+                    comms.Remove(sender as Communicator);
+                }
             }
             OnDisConnected(sender as Communicator);
         }
 
         private void OnReady(Communicator comm_, Thread thread)
         {
-            if (comms == null)
+            lock (commsLock)
             {
-                comms = new Dictionary<Communicator, Thread>();
-            }
+                if (comms == null)
+                {
+                    comms = new Dictionary<Communicator, Thread>();
+                }
 
-            comms[comm_] = thread;
+                comms[comm_] = thread;
+            }
             log.Info("OnConnected :" + comm_.GetHashCode().ToString());
             OnConnected(comm_);
         }
