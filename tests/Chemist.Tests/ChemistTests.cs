@@ -77,6 +77,17 @@ namespace Chemist.Tests
         {
             Assert.Null(MathMlUtil.Convert(Math(xml), 2));
         }
+
+        // A rejected root is not kept in the static id table.
+        [Fact]
+        public void ConvertForgetsARejectedRoot()
+        {
+            var root = Math("<math><mi>H</mi></math>");
+            Assert.Null(MathMlUtil.Convert(root, 3));
+            var ids = (System.Collections.IDictionary)typeof(MathMlUtil)
+                .GetField("Ids", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.False(ids.Contains(root));
+        }
     }
 
     // The rules ChemistWindow.InputMatch compares typed text with library formulas by.

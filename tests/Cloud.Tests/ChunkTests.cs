@@ -106,6 +106,20 @@ namespace Cloud.Tests
         }
 
         [Fact]
+        public void MergeFiles_OverALongerOldFile_LeavesNoneOfItsBytes()
+        {
+            string parts = TempDir();
+            string target = Path.Combine(Path.GetTempPath(), "CloudTests" + Guid.NewGuid().ToString("N") + ".bin");
+            File.WriteAllBytes(target, new byte[] { 7, 7, 7, 7, 7, 7 });
+            File.WriteAllBytes(Path.Combine(parts, "1"), new byte[] { 1, 2 });
+
+            Call("MergeFiles", parts, target);
+
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(target));
+            File.Delete(target);
+        }
+
+        [Fact]
         public void PartialStream_ReadsOnlyItsWindowOfTheFile()
         {
             string dir = TempDir();

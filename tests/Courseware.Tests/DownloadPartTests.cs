@@ -32,6 +32,8 @@ namespace Courseware.Tests
         private readonly ConcurrentBag<string> tokens = new ConcurrentBag<string>();
         private byte[] body;
         private string contentType = "application/octet-stream";
+        private bool acceptRanges = true;
+        private int failures;
 
         static DownloadPartTests()
         {
@@ -84,9 +86,20 @@ namespace Courseware.Tests
             {
                 var response = context.Response;
                 response.ContentType = contentType;
-                response.AddHeader("Accept-Ranges", "bytes");
-                string range = context.Request.Headers["Range"];
+                if (acceptRanges)
+                {
+                    response.AddHeader("Accept-Ranges", "bytes");
+                }
+                string range = acceptRanges ? context.Request.Headers["Range"] : null;
                 int start = 0, end = body.Length - 1;
+                if (range != null && Interlocked.Decrement(ref failures) >= 0)
+                {
+                    response.StatusCode = 500;
+                    byte[] error = Encoding.UTF8.GetBytes("busy");
+                    response.OutputStream.Write(error, 0, error.Length);
+                    response.Close();
+                    return;
+                }
                 if (range != null)
                 {
                     ranges.Add(range);
@@ -143,6 +156,43 @@ namespace Courseware.Tests
             Assert.Equal(new[] { "bytes=0-102399", "bytes=102400-204799", "bytes=204800-249999" }, ranges.OrderBy(r => r.Length).ThenBy(r => r));
             Assert.All(tokens, t => Assert.Equal("token-5", t));
             Assert.Equal(body, File.ReadAllBytes(path));
+        }
+
+        /// <summary>
+        /// A chunk answered with an error status is fetched again; the error body is not merged into the file.
+        /// </summary>
+        [Fact]
+        public async Task DownloadPart_RefetchesAChunkAnsweredWithAnErrorStatus()
+        {
+            body = Enumerable.Range(0, 250000).Select(i => (byte)(i * 3 % 251)).ToArray();
+            failures = 1;
+            string path = Path.Combine(Constants.TempFolder, "retry.pdf");
+            File.Delete(path);
+            var ended = WaitForEnd(path);
+
+            var started = CoursewareWebInterfaces.Main.DownloadPart($"http://{Constants.BaseService}/service-file/lib/download/9", path, new CoursewareModel { Id = 9 });
+
+            Assert.True(started.Success, started.Message);
+            Assert.Same(ended, await Task.WhenAny(ended, Task.Delay(30000)));
+            Assert.True((await ended).Result.Success);
+            Assert.Equal(body, File.ReadAllBytes(path));
+        }
+
+        /// <summary>
+        /// A server that announces no byte ranges is refused with code 5757 before any chunk is fetched.
+        /// </summary>
+        [Fact]
+        public void DownloadPart_RefusesAServerWithoutByteRanges()
+        {
+            body = new byte[250000];
+            acceptRanges = false;
+            string path = Path.Combine(Constants.TempFolder, "norange.pdf");
+            File.Delete(path);
+
+            var result = CoursewareWebInterfaces.Main.DownloadPart($"http://{Constants.BaseService}/service-file/lib/download/10", path, new CoursewareModel());
+
+            Assert.False(result.Success);
+            Assert.Equal(5757, result.Code);
         }
 
         /// <summary>

@@ -85,5 +85,16 @@ namespace Ink.Tests
             Recognise(scribble, out bool scribbleRecognised);
             Assert.False(scribbleRecognised);
         }
+
+        // One finger (touch id 1) dragged to the right is a move; lifting it ends the gesture.
+        [Fact]
+        public void OneFingerDragIsAMove()
+        {
+            Func<int, PointState, TouchPositionInfo> touch = (i, state) =>
+                new TouchPositionInfo { TouchId = 1, Timestamp = i * 100, Point = new Point(i * 30, 0), PointState = state };
+            var moves = Enumerable.Range(0, 4).Select(i => touch(i, i == 0 ? PointState.Down : PointState.Move)).ToList();
+            Assert.Equal(Gesture.Move, GestureRecognition.SetGestureRecognition(moves).Mode);
+            Assert.Equal(Gesture.None, GestureRecognition.SetGestureRecognition(new[] { touch(4, PointState.Up) }.ToList()).Mode);
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace Messaging.Tests
             using (var b = new Hub("MateAddin"))
             {
                 server.Start(port, true);
-                // One after the other, as the programs start: TCPClient's connect wait is shared by all clients.
+                // One after the other, as the programs start.
                 a.Start(port);
                 Assert.True(TestEnv.WaitFor(() => server.CheckClientConnteced("VelriVan")));
                 b.Start(port);
@@ -92,6 +92,15 @@ namespace Messaging.Tests
                 Assert.True(late.Received.TryTake(out var got, 10000));
                 Assert.Equal((int)PipeMsgType.Logout, got.Type);
                 Leave(server, late);
+            }
+        }
+
+        [Fact]
+        public void TcpClientStart_OnAPortNobodyListensOn_ReturnsFalse()
+        {
+            using (var client = new TCPClient())
+            {
+                Assert.False(client.Start("127.0.0.1", TestEnv.FreePort(), 1));
             }
         }
     }

@@ -141,5 +141,19 @@ namespace RDEP.Tests
                 Assert.Equal("after junk", ((TextPacket)comm.Receive()).Body.Text);
             }
         }
+
+        // The connection ends in the middle of a body: no packet with a zero-filled tail is returned.
+        [Fact]
+        public void BodyCutShortByTheEndOfTheStreamIsNotReturned()
+        {
+            var ms = new MemoryStream();
+            Text("{\"cmd\":\"keeplive\"}").WriteTo(ms);
+            var cut = new MemoryStream(ms.ToArray(), 0, (int)ms.Length - 5);
+
+            using (var comm = new Communicator(cut, false))
+            {
+                Assert.Throws<EndOfStreamException>(() => comm.Receive());
+            }
+        }
     }
 }

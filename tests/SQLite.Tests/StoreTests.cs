@@ -124,6 +124,29 @@ namespace SQLite.Tests
         }
 
         [Fact]
+        public void BLLCloudFile_RenamingOneNotYetUploadedFile_LeavesTheOtherAlone()
+        {
+            NewStoreWithUser();
+            var bll = new BLLCloudFile();
+            bll.UpdateLoginUser();
+            // Id 0: neither file has a server id yet.
+            var a = new CloudFileModel { UserId = 7, Name = "a.pptx", ActualPath = "/tmp/a.pptx" };
+            var b = new CloudFileModel { UserId = 7, Name = "b.docx", ActualPath = "/tmp/b.docx" };
+            bll.Add(a);
+            bll.Add(b);
+            Assert.True(Eventually(() => a.LocalId > 0 && b.LocalId > 0, done => done));
+
+            bll.UpdateNameByLocalId(a.LocalId, "a2.pptx");
+            Func<string[]> names = () =>
+            {
+                var fresh = new BLLCloudFile();
+                fresh.UpdateLoginUser();
+                return fresh.All().OrderBy(m => m.LocalId).Select(m => m.Name).ToArray();
+            };
+            Assert.Equal(new[] { "a2.pptx", "b.docx" }, Eventually(names, n => n.Length == 2 && n[0] == "a2.pptx"));
+        }
+
+        [Fact]
         public void BLLMqttMsg_KeepsUnsentMessagesInOrderForTheUser()
         {
             NewStoreWithUser();

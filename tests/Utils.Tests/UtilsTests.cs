@@ -32,6 +32,21 @@ namespace Utils.Tests
         }
     }
 
+    public class FileUtilMoveTests
+    {
+        [Fact]
+        public void MoveFile_OntoTheSameName_KeepsTheFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "lesson");
+
+            FileUtil.MoveFile(file, file);
+
+            Assert.Equal("lesson", File.ReadAllText(file));
+            File.Delete(file);
+        }
+    }
+
     public class GlobalConfigTests
     {
         /// <summary>
