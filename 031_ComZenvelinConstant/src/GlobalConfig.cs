@@ -175,6 +175,7 @@ namespace Com.Zenvelin.Constant
 
         private static string path;
         private static Dictionary<string, string> configs;
+        private static bool readFailed;
 
         public static bool HadCloseShowTip;
 
@@ -393,12 +394,16 @@ namespace Com.Zenvelin.Constant
                     // Parsing succeeds only for "True"/"False" text in any case, so a "1"/"0"
                     // value reads as false.
                     if (bool.TryParse(value, out is_played))
-                        PPTHasPlayed = is_played;
+                        pptHasPlayed = is_played;
                 }
                 return is_played;
             }
-            // The backing field is written but the getter never reads it.
-            set => pptHasPlayed = value;
+            // The value is stored as "True"/"False" so the getter can read it back from Configs.
+            set
+            {
+                pptHasPlayed = value;
+                UpdateConfig(HasPPTPlayed, value.ToString());
+            }
         }
 
         /// <summary>
@@ -513,9 +518,9 @@ namespace Com.Zenvelin.Constant
                 {
                     bool is_played = false;
                     if (bool.TryParse(ppthasplayedcfg, out is_played))
-                        PPTHasPlayed = is_played;
+                        pptHasPlayed = is_played;
                     else
-                        PPTHasPlayed = false;
+                        pptHasPlayed = false;
                 }
 
                 Configs.TryGetValue("IgnoreVersion", out configValue);
@@ -652,14 +657,25 @@ namespace Com.Zenvelin.Constant
                 // through Configs or InitConfig.
                 path = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
                 Configs = FileUtil.GetSysIni(path, "Default");
+                readFailed = false;
             }
-            catch (ArgumentException)
+            catch (ArgumentException ex)
             {
-                Configs = new Dictionary<string, string>();
+                LogUtil.Log.Error("GlobalConfig ReadConfig Error: " + ex);
+                if (configs == null)
+                {
+                    readFailed = File.Exists(path);
+                    Configs = new Dictionary<string, string>();
+                }
             }
-            catch
+            catch (Exception ex)
             {
-                Configs = new Dictionary<string, string>();
+                LogUtil.Log.Error("GlobalConfig ReadConfig Error: " + ex);
+                if (configs == null)
+                {
+                    readFailed = File.Exists(path);
+                    Configs = new Dictionary<string, string>();
+                }
             }
         }
 
@@ -671,6 +687,11 @@ namespace Com.Zenvelin.Constant
             if (curAssembly!=null && curAssembly.FullName.Contains("AlroRo"))
             {
                 LogUtil.Log.Debug("WriteConfig:  侧边栏无需更新配置文件");
+                return;
+            }
+            if (readFailed)
+            {
+                LogUtil.Log.Error("WriteConfig: config file was not read, skip writing");
                 return;
             }
             
