@@ -30,10 +30,10 @@ namespace RG.WPF.PlainGeometry.Controls.Geometry
 		}
 
 		/// <summary>
-		/// This calls this(), which already adds the default six points before these.
+		/// This calls base(), so only these six points are added.
 		/// </summary>
 		public PlainHexagon(Point p1, Point p2, Point p3, Point p4, Point p5, Point p6)
-			: this()
+			: base()
 		{
 			AddPoints(new[] { p1, p2, p3, p4, p5, p6 });
 		}
