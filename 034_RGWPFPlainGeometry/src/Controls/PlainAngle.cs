@@ -330,6 +330,10 @@ namespace RG.WPF.PlainGeometry.Controls
 			{
 				return;
 			}
+			if (!IsMouseCaptured)
+			{
+				return;
+			}
 			base.OnPreviewMouseUp(e);
 			Up();
 		}
@@ -353,6 +357,7 @@ namespace RG.WPF.PlainGeometry.Controls
 		{
 			IsPressed = false;
 			_stylusId = -1;
+			ReleaseMouseCapture();
 			base.GeometryDataTool.RecordOperation(_operation);
 		}
 
@@ -621,7 +626,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			// Candidate snap positions are built from the edges beyond each neighbour. A candidate
 			// within MediumHitGap of the vertex wins, the next-side one first. Otherwise the
 			// triangle checks follow.
-			Point value4 = nextPoint - value3 * value2 / value2.Length * vector;
+			Point value4 = nextPoint - value3 * value2 / value2.Length * vector2;
 			Vector value5 = prevPoint - nextPoint;
 			Point value6 = prevPoint - value5 * value / value.Length * vector;
 			if ((base.Target - value4).Length <= GlobalConstants.MediumHitGap)
