@@ -353,13 +353,13 @@ namespace RG.WPF.PlainGeometry.Controls
 
         /// <summary>
         /// Picks the next 30/45 multiple above or below the current angle, within the current
-        /// 90-degree quadrant. For example, Angle 100 gives quadrant 1 and 100 % 91 = 9, so
+        /// 90-degree quadrant. For example, Angle 100 gives quadrant 1 and 100 % 90 = 10, so
         /// increasing yields 30 + 90 = 120 and decreasing yields 0 + 90 = 90.
         /// </summary>
         private double GetSpecialAngle(bool isIncrease)
         {
             int quadrant = (int)Angle / 90;
-            double angle = Angle % 91;
+            double angle = Angle % 90;
             int calcAngle;
             if (angle >= 0 && angle <= 30)
             {
