@@ -400,7 +400,7 @@ namespace RG.WPF.PlainGeometry.Controls
         {
             // On a right triangle, the cursor is first passed through VectorUtil.Preject with this
             // point and the right-angle vertex. Only candidates based on NextPoint are tried.
-            if (Type == PlainGeometryType.RightTriangle)
+            if (Type == PlainGeometryType.RightTriangle && RightTrianglePoint != null)
             {
                 curPoint = VectorUtil.Preject(curPoint, Point, RightTrianglePoint.Point);
             }
