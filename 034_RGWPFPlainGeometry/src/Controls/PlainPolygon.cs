@@ -31,12 +31,12 @@ namespace RG.WPF.PlainGeometry.Controls
         public PlainPolygon() { }
 
         /// <summary>
-        /// Null or fewer than seven points throws. The derived shapes use the parameterless
+        /// Null or fewer than three points throws. The derived shapes use the parameterless
         /// constructor and add their own points.
         /// </summary>
         public PlainPolygon(Point[] points)
         {
-            if (points == null || points.Length < 7)
+            if (points == null || points.Length < 3)
             {
                 throw new Exception("多边形数据不对");
             }
