@@ -245,6 +245,7 @@ namespace RG.WPF.PlainGeometry.Controls
             // recorded.
             if (e.StylusDevice.StylusButtons[0].StylusButtonState != StylusButtonState.Up)
             {
+                _stylusId = -1;
                 Up();
             }
             base.OnLostStylusCapture(e);
@@ -257,6 +258,10 @@ namespace RG.WPF.PlainGeometry.Controls
         protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
         {
             if (IsStylusOver)
+            {
+                return;
+            }
+            if (!IsMouseCaptured)
             {
                 return;
             }
@@ -424,8 +429,7 @@ namespace RG.WPF.PlainGeometry.Controls
             SizeGrip.Instance.Target.ResetLocalRotateCenter();
             SizeGrip.Instance.Target.IsOperating = false;
            
-                // This relies on Down having created operation. A release without an earlier press
-                // would use a stale or null operation.
+                // This relies on Down having created operation.
                 SizeGrip.Instance.Target.LogControlPoints(operation.ChangeControlPoints.New);
                 operation.ChangeControlPoints.New.AddinObject = SizeGrip.Instance.Target.OnScaleEnd();
             SizeGrip.Instance.Target.RecordOperation(operation);
