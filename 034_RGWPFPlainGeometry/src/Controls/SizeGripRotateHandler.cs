@@ -90,6 +90,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			// recorded.
 			if (e.StylusDevice.StylusButtons[0].StylusButtonState != StylusButtonState.Up)
 			{
+				_stylusId = -1;
 				Up();
 			}
 			base.OnLostStylusCapture(e);
@@ -98,6 +99,10 @@ namespace RG.WPF.PlainGeometry.Controls
 		protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
 		{
 			if (IsStylusOver)
+			{
+				return;
+			}
+			if (!IsMouseCaptured)
 			{
 				return;
 			}
