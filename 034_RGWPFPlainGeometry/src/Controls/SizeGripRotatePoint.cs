@@ -98,7 +98,7 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
 		{
-			if (IsStylusOver)
+			if (IsStylusOver || !IsPressed)
 			{
 				return;
 			}
