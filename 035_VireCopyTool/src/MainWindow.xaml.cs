@@ -491,7 +491,13 @@ namespace VireCopyTool
                 if (!string.IsNullOrWhiteSpace(uninstallString))
                 {
                     //获取安装目录
-                    targeFolder = System.IO.Path.GetDirectoryName(uninstallString);
+                    var uninstallPath = uninstallString.Trim();
+                    if (uninstallPath.StartsWith("\""))
+                    {
+                        var endQuote = uninstallPath.IndexOf('"', 1);
+                        uninstallPath = endQuote > 0 ? uninstallPath.Substring(1, endQuote - 1) : uninstallPath.Trim('"');
+                    }
+                    targeFolder = System.IO.Path.GetDirectoryName(uninstallPath);
                 }
             }
         }
