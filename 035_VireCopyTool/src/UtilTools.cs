@@ -745,8 +745,10 @@ namespace VireCopyTool
                     // AutoFlush is turned on only after both writes.
                     _p.StandardInput.AutoFlush = true;
 
-                    // Only stdout is read. Heavy stderr output is redirected but never drained,
-                    // which can stall the child.
+                    // Only stdout is returned. Stderr is drained in the background and discarded,
+                    // so heavy error output cannot stall the child.
+                    _p.ErrorDataReceived += (s, e) => { };
+                    _p.BeginErrorReadLine();
                     info = _p.StandardOutput.ReadToEnd(); //获取cmd窗口的输出信息
 
                     _p.WaitForExit();
