@@ -45,6 +45,9 @@ namespace Com.Zenvelin
             }
         }
         private Thread fileThread = null;
+        private object workerToken = null;
+        [ThreadStatic]
+        private static object currentToken;
 
         public HttpService()
         {
@@ -55,7 +58,9 @@ namespace Com.Zenvelin
             enable = true;
             if (fileThread == null)
             {
-                fileThread = BasicUtil.SetThreads(Threading, null);
+                object token = new object();
+                workerToken = token;
+                fileThread = BasicUtil.SetThreads(() => { currentToken = token; Threading(); }, null);
             }
         }
         public void Stop()
@@ -74,7 +79,7 @@ namespace Com.Zenvelin
             {
                 string tempPath = Path.Combine(Constants.BaseFolder, "Temp");
 
-                while (enable)
+                while (enable && currentToken == workerToken)
                 {
                     var fileInfo = FileUtil.GetFiles(tempPath, "data");
                     try
@@ -129,8 +134,11 @@ namespace Com.Zenvelin
                 log.Error("Threading", e);
             }
             log.Info("Threading Ending");
-            fileThread = null;
-            enable = false;
+            if (currentToken == workerToken)
+            {
+                fileThread = null;
+                enable = false;
+            }
         }
         private List<int> DealText(List<string> fileList)
         {
