@@ -63,6 +63,7 @@ namespace Com.Zenvelin.Model
         /// <summary>
         /// 数据流
         /// </summary>
+        [JsonIgnore]
         public Stream Stream
         {
             get => stream;
@@ -172,14 +173,11 @@ namespace Com.Zenvelin.Model
             }
             catch (Exception e)
             {
-                // Errors are logged and also return 0, so a failure looks like end of stream to
-                // the reader.
+                // Errors are logged and then rethrown to the reader.
                 e.WriteToConsoleLine();
                 log.Error("PartialStream Read", e);
+                throw;
             }
-
-            return 0;
-
         }
 
         /// <inheritdoc />
