@@ -228,6 +228,7 @@ namespace Com.Zenvelin
             catch (Exception e)
             {
                 Log.Error("CompleteLogUpload", e);
+                OnFileUploadCompleted(false);
             }
         }
         public event EventHandler<bool> UpLoadFileCompleted;
@@ -241,8 +242,13 @@ namespace Com.Zenvelin
         }
         private void LogFileInitEnd(Task<ResultBase<FileInitModel>> obj, object status)
         {
-            // Reading Result rethrows if the init request faulted, so a network failure ends this
-            // continuation with an exception and no completion event.
+            // A faulted or cancelled init request is reported as a failed upload before Result is read.
+            if (obj.IsFaulted || obj.IsCanceled)
+            {
+                Log.Error("LogFileInitEnd:" + obj.Status);
+                OnFileUploadCompleted(false);
+                return;
+            }
             Log.Debug("LogFileInitEnd:" + obj.Result);
             if (!obj.Result.Success)
             {
@@ -298,7 +304,18 @@ namespace Com.Zenvelin
                 catch (Exception e)
                 {
                     Log.Error("PartialStream", e);
+                    foreach (ChunkModel opened in model.Chunks)
+                    {
+                        opened.Stream.Close();
+                    }
+                    AbortLogUpload(model.UploadId);
+                    return;
                 }
+            }
+            if (chunks == 0)
+            {
+                CompleteLogUpload(fileInfo.FullName, model.UploadId, metadata);
+                return;
             }
             // Busy-waits on this continuation thread, polling every 10 ms, until every chunk has
             // been handed to an upload slot.
@@ -309,9 +326,9 @@ namespace Com.Zenvelin
                 if (model.Chunks.Count > 0 && MaxActiveNum > curUploadObjs.Count)
                 {
                     ChunkModel model1 = model.Chunks.First();
-                    model.Chunks.Remove(model1);
                     lock (curUploadObjs)
                     {
+                        model.Chunks.Remove(model1);
                         curUploadObjs.Add(model1);
                     }
                     UploadStreaming(model1);
@@ -363,13 +380,14 @@ namespace Com.Zenvelin
                 AbortLogUpload(model.UploadId);
                 return;
             }
+            bool finished;
             lock (curUploadObjs)
             {
                 curUploadObjs.Remove(model);
+                finished = fileInitModel.Chunks.Count + curUploadObjs.OfType<ChunkModel>().Count(c => c.UploadId == model.UploadId) < 1;
             }
-            // The upload is complete only when no chunk is queued or in flight; because
-            // curUploadObjs is shared, parallel uploads can hold each other's completion.
-            if (fileInitModel.Chunks.Count + curUploadObjs.Count < 1)
+            // The upload is complete only when none of its own chunks is queued or in flight.
+            if (finished)
             {
                CompleteLogUpload(model.FileName, model.UploadId, fileInitModel.Metadata);
             }
