@@ -314,16 +314,20 @@ namespace Com.Zenvelin.Tools
                 // Values are written before subkeys are recursed into, so each parent section
                 // precedes its children in the file.
                 WriteRegistryValues(savingFilePath, regPath);
+                int result = 0;
                 string[] subNames = regPath.GetSubKeyNames();
                 for (int i = 0; i < subNames.Length; i++)
                 {
                     string name = subNames[i];
                     Console.WriteLine("OpenSubKey:" + name);
                     RegistryKey subKey = regPath.OpenSubKey(name);
-                    ExportReg(savingFilePath, subKey);
+                    if (ExportReg(savingFilePath, subKey) != 0)
+                    {
+                        result = 1;
+                    }
                 }
 
-                return 0;
+                return result;
             }
             catch (Exception e)
             {
@@ -363,10 +367,12 @@ namespace Com.Zenvelin.Tools
                         string stringValue = regPath.GetValue(valueName) + string.Empty;
                         // Backslashes are doubled as the .reg format requires: C:\a becomes
                         // "C:\\a".
-                        stringBuilder.Append("\"" + stringValue.Replace("\\", "\\\\") + "\"");
+                        stringBuilder.Append("\"" + stringValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                         break;
                     case RegistryValueKind.ExpandString:
-                        stringBuilder.Append($"\"{regPath.GetValue(valueName)}\"");
+                        stringBuilder.Append("hex(2):");
+                        var expandBytes = Encoding.Unicode.GetBytes(regPath.GetValue(valueName, string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames) + "\0");
+                        stringBuilder.Append(BitConverter.ToString(expandBytes).Replace("-", ",").ToLowerInvariant());
                         break;
                     case RegistryValueKind.Binary:
                         stringBuilder.Append("hex:");
@@ -399,13 +405,13 @@ namespace Com.Zenvelin.Tools
                                 stringBuilder.Append("00,00,");
                             }
 
-                            byte[] bts = Encoding.Default.GetBytes(strs[i]);
+                            byte[] bts = Encoding.Unicode.GetBytes(strs[i]);
                             for (int j = 0; j < bts.Length; j++)
                             {
                                 stringBuilder.Append(bts[j].ToString("x2"));
-                                // Each byte is followed by 00, which widens single-byte text to
+                                // Each byte is followed by a comma; UTF-16 text already takes
                                 // two bytes per character.
-                                stringBuilder.Append(",00,");
+                                stringBuilder.Append(",");
                             }
                         }
 
@@ -414,7 +420,9 @@ namespace Com.Zenvelin.Tools
                         stringBuilder.Append("00,00,00,00");
                         break;
                     case RegistryValueKind.QWord:
-                        stringBuilder.Append($"\"{regPath.GetValue(valueName)}\"");
+                        stringBuilder.Append("hex(b):");
+                        var qwordBytes = BitConverter.GetBytes(Convert.ToInt64(regPath.GetValue(valueName)));
+                        stringBuilder.Append(BitConverter.ToString(qwordBytes).Replace("-", ",").ToLowerInvariant());
                         break;
                     case RegistryValueKind.Unknown:
                         stringBuilder.Append($"\"{regPath.GetValue(valueName)}\"");
