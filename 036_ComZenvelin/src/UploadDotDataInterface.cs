@@ -105,7 +105,7 @@ namespace Com.Zenvelin
                                     if (string.IsNullOrEmpty(Constants.PlatformInfo?.DeviceId))
                                     {
                                         waitingCont++;
-                                        Thread.Sleep(1000);
+                                        Monitor.Wait(dicData, 1000);
                                         // Continue keeps the event at the head of the queue so it
                                         // is retried with the id filled in later.
                                         continue;
@@ -139,7 +139,7 @@ namespace Com.Zenvelin
                                 {
                                     dicData.RemoveAt(0);
                                 }
-                                Thread.Sleep(1000);
+                                Monitor.Wait(dicData, 1000);
                             }
                         }
                 }
