@@ -126,7 +126,20 @@ namespace Com.Zenvelin.Utils
                 bool tempResult = false;
                 foreach (string folderToZip in folderListToZip.Keys)
                 {
-                    tempResult = Zip(folderListToZip[folderToZip], folderToZip, archive);
+                    string sourceToZip = folderListToZip[folderToZip];
+                    if (Directory.Exists(sourceToZip))
+                    {
+                        tempResult = true;
+                        foreach (string filePath in Directory.EnumerateFiles(sourceToZip, "*", SearchOption.AllDirectories))
+                        {
+                            string entry = Path.GetFullPath(filePath).Replace(Path.GetFullPath(sourceToZip), string.Empty).Trim('\\');
+                            tempResult &= Zip(filePath, Path.Combine(folderToZip, entry), archive);
+                        }
+                    }
+                    else
+                    {
+                        tempResult = Zip(sourceToZip, folderToZip, archive);
+                    }
                     resultDic.Add(folderToZip, tempResult);
                 }
             }
@@ -148,6 +161,7 @@ namespace Com.Zenvelin.Utils
                 {
                     unZipDir.Create();
                 }
+                string fullZipedFolder = Path.GetFullPath(zipedFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 using (ZipArchive archive = ZipFile.OpenRead(fileToUnZip))
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
@@ -156,7 +170,7 @@ namespace Com.Zenvelin.Utils
 
                         // Entries whose resolved path falls outside the target folder are skipped,
                         // which blocks names that climb out with "..".
-                        if (entryOutputFilePath.StartsWith(zipedFolder, StringComparison.Ordinal))
+                        if (entryOutputFilePath.StartsWith(fullZipedFolder, StringComparison.Ordinal))
                         {
 
                             // Existing files are kept unless overrideExisting is set.
