@@ -99,8 +99,8 @@ namespace Zenvelin.LogUpLoad {
             this.uploadType = uploadType;
             this.day = day;
             // thread is cleared as soon as the collection tasks are queued, but isUploading stays
-            // true until a task finishes. Both flags are checked so a request in either window is
-            // dropped.
+            // true until the last task finishes. Both flags are checked so a request in either
+            // window is dropped.
             if (thread != null || isUploading) {
                 Log.Info("StartUploadLog Return: thread:" + (thread == null ? "null" : "not null") + ", isUploading:" + isUploading);
                 return;
@@ -192,8 +192,8 @@ namespace Zenvelin.LogUpLoad {
                 // The list is cleared and refilled while the three tasks below run. GetLogEnd zips
                 // and uploads when it sees the list empty.
                 tasks.Clear();
-                // The lock covers only the creation of the tasks. The tasks themselves write to
-                // folderListToZip without it.
+                // The lock covers the creation of the tasks. The tasks themselves take it again for
+                // each write to folderListToZip.
                 lock (folderListToZip) {
                     folderListToZip.Clear();
                     this.GetSystemLog();
@@ -203,7 +203,7 @@ namespace Zenvelin.LogUpLoad {
             } catch (Exception ex) {
                 Log.Error("UploadLogThread", ex);
                 // isUploading is reset here only on failure. On success it is reset by GetLogEnd
-                // after the first task completes.
+                // after the last task completes.
                 isUploading = false;
             }
 
@@ -393,10 +393,14 @@ namespace Zenvelin.LogUpLoad {
                                 if (file.Name.ToLower().Contains("log")) {
                                     // Keying by relative path means a file reached by more than
                                     // one walk is zipped only once.
-                                    folderListToZip[file.FullName.Replace(Constants.BaseFolder + "\\", "")] = file.FullName;
+                                    lock (folderListToZip) {
+                                        folderListToZip[file.FullName.Replace(Constants.BaseFolder + "\\", "")] = file.FullName;
+                                    }
                                 }
                             } else {
-                                folderListToZip[file.FullName.Replace(Constants.BaseFolder + "\\", "")] = file.FullName;
+                                lock (folderListToZip) {
+                                    folderListToZip[file.FullName.Replace(Constants.BaseFolder + "\\", "")] = file.FullName;
+                                }
                             }
                         }
                     }
@@ -497,7 +501,7 @@ namespace Zenvelin.LogUpLoad {
         private bool hasDeviceValue = false;
         /// <summary>
         /// True when any value under the default orientation key is a non-empty byte array. A
-        /// non-null value that is not byte[] makes `as` yield null and throws.
+        /// non-null value that is not byte[] is skipped.
         /// </summary>
         private bool HasRegistryValue() {
             RegistryKeyTool.RootKEY = RegistryKeyTool.CurrentUser;
@@ -507,7 +511,7 @@ namespace Zenvelin.LogUpLoad {
                 foreach (var item in value) {
                     var key = registryKey.GetValue(item);
                     var sValue = key?.ToString() ?? "";
-                    if (!string.IsNullOrEmpty(sValue) && (key as byte[]).Length >= 1) {
+                    if (!string.IsNullOrEmpty(sValue) && key is byte[] bytes && bytes.Length >= 1) {
                         return true;
                     }
                 }
@@ -519,10 +523,14 @@ namespace Zenvelin.LogUpLoad {
         /// Runs after each collection task. The one that empties the list zips and uploads.
         /// </summary>
         private void GetLogEnd(Task obj) {
+            bool isLast = false;
             try {
                 Log.Info("GetLogEnd:" + tasks.Count);
-                tasks.Remove(obj);
-                if (tasks.Count < 1) {
+                lock (folderListToZip) {
+                    tasks.Remove(obj);
+                    isLast = tasks.Count < 1;
+                }
+                if (isLast) {
 
                     string zipFile = ZipLogFile();
                     UploadLogFile(zipFile);
@@ -530,9 +538,10 @@ namespace Zenvelin.LogUpLoad {
             } catch {
                 throw;
             } finally {
-                // Runs for every finishing task, so isUploading is cleared by the first task to
-                // finish while the others are still collecting.
-                isUploading = false;
+                // Runs for every finishing task; isUploading is cleared only by the last one.
+                if (isLast) {
+                    isUploading = false;
+                }
             }
         }
 
