@@ -333,6 +333,7 @@ namespace Com.Zenvelin.DocumentsShow
                 SetDocumentState(docPath, OpenDocumentStates.StartLoadOpening);
                 FileOpenBoxWindow fileOpenBoxWindow = new FileOpenBoxWindow();
                 fileOpenBoxWindow.ShowMsg(fileName);
+                documentInfo.FileOpenBoxWindow = fileOpenBoxWindow;
                 DocumentShowWindow documentWindow = WindowProvider.Instance.GetFreeDocumentShowWindow();
                 documentInfo.FileType = GetFileyTypeByPath(docPath);
                 // Jxzx is the default ink type. Only Office files switch to the Word type; PDF
