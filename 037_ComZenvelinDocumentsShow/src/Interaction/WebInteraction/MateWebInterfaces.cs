@@ -55,6 +55,10 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
         /// </summary>
         private readonly Dictionary<string, DownloadPartModel> downPartTagFiles = new Dictionary<string, DownloadPartModel>();
         /// <summary>
+        /// Downloads in which a chunk could not be saved; their last completion reports failure.
+        /// </summary>
+        private readonly HashSet<DownloadPartModel> failedDownParts = new HashSet<DownloadPartModel>();
+        /// <summary>
         /// 构造方法
         /// </summary>
         private MateWebInterfaces():base( Constants.BaseUrl,5)
@@ -353,9 +357,13 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 if (filePartModel.MaxActiveNum > filePartModel.CurDownloadObjs.Count)
                 {
 
-                    var model = filePartModel.Chunks.First();
-                    filePartModel.Chunks.Remove(model);
-                    filePartModel.CurDownloadObjs.Add(model);
+                    DownChunkModel model;
+                    lock (filePartModel.CurDownloadObjs)
+                    {
+                        model = filePartModel.Chunks.First();
+                        filePartModel.Chunks.Remove(model);
+                        filePartModel.CurDownloadObjs.Add(model);
+                    }
 
                     DownloadFileing(model, url, partCount, contentLength.Value, fileModel, fileStream);
                 }
@@ -396,7 +404,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                      // fileModel, 5 client, 6 stream).
                      httpClient.GetAsync(url.Replace("&X - Authorization =${ X - Authorization}", ""))
                     .ContinueWith(DownloadingEnd, new object[] {
-                    model, url,partCount,fileSize,fileModel,httpClient, fileStream
+                    model, urlUri.OriginalString,partCount,fileSize,fileModel,httpClient, fileStream
                    });
             }
             catch (Exception ex)
@@ -431,16 +439,18 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 string info = null;
                 info = string.Format("DownloadingEnd :{0} - {1}", obj, status);
                 Log.Debug(info);
-                // A canceled request returns without removing the chunk from CurDownloadObjs, so
-                // completion is never reached for this file.
+                // A canceled request, such as a timeout, is retried like a failed one.
                 if (obj.IsCanceled)
                 {
                     info = string.Format("DownloadingEnd  IsCanceled Chunks :{0}", status);
                     Log.Info(info);
+                    DownloadFileing(model, ((object[])status)[1] as string, (long)((object[])status)[2],
+                    (long)((object[])status)[3], ((object[])status)[4] as object, ((object[])status)[6] as FileStream);
                     return;
                 }
                 if (obj.Status == TaskStatus.RanToCompletion)
                 {
+                    obj.Result.EnsureSuccessStatusCode();
                     using (Stream stream = obj.Result.Content.ReadAsStreamAsync().Result)
                     using (var targetStream = new FileStream(model.FileName, FileMode.Create, FileAccess.Write))
                     {
@@ -469,20 +479,30 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 {
                     return;
                 }
+                bool isLast;
+                bool isFailed;
                 lock (downFileModel.CurDownloadObjs)
                 {
                     downFileModel.CurDownloadObjs.Remove(model);
+                    isLast = downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count < 1;
+                    lock (failedDownParts)
+                    {
+                        isFailed = failedDownParts.Contains(downFileModel);
+                    }
                 }
 
                 // Zero queued plus zero active means this was the last chunk. The sum is read
-                // outside the lock, so two completions could both see zero.
-                if (downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count < 1)
+                // inside the lock, so only one completion sees zero.
+                if (isLast)
                 {
                     //关闭文件流
                     (((object[])status)[6] as FileStream).Close();
-                    MergeFiles(downFileModel.PartDir, downFileModel.FileName);
+                    if (!isFailed)
+                    {
+                        MergeFiles(downFileModel.PartDir, downFileModel.FileName);
+                    }
                     //成功结果
-                    var result = new ResultBase<string>() { Success = true };
+                    var result = new ResultBase<string>() { Success = !isFailed };
                     //加入事件
                     var eventData = new DownloadSuccessEventData(((object[])status)[4] as object, result);
                     EventBus.Instance.AsycTriggerAction(eventData);
@@ -490,18 +510,24 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 info = string.Format("UploadingEnd Chunks Count:{0}", (downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count));
                 Log.Info(info);
             }
-            catch
+            catch (Exception ex)
             {
-
-                // On an exception the chunk is dropped rather than retried; if it was the last
-                // one, failure is reported.
+                Log.Error("DownloadingEnd", ex);
+                // On an exception the chunk is dropped rather than retried and the download is
+                // marked failed; whichever completion is last reports failure.
                 if (downFileModel != null)
                 {
+                    bool isLast;
                     lock (downFileModel.CurDownloadObjs)
                     {
                         downFileModel.CurDownloadObjs.Remove(model);
+                        lock (failedDownParts)
+                        {
+                            failedDownParts.Add(downFileModel);
+                        }
+                        isLast = downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count < 1;
                     }
-                    if (downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count < 1)
+                    if (isLast)
                     {
                             (((object[])status)[6] as FileStream).Close();
                         var result = new ResultBase<string>() { Success = false };
