@@ -61,11 +61,11 @@ namespace Com.Zenvelin.DocumentsShow.Models
                 if (userInfo != value)
                 {
                     userInfo = value;
-                    GlobalConfig.SetParams(Constants.UserID, userInfo.Id);
+                    GlobalConfig.SetParams(Constants.UserID, UserInfo.Id);
                     RaisePropertyChanged("UserInfo");
                 }
 
-                GlobalConfig.SetParams("UserId", userInfo.Id);
+                GlobalConfig.SetParams("UserId", UserInfo.Id);
             }
         }
 
