@@ -31,6 +31,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
         /// </summary>
         private Queue<int> loadThumsPageIndexs = new Queue<int>();
         private System.Timers.Timer thumsTimer;
+        private int loadGeneration;
 
         private string documentPath = string.Empty;
         public ShowThumbnailsHelper(WhiteBoardControl boardControl, WordExportPdfHelper wordExportPdfHelper, PDFViewer viewer) 
@@ -80,7 +81,7 @@ namespace Com.Zenvelin.DocumentsShow.Utils
 
         public void StopLoadThumns()
         {
-            loadThumsPageIndexs.Clear();
+            lock (loadThumsPageIndexs) { loadThumsPageIndexs.Clear(); }
             if (thumsTimer != null)
             {
                 thumsTimer?.Stop();
@@ -150,29 +151,38 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             // 缩略图保存文件夹
             var directoryPath = Path.Combine(Constants.ThumbsFolder, pdfInfo.FileMd5);
             FileUtil.CreateDirectory(directoryPath);
+            int generation;
+            lock (loadThumsPageIndexs)
+            {
+                generation = ++loadGeneration;
+            }
             // The loop runs until the queue is empty, then stops the timer itself. Its null check
             // lets StartLoadThums or StopLoadThumns end it after the current page.
             thumsTimer = BasicUtil.SetTimers(() =>
             {
                 while (true)
                 {
-                    if (thumsTimer == null)
+                    int exportPage;
+                    lock (loadThumsPageIndexs)
                     {
-                        return;
-                    }
-                    // 是否需要打断该循环
-                    if (loadThumsPageIndexs.Count <= 0)
-                    {
-                        if (thumsTimer != null)
+                        if (thumsTimer == null || generation != loadGeneration)
                         {
-                            thumsTimer?.Stop();
-                            thumsTimer?.Dispose();
-                            thumsTimer = null;
+                            return;
                         }
-                        return;
-                    }
+                        // 是否需要打断该循环
+                        if (loadThumsPageIndexs.Count <= 0)
+                        {
+                            if (thumsTimer != null)
+                            {
+                                thumsTimer?.Stop();
+                                thumsTimer?.Dispose();
+                                thumsTimer = null;
+                            }
+                            return;
+                        }
 
-                    int exportPage = loadThumsPageIndexs.Dequeue();
+                        exportPage = loadThumsPageIndexs.Dequeue();
+                    }
                     try
                     {
                         if (pdfInfo.AlreadyLoadThums.ContainsKey(exportPage) && !string.IsNullOrEmpty(pdfInfo.AlreadyLoadThums[exportPage])) 
@@ -236,23 +246,34 @@ namespace Com.Zenvelin.DocumentsShow.Utils
                                     Com.Zenvelin.Utils.LogUtil.Log.Debug("StartLoadThums ExportForStep File Not Exists Fail: " + exportResult.ToString());
                                     // Failed pages go to the back of the queue. They keep being
                                     // retried until they succeed or the run is stopped.
-                                    loadThumsPageIndexs.Enqueue(exportPage);
+                                    RequeuePage(exportPage, generation);
                                 }
                             }
                             else
                             {
                                 Com.Zenvelin.Utils.LogUtil.Log.Debug("StartLoadThums ExportForStep Fail: " + exportResult.ToString());
-                                loadThumsPageIndexs.Enqueue(exportPage);
+                                RequeuePage(exportPage, generation);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
                         Com.Zenvelin.Utils.LogUtil.Log.Error("StartLoadThums Export Page:" + exportPage + " Error: " + ex);
-                        loadThumsPageIndexs.Enqueue(exportPage);
+                        RequeuePage(exportPage, generation);
                     }
                 }
             }, 10, true);
+        }
+
+        private void RequeuePage(int pageIndex, int generation)
+        {
+            lock (loadThumsPageIndexs)
+            {
+                if (generation == loadGeneration)
+                {
+                    loadThumsPageIndexs.Enqueue(pageIndex);
+                }
+            }
         }
 
 
