@@ -836,6 +836,7 @@ namespace Com.Zenvelin.DocumentsShow.Windows
                 }
                 finally
                 {
+                    image.IsDownLoading = false;
                     LogUtil.Log.Debug("WriteImage End:" + filename + "…………");
                 }
             }
