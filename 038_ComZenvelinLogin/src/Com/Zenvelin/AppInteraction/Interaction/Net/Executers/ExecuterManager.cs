@@ -48,8 +48,8 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
 
         private readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Filled lazily by TryGetExecuter and never locked, so first lookups arriving on different
-        /// threads for the same number can each build a handler.
+        /// Filled lazily by TryGetExecuter under a lock on this map, so first lookups arriving on
+        /// different threads for the same number share one handler.
         /// </summary>
         private Dictionary<int, IExecute> executers;
 
@@ -68,22 +68,25 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
 
             try
             {
-                if (executers.ContainsKey(msgID))
+                lock (executers)
                 {
-                    executer = executers[msgID];
-                    return true;
-                }
+                    if (executers.ContainsKey(msgID))
+                    {
+                        executer = executers[msgID];
+                        return true;
+                    }
 
-                // Only found handlers are cached, so an unknown number repeats the full assembly
-                // scan on every message that carries it.
-                executer = GetInterface(msgID);
-                if (executer != null)
-                {
-                    executers[msgID] = executer;
-                    return true;
-                }
+                    // Only found handlers are cached, so an unknown number repeats the full assembly
+                    // scan on every message that carries it.
+                    executer = GetInterface(msgID);
+                    if (executer != null)
+                    {
+                        executers[msgID] = executer;
+                        return true;
+                    }
 
-                return false;
+                    return false;
+                }
             }
             catch (Exception e)
             {
