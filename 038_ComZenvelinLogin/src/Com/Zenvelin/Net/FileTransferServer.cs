@@ -232,9 +232,19 @@ namespace Com.Zenvelin.Net
                     _port = port;
                     IPEndPoint localEP = new IPEndPoint(ip, port);
                     _server = new Socket(localEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                    _server.Bind(localEP);
-                    // Backlog of 9 pending connections not yet accepted.
-                    _server.Listen(9);
+                    try
+                    {
+                        _server.Bind(localEP);
+                        // Backlog of 9 pending connections not yet accepted.
+                        _server.Listen(9);
+                    }
+                    catch (SocketException exception)
+                    {
+                        LogUtil.Log.Error(exception);
+                        _server.Close();
+                        _server = null;
+                        return false;
+                    }
 
                     _connectEventArgs = new SocketAsyncEventArgs();
                     _connectEventArgs.Completed += new EventHandler<SocketAsyncEventArgs>(Connect_Completed);
@@ -248,9 +258,11 @@ namespace Com.Zenvelin.Net
             else
             {
                 port = _port;
+                _connectEventArgs = new SocketAsyncEventArgs();
+                _connectEventArgs.Completed += new EventHandler<SocketAsyncEventArgs>(Connect_Completed);
             }
-            // The SocketAsyncEventArgs is reused for every accept, and AcceptAsync needs
-            // AcceptSocket cleared before each call.
+            // Each accept gets its own SocketAsyncEventArgs, since one still waiting for a
+            // connection cannot be posted again. AcceptAsync needs AcceptSocket cleared.
             _connectEventArgs.AcceptSocket = null;
             StartListen();
             return true;
