@@ -173,7 +173,8 @@ namespace Com.Zenvelin.Net
                     }
                     // Keeps reading after completion; the transfer ends when the peer closes,
                     // which arrives as a zero-byte receive and leads to OnDisconnected.
-                    _client.ReceiveAsync(e);
+                    if (!_client.ReceiveAsync(e))
+                        OnReceived(e);
                 }
                 else
                 {
@@ -269,7 +270,14 @@ namespace Com.Zenvelin.Net
             {
                 if (_client != null)
                 {
-                    _client.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _client.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Log.Error(ex);
+                    }
                     _client.Close();
                     _client.Dispose();
                     _client = null;
