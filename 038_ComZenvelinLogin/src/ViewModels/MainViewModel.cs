@@ -737,7 +737,7 @@ namespace Com.Zenvelin.Login.ViewModels
 
             VersionCheckTask.Instance().OwnerWindow = OwnerWindow;
             //检测新版本
-            if (window.GetType().Name != "WhiteBoradLoginWindow")
+            if (window?.GetType().Name != "WhiteBoradLoginWindow")
             {
                 VersionCheckTask.Instance().AutoCheckVersion();
             }
