@@ -49,6 +49,7 @@ namespace Com.Zenvelin.Login.Windows
             {
                 myBox = new InfoMsgWindow(msg);
                 myBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                myBox.Closed += (s, e) => { if (myBox == s) myBox = null; };
             }
             myBox.Owner = owner;
             (myBox as InfoMsgWindow).txMsg.Text = msg;
