@@ -124,13 +124,13 @@ namespace Com.Zenvelin.Login.Windows
                 case Constant.UpdateWindowStartLocation.右下角:
                     {
                         Top = SystemParameters.WorkArea.Height - ActualHeight - 23;
-                        Left = -5;
+                        Left = SystemParameters.WorkArea.Width - ActualWidth;
                         break;
                     }
                 case Constant.UpdateWindowStartLocation.右上角:
                     {
                         Left = SystemParameters.WorkArea.Width - ActualWidth;
-                        Top = SystemParameters.WorkArea.Height - ActualHeight;
+                        Top = SystemParameters.WorkArea.Top;
                         break;
                     }
                 case Constant.UpdateWindowStartLocation.不修改原坐标:
