@@ -51,6 +51,7 @@ namespace Com.Zenvelin.Login.Windows
             if (elapsed < 1000 * 2)
             {
                 _stopwatch.Stop();
+                _timer?.Stop();
                 _timer = new DispatcherTimer();
                 // The interval is the remaining part of 2 seconds, measured after the stopwatch is
                 // stopped so the value no longer changes.
