@@ -43,11 +43,11 @@ namespace Com.Zenvelin.MateAddin.Windows
                 {
                     myBox.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.Close();
+                        myBox.Close();
                     }));
                     return;
                 }
-                this.Close();
+                myBox.Close();
             }
             catch { }
         }
