@@ -228,6 +228,13 @@ namespace Com.Zenvelin.MateAddin.Windows
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            lock (lockObj)
+            {
+                if (instance == this)
+                {
+                    instance = null;
+                }
+            }
         }
 
         /// <summary>
