@@ -248,6 +248,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                     if (obj.IsFaulted || obj.Result == null)
                     {
                         LogUtil.Log.Error("WriteImage Error: Result Is Null", obj.Exception);
+                        image.IsDownLoading = false;
                         return;
                     }
                     Stream stream = obj.Result;
@@ -272,6 +273,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                                 var tempResult = JsonConvert.DeserializeObject<Web.Model.ResultBase<string>>(fileContent);
                                 LogUtil.Log.Error(tempResult.Message);
                                 FileUtil.DeleteFile(path, true);
+                                image.IsDownLoading = false;
                                 return;
                             }
                         }
@@ -778,7 +780,7 @@ namespace Com.Zenvelin.MateAddin.Windows
         /// </summary>
         private void dq()
         {
-            while (ActualWidth <= 0 || ActualWidth == double.NaN)
+            while (Dispatcher.Invoke(() => ActualWidth <= 0 || ActualWidth == double.NaN))
             {
                 Thread.Sleep(100);
             }
