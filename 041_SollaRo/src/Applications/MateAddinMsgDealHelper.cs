@@ -336,11 +336,12 @@ namespace SollaRo.Applications
                 var model = JsonConvert.DeserializeObject<PPTSaveToCloudModel>(msg);
                 if (model != null)
                 {
+                    var oldFullName = pPTVariableInfo.PPTPresentation.FullName;
                     pPTVariableInfo.PPTPresentation.SaveAs(model.FilePath, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
                     Task.Delay(1000).ContinueWith(t =>
                     {
                         //删除文件
-                        FileUtil.DeleteFile(pPTVariableInfo.PPTPresentation.FullName, true);
+                        FileUtil.DeleteFile(oldFullName, true);
                     });
                 }
 
