@@ -102,12 +102,12 @@ namespace MateAddIn.Models
         /// </summary>
         public string Text { get; set; }
 
-        private Dictionary<string, Rect> textDict;
+        private List<KeyValuePair<string, Rect>> textDict;
 
         /// <summary>
         /// 文本结合
         /// </summary>
-        public Dictionary<string, Rect> TextDict
+        public List<KeyValuePair<string, Rect>> TextDict
         {
             get
             {
@@ -116,7 +116,7 @@ namespace MateAddIn.Models
                     // Built once and cached, so changing Text, FontSize or the bounds later leaves
                     // the old entries in place. Each character is treated as a FontSize-square
                     // cell.
-                    textDict = new Dictionary<string, Rect>();
+                    textDict = new List<KeyValuePair<string, Rect>>();
                     ///计算单行文本框行数
                     int high = Convert.ToInt32(this.BoundHeight / this.FontSize);
                     ///计算单行文本框列数
@@ -138,9 +138,7 @@ namespace MateAddIn.Models
                                 {
                                     ///此时的结合应该是一一对应
                                     var textbound = new Rect((this.BoundLeft + this.FontSize * (w - 1)) * this.Rate * support, (this.BoundTop + this.FontSize * (h - 1)) * this.Rate * support, this.FontSize * this.Rate * support, this.FontSize * this.Rate * support);
-                                    // Keys are single characters, so a repeated character throws
-                                    // ArgumentException from Add.
-                                    textDict.Add(textArray[h - 1][w - 1].ToString(), textbound);
+                                    textDict.Add(new KeyValuePair<string, Rect>(textArray[h - 1][w - 1].ToString(), textbound));
                                 }
                             }
                         }
@@ -153,10 +151,8 @@ namespace MateAddIn.Models
                             ///此时的结合应该是一一对应
                             for (int w = 1; w <= Text.Length; w++)
                             {
-                                // Single-line text starts one FontSize below BoundTop, not at
-                                // BoundTop as the multi-line branches do.
-                                var textbound = new Rect((this.BoundLeft + this.FontSize * (w - 1)) * this.Rate * support, (this.BoundTop + this.FontSize * (1)) * this.Rate * support, this.FontSize * this.Rate * support, this.FontSize * this.Rate * support);
-                                textDict.Add(Text[w - 1].ToString(), textbound);
+                                var textbound = new Rect((this.BoundLeft + this.FontSize * (w - 1)) * this.Rate * support, this.BoundTop * this.Rate * support, this.FontSize * this.Rate * support, this.FontSize * this.Rate * support);
+                                textDict.Add(new KeyValuePair<string, Rect>(Text[w - 1].ToString(), textbound));
                             }
                         }
                         else
@@ -184,7 +180,7 @@ namespace MateAddIn.Models
                                 for (int w = 1; w <= inputText.Length; w++)
                                 {
                                     var textbound = new Rect((this.BoundLeft + this.FontSize * (w - 1)) * this.Rate * support, (this.BoundTop + this.FontSize * (h - 1)) * this.Rate * support, this.FontSize * this.Rate * support, this.FontSize * this.Rate * support);
-                                    textDict.Add(inputText[w - 1].ToString(), textbound);
+                                    textDict.Add(new KeyValuePair<string, Rect>(inputText[w - 1].ToString(), textbound));
                                 }
 
                             }
@@ -216,8 +212,7 @@ namespace MateAddIn.Models
             {
                 if (!Rect.Intersect(rect, item.Value).IsEmpty)
                 {
-                    // Characters are appended in dictionary enumeration order, which follows the
-                    // order they were added.
+                    // Characters are appended in the order they were added.
                     output += item.Key;
                 }
             }
