@@ -431,7 +431,7 @@ namespace SollaRo.Utils
                 }
 
                 var haveClasstoolAnimation = false;
-                foreach (ms2003.Effect effect in slide.TimeLine.MainSequence)
+                foreach (ms2003.Effect effect in slide.TimeLine.MainSequence.Cast<ms2003.Effect>().ToList())
                 {
                     // This is a substring match, so any effect whose display name contains
                     // "classtool" is removed.
