@@ -16,6 +16,7 @@ namespace QUARARIX.Communication
     {
         ILog log = LogManager.GetLogger(typeof(ALVILIAClient));
         private object objlock = new object();
+        private readonly SemaphoreSlim writeLock = new SemaphoreSlim(1, 1);
         public const int WriteCount = 51200;
         public const int ReadCount = 51200;
         private TcpClient tcpClient;
@@ -201,6 +202,7 @@ namespace QUARARIX.Communication
 
         private async Task<string> Write(byte[] data)
         {
+            await writeLock.WaitAsync();
             try
             {
                 if (tcpClient == null || !tcpClient.Connected)
@@ -239,6 +241,10 @@ namespace QUARARIX.Communication
             {
                 log.Error(ex);
                 return ex.Message;
+            }
+            finally
+            {
+                writeLock.Release();
             }
             return null;
         }
