@@ -38,17 +38,19 @@ namespace QUARARIX.Communication
             //分配service_index
             if (service_index == 0)
             {
-
-                if (service_indexDict.TryGetValue(srcId, out var current_service_index))
+                lock (service_indexDict)
                 {
-                    service_index = (byte)(current_service_index + 1);
+                    if (service_indexDict.TryGetValue(srcId, out var current_service_index))
+                    {
+                        service_index = (byte)(current_service_index + 1);
+                    }
+                    else
+                    {
+                        //防止异常然后从1开始
+                        service_index = 1;
+                    }
+                    service_indexDict[srcId] = service_index;
                 }
-                else
-                {
-                    //防止异常然后从1开始
-                    service_index = 1;
-                }
-                service_indexDict[srcId] = service_index;
             }
             client.Service_Index = service_index;
 
@@ -218,8 +220,16 @@ namespace QUARARIX.Communication
                 {
                     try
                     {
-                        await client.Send(tcpHead);
-                        hasSend = true;
+                        var sendResult = await client.Send(tcpHead);
+                        if (string.IsNullOrWhiteSpace(sendResult))
+                        {
+                            hasSend = true;
+                        }
+                        else
+                        {
+                            sb.AppendLine(sendResult);
+                            log.Error(sendResult);
+                        }
                     }
                     catch (Exception ex)
                     {
