@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace QUARARIX.Communication
 {
@@ -113,7 +114,7 @@ namespace QUARARIX.Communication
             comSendQueue.Enqueue(tcpHead);
             //发送信号量
             autoResetEvent.Set();
-            TcpMsgEvent?.BeginInvoke(tcpHead, null, null);
+            Task.Run(() => TcpMsgEvent?.Invoke(tcpHead));
         }
 
         private async void SerialPortClient_MsgEvent(TcpHead tcpHead)
@@ -124,7 +125,7 @@ namespace QUARARIX.Communication
             {
                 log.Info(error);
             }
-            ComMsgEvent?.BeginInvoke(tcpHead, null, null);
+            Task.Run(() => ComMsgEvent?.Invoke(tcpHead));
         }
 
         private void CloseServer()
