@@ -86,6 +86,9 @@ namespace Com.Zenvelin.VelriVan {
                 HasValidTabletDevice();
             } catch (Exception ex) {
                 LogUtil.Log.Error("OnStartup", ex);
+                if (!IsInited) {
+                    Shutdown();
+                }
             }
         }
 
