@@ -103,6 +103,10 @@ namespace Com.Zenvelin.VelriVan
             catch (Exception ex)
             {
                 LogUtil.Log.Error("OnStartup", ex);
+                if (!IsInited)
+                {
+                    Environment.Exit(0);
+                }
             }
         }
 
