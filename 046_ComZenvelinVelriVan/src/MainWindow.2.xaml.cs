@@ -540,11 +540,16 @@ namespace Com.Zenvelin.VelriVan
         private void SetCloudSizeEnd(Task<Web.Model.ResultBase<StorageInfo>> obj)
         {
             // The continuation runs off the UI thread. Installing a dispatcher context there and
-            // posting to it applies the result on the UI thread. obj.Result throws if the request
-            // faulted.
+            // posting to it applies the result on the UI thread. A request that did not complete
+            // is logged and skipped.
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Application.Current.Dispatcher));
             SynchronizationContext.Current.Post((pl) =>
             {
+                if (obj.Status != TaskStatus.RanToCompletion)
+                {
+                    LogUtil.Log.Error("SetCloudSizeEnd", obj.Exception);
+                    return;
+                }
                 Web.Model.ResultBase<StorageInfo> result = obj.Result;
                 if (result.Success)
                 {
