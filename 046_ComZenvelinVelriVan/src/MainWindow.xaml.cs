@@ -661,7 +661,7 @@ namespace Com.Zenvelin.VelriVan
                 return;
             }
 
-            SendUserNameChanged();
+            this.foucusBtn.Focus();
             this.editUser.IsChecked = false;
             e.Handled = true;
         }
