@@ -146,7 +146,7 @@ namespace Com.Zenvelin.VelriVan.Windows
     {
       Dispatcher.Invoke(() =>
      {
-       AdjustControlsState(0);
+       AdjustControlsState(0, "");
      });
     }
 
