@@ -617,11 +617,14 @@ namespace Com.Zenvelin.VelriVan.Windows
 										}
 									}
 								}
-								lock (winOpen)
+								base.Dispatcher.Invoke((Action)delegate
 								{
-									log.Debug("关闭我的资源窗口");
-									winOpen.Close();
-								}
+									lock (winOpen)
+									{
+										log.Debug("关闭我的资源窗口");
+										winOpen.Close();
+									}
+								});
 							});
 						}
 						if (parentHandleModel.IsPPT && parentHandleModel.IsLoginOpen)
