@@ -91,6 +91,7 @@ namespace RG.WPF.PlainGeometry.Controls
 		{
 			if (e.StylusDevice.StylusButtons[0].StylusButtonState != StylusButtonState.Up)
 			{
+				_stylusId = -1;
 				Up();
 			}
 			base.OnLostStylusCapture(e);
