@@ -97,8 +97,7 @@ namespace Com.Zenvelin.MateAddin.Windows
         }
 
         /// <summary>
-        /// Closes this instance, using myBox only to choose the thread; any exception while closing
-        /// is ignored.
+        /// Closes myBox on its own thread; any exception while closing is ignored.
         /// </summary>
         public void Close(MyMessageBox myBox)
         {
@@ -108,11 +107,11 @@ namespace Com.Zenvelin.MateAddin.Windows
                 {
                     myBox.Dispatcher.Invoke(() =>
                     {
-                        Close();
+                        myBox.Close();
                     });
                     return;
                 }
-                Close();
+                myBox.Close();
             }
             catch
             {
