@@ -605,13 +605,12 @@ namespace Com.Zenvelin.VelriVan
 
         private void EditNameKeyUp(object sender, KeyEventArgs e)
         {
-            // Enter sends the name without the blank or unchanged checks that the lost-focus path
-            // applies. Unchecking the editor hides the box, which may raise LostFocus again.
+            // Enter moves focus to the hidden button, so the lost-focus path commits the name.
             if (e.Key != Key.Return)
             {
                 return;
             }
-            SendUserNameChanged();
+            foucusBtn.Focus();
             editUser.IsChecked = false;
             e.Handled = true;
         }
