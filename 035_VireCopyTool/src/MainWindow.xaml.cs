@@ -730,7 +730,7 @@ namespace VireCopyTool
             {
                 return false;
             }
-            if (!File.Exists(localMachine))
+            if (!File.Exists(localMachine.TrimStart().StartsWith("\"") ? localMachine.Split('"')[1] : localMachine))
             {
                 return false;
             }
