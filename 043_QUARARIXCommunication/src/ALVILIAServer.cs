@@ -79,7 +79,7 @@ namespace QUARARIX.Communication
                 await client.Send(tcpHeadSendData);
                 log.Info($"给客户端发送状态信息：{json}");
             }
-            RegisterTypeDataEvent?.BeginInvoke(client, registerTypeData, null, null);
+            Task.Run(() => RegisterTypeDataEvent?.Invoke(client, registerTypeData));
         }
 
         public ALVILIAServer(int port)
@@ -127,7 +127,7 @@ namespace QUARARIX.Communication
 
         private void Client_MsgEvent(TcpHead tcpHead)
         {
-            MsgEvent?.BeginInvoke(tcpHead, null, null);
+            Task.Run(() => MsgEvent?.Invoke(tcpHead));
         }
 
         public void Close()

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace QUARARIX.Communication
 {
@@ -87,7 +88,7 @@ namespace QUARARIX.Communication
                 return false;
             }
 
-            MsgEvent?.BeginInvoke(tcpHead, null, null);
+            Task.Run(() => MsgEvent?.Invoke(tcpHead));
             if (tcpHeadLength < receive.Count)
             {
                 //解析完，移除
