@@ -177,6 +177,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
             set { fileName = value; }
         }
 
+        [JsonIgnore]
         public System.IO.Stream Stream
         {
             get { return stream; }

@@ -173,9 +173,9 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction.Model
         /// <summary>
         /// 分片文件流
         /// </summary>
+        [JsonIgnore]
         public Stream Stream
         {
-            // Not serialized, because it has no JsonProperty attribute.
             get
             {
                 return stream;
