@@ -280,4 +280,25 @@ namespace QUARARIX.Tests
             }
         }
     }
+
+    public class ServerClientTests
+    {
+        [Fact]
+        public async Task ConcurrentLargeSendsToOneClientArriveWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var peer = new Peer(((IPEndPoint)listener.LocalEndpoint).Port, Frames.Src(0x60, 1)))
+            using (var client = new ALVILIAClient(listener.AcceptTcpClient()))
+            {
+                listener.Stop();
+                // Each frame is longer than one 51200-byte write.
+                var texts = Enumerable.Range(0, 4).Select(i => new string((char)('a' + i), 120000)).ToList();
+                var errors = await Task.WhenAll(texts.Select(t => Task.Run(() => client.Send(Frames.Json(Frames.Src(0x20, 5), peer.SrcId, t, 0, 1)))));
+                Assert.All(errors, Assert.Null);
+                for (int i = 0; i < 500 && peer.Texts.Count < texts.Count; i++) Thread.Sleep(10);
+                Assert.Equal(texts.OrderBy(x => x), peer.Texts.OrderBy(x => x));
+            }
+        }
+    }
 }

@@ -86,6 +86,20 @@ namespace Utils.Tests
             Assert.False(GlobalConfig.IsAutoUpdate);
             Assert.Equal("v1", GlobalConfig.GetNewestConfigValue("TestKey", null));
         }
+
+        [Fact]
+        public void ReadingALockedIni_KeepsTheSavedSettings()
+        {
+            GlobalConfig.IsAutoShowQrCode = false;
+            string ini = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
+            // another process holds the file while this one re-reads it
+            using (new FileStream(ini, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                GlobalConfig.InitConfig();
+
+            GlobalConfig.UpdateConfig("LockedKey", "v2");
+            Assert.Equal("0", FileUtil.GetSysIni(ini, "Default")["IsAutoShowQrCode"]);
+            Assert.Equal("v2", FileUtil.GetSysIni(ini, "Default")["LockedKey"]);
+        }
     }
 
     public class BasicUtilTests
