@@ -185,7 +185,7 @@ namespace Com.Zenvelin
                 //统一发送一次
                 ResultBase<string> result = ServiceInteraction.Main.UploadDotData(dotList).Result;
                 // A 2401 code clears the thread reference without stopping the loop.
-                if(result.Code== 2401)
+                if(result.Code== ErrorCode.Unauthorized)
                 {
                     fileThread = null;
                 }

@@ -64,13 +64,13 @@ namespace Zenvelin.LogUpLoad {
             // of orientation data changes, not on every device message.
             hasDeviceValue = HasRegistryValue();
             Com.Zenvelin.ServiceInteraction.Main.UpLoadFileCompleted += Main_UpLoadFileCompleted;
-            EventBus.GetInstance().Register(303L, OnStartUpLoadLog);
+            EventBus.GetInstance().Register(ModuleMsgType.StartUploadLog, OnStartUpLoadLog);
             PipeInterfaces.Instances().Register(RegistryPipeHandler);
         }
 
         ~LogUpLoadTask() {
             Com.Zenvelin.ServiceInteraction.Main.UpLoadFileCompleted -= Main_UpLoadFileCompleted;
-            EventBus.GetInstance().UnRegister(303L, OnStartUpLoadLog);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.StartUploadLog, OnStartUpLoadLog);
             this.StopTimer();
         }
 
@@ -555,7 +555,7 @@ namespace Zenvelin.LogUpLoad {
                     {"FirstMsg","日志上传成功"},
                     {"Showtime", 3 }
                 };
-                EventBus.Instance.AsycTriggerId(new ModuleEventData(301L, Newtonsoft.Json.JsonConvert.SerializeObject(dic)));
+                EventBus.Instance.AsycTriggerId(new ModuleEventData(ModuleMsgType.TipWindowMsg, Newtonsoft.Json.JsonConvert.SerializeObject(dic)));
             }
             uploadType = 0;
         }
@@ -578,7 +578,7 @@ namespace Zenvelin.LogUpLoad {
 
         private string RegistryPipeHandler(object sender, int type, string msgParams) {
             // Message types 23 and 4119 are treated as device-change notifications.
-            if (type == 23 || type == 4119) {
+            if (type == (int)PipeMsgType.WhiteboardVisible || type == (int)(PipeMsgType.WhiteboardVisible | PipeMsgType.FromService)) {
                 bool hasValue = HasRegistryValue();
                 if (hasValue != this.hasDeviceValue) {
                     this.hasDeviceValue = hasValue;
