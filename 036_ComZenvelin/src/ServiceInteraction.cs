@@ -222,8 +222,7 @@ namespace Com.Zenvelin
             {
                 var task = PostUrlMetod<ResultBase<string>>("/service-statistic/device/complete", dict);
                 // Blocks the calling continuation thread until the complete request finishes.
-                var task1 = task.Result;
-                OnFileUploadCompleted(task1.Success);
+                OnFileUploadCompleted(task.Result.Success);
             }
             catch (Exception e)
             {
