@@ -8,14 +8,14 @@ namespace Com.Zenvelin
     class DataType
     {
         private readonly DataTypeEnum type;
-        private readonly object obj;
+        private readonly object payload;
 
         public DataTypeEnum Type => type;
-        public object Obj => obj;
-        public DataType(DataTypeEnum type, object obj)
+        public object Payload => payload;
+        public DataType(DataTypeEnum type, object payload)
         {
             this.type = type;
-            this.obj = obj;
+            this.payload = payload;
         }
 
     }

@@ -239,23 +239,23 @@ namespace Com.Zenvelin
                 UpLoadFileCompleted(this, success);
             }
         }
-        private void LogFileInitEnd(Task<ResultBase<FileInitModel>> obj, object status)
+        private void LogFileInitEnd(Task<ResultBase<FileInitModel>> task, object status)
         {
             // A faulted or cancelled init request is reported as a failed upload before Result is read.
-            if (obj.IsFaulted || obj.IsCanceled)
+            if (task.IsFaulted || task.IsCanceled)
             {
-                Log.Error("LogFileInitEnd:" + obj.Status);
+                Log.Error("LogFileInitEnd:" + task.Status);
                 OnFileUploadCompleted(false);
                 return;
             }
-            Log.Debug("LogFileInitEnd:" + obj.Result);
-            if (!obj.Result.Success)
+            Log.Debug("LogFileInitEnd:" + task.Result);
+            if (!task.Result.Success)
             {
-                Log.Error("LogFileInitEnd:" + obj.Result);
+                Log.Error("LogFileInitEnd:" + task.Result);
                 OnFileUploadCompleted(false);
                 return;
             }
-            FileInitModel model = obj.Result.Content;
+            FileInitModel model = task.Result.Content;
             // Recheck the file because it may have been removed between the init request and this
             // continuation.
             FileInfo fileInfo = ((object[])status)[0] as FileInfo;
@@ -296,7 +296,7 @@ namespace Com.Zenvelin
                         Stream = stream,
                         PartNumber = (int)chunk,
                         PartSize = stream.Length,
-                        UploadId = obj.Result.Content.UploadId
+                        UploadId = task.Result.Content.UploadId
                     };
                     model.Chunks.Add(chunkModel);
                 }
@@ -324,18 +324,18 @@ namespace Com.Zenvelin
                 // can briefly be exceeded.
                 if (model.Chunks.Count > 0 && MaxActiveNum > curUploadObjs.Count)
                 {
-                    ChunkModel model1 = model.Chunks.First();
+                    ChunkModel nextChunk = model.Chunks.First();
                     lock (curUploadObjs)
                     {
-                        model.Chunks.Remove(model1);
-                        curUploadObjs.Add(model1);
+                        model.Chunks.Remove(nextChunk);
+                        curUploadObjs.Add(nextChunk);
                     }
-                    UploadStreaming(model1);
+                    UploadStreaming(nextChunk);
                 }
                 Thread.Sleep(10);
             } while (model.Chunks.Count > 0);
         }
-        private void UploadingEnd(Task<ResultBase<HttpContent>> obj, object status)
+        private void UploadingEnd(Task<ResultBase<HttpContent>> task, object status)
         {
             // The existing comment insists this short pause is required; keep it when changing the
             // order of steps here.
@@ -346,15 +346,15 @@ namespace Com.Zenvelin
                 OnFileUploadCompleted(false);
                 throw new ArgumentException("logChunk is Null");
             }
-            string msg = $"UploadingEnd :{obj} - {status}";
+            string msg = $"UploadingEnd :{task} - {status}";
             Log.Debug(msg);
-            if (obj.IsCanceled)
+            if (task.IsCanceled)
             {
                 msg = $"UploadingEnd  IsCanceled Chunks :{status}";
                 Log.Info(msg);
                 
             }
-            else if (obj.Status == TaskStatus.RanToCompletion && obj.Result.Success)
+            else if (task.Status == TaskStatus.RanToCompletion && task.Result.Success)
             {
                 if (model.Stream != null)
                 {

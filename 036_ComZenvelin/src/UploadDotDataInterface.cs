@@ -95,10 +95,10 @@ namespace Com.Zenvelin
                     }
                     lock (dicData)
                     {
-                        DataType obj = dicData.First();
+                        DataType entry = dicData.First();
                         // Waits at most 30 one-second rounds for a device id; once any event
                         // already carries an id, waiting is switched off for good.
-                        if (waitingCont < 30 && obj.Obj is DotModel dot)
+                        if (waitingCont < 30 && entry.Payload is DotModel dot)
                             {
                                 if (string.IsNullOrEmpty(dot.EqtypeId))
                                 {
@@ -120,9 +120,9 @@ namespace Com.Zenvelin
 
                             bool isSucess = true;
                             
-                            if (obj.Type == DataTypeEnum.Operator)
+                            if (entry.Type == DataTypeEnum.Operator)
                             {
-                                isSucess = ThreadGenerateDotModelData(obj.Obj);
+                                isSucess = ThreadGenerateDotModelData(entry.Payload);
                             }
                             
                             if (isSucess)

@@ -162,16 +162,16 @@ namespace Com.Zenvelin.Tools
                 var registryKey = OpenPath(path, RegistryKeyPermissionCheck.ReadSubTree);
                 if (registryKey != null)
                 {
-                    object regKey = registryKey.GetValue(key);
+                    object value = registryKey.GetValue(key);
                     // Null covers two cases, a missing value and a missing path, and the caller
                     // cannot tell them apart.
-                    if (regKey == null)
+                    if (value == null)
                     {
                         return null;
                     }
 
                     // Non-string kinds come back through ToString, so a DWORD of 1 returns "1".
-                    return regKey.ToString() ?? "";
+                    return value.ToString() ?? "";
                 }
             }
             catch (Exception)
@@ -451,8 +451,8 @@ namespace Com.Zenvelin.Tools
             using (var stream = File.OpenWrite(savingFilePath))
             {
                 stream.Seek(0, SeekOrigin.End);
-                byte[] bts2 = Encoding.UTF8.GetBytes(stringBuilder.ToString());
-                stream.Write(bts2, 0, bts2.Length);
+                byte[] content = Encoding.UTF8.GetBytes(stringBuilder.ToString());
+                stream.Write(content, 0, content.Length);
             }
         }
     }

@@ -423,14 +423,14 @@ namespace Zenvelin.LogUpLoad {
 
         private void UploadLogFile(string file) {
 
-            Dictionary<string, object> className = new Dictionary<string, object>() {
+            Dictionary<string, object> metadata = new Dictionary<string, object>() {
                 { "name", Path.GetFileName(User) },
                 { "equmentType", EqumentType },
                 { "version", Constants.ProductVersion},
                 { "remoteaddr", GlobalConfig.GetParams("Remoteaddr",null) },
                 { "uploadType",uploadType},
             };
-            Com.Zenvelin.ServiceInteraction.Main.UploadLogFile(file, className);
+            Com.Zenvelin.ServiceInteraction.Main.UploadLogFile(file, metadata);
         }
 
 
@@ -507,11 +507,11 @@ namespace Zenvelin.LogUpLoad {
             RegistryKeyTool.RootKEY = RegistryKeyTool.CurrentUser;
             RegistryKey registryKey = RegistryKeyTool.OpenPath("Control Panel\\TabletPC\\TiltData\\DisplayOrientationDefault", RegistryKeyPermissionCheck.ReadSubTree);
             if (registryKey != null) {
-                var value = registryKey.GetValueNames();
-                foreach (var item in value) {
-                    var key = registryKey.GetValue(item);
-                    var sValue = key?.ToString() ?? "";
-                    if (!string.IsNullOrEmpty(sValue) && key is byte[] bytes && bytes.Length >= 1) {
+                var valueNames = registryKey.GetValueNames();
+                foreach (var item in valueNames) {
+                    var value = registryKey.GetValue(item);
+                    var sValue = value?.ToString() ?? "";
+                    if (!string.IsNullOrEmpty(sValue) && value is byte[] bytes && bytes.Length >= 1) {
                         return true;
                     }
                 }
@@ -522,12 +522,12 @@ namespace Zenvelin.LogUpLoad {
         /// <summary>
         /// Runs after each collection task. The one that empties the list zips and uploads.
         /// </summary>
-        private void GetLogEnd(Task obj) {
+        private void GetLogEnd(Task task) {
             bool isLast = false;
             try {
                 Log.Info("GetLogEnd:" + tasks.Count);
                 lock (folderListToZip) {
-                    tasks.Remove(obj);
+                    tasks.Remove(task);
                     isLast = tasks.Count < 1;
                 }
                 if (isLast) {
