@@ -40,7 +40,7 @@ namespace QUARARIX.Communication
             needClose = false;
             while (receive.Count > 0)
             {
-                if (receive[0] == 0xFE)
+                if (receive[0] == TcpHead.RJSYNC)
                 {
                     break;
                 }
@@ -59,7 +59,7 @@ namespace QUARARIX.Communication
             var data = TcpHead.ReceiveTrans(receive.ToArray(), out var tcpHeadLength);
             //最小包长度
 
-            if (data.Length < 16)
+            if (data.Length < TcpHead.HeadByteCount)
             {
                 //避免解析不到包头，需要清除receive
                 if (receive.Count > ReadCount)

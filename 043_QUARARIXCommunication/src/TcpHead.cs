@@ -47,7 +47,7 @@ namespace QUARARIX.Communication
         /// <summary>
         /// 同步字
         /// </summary>
-        public byte SYNC { get; private set; } = 0xfe;
+        public byte SYNC { get; private set; } = RJSYNC;
 
         /// <summary>
         /// 异或和校验，即源地址字节～帧内容最后一个字节依次异或的数值
@@ -212,7 +212,7 @@ namespace QUARARIX.Communication
                         continue;
                     }
                 }
-                else if (receiveBys[i] == 0xfe && i > 0)
+                else if (receiveBys[i] == RJSYNC && i > 0)
                 {
                     next = i;
                     break;
