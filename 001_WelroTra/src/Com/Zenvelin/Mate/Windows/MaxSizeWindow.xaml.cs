@@ -28,7 +28,6 @@ namespace Com.Zenvelin.Mate.Windows
         {
             try
             {
-                _ = handle;
                 if (handle != IntPtr.Zero)
                 {
                     WindowSizingUtil.WindowUnInitialized(handle);
@@ -50,7 +49,6 @@ namespace Com.Zenvelin.Mate.Windows
             {
                 // 窗口初始化时允许最大化只到工作区大小
                 handle = new WindowInteropHelper(this).Handle;
-                _ = handle;
                 if (handle != IntPtr.Zero)
                 {
                     WindowSizingUtil.WindowInitialized(handle);
