@@ -73,7 +73,6 @@ namespace VireCopyTool
             // Placed at the bottom-right of the work area. ActualWidth and ActualHeight are only
             // set after layout, which is why this runs on Loaded.
             Rect workArea = SystemParameters.WorkArea;
-            var isRightBottom = true;
                 //设置程序窗口位置（右下角）
                 this.Top = (workArea.Bottom - this.ActualHeight);
                 this.Left = (workArea.Right - this.ActualWidth);

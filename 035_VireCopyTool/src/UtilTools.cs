@@ -304,7 +304,7 @@ namespace VireCopyTool
                 }
                 else
                 {
-                    keys = Encoding.Default.GetString(buffer, 0, length).ToString();
+                    keys = Encoding.Default.GetString(buffer, 0, length);
                 }
                 // Splitting on NUL yields the key names, and the empty entries from the trailing
                 // terminators are dropped.
@@ -326,7 +326,7 @@ namespace VireCopyTool
                         }
                         else
                         {
-                            keys = Encoding.Default.GetString(buffer2, 0, len).ToString();
+                            keys = Encoding.Default.GetString(buffer2, 0, len);
                         }
                         // The keys variable is reused here to hold the value text. Add throws if
                         // the same key name comes back twice.
