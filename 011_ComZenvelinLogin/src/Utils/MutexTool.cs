@@ -136,7 +136,7 @@ namespace Com.Zenvelin.Login.Utils
             {
                 PipeInterfaces.Instances().Start(38406, false);
             }
-            PipeInterfaces.Instances().SendWhiteboardVisible(this.WhiteboardType, (Communicator)null);
+            PipeInterfaces.Instances().SendWhiteboardVisible(this.WhiteboardType, null);
         }
 
         public static void CreateMutex(WhiteboardType type)
