@@ -1748,7 +1748,7 @@ namespace Com.Zenvelin.Login.ViewModels
                         rep.Wait();
                         // Only code 1000 counts as success; the reply carries the school either
                         // way.
-                        var rt = rep.Result.Code == 1000;
+                        var rt = rep.Result.Code == ErrorCode.Success;
                         if (rt)
                         {
                             Application.Current.Dispatcher.Invoke(() =>

@@ -102,7 +102,7 @@ namespace Com.Zenvelin.Login.WebInteraction
                         Log.Debug("GetToken response code: " + auth2Token.Code);
                     }
                     //账号在其他地方登录了
-                    if (auth2Token.Code == 2401)
+                    if (auth2Token.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
 

@@ -101,7 +101,7 @@ namespace Com.Zenvelin.Login.WebInteraction
                 }
                 var result = await PostUrlMetod<T>(url, dict);
                 // 2401：token已失效，通知各客户端
-                if (result.Code == 2401)
+                if (result.Code == ErrorCode.Unauthorized)
                 {
                     PipeInterfaces.Instances().PushTokenInvalid(Token);
                 }
