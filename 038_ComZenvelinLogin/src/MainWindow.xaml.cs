@@ -611,7 +611,7 @@ namespace Com.Zenvelin.Login
 			if (viewModel.IsLogin && !viewModel.Global.CurUser.IsEmpty())
 			{
 				log.Debug("登录后获取云空间大小");
-				Com.Zenvelin.Login.WebInteraction.WebInterfaces.Main.GetStorageInfo().ContinueWith(obj =>
+				Com.Zenvelin.Login.WebInteraction.WebInterfaces.Main.GetStorageInfo().ContinueWith(task =>
 				{
 					// The continuation runs on a pool thread, so the result is posted to the
 					// application dispatcher before it touches the view model and the current
@@ -621,7 +621,7 @@ namespace Com.Zenvelin.Login
 					{
 						try
 						{
-							var result = obj.Result;
+							var result = task.Result;
 							if (result.Success)
 							{
 								// The user object is assigned back after its storage info changes,
@@ -714,17 +714,17 @@ namespace Com.Zenvelin.Login
 			return false;
 		}
 
-		private void AgainLoginEnd(Task<AccessToken> obj)
+		private void AgainLoginEnd(Task<AccessToken> task)
 		{
 			// AgainLoginEnd is only called by ContinueWith, where the task has already completed,
 			// so this guard does not return there. A faulted task would throw when its Result is
 			// read below.
-			if (!obj.IsCompleted)
+			if (!task.IsCompleted)
 			{
 				return;
 			}
 
-			if (obj.Result != null)
+			if (task.Result != null)
 			{
 				log.Info("自动登录获取token成功");
 			}

@@ -60,21 +60,21 @@ namespace Com.Zenvelin.Login.Msgs
             PushMsg(resInfo.KeyId, resInfo);
         }
 
-          protected override void OnMsgReceived(string topic, string arg2)
+          protected override void OnMsgReceived(string topic, string msgJson)
           {
-              MqttMsg msg = JsonConvert.DeserializeObject<MqttMsg>(arg2);
+              MqttMsg msg = JsonConvert.DeserializeObject<MqttMsg>(msgJson);
               try
               {
                   switch (msg.CommandType)
                   {
                       //日志记录
                       case MqttType.日志记录:
-                          GetSoftLog(arg2);
+                          GetSoftLog(msgJson);
                           break;
                       //下课
                       case MqttType.移动端下课:
                           //移动端下课
-                          MobileAfterClass(arg2);
+                          MobileAfterClass(msgJson);
                           break;
                       case MqttType.移动端截屏:
                           Reply2App();
@@ -88,7 +88,7 @@ namespace Com.Zenvelin.Login.Msgs
                       case MqttType.程序分享_视频请求:
                       case MqttType.程序分享_停止视频:
                       case MqttType.PPTCommand:
-                          ExecuteMqCmd(msg.CommandType, arg2);
+                          ExecuteMqCmd(msg.CommandType, msgJson);
                           break;
                       //In this case，电脑端账号在手机APP上登录了，只有在v5.6.1的协议中才上报是否移动端登录
                case MqttType.Other_MobileLogin:
@@ -122,13 +122,13 @@ namespace Com.Zenvelin.Login.Msgs
         /// <summary>
         /// 日志记录
         /// </summary>
-        /// <param name="arg2"></param>
-        private void GetSoftLog(String arg2)
+        /// <param name="msgJson"></param>
+        private void GetSoftLog(String msgJson)
         {
-            Log.Debug(arg2.Substring(0, Math.Min(arg2.Length, 200)));
+            Log.Debug(msgJson.Substring(0, Math.Min(msgJson.Length, 200)));
             try
             {
-                MqttMsgEventData<LogMsg> msgBtn = new MqttMsgEventData<LogMsg>(arg2);
+                MqttMsgEventData<LogMsg> msgBtn = new MqttMsgEventData<LogMsg>(msgJson);
                 EventBus.GetInstance().AsycTriggerAction(msgBtn);
             }
             catch (Exception ex)
@@ -142,17 +142,17 @@ namespace Com.Zenvelin.Login.Msgs
         /// <summary>
         /// 移动端下课
         /// </summary>
-        /// <param name="arg2"></param>
-        private void MobileAfterClass(String arg2)
+        /// <param name="msgJson"></param>
+        private void MobileAfterClass(String msgJson)
         {
             JObject result = null;
             try
             {
-                result = JObject.Parse(arg2);
+                result = JObject.Parse(msgJson);
             }
             catch (JsonReaderException jsonEx)
             {
-                Log.Error(jsonEx.Message + "," + arg2);
+                Log.Error(jsonEx.Message + "," + msgJson);
                 return;
             }
 

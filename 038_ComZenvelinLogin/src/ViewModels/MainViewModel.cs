@@ -830,11 +830,11 @@ namespace Com.Zenvelin.Login.ViewModels
                     if (!string.IsNullOrEmpty(msgParams))
                     {
                         Dictionary<string, object> dicParams = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
-                        object obj = null;
+                        object needToShowValue = null;
                         int isShowLogin = 0;
-                        if (dicParams.TryGetValue("NeedToShowLoginWindow", out obj))
+                        if (dicParams.TryGetValue("NeedToShowLoginWindow", out needToShowValue))
                         {
-                            int.TryParse(obj.ToString(), out isShowLogin);
+                            int.TryParse(needToShowValue.ToString(), out isShowLogin);
                         }
                         if (GlobalConfig.IsScreen == false) isShowLogin = 1;
                         this.NeedToShowWindow = isShowLogin == 1 ? true : false;
@@ -1002,11 +1002,11 @@ namespace Com.Zenvelin.Login.ViewModels
         {
             Dictionary<string, object> msgDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(msg);
             bool isOpen = true;
-            object oParentHMMsg = null;
-            if (msgDic.TryGetValue("IsPPT", out oParentHMMsg))
+            object isPPTValue = null;
+            if (msgDic.TryGetValue("IsPPT", out isPPTValue))
             {
                 // IsPPT defaults to true when the key is missing or does not parse.
-                Boolean.TryParse(oParentHMMsg.ToString(), out isOpen);
+                Boolean.TryParse(isPPTValue.ToString(), out isOpen);
             }
             if (isOpen)
             {
@@ -1423,7 +1423,7 @@ namespace Com.Zenvelin.Login.ViewModels
             {
                 Dictionary<string, object> dicParams = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
                 object value = null;
-                object obj = null;
+                object replyValue = null;
                 string type = string.Empty;
                 // For oneStroke, the server value wins; if the server lacks the key, false is
                 // stored and returned. If the server call fails, the value from the request is
@@ -1431,7 +1431,7 @@ namespace Com.Zenvelin.Login.ViewModels
                 if (dicParams.TryGetValue("oneStroke", out value))
                 {
                     type = "oneStroke";
-                    obj = value;
+                    replyValue = value;
                     var result = WebInterfaces.Main.GetUserConfig();
                     result.Wait();
                     ResultBase<Dictionary<string, object>> resulttemp = result.Result;
@@ -1440,19 +1440,19 @@ namespace Com.Zenvelin.Login.ViewModels
                         Dictionary<string, object> dic = resulttemp.Content;
                         if (dic.ContainsKey(type))
                         {
-                            obj = dic[type];
+                            replyValue = dic[type];
                         }
                         else
                         {
                             WebInterfaces.Main.SetUserConfig(type, false).Wait();
-                            obj = false;
+                            replyValue = false;
                         }
                     }
                 }
                 if (dicParams.TryGetValue("oneStrokeOn", out value))
                 {
                     type = "oneStrokeOn";
-                    obj = value;
+                    replyValue = value;
                     bool oneStrokeOn = (bool)value;
                     var result = WebInterfaces.Main.GetUserConfig();
                     result.Wait();
@@ -1475,7 +1475,7 @@ namespace Com.Zenvelin.Login.ViewModels
                             {
                                 if ((bool)dic[type])
                                 {
-                                    obj = true;
+                                    replyValue = true;
                                 }
                             }
                         }
@@ -1486,9 +1486,9 @@ namespace Com.Zenvelin.Login.ViewModels
                     }
                 }
                 // A reply is sent only when one of the keys was present.
-                if (obj != null)
+                if (replyValue != null)
                 {
-                    PipeInterfaces.Instances().SendGetUserConfig(type, obj, comm);
+                    PipeInterfaces.Instances().SendGetUserConfig(type, replyValue, comm);
                 }
             }
             catch (System.Exception ex)
@@ -1793,11 +1793,11 @@ namespace Com.Zenvelin.Login.ViewModels
             UtilsTools.SetDefaultExe(extend, progID);
         }
 
-        private void GetSystemNoticeEnd(Task<ResultBase<string>> obj)
+        private void GetSystemNoticeEnd(Task<ResultBase<string>> task)
         {
-            if (obj.Result != null && !string.IsNullOrEmpty(obj.Result.Content))
+            if (task.Result != null && !string.IsNullOrEmpty(task.Result.Content))
             {
-                InfoMsgWindow.Show(OwnerWindow, obj.Result.Content);
+                InfoMsgWindow.Show(OwnerWindow, task.Result.Content);
             }
         }
 

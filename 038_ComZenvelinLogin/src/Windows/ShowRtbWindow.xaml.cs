@@ -53,10 +53,10 @@ namespace Com.Zenvelin.Login.Windows
                         // loaded.
                         var cachePath = System.IO.Path.Combine(Constants.CacheFolder, "Other", System.IO.Path.GetFileName(this.loadPath));
                         FileUtil.CopyFile(this.loadPath, cachePath, true);
-                        FileStream open3 = new FileStream(cachePath, FileMode.Open);
-                        this.rtb.Selection.Load(open3, DataFormats.Rtf);
-                        open3.Close();
-                        open3.Dispose();
+                        FileStream stream = new FileStream(cachePath, FileMode.Open);
+                        this.rtb.Selection.Load(stream, DataFormats.Rtf);
+                        stream.Close();
+                        stream.Dispose();
                     }
                     catch (UnauthorizedAccessException)
                     {

@@ -16,7 +16,7 @@ namespace Com.Zenvelin.Login.Windows
         /// Reports the terms choice to the subscriber. Either button throws if no handler is
         /// attached.
         /// </summary>
-        public delegate void RegisterAgree(TipsWindow obj, bool agree);
+        public delegate void RegisterAgree(TipsWindow window, bool agree);
 
         public event RegisterAgree RegisterAgreeEvent;
 

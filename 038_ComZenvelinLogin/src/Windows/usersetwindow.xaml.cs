@@ -77,10 +77,10 @@ namespace Com.Zenvelin.Login.Windows
                         // This is the number of bytes left for the inserted text. For example, if
                         // the text before and after totals 16 bytes, 4 bytes remain for the
                         // insertion.
-                        var value1 = 20 - (srcString.GetBytesLength() + desString.GetBytesLength()); ;
-                        if (value1 > 0)
+                        var bytesLeft = 20 - (srcString.GetBytesLength() + desString.GetBytesLength()); ;
+                        if (bytesLeft > 0)
                         {
-                            string theString = ecg.GetString(ecg.GetBytes(current), 0, (int)value1).Trim();
+                            string theString = ecg.GetString(ecg.GetBytes(current), 0, (int)bytesLeft).Trim();
 
                             // A cut in the middle of a two-byte GB2312 character can produce a
                             // character that is not in the input. When that happens, the last

@@ -364,9 +364,9 @@ namespace Com.Zenvelin.Login.Tasks.VersionTask
             }
         }
 
-        protected virtual void GetAppFileEnd(Task<ResultBase<AppVersion>> obj)
+        protected virtual void GetAppFileEnd(Task<ResultBase<AppVersion>> task)
         {
-            updateVersion = obj.Result.Content;
+            updateVersion = task.Result.Content;
             if (updateVersion == null)
             {
                 Log.Info("GetAppFileEnd and version is null");

@@ -162,14 +162,14 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
             }
         }
 
-        private void ExecuterManager_ExecuteMqDoneEvent(string obj)
+        private void ExecuterManager_ExecuteMqDoneEvent(string json)
         {
             var pPTStateMsg = new PPTStateMsg()
             {
                 CommandType = MqttType.PubPPTState,
                 From = GlobalConfig.IsScreen == true ? AppType.Screen.ToString() : AppType.Terminal.ToString(),
                 PushTopic = "client/broadcast/" + GlobalProperty.Instance.CurUser.Id,
-                PPTInfo = JsonConvert.DeserializeObject<PPTMsg>(obj)
+                PPTInfo = JsonConvert.DeserializeObject<PPTMsg>(json)
             };
             MsgInterfaces.Instances().PushMsg(pPTStateMsg.KeyId, pPTStateMsg);
         }
@@ -177,9 +177,9 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
         /// <summary>
         /// Returns whatever SendMessage reports, so the handler can see whether its reply was sent.
         /// </summary>
-        private bool Executer_ExecuteDoneEvent(Com.Zenvelin.Net.TCPSession session, byte[] obj)
+        private bool Executer_ExecuteDoneEvent(Com.Zenvelin.Net.TCPSession session, byte[] data)
         {
-            return GlobalProperty.Instance.ControlServer.SendMessage(session, obj);
+            return GlobalProperty.Instance.ControlServer.SendMessage(session, data);
         }
 
         /// <summary>
