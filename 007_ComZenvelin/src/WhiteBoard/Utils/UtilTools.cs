@@ -41,33 +41,33 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
         public static void SaveReg() {
             try {
                 string fileName = System.Windows.Forms.Application.ExecutablePath;
-                string text = ".iwb";
+                string extension = ".iwb";
                 RegistryKey openSubKey = Registry.ClassesRoot.OpenSubKey("", writable: true);
-                if (openSubKey.OpenSubKey(text, writable: true) != null) {
-                    openSubKey.DeleteSubKeyTree(text);
+                if (openSubKey.OpenSubKey(extension, writable: true) != null) {
+                    openSubKey.DeleteSubKeyTree(extension);
                 }
-                openSubKey.CreateSubKey(text);
+                openSubKey.CreateSubKey(extension);
                 // The extension's default value names the ProgID, and the shell runs
                 // Exec\shell\open\command for it.
-                openSubKey.OpenSubKey(text, writable: true).SetValue("", "Exec");
+                openSubKey.OpenSubKey(extension, writable: true).SetValue("", "Exec");
                 if (openSubKey.OpenSubKey("Exec", writable: true) != null) {
                     openSubKey.DeleteSubKeyTree("Exec");
                 }
                 openSubKey.CreateSubKey("Exec");
-                RegistryKey registryKey = openSubKey.OpenSubKey("Exec", writable: true);
-                registryKey.CreateSubKey("shell");
-                RegistryKey registryKey2 = registryKey.OpenSubKey("shell", writable: true);
-                registryKey2.CreateSubKey("open");
-                RegistryKey registryKey3 = registryKey2.OpenSubKey("open", writable: true);
-                registryKey3.CreateSubKey("command");
-                RegistryKey registryKey4 = registryKey3.OpenSubKey("command", writable: true);
+                RegistryKey execKey = openSubKey.OpenSubKey("Exec", writable: true);
+                execKey.CreateSubKey("shell");
+                RegistryKey shellKey = execKey.OpenSubKey("shell", writable: true);
+                shellKey.CreateSubKey("open");
+                RegistryKey openKey = shellKey.OpenSubKey("open", writable: true);
+                openKey.CreateSubKey("command");
+                RegistryKey commandKey = openKey.OpenSubKey("command", writable: true);
                 // Both parts are quoted so paths containing spaces reach the app as one argument
                 // each.
-                string value = "\"" + fileName + "\" \"%1\"";
-                registryKey4.SetValue("", value);
+                string command = "\"" + fileName + "\" \"%1\"";
+                commandKey.SetValue("", command);
             }
-            catch (Exception value2) {
-                Console.WriteLine("", value2);
+            catch (Exception ex) {
+                Console.WriteLine("", ex);
             }
         }
 
@@ -92,11 +92,10 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
                 prc = SystemInformation.VirtualScreen;
             }
 
-            System.Drawing.Rectangle value = prc.Value;
-            _ = new Size(value.Width, value.Height);
-            Bitmap bitmap = new Bitmap(value.Width, value.Height, PixelFormat.Format32bppArgb);
+            System.Drawing.Rectangle rect = prc.Value;
+            Bitmap bitmap = new Bitmap(rect.Width, rect.Height, PixelFormat.Format32bppArgb);
             using (Graphics graphics = Graphics.FromImage(bitmap)) {
-                graphics.CopyFromScreen(value.X, value.Y, 0, 0, new Size(value.Width, value.Height), CopyPixelOperation.SourceCopy);
+                graphics.CopyFromScreen(rect.X, rect.Y, 0, 0, new Size(rect.Width, rect.Height), CopyPixelOperation.SourceCopy);
             }
 
             return bitmap;
@@ -108,26 +107,25 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
                 prc = SystemInformation.VirtualScreen;
             }
 
-            System.Drawing.Rectangle value = prc.Value;
-            _ = new Size(value.Width, value.Height);
-            Bitmap bitmap = new Bitmap(value.Width, value.Height, PixelFormat.Format32bppArgb);
+            System.Drawing.Rectangle rect = prc.Value;
+            Bitmap bitmap = new Bitmap(rect.Width, rect.Height, PixelFormat.Format32bppArgb);
             using (Graphics graphics = Graphics.FromImage(bitmap)) {
-                graphics.CopyFromScreen(value.X, value.Y, 0, 0, new Size(value.Width, value.Height), CopyPixelOperation.SourceCopy);
+                graphics.CopyFromScreen(rect.X, rect.Y, 0, 0, new Size(rect.Width, rect.Height), CopyPixelOperation.SourceCopy);
             }
 
             // A new 32bpp ARGB bitmap starts transparent, so pixels outside the path stay
             // transparent. The path is relative to the captured rectangle's top-left.
             if (graphicsPath != null) {
-                Bitmap bitmap2 = new Bitmap(value.Width, value.Height, PixelFormat.Format32bppArgb);
-                using (Graphics graphics2 = Graphics.FromImage(bitmap2)) {
+                Bitmap clippedBitmap = new Bitmap(rect.Width, rect.Height, PixelFormat.Format32bppArgb);
+                using (Graphics clippedGraphics = Graphics.FromImage(clippedBitmap)) {
                     if (graphicsPath != null) {
                         Region region = new Region(graphicsPath);
-                        graphics2.SetClip(region, CombineMode.Replace);
+                        clippedGraphics.SetClip(region, CombineMode.Replace);
                     }
 
-                    graphics2.DrawImage(bitmap, 0, 0);
+                    clippedGraphics.DrawImage(bitmap, 0, 0);
                 }
-                return bitmap2;
+                return clippedBitmap;
             }
             return bitmap;
         }
@@ -141,12 +139,12 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
                 prc = SystemInformation.VirtualScreen;
             }
 
-            System.Drawing.Rectangle value = prc.Value;
-            Bitmap bitmap2 = new Bitmap(value.Width, value.Height, PixelFormat.Format32bppArgb);
-            using (Graphics graphics = Graphics.FromImage(bitmap2)) {
-                graphics.DrawImage(bitmap, 0, 0, value, GraphicsUnit.Pixel);
+            System.Drawing.Rectangle rect = prc.Value;
+            Bitmap croppedBitmap = new Bitmap(rect.Width, rect.Height, PixelFormat.Format32bppArgb);
+            using (Graphics graphics = Graphics.FromImage(croppedBitmap)) {
+                graphics.DrawImage(bitmap, 0, 0, rect, GraphicsUnit.Pixel);
             }
-            return bitmap2;
+            return croppedBitmap;
         }
 
         /// <summary>
@@ -204,24 +202,24 @@ namespace Com.Zenvelin.WhiteBoard.Utils {
         /// Rect.Empty.
         /// </summary>
         public static System.Windows.Rect GetPointsBound(List<System.Windows.Point> points) {
-            System.Windows.Point point = new System.Windows.Point(0.0, 0.0);
-            System.Windows.Point point2 = default(System.Windows.Point);
+            System.Windows.Point topLeft = new System.Windows.Point(0.0, 0.0);
+            System.Windows.Point bottomRight = default(System.Windows.Point);
             System.Windows.Rect result = System.Windows.Rect.Empty;
             for (int i = 0; i < points.Count; i++) {
                 System.Windows.Point p = points[i];
                 if (result.IsEmpty) {
                     result.Union(p);
-                    point = p;
-                    point2 = p;
+                    topLeft = p;
+                    bottomRight = p;
                     continue;
                 }
 
-                point.X = Math.Min(p.X, point.X);
-                point.Y = Math.Min(p.Y, point.Y);
-                point2.X = Math.Max(p.X, point2.X);
-                point2.Y = Math.Max(p.Y, point2.Y);
+                topLeft.X = Math.Min(p.X, topLeft.X);
+                topLeft.Y = Math.Min(p.Y, topLeft.Y);
+                bottomRight.X = Math.Max(p.X, bottomRight.X);
+                bottomRight.Y = Math.Max(p.Y, bottomRight.Y);
             }
-            result = new System.Windows.Rect(point, point2);
+            result = new System.Windows.Rect(topLeft, bottomRight);
             return result;
         }
 
