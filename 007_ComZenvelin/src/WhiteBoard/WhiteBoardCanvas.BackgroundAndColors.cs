@@ -308,7 +308,7 @@ namespace Com.Zenvelin.WhiteBoard
                 follow.UnionAtoms = unionAtoms;
             }
 
-            UpdateCanvas(flag: true);
+            UpdateCanvas(force: true);
             UpdateComments(atom, 116L);
         }
 
@@ -329,8 +329,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // The pen starts active only when IsScreen is explicitly true. Both null and false
                 // leave no tool active.
                 bool? isScreen = Com.Zenvelin.Constant.GlobalConfig.IsScreen;
-                bool flag = true;
-                SetActiveTool((isScreen.GetValueOrDefault() == flag && isScreen.HasValue) ? "pen" : null);
+                SetActiveTool(isScreen == true ? "pen" : null);
             }
             catch (Exception exception)
             {
@@ -418,7 +417,7 @@ namespace Com.Zenvelin.WhiteBoard
             log.InfoFormat("ChangeCurPageColor :Change Shape Count is {0}", changeNum);
             if (changeNum > 0)
             {
-                UpdateCanvas(flag: false);
+                UpdateCanvas(force: false);
             }
 
             Com.Zenvelin.WhiteBoard.Msgs.PageEventMsg pageEventMsg = new Com.Zenvelin.WhiteBoard.Msgs.PageEventMsg(131L, CurPage, this)
@@ -511,18 +510,18 @@ namespace Com.Zenvelin.WhiteBoard
                         if (iAtom is BaseSolidGeometryCard baseSolidGeometryCard)
                         {
                             string href = ((ClassToolSyncShape)baseSolidGeometryCard.Shape).Href ?? string.Empty;
-                            string value = System.IO.Path.Combine(FileConstants.TempFolder, "images", href) + ".png";
-                            if (File.Exists(value))
+                            string thumbPath = System.IO.Path.Combine(FileConstants.TempFolder, "images", href) + ".png";
+                            if (File.Exists(thumbPath))
                             {
                                 // Two cards with the same href map to one entry, and the later
                                 // card wins.
                                 if (dictionary.ContainsKey(href))
                                 {
-                                    dictionary[href] = value;
+                                    dictionary[href] = thumbPath;
                                 }
                                 else
                                 {
-                                    dictionary.Add(href, value);
+                                    dictionary.Add(href, thumbPath);
                                 }
                             }
                             else
@@ -532,17 +531,17 @@ namespace Com.Zenvelin.WhiteBoard
                         }
                         else if (iAtom is BasePlainGeometryCard basePlainGeometryCard)
                         {
-                            string href2 = ((ClassToolSyncShape)basePlainGeometryCard.Shape).Href ?? string.Empty;
-                            string value2 = System.IO.Path.Combine(FileConstants.TempFolder, "images", href2) + ".png";
-                            if (File.Exists(value2))
+                            string href = ((ClassToolSyncShape)basePlainGeometryCard.Shape).Href ?? string.Empty;
+                            string thumbPath = System.IO.Path.Combine(FileConstants.TempFolder, "images", href) + ".png";
+                            if (File.Exists(thumbPath))
                             {
-                                if (dictionary.ContainsKey(href2))
+                                if (dictionary.ContainsKey(href))
                                 {
-                                    dictionary[href2] = value2;
+                                    dictionary[href] = thumbPath;
                                 }
                                 else
                                 {
-                                    dictionary.Add(href2, value2);
+                                    dictionary.Add(href, thumbPath);
                                 }
                             }
                             else

@@ -378,11 +378,11 @@ namespace Com.Zenvelin.WhiteBoard
         /// <summary>
         /// Reading CurPage here can create a page when the file is empty.
         /// </summary>
-        public void UpdateCanvas(bool flag = false)
+        public void UpdateCanvas(bool force = false)
         {
             if (CurPage != null)
             {
-                CurPage.Render(flag);
+                CurPage.Render(force);
             }
         }
 

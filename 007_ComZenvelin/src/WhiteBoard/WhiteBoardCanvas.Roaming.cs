@@ -649,10 +649,10 @@ namespace Com.Zenvelin.WhiteBoard
             UpdateCanvas(true);
         }
         /// <summary>
-        /// Ends the gesture. Without flag, it stays in roaming while more than one touch, or a
-        /// single inactive touch, remains over the canvas. A true flag forces the end.
+        /// Ends the gesture. Without force, it stays in roaming while more than one touch, or a
+        /// single inactive touch, remains over the canvas. A true force ends it anyway.
         /// </summary>
-        private void EndRoming(bool flag = false)
+        private void EndRoming(bool force = false)
         {
             log.Info("EndRoming:" + this.InRoaming);
             if (this.InRoaming == null)
@@ -677,7 +677,7 @@ namespace Com.Zenvelin.WhiteBoard
                 }
             }
 
-            if (flag == false)
+            if (force == false)
             {
                 if ((this.TouchesOver.Count() == 1 && this.TouchesOver.First().IsActive == false) || this.TouchesOver.Count() > 1)
                 {

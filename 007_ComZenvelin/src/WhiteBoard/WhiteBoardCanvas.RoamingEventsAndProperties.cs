@@ -180,10 +180,10 @@ namespace Com.Zenvelin.WhiteBoard
         private void RoamingMouseEvent(object sender, MouseEventArgs e)
         {
             // Touch转为Mouse时不做漫游
-            var flag1 = IsStylusOver || (Keyboard.IsKeyDown(Key.Space) || Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)) == false && IsDocument == false;
+            var stylusOrNoRoamKey = IsStylusOver || (Keyboard.IsKeyDown(Key.Space) || Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)) == false && IsDocument == false;
 
             // Holding a roam key while the multi-select rectangle is shown does not roam either.
-            if (flag1 ||
+            if (stylusOrNoRoamKey ||
                 ((Keyboard.IsKeyDown(Key.Space) || Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)) == true &&
                  IsDocument == false && mulitSelect.MultiRectVisibility == Visibility.Visible))
             {

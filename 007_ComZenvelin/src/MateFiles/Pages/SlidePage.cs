@@ -799,15 +799,13 @@ namespace Com.Zenvelin.MateFiles.Pages
         /// <summary>
         /// 刷新内容
         /// </summary>
-        public void Render(bool flag = false)
+        public void Render(bool force = false)
         {
             // A forced render stamps the time and marks every atom dirty. Otherwise only atoms
             // that are already dirty are invalidated.
-            if (flag)
+            if (force)
             {
-                long t1 = BasicUtil.GetTickTimes();
-
-                renderTime = t1;
+                renderTime = BasicUtil.GetTickTimes();
             }
 
             for (int i = 0; i < this.Atoms.Count; i++)
@@ -819,7 +817,7 @@ namespace Com.Zenvelin.MateFiles.Pages
                     continue;
 
                 // The OR never clears a Dirty flag that is already set.
-                item.Dirty |= flag;
+                item.Dirty |= force;
                 if (!item.Dirty) continue;
 
                 item.InvalidateVisual();
@@ -903,9 +901,8 @@ namespace Com.Zenvelin.MateFiles.Pages
                     m.Invert();
                     Rect rrect = rect;
                     rrect.Transform(m);
-                    bool flag = atom.HasMultisSelect(rrect);
                     //是否主动移除
-                    if (flag)
+                    if (atom.HasMultisSelect(rrect))
                     {
                         if (!list.Contains(atom))
                         {
@@ -960,9 +957,8 @@ namespace Com.Zenvelin.MateFiles.Pages
                     // This overwrites the caller's geometry.Transform on each pass, and it keeps
                     // the last atom's transform after the method returns.
                     geometry.Transform = new MatrixTransform(m);
-                    bool flag = atom.HasMultisSelect(geometry, isFill);
                     //是否主动移除
-                    if (flag)
+                    if (atom.HasMultisSelect(geometry, isFill))
                     {
                         if (!list.Contains(atom))
                         {
