@@ -372,40 +372,40 @@ namespace Com.Zenvelin.WhiteBoard.Tools
 
         void CreateNewAtom(ref Point point, Matrix tmatrix, Point lastPoint)
         {
-            Text obj = new Text();
-            obj.Owner = OwnerCanvas;
-            Data = new Atom(obj);
-            obj.FontAttr.Font_style = FontStyles.Normal;
+            Text text = new Text();
+            text.Owner = OwnerCanvas;
+            Data = new Atom(text);
+            text.FontAttr.Font_style = FontStyles.Normal;
             //修正文本框的位置
             if(lastPoint!=default(Point))
             {
                 // Offset places the baseline near the click: 6 right and 0.6 of the font size up,
                 // e.g. 15 up for a size of 25.
-                lastPoint.Offset(6, -obj.FontAttr.Font_size * 0.6);
+                lastPoint.Offset(6, -text.FontAttr.Font_size * 0.6);
                 point = lastPoint;
             }
             else
             {
-                point.Offset(6, -obj.FontAttr.Font_size * 0.6);
+                point.Offset(6, -text.FontAttr.Font_size * 0.6);
             }
             Data.Location = tmatrix.Transform(point);
             if (optionSettings != null)
             {
-                obj.FontAttr.Color = optionSettings.FontAttr.Color;
-                obj.FontAttr.Font_size = optionSettings.FontAttr.Font_size;
-                obj.FontAttr.Font_family = optionSettings.FontAttr.Font_family;
-                obj.FontAttr.Font_weight = optionSettings.FontAttr.Font_weight;
-                obj.FontAttr.Font_style = optionSettings.FontAttr.Font_style;
-                obj.FontAttr.UnderLine = optionSettings.FontAttr.UnderLine;
+                text.FontAttr.Color = optionSettings.FontAttr.Color;
+                text.FontAttr.Font_size = optionSettings.FontAttr.Font_size;
+                text.FontAttr.Font_family = optionSettings.FontAttr.Font_family;
+                text.FontAttr.Font_weight = optionSettings.FontAttr.Font_weight;
+                text.FontAttr.Font_style = optionSettings.FontAttr.Font_style;
+                text.FontAttr.UnderLine = optionSettings.FontAttr.UnderLine;
             }
             // Outside the deep colour mode the text colour is always black, overriding the option
             // colour.
             if(OwnerCanvas.IsDeepColorMode==false)
             {
-                obj.FontAttr.Color = new SolidColorBrush(Colors.Black);
+                text.FontAttr.Color = new SolidColorBrush(Colors.Black);
             }
             // Font size divided by SlideScal so it renders at the chosen size on a zoomed page.
-            obj.UpdateFontSize(obj.FontAttr.Font_size / OwnerCanvas.SlideScal);
+            text.UpdateFontSize(text.FontAttr.Font_size / OwnerCanvas.SlideScal);
 
         }
         #endregion

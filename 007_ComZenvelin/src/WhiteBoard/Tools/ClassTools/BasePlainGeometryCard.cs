@@ -448,13 +448,13 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             string type = "\"Type\":";
             int index = json.IndexOf(type);
-            string str1 = json.Substring(0, index);
-            string str2 = json.Substring(index + type.Length);
-            int lastIndex = str2.IndexOf(",");
-            string str3 = str2.Substring(lastIndex);
-            string num = str2.Substring(0, lastIndex);
-            double value = Double.Parse(num, System.Globalization.CultureInfo.InvariantCulture);
-            json = str1 + type + ((int)value).ToString() + str3;
+            string head = json.Substring(0, index);
+            string rest = json.Substring(index + type.Length);
+            int lastIndex = rest.IndexOf(",");
+            string tail = rest.Substring(lastIndex);
+            string typeText = rest.Substring(0, lastIndex);
+            double value = Double.Parse(typeText, System.Globalization.CultureInfo.InvariantCulture);
+            json = head + type + ((int)value).ToString() + tail;
             return json;
         }
 

@@ -435,11 +435,11 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
 			var scale = newRect.Size.Width / ViewboxWidth;
 			Location = newRect.Location;
-			bool flag2 = (Math.Abs(newRect.Size.Width - Bound.Size.Width) > 0.1);
-			bool flag3 = (Math.Abs(newRect.Size.Height - Bound.Size.Height) > 0.1);
+			bool widthChanged = (Math.Abs(newRect.Size.Width - Bound.Size.Width) > 0.1);
+			bool heightChanged = (Math.Abs(newRect.Size.Height - Bound.Size.Height) > 0.1);
 			// Index 999 and zero-sized rects skip resizing. Handle 6 changes only the width, and
 			// it does so by widening the control. Every other handle sets both viewbox dimensions.
-			if ((flag3 || flag2) && index != 999 && newRect.Height != 0 && newRect.Width != 0)
+			if ((heightChanged || widthChanged) && index != 999 && newRect.Height != 0 && newRect.Width != 0)
 			{
 				if(index == 6)
 				{

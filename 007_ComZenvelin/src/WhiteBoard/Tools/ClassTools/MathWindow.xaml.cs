@@ -333,12 +333,11 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 			//适配dpi
 			DpiUtil.UpdateActualWindowSize();
             double width = DpiUtil.ActualWindowSize.Width;
-            _ = DpiUtil.ActualWindowSize.Height;
-            // Scales from a 1920-pixel-wide design; on a 1280-wide screen num is about 0.667,
+            // Scales from a 1920-pixel-wide design; on a 1280-wide screen scale is about 0.667,
             // giving about 689 by 471.
-            double num = width / (double)1920;
-			base.Width = 1034.0 * num;
-			base.Height = 706.0 * num;
+            double scale = width / (double)1920;
+			base.Width = 1034.0 * scale;
+			base.Height = 706.0 * scale;
 		}
 		private void DpiUtil_DisplaySettingsChanged(object sender, EventArgs e)
 		{
