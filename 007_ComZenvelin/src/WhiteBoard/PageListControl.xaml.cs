@@ -605,7 +605,7 @@ namespace Com.Zenvelin.WhiteBoard
                         content += item;
                         content += ",";
                     }
-                    var data = new ModuleEventData(22L, content);
+                    var data = new ModuleEventData(ModuleMsgType.PcModeWhiteBoardDeletePage, content);
                     EventCore.EventBus.GetInstance().AsycTriggerId(data);
                 }
                 pagesModel.IsSelected = false;

@@ -576,7 +576,7 @@ namespace Com.Zenvelin.WhiteBoard
                         uro.OUndoRedoData.OAfterObject = max;
                         uros.Add(uro);
                         Move(item.Key, max);
-                        ShapeEventData msg = new ShapeEventData(116L, item.Key, this)
+                        ShapeEventData msg = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_MOVED, item.Key, this)
                         {
                             ShapeIndex = CurPage.IndexOf(item.Key),
                             PageId = CurPage.Id
@@ -671,7 +671,7 @@ namespace Com.Zenvelin.WhiteBoard
                         // clickable.
                         if (uie != null) uie.IsHitTestVisible = true;
                         uros.Add(CreateUndoObject(atom, ActionType.delete, false));
-                        var shapeEvent = new ShapeEventData(112L, atom, this) { ShapeIndex = CurPage.IndexOf(atom), PageId = CurPage.Id };
+                        var shapeEvent = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED, atom, this) { ShapeIndex = CurPage.IndexOf(atom), PageId = CurPage.Id };
                         msg.Add(shapeEvent);
                         // Delete events are also sent for the attached atoms of each member; these
                         // come from UnionAtoms of the atom itself when it follows comments,
@@ -680,7 +680,7 @@ namespace Com.Zenvelin.WhiteBoard
                         {
                             foreach (var atom_temp in (atom as ICommentsFollow).UnionAtoms)
                             {
-                                shapeEvent = new ShapeEventData(112L, atom_temp, this) { ShapeIndex = CurPage.IndexOf(atom_temp), PageId = CurPage.Id };
+                                shapeEvent = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED, atom_temp, this) { ShapeIndex = CurPage.IndexOf(atom_temp), PageId = CurPage.Id };
                                 msg.Add(shapeEvent);
                             }
                         }
@@ -690,7 +690,7 @@ namespace Com.Zenvelin.WhiteBoard
                             {
                                 foreach (var atom_temp in atom.Shape.UnionAtoms)
                                 {
-                                    shapeEvent = new ShapeEventData(112L, atom_temp, this) { ShapeIndex = CurPage.IndexOf(atom_temp), PageId = CurPage.Id };
+                                    shapeEvent = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_DELETED, atom_temp, this) { ShapeIndex = CurPage.IndexOf(atom_temp), PageId = CurPage.Id };
                                     msg.Add(shapeEvent);
                                 }
                             }

@@ -156,7 +156,7 @@ namespace Com.Zenvelin.WhiteBoard
                         AddIAtom(iAtom, false);
                         // ShapeIndex assumes AddIAtom appended the line as the last shape of the
                         // page.
-                        EventCore.EventBus.GetInstance().AsycTriggerId(new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(110L, iAtom, this)
+                        EventCore.EventBus.GetInstance().AsycTriggerId(new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED, iAtom, this)
                         {
                             PageId = CurPage.Id,
                             ShapeIndex = CurPage.ShapeCount - 1
@@ -582,7 +582,7 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 if (item.ChangeColor(color))
                 {
-                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(113L, item, this)
+                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, item, this)
                     {
                         ShapeIndex = CurPage.IndexOf(item),
                         PageId = CurPage.Id
@@ -600,7 +600,7 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 if (item.ChangeColor(color))
                 {
-                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(113L, item, this)
+                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, item, this)
                     {
                         ShapeIndex = CurPage.IndexOf(item),
                         PageId = CurPage.Id
@@ -618,7 +618,7 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 if (item.ChangeColor(color))
                 {
-                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(113L, item, this)
+                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, item, this)
                     {
                         ShapeIndex = CurPage.IndexOf(item),
                         PageId = CurPage.Id
@@ -636,7 +636,7 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 if (item.ChangeColor(color))
                 {
-                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(113L, item, this)
+                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, item, this)
                     {
                         ShapeIndex = CurPage.IndexOf(item),
                         PageId = CurPage.Id
@@ -668,7 +668,7 @@ namespace Com.Zenvelin.WhiteBoard
 
                 if (item.ChangeColor(color))
                 {
-                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(113L, item, this)
+                    Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData shapeEventData = new Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, item, this)
                     {
                         ShapeIndex = CurPage.IndexOf(item),
                         PageId = CurPage.Id

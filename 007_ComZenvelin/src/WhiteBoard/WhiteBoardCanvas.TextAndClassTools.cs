@@ -88,7 +88,7 @@ namespace Com.Zenvelin.WhiteBoard
             };
             AddIAtom(atom);
             PushNewUro2UndoList(CreateUndoObject(atom, ActionType.add));
-            EventBus.GetInstance().AsycTriggerId(new ShapeEventData(110, atom, this) { PageId = CurPage.Id });
+            EventBus.GetInstance().AsycTriggerId(new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED, atom, this) { PageId = CurPage.Id });
         }
 
         #endregion

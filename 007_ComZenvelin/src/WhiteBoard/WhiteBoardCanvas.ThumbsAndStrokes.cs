@@ -589,7 +589,7 @@ namespace Com.Zenvelin.WhiteBoard
             AddIAtom(newAtom, false);
             UndoRedoObject uro = CreateUndoObject(newAtom, ActionType.add, false);
             PushNewUro2UndoList(uro);
-            EventBus.GetInstance().AsycTriggerId(new ShapeEventData(110L, newAtom, this) { PageId = CurPage.Id, ShapeIndex = CurPage.ShapeCount - 1 });
+            EventBus.GetInstance().AsycTriggerId(new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED, newAtom, this) { PageId = CurPage.Id, ShapeIndex = CurPage.ShapeCount - 1 });
             return newAtom;
         }
 

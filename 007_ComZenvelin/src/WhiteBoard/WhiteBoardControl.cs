@@ -403,7 +403,7 @@ namespace Com.Zenvelin.WhiteBoard
                                 uro.OUndoRedoData.OAfterObject = atom1.Clone();
                                 undoRedoList.Add(uro);
 
-                                ShapeEventData shapeEventData = new ShapeEventData(113L, atom1, boardCanvas, null)
+                                ShapeEventData shapeEventData = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, atom1, boardCanvas, null)
                                 {
                                     ShapeIndex = boardCanvas.CurPage.IndexOf(atom1),
                                     PageId = boardCanvas.CurPage.Id
@@ -2306,7 +2306,7 @@ namespace Com.Zenvelin.WhiteBoard
                         this.GridPenGuesture.Visibility = Visibility.Hidden;
                         this.PenPoint.StopPlay();
 
-                        ModuleEventData eventData = new ModuleEventData(18, "oneStroke");
+                        ModuleEventData eventData = new ModuleEventData((long)MsgTypeDef.ClientMsgType_ShowOneStroke, "oneStroke");
                         EventBus.GetInstance().AsycTriggerId(eventData);
                     }
                 }
@@ -2958,7 +2958,7 @@ namespace Com.Zenvelin.WhiteBoard
                 this.GridPenGuesture.Visibility = Visibility.Visible;
                 this.PenPoint.Play();
 
-                ModuleEventData eventData = new ModuleEventData(18, "oneStrokeShow");
+                ModuleEventData eventData = new ModuleEventData((long)MsgTypeDef.ClientMsgType_ShowOneStroke, "oneStrokeShow");
                 EventBus.GetInstance().AsycTriggerId(eventData);
             }
 

@@ -82,7 +82,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                         // Each clone goes onto the owner canvas, and its returned index travels in
                         // the event data for the current page.
                         var atomIndex = owner.AddIAtom(atom, false);
-                        var data = new ShapeEventData(110L, atom, owner)
+                        var data = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_ADDED, atom, owner)
                         {
                             ShapeIndex = atomIndex,
                             PageId = pageId

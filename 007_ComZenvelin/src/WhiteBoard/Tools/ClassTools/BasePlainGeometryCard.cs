@@ -542,7 +542,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             SaveFile(_control);
 
-            var data = new ShapeEventData(113L, this, _owner) { ShapeIndex = shapeIndex, PageId = Owner.CurPage.Id };
+            var data = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, this, _owner) { ShapeIndex = shapeIndex, PageId = Owner.CurPage.Id };
             EventBus.GetInstance().AsycTriggerId(data);
         }
 

@@ -1046,7 +1046,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
             // Event id 113 carries the shape change to other participants. It is tagged with the
             // current page.
-            ShapeEventData shapeEventData = new ShapeEventData(113L, this, _owner, null)
+            ShapeEventData shapeEventData = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, this, _owner, null)
             {
                 ShapeIndex = shapeIndex,
                 PageId = Owner.CurPage.Id
@@ -1059,7 +1059,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         /// </summary>
         private void UploadWithSwitchPage()
         {
-            ShapeEventData shapeEventData = new ShapeEventData(113L, this, Owner, null)
+            ShapeEventData shapeEventData = new ShapeEventData(EventBusConst.EVENT_VALUE_ID_SHAPE_CHANGED, this, Owner, null)
             {
                 ShapeIndex = _uro.IShapeIndex,
                 PageId = (Owner.CurFile.SlidePages[_uro.IPageIndex]).Id
