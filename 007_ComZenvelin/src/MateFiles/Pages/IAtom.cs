@@ -19,7 +19,7 @@ using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 
 namespace Com.Zenvelin.MateFiles.Pages
 {
-    // Inside the namespace so it wins over the namespace Com.Zenvelin.Tools (036).
+    // Inside the namespace so it wins over the namespace Com.Zenvelin.Tools (in Com.Zenvelin.Dot).
     using Tools = Com.Zenvelin.WhiteBoard.Tools;
 
     /// <summary>

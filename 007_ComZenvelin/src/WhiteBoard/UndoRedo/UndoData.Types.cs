@@ -75,7 +75,7 @@ namespace Com.Zenvelin.WhiteBoard.UndoRedo {
         /// </summary>
         ChangePageDeepMode = 12,
 
-        // 同步消息的操作名 (030 的图元、页面消息以字符串发出)
+        // 同步消息的操作名 (Com.Zenvelin.Mate 的图元、页面消息以字符串发出)
         Save = 13,
         Move = 14,
         Delete = 15,
@@ -129,7 +129,7 @@ namespace Com.Zenvelin.WhiteBoard.UndoRedo {
         /// </summary>
         replace,
 
-        // 同步消息的页面操作名 (030 的页面消息以字符串发出)
+        // 同步消息的页面操作名 (Com.Zenvelin.Mate 的页面消息以字符串发出)
         change,
         UpdatePageAttribute
     }
