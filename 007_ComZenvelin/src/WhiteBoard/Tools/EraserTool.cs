@@ -321,11 +321,11 @@ namespace Com.Zenvelin.WhiteBoard.Tools
             // scale. Size 21, line 4 and scale 1 give 23.
             var width1 = (lastSize + 0.5 * shape.LineSize) / OwnerCanvas.SlideScal;
             var width2 = (cursize + 0.5 * shape.LineSize) / OwnerCanvas.SlideScal;
-            bool flag = false;
-            var collections = InkOperation.SubPointForArea(shape.StylusPoints, new EraserInfo(styluspointP1, styluspointP2, width1, width1, default(EraserType), width2), out flag);
-            // flag means the stroke was hit. The original is deleted and each surviving piece is
+            bool isHit = false;
+            var collections = InkOperation.SubPointForArea(shape.StylusPoints, new EraserInfo(styluspointP1, styluspointP2, width1, width1, default(EraserType), width2), out isHit);
+            // isHit means the stroke was hit. The original is deleted and each surviving piece is
             // put back at the same index as a new atom with a cleared geometry and id.
-            if (flag)
+            if (isHit)
             {
                 //需要给pages的atom设置状态
                 EraserAtom eraserAtom = new EraserAtom() { Atom = iatom, Index = i, Action = ActionType.delete, IsNeedUpToCloud = false };
@@ -364,9 +364,9 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 for (int j = 1; j < erShape.Points.Count; j++)
                 {
                     EraserPoint nextEraserPoint = erShape.Points[j];
-                    bool flag = false;
-                    var collections = InkOperation.SubPointForArea(shape.StylusPoints, new EraserInfo(preEraserPoint.Point, nextEraserPoint.Point, preEraserPoint.Width, preEraserPoint.Width, default(EraserType), nextEraserPoint.Width), out flag);
-                    if (flag)
+                    bool isHit = false;
+                    var collections = InkOperation.SubPointForArea(shape.StylusPoints, new EraserInfo(preEraserPoint.Point, nextEraserPoint.Point, preEraserPoint.Width, preEraserPoint.Width, default(EraserType), nextEraserPoint.Width), out isHit);
+                    if (isHit)
                     {
                         //需要给pages的atom设置状态
                         EraserAtom eraserAtom = new EraserAtom() { Atom = iatom, Index = i, Action = ActionType.delete, IsNeedUpToCloud = false };
