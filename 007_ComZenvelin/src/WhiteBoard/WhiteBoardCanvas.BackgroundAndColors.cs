@@ -435,8 +435,8 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    List<string> list = changeBackgroundSubjectCardList.ToList();
-                    foreach (string changeBackGroundId in list)
+                    List<string> cardIds = changeBackgroundSubjectCardList.ToList();
+                    foreach (string changeBackGroundId in cardIds)
                     {
                         if (CurPage.Atoms.FirstOrDefault((IAtom x) => x.Id == changeBackGroundId && x is ClassToolBase) is ClassToolBase classTool)
                         {
@@ -455,7 +455,7 @@ namespace Com.Zenvelin.WhiteBoard
 
                     // With no subject cards to save, the page thumbnail is built at once with no
                     // extra images. Otherwise the build waits for the card saves.
-                    if (list.Count == 0)
+                    if (cardIds.Count == 0)
                     {
                         if (Window.GetWindow(this) != null && Window.GetWindow(this).Visibility == Visibility.Hidden)
                         {
@@ -502,9 +502,9 @@ namespace Com.Zenvelin.WhiteBoard
                 Dispatcher.BeginInvoke(new Action(delegate
                 {
                     log.Info("Begin Update Thumb  Begin Update");
-                    List<string> list = changeBackgroundSubjectCardList.ToList();
-                    Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                    foreach (string changBackId in list)
+                    List<string> cardIds = changeBackgroundSubjectCardList.ToList();
+                    Dictionary<string, string> thumbFiles = new Dictionary<string, string>();
+                    foreach (string changBackId in cardIds)
                     {
                         IAtom iAtom = CurPage.Atoms.FirstOrDefault((IAtom x) => x.Id == changBackId && x is ClassToolBase);
                         if (iAtom is BaseSolidGeometryCard baseSolidGeometryCard)
@@ -515,13 +515,13 @@ namespace Com.Zenvelin.WhiteBoard
                             {
                                 // Two cards with the same href map to one entry, and the later
                                 // card wins.
-                                if (dictionary.ContainsKey(href))
+                                if (thumbFiles.ContainsKey(href))
                                 {
-                                    dictionary[href] = thumbPath;
+                                    thumbFiles[href] = thumbPath;
                                 }
                                 else
                                 {
-                                    dictionary.Add(href, thumbPath);
+                                    thumbFiles.Add(href, thumbPath);
                                 }
                             }
                             else
@@ -535,13 +535,13 @@ namespace Com.Zenvelin.WhiteBoard
                             string thumbPath = System.IO.Path.Combine(FileConstants.TempFolder, "images", href) + ".png";
                             if (File.Exists(thumbPath))
                             {
-                                if (dictionary.ContainsKey(href))
+                                if (thumbFiles.ContainsKey(href))
                                 {
-                                    dictionary[href] = thumbPath;
+                                    thumbFiles[href] = thumbPath;
                                 }
                                 else
                                 {
-                                    dictionary.Add(href, thumbPath);
+                                    thumbFiles.Add(href, thumbPath);
                                 }
                             }
                             else
@@ -558,7 +558,7 @@ namespace Com.Zenvelin.WhiteBoard
                     }
                     else
                     {
-                        CreateThumbNow(CurPage, isFirst: false, dictionary);
+                        CreateThumbNow(CurPage, isFirst: false, thumbFiles);
                     }
                 }));
             }
