@@ -189,9 +189,9 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             Com.Zenvelin.Utils.DpiUtil.UpdateActualWindowSize();
             // Size scales with screen width against 1920; on a 2880-wide screen, ratio 1.5 gives
             // 1470 by 1014.
-            double value = Com.Zenvelin.Utils.DpiUtil.ActualWindowSize.Width / 1920;
-            this.Width = 980 * value;
-            this.Height = 676 * value;
+            double ratio = Com.Zenvelin.Utils.DpiUtil.ActualWindowSize.Width / 1920;
+            this.Width = 980 * ratio;
+            this.Height = 676 * ratio;
         }
 
         /// <summary>

@@ -210,14 +210,14 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         private void ClassTool_ECDictSizeChangedEvent(Size e)
         {
             _sizeChangedCount++;
-            double value = e.Height;
-            double value1 = e.Width;
-            if (this.Height != value || this.Width != value1)
+            double height = e.Height;
+            double width = e.Width;
+            if (this.Height != height || this.Width != width)
             {
                 if (UtilTools.CheckDoubleValueIsLegal(e.Width) && UtilTools.CheckDoubleValueIsLegal(e.Height))
                 {
-                    this.Height = value;
-                    this.Width = value1;
+                    this.Height = height;
+                    this.Width = width;
                     if (this.IsLoaded && _isNeedRefleshSeletion)
                         Owner.RefleshSeletion();
                 }
