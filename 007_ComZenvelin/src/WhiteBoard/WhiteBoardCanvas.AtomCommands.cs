@@ -560,7 +560,7 @@ namespace Com.Zenvelin.WhiteBoard
                 if (multi != null)
                 {
                     UndoRedoList uros = new UndoRedoList { EActionType = ActionType.batch };
-                    ShapesEventData msg2 = new ShapesEventData(this) { PageId = CurPage.Id };
+                    ShapesEventData shapes = new ShapesEventData(this) { PageId = CurPage.Id };
                     Dictionary<IAtom, int> dic = new Dictionary<IAtom, int>();
                     foreach (var atom in multi.MultiAtom)
                     {
@@ -581,13 +581,13 @@ namespace Com.Zenvelin.WhiteBoard
                             ShapeIndex = CurPage.IndexOf(item.Key),
                             PageId = CurPage.Id
                         };
-                        msg2.Add(msg);
+                        shapes.Add(msg);
                     }
                     // The undo batch and the shape event are pushed only when there are members.
                     if (uros.Count > 0)
                     {
                         PushNewUro2UndoList(uros);
-                        EventBus.GetInstance().AsycTriggerId(msg2);
+                        EventBus.GetInstance().AsycTriggerId(shapes);
                     }
                     if (multi.MultiAtom.Exists(m => m.Shape != null && m.Shape is LineShape))
                     {
