@@ -112,9 +112,9 @@ namespace Com.Zenvelin.WhiteBoard
         /// <summary>
         /// The popup follows the cbPages check state, so toggling the box opens or closes it.
         /// </summary>
-        public void ShowPopup(bool flag = true)
+        public void ShowPopup(bool show = true)
         {
-            this.cbPages.IsChecked = flag;
+            this.cbPages.IsChecked = show;
         }
 
         /// <summary>

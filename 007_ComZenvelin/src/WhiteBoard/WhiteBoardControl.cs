@@ -1229,11 +1229,11 @@ namespace Com.Zenvelin.WhiteBoard
         }
 
         #region 页面操作
-        public void CanAddPage(bool flag)
+        public void CanAddPage(bool canAdd)
         {
-            addPage.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
-            pageList.pagesModel.CanAddPage = flag;
-            pageSplitLine.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
+            addPage.Visibility = canAdd ? Visibility.Visible : Visibility.Collapsed;
+            pageList.pagesModel.CanAddPage = canAdd;
+            pageSplitLine.Visibility = canAdd ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public void SetThums(string fileName, int index = -1)
@@ -1285,9 +1285,9 @@ namespace Com.Zenvelin.WhiteBoard
             userHead.SetBinding(DataContextProperty, binding);
         }
 
-        public void SetCanShowDesktop(bool flag = true)
+        public void SetCanShowDesktop(bool canShow = true)
         {
-            userHead.btnDesktop.IsEnabled = flag;
+            userHead.btnDesktop.IsEnabled = canShow;
         }
 
         #region 前翻后翻屏蔽 ppt 右键选择第一页，第二页疯狂下一页
