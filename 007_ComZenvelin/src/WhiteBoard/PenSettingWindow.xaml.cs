@@ -63,9 +63,9 @@ namespace Com.Zenvelin.WhiteBoard
             DpiUtil.DisplaySettingsChanged += DpiUtil_DisplaySettingsChanged;
         }
 
-        private void OwnerCanvas_SplitViewBeginChanged(bool obj)
+        private void OwnerCanvas_SplitViewBeginChanged(bool inSplitView)
         {
-            if (obj)
+            if (inSplitView)
             {
                 Visibility = Visibility.Hidden;
             }

@@ -363,9 +363,9 @@ namespace Com.Zenvelin.WhiteBoard
                 );
         }
         #region  CheckTouchCan
-        private bool CheckCanTouch(object obj)
+        private bool CheckCanTouch(object source)
         {
-            var d = obj as DependencyObject;
+            var d = source as DependencyObject;
             //默认不可触摸控件
             if (TreeHelper.TryFindParent<Button>(d) != null || TreeHelper.TryFindParent<ComboBox>(d) != null || TreeHelper.TryFindParent<ComboBoxItem>(d) != null
                 || TreeHelper.TryFindParent<ScrollViewer>(d) != null || d is InkCanvas || TreeHelper.TryFindParent<CheckBox>(d) != null || TreeHelper.TryFindParent<Slider>(d) != null

@@ -390,7 +390,7 @@ namespace Com.Zenvelin.WhiteBoard
 
 
 
-        private void InkControl_AndrVersionGetted(int obj)
+        private void InkControl_AndrVersionGetted(int version)
         {
         }
         private Random random = new Random();

@@ -927,11 +927,11 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         /// Restores strokes from a LogUnionAtoms snapshot. Each key must be the Id of an attached
         /// atom, because First throws when there is no match.
         /// </summary>
-        private void UndoRedoPostil(object obj)
+        private void UndoRedoPostil(object snapshot)
         {
-            if (obj is Dictionary<string, object>)
+            if (snapshot is Dictionary<string, object>)
             {
-                Dictionary<string, object> data = obj as Dictionary<string, object>;
+                Dictionary<string, object> data = snapshot as Dictionary<string, object>;
                 foreach (var key in data.Keys)
                 {
                     var atom = UnionAtoms.First(a => { return a.Id == key; });
