@@ -241,26 +241,26 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
         private void FillMyBuffer(int numBytes)
         {
             int index = 0;
-            int num2 = 0;
+            int read = 0;
             if (numBytes == 1)
             {
-                num2 = this.stream.ReadByte();
-                if (num2 == -1)
+                read = this.stream.ReadByte();
+                if (read == -1)
                 {
                     throw new EndOfStreamException("Attempted to read past the end of the stream.");
                 }
-                this.buffer[0] = (byte)num2;
+                this.buffer[0] = (byte)read;
             }
             else
             {
                 do
                 {
-                    num2 = this.stream.Read(this.buffer, index, numBytes - index);
-                    if (num2 == 0)
+                    read = this.stream.Read(this.buffer, index, numBytes - index);
+                    if (read == 0)
                     {
                         throw new EndOfStreamException("Attempted to read past the end of the stream.");
                     }
-                    index += num2;
+                    index += read;
                 }
                 while (index < numBytes);
             }
