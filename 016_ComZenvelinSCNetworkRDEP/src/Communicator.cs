@@ -6,6 +6,7 @@ using Com.Zenvelin.SC.Network.RDEP.Crypto;
 using Com.Zenvelin.SC.Network.RDEP.IO;
 using Com.Zenvelin.SC.Network.RDEP.Packet;
 using Com.Zenvelin.SC.Network.RDEP.Packet.Body;
+using Com.Zenvelin.SC.Network.RDEP.Packet.Header;
 
 namespace Com.Zenvelin.SC.Network.RDEP
 {
@@ -169,7 +170,7 @@ namespace Com.Zenvelin.SC.Network.RDEP
                 try
                 {
                     reader = new NetworkBinaryReader(stream, Settings.DefaultEncoding, true);
-                    flagByte = reader.ReadBytes(4);
+                    flagByte = reader.ReadBytes(PacketHeader.ByteCount);
                     while (!disposed)
                     {
                         packet = RdepPacketParser.TryParse(flagByte);
@@ -198,7 +199,7 @@ namespace Com.Zenvelin.SC.Network.RDEP
                             if (Decryptor != null && packet.Header.EncryptByteCount > 0)
                             {
                                 ReadDecryptStream readStream = ReadDecryptStream
-                                    .Create(stream, packet.Header.EncryptByteCount * 16, Decryptor);
+                                    .Create(stream, packet.Header.EncryptByteCount * PacketHeader.CryptoLengthScale, Decryptor);
                                 int bodyLength = lastBodyLength + readStream.ChangedSize;
                                 if (bodyLength < 0)
                                 {

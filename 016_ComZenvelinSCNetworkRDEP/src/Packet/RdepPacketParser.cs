@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
+using Com.Zenvelin.SC.Network.RDEP.Packet.Header;
+
 namespace Com.Zenvelin.SC.Network.RDEP.Packet
 {
     /// <summary>
@@ -28,7 +30,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet
                 {
                     if (allPacketTypes.Count == 0)
                     {
-                        byte[] bytes = new byte[4];
+                        byte[] bytes = new byte[PacketHeader.ByteCount];
                         using (MemoryStream ms = new MemoryStream(bytes))
                         {
                             Type pType = typeof(IPacket);
@@ -62,7 +64,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet
             {
                 throw new ArgumentNullException();
             }
-            if (headerBytes.Length != 4)
+            if (headerBytes.Length != PacketHeader.ByteCount)
             {
                 throw new ArgumentException();
             }
