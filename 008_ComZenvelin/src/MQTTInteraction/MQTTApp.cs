@@ -54,7 +54,7 @@ namespace Com.Zenvelin.MQTTInteraction
         /// Wakes Reconnect out of its five-second wait when the network state changes or UnInit
         /// runs, so it does not sleep out the full interval.
         /// </summary>
-        private AutoResetEvent a1 = new AutoResetEvent(false);
+        private AutoResetEvent reconnectWakeup = new AutoResetEvent(false);
 
         /// <summary>
         /// 默认的服务器与端口取自设置(iibMate.ini 的 BaseService、MqHostPort，登录后由服务端下发)
@@ -90,9 +90,9 @@ namespace Com.Zenvelin.MQTTInteraction
 
         public bool IsNetError {
             get { return isNetError; }
-            // Setting the flag also signals a1, so a Reconnect loop waiting on the network
+            // Setting the flag also signals reconnectWakeup, so a Reconnect loop waiting on the network
             // re-checks it at once.
-            set { isNetError = value;a1.Set(); }
+            set { isNetError = value;reconnectWakeup.Set(); }
         }
 
         public string HostName {
@@ -412,7 +412,7 @@ namespace Com.Zenvelin.MQTTInteraction
 
         /// <summary>
         /// Runs on the timer under lockClient. It waits while the network is flagged as down,
-        /// checked every five seconds or when a1 is set.
+        /// checked every five seconds or when reconnectWakeup is set.
         /// </summary>
         private void Reconnect() {
             try {
@@ -428,7 +428,7 @@ namespace Com.Zenvelin.MQTTInteraction
                         if (!IsNetError) break;
 
                         log.Error("MQTTApp Reconnect 网络错误");
-                        a1.WaitOne(5000);
+                        reconnectWakeup.WaitOne(5000);
                     }
                     if (IsConnected) return;
 
@@ -465,12 +465,12 @@ namespace Com.Zenvelin.MQTTInteraction
         private void UnInit() {
             try {
                 log.Info("UnInit: lock mqttClient");
-                // isInit is cleared and a1 set before taking the lock, so a Reconnect holding the
+                // isInit is cleared and reconnectWakeup set before taking the lock, so a Reconnect holding the
                 // lock leaves its wait loop and releases it.
                 if (!isInit) return;
 
                 isInit = false;
-                a1.Set();
+                reconnectWakeup.Set();
                 lock (lockClient) {
                     log.Info("----------------MQTTApp UnInit-----------------------");
 

@@ -60,7 +60,7 @@ namespace Com.Zenvelin.Login.Msgs
         //订阅所有日志收集消息
         public const string LogSubscribe = "client/logUpload/";
         private static string pushTopic = ShapePublish;
-        private static AutoResetEvent a1 = new AutoResetEvent(false);
+        private static AutoResetEvent pushWakeup = new AutoResetEvent(false);
 
         /// <summary>
         /// 彼此客户端的id
@@ -184,7 +184,7 @@ namespace Com.Zenvelin.Login.Msgs
             Pwd = null;
             ClientId = null;
             // This wakes the push thread so it sees isInit cleared and exits.
-            a1.Set();
+            pushWakeup.Set();
             return true;
         }
         #endregion
@@ -278,7 +278,7 @@ namespace Com.Zenvelin.Login.Msgs
                 msgList.Add(new MsgItem(id, msg));
             }
             // This wakes the push thread at once instead of waiting up to 5 seconds.
-            a1.Set();
+            pushWakeup.Set();
         }
 
         /// <summary>
@@ -385,14 +385,14 @@ namespace Com.Zenvelin.Login.Msgs
                 MQTTApp.UnInstances();
                 isInit = false;
                 msgList.Clear();
-                a1.Set();
+                pushWakeup.Set();
             }
         }
 
 
         protected virtual void OnConnectioned(string topic)
         {
-            a1.Set();
+            pushWakeup.Set();
         }
 
         private void PushThread()
@@ -403,12 +403,12 @@ namespace Com.Zenvelin.Login.Msgs
             {
                 if (IsNetError)
                 {
-                    a1.WaitOne(5000);
+                    pushWakeup.WaitOne(5000);
                     continue;
                 }
                 if (!MqttApp.IsConnected)
                 {
-                    a1.WaitOne(5000);
+                    pushWakeup.WaitOne(5000);
                     continue;
                 }
                 // One pass publishes at most 100 queued messages before pausing, so a long queue
@@ -476,7 +476,7 @@ namespace Com.Zenvelin.Login.Msgs
                         {
                             // After a resend, new messages wait up to 2 seconds so replies can
                             // arrive first.
-                            a1.WaitOne(2000);
+                            pushWakeup.WaitOne(2000);
                             continue;
                         }
                     }
@@ -557,7 +557,7 @@ namespace Com.Zenvelin.Login.Msgs
                 RaisePropertyChanged("IsSynchro");
                 if (msgList.Count < 1)
                 {
-                    a1.WaitOne(5000);
+                    pushWakeup.WaitOne(5000);
                 }
             }
             pushThread = null;
