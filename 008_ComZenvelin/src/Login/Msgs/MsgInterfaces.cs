@@ -316,17 +316,17 @@ namespace Com.Zenvelin.Login.Msgs
             }
         }
 
-        protected virtual void OnPublished(int obj)
+        protected virtual void OnPublished(int publishId)
         {
             lock (dic_lock)
             {
                 try
                 {
-                    if (resendMsg.ContainsValue(obj))
+                    if (resendMsg.ContainsValue(publishId))
                     {
                         // This finds the entry by publish id; if two entries had the same id, only
                         // the first is moved.
-                        var value = resendMsg.FirstOrDefault(x => x.Value == obj);
+                        var value = resendMsg.FirstOrDefault(x => x.Value == publishId);
                         resendMsg.Remove(value.Key);
                         // Add throws if the message id is already pending; the exception is caught
                         // and logged below, and the entry has then left resendMsg.
@@ -419,7 +419,7 @@ namespace Com.Zenvelin.Login.Msgs
 
                     // This is the cutoff: pending messages last sent over 5 seconds ago are
                     // resent.
-                    var needReconnnect = BasicUtil.GetTickTimes() - (5) * 1000;
+                    var resendCutoff = BasicUtil.GetTickTimes() - (5) * 1000;
                     #region 重传消息
 
                     //发送失败列队
@@ -432,13 +432,13 @@ namespace Com.Zenvelin.Login.Msgs
                             // inside the loop; --j steps back after a removal.
                             for (int j = 0; j < sendMsgIds.Count(); j++)
                             {
-                                var sendId = sendMsgIds.Values.ElementAt(j);
-                                if (sendId.Time < needReconnnect)
+                                var sentMsg = sendMsgIds.Values.ElementAt(j);
+                                if (sentMsg.Time < resendCutoff)
                                 {
-                                    string resendTopic = string.IsNullOrEmpty(sendId.PushTopic) ? PushTopic : sendId.PushTopic;
+                                    string resendTopic = string.IsNullOrEmpty(sentMsg.PushTopic) ? PushTopic : sentMsg.PushTopic;
                                     try
                                     {
-                                        MqttApp.Publish(resendTopic, JsonConvert.SerializeObject(sendId), 0, false);
+                                        MqttApp.Publish(resendTopic, JsonConvert.SerializeObject(sentMsg), 0, false);
                                     }
                                     catch (Exception err)
                                     {
@@ -448,19 +448,19 @@ namespace Com.Zenvelin.Login.Msgs
                                         // are re-entrant, so this does not block.
                                         lock (dic_lock)
                                         {
-                                            sendMsgIds.Remove(sendId.MessageId);
+                                            sendMsgIds.Remove(sentMsg.MessageId);
                                         }
                                         --j;
                                         continue;
                                     }
-                                    sendId.UpdateSendTime();
+                                    sentMsg.UpdateSendTime();
                                     hasSend = true;
                                 }
 
                                 // Once any pending message has been resent more than 5 times, the
                                 // broker link is rebuilt and every pending timer is reset, so the
                                 // counts start over.
-                                if (sendId.ResendTimes > 5)
+                                if (sentMsg.ResendTimes > 5)
                                 {
                                     MqttApp.ReconnectByTimeOut();
                                     hasSend = false;
@@ -563,32 +563,32 @@ namespace Com.Zenvelin.Login.Msgs
             pushThread = null;
         }
 
-        private void MsgInterfaces_Published(int obj)
+        private void MsgInterfaces_Published(int publishId)
         {
-            OnPublished(obj);
+            OnPublished(publishId);
         }
 
         private void MsgInterfaces_MsgReceived(string topic, string msg)
         {
-            var msg2 = JsonConvert.DeserializeObject<MqttMsg>(msg);
+            var mqttMsg = JsonConvert.DeserializeObject<MqttMsg>(msg);
             // A server answer clears the pending entry and is never forwarded to the event bus.
-            if (msg2.CommandType == MqttType.ClientAnswer)
+            if (mqttMsg.CommandType == MqttType.ClientAnswer)
             {
                 Log.Debug("服务器回复消息：" + msg);
                 lock (dic_lock)
                 {
-                    sendMsgIds.Remove(msg2.MessageId ?? "");
+                    sendMsgIds.Remove(mqttMsg.MessageId ?? "");
                 }
                 return;
             }
 
             // The echo of our own publish also counts as delivery.
-            if (sendMsgIds.ContainsKey(msg2.MessageId ?? ""))
+            if (sendMsgIds.ContainsKey(mqttMsg.MessageId ?? ""))
             {
                 Log.Debug("自身发送消息：" + msg);
                 lock (dic_lock)
                 {
-                    sendMsgIds.Remove(msg2.MessageId ?? "");
+                    sendMsgIds.Remove(mqttMsg.MessageId ?? "");
                 }
                 return;
             }
@@ -604,9 +604,9 @@ namespace Com.Zenvelin.Login.Msgs
             }
         }
 
-        private void MqttApp_Connectioned(string obj)
+        private void MqttApp_Connectioned(string message)
         {
-            OnConnectioned(obj);
+            OnConnectioned(message);
         }
 
 
