@@ -579,7 +579,7 @@ namespace Com.Zenvelin.MQTTInteraction
 
         private void MqttClient_MqttMsgPublished(object sender, MqttMsgPublishedEventArgs e) {
             try {
-                if (Published != null) Published((int)e.MessageId);
+                if (Published != null) Published(e.MessageId);
             } catch (Exception ex) {
                 log.Error("MqttClient_MqttMsgPublished Error: " + ex);
             }

@@ -370,7 +370,7 @@ namespace Com.Zenvelin.NamedPipe
                         return;
                     }
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    socket.Bind(new IPEndPoint(IPAddress.Loopback, Convert.ToInt32(port)));
+                    socket.Bind(new IPEndPoint(IPAddress.Loopback, port));
                     // Backlog of one: a single pending connection is queued while the previous
                     // accept is processed.
                     socket.Listen(1);

@@ -112,7 +112,7 @@ namespace Com.Zenvelin.NamedPipe
         public bool Start(string ip, int port,int timeoutMSec= 2)
         {
             ip = ip ?? "127.0.0.1";
-            EndPoint remotepoint = new IPEndPoint(IPAddress.Parse(ip), Convert.ToInt32(port));
+            EndPoint remotepoint = new IPEndPoint(IPAddress.Parse(ip), port);
             // The result of the connect is returned to the caller.
             return Start(remotepoint, timeoutMSec);
         }
@@ -122,7 +122,7 @@ namespace Com.Zenvelin.NamedPipe
         /// </summary>
         public bool StartTimer(string ip, int port, int time)
         {
-            remoteEP = new IPEndPoint(IPAddress.Parse(ip), Convert.ToInt32(port));
+            remoteEP = new IPEndPoint(IPAddress.Parse(ip), port);
             if (timer == null)
             {
                 // The timer fires once after 2000 ms and does not repeat; the retry loop is kept
