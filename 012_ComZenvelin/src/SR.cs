@@ -341,7 +341,7 @@ namespace Com.Zenvelin
                 {
                     if(item.Source.OriginalString.Contains("Language.xaml"))
                     {
-                        result = item as ResourceDictionary;
+                        result = item;
                         break;
                     }
                 }
