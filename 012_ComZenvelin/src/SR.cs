@@ -287,8 +287,8 @@ namespace Com.Zenvelin
             // Frame 1 is the direct caller, so the assembly name is taken from the module that
             // called this. Calling it through a helper would pick the helper's assembly. E.g.
             // "Foo.Module, Version=..." gives "Foo.Module".
-            var thisAss =new StackTrace().GetFrame(1).GetMethod().ReflectedType.Assembly.FullName.Split(new char[] { ',' })[0];
-            string tempUriType = $"pack://application:,,,/{thisAss};component/Languages/";;
+            var callerAssembly =new StackTrace().GetFrame(1).GetMethod().ReflectedType.Assembly.FullName.Split(new char[] { ',' })[0];
+            string tempUriType = $"pack://application:,,,/{callerAssembly};component/Languages/";;
             // Without a language dictionary in the application there is nothing to merge into.
             var rds = GetLanguageDic()?.MergedDictionaries;
             if (rds == null)
@@ -304,11 +304,11 @@ namespace Com.Zenvelin
                 {
                     if (object.Equals(tmp[1], "Resources.xaml"))
                     {
-                        var rd = new Uri(string.Format(tempUriType + "{0}\\{1}.xaml", tmp[0], resourName));
+                        var resourceUri = new Uri(string.Format(tempUriType + "{0}\\{1}.xaml", tmp[0], resourName));
 
                         try
                         {
-                            var nrd = new ResourceDictionary { Source = rd };
+                            var nrd = new ResourceDictionary { Source = resourceUri };
                             // Inserted at index 0, the module file has the lowest precedence in
                             // that culture's set, so keys already defined there keep their values.
                             item.MergedDictionaries.Insert(0,nrd);
