@@ -301,8 +301,8 @@ namespace RG.WPF.Toolkit.Controls.Helper
             // The effects are fixed from the modifier keys held when the drag starts.
             _effects = GetDragDropEffects();
             // Query Continue Drag Drop Event
-            DragDrop.AddPreviewQueryContinueDragHandler(_dragSource as DependencyObject, onQueryContinueDrag);
-            DragDrop.AddGiveFeedbackHandler(_dragSource as DependencyObject, onGiveFeedback);
+            DragDrop.AddPreviewQueryContinueDragHandler(_dragSource, onQueryContinueDrag);
+            DragDrop.AddGiveFeedbackHandler(_dragSource, onGiveFeedback);
             {
                 IsDragging = true;
                 if (!CreateDragDropWindow(_fe))
@@ -315,7 +315,7 @@ namespace RG.WPF.Toolkit.Controls.Helper
 
                 try
                 {
-                    _resultEffects = DragDrop.DoDragDrop(_dragSource as DependencyObject, _data, _effects);
+                    _resultEffects = DragDrop.DoDragDrop(_dragSource, _data, _effects);
                 }
                 catch (Exception e)
                 {
@@ -330,8 +330,8 @@ namespace RG.WPF.Toolkit.Controls.Helper
             // The handlers are removed after every drag, so the next drag from the same source
             // does not register them twice.
             DestroyDragDropWindow();
-            DragDrop.RemovePreviewQueryContinueDragHandler(_dragSource as DependencyObject, onQueryContinueDrag);
-            DragDrop.RemoveGiveFeedbackHandler(_dragSource as DependencyObject, onGiveFeedback);
+            DragDrop.RemovePreviewQueryContinueDragHandler(_dragSource, onQueryContinueDrag);
+            DragDrop.RemoveGiveFeedbackHandler(_dragSource, onGiveFeedback);
 
             IsDragging = false;
             DragFinished(_resultEffects);
