@@ -62,8 +62,7 @@ namespace Com.Zenvelin.Internal
         public static bool CreateGeometry(StylusPointCollection stylusPoints, DrawingAttributes drawingAttributes, bool calculateBounds, out Geometry geometry, out Rect bounds)
         {
             StrokeNodeIterator iterator;
-            var mDrawingAttributes = drawingAttributes;
-            iterator = StrokeNodeIterator.GetIterator(stylusPoints, mDrawingAttributes);
+            iterator = StrokeNodeIterator.GetIterator(stylusPoints, drawingAttributes);
             StrokeRenderer.CalcGeometryAndBounds(iterator, drawingAttributes, true, out geometry, out bounds);
             return true;
         }
