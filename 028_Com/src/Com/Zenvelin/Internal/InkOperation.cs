@@ -22,23 +22,23 @@ namespace Com.Zenvelin.Internal
 
         public static bool CreateGeometry(StylusPointCollection stylusPoints, PenDrawingAttributes penDrawing, bool calculateBounds, out Geometry geometry, out Rect bounds)
         {
-            var b = false;
+            var created = false;
             switch (penDrawing.PenType)
             {
                 case Internal.Ink.PenType.HeadLine:
-                    b = CreateHeadGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
+                    created = CreateHeadGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
                 case Internal.Ink.PenType.DoubleHeadLine:
-                    b = CreateDouleHeadGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
+                    created = CreateDouleHeadGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
                 case Internal.Ink.PenType.StrokeLine:
-                    b = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
+                    created = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
                 case Internal.Ink.PenType.StrokePlusLine:
-                    b = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
+                    created = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);break;
                 default:
                     // DoubleHeadLine is handled above; StrokePlusLine uses CreateStrokeGeometry,
                     // not CreateStrokePlusGeometry.
-                    b = CreateGeometry(stylusPoints, (DrawingAttributes)penDrawing, true, out geometry, out bounds);break;
+                    created = CreateGeometry(stylusPoints, (DrawingAttributes)penDrawing, true, out geometry, out bounds);break;
             }
-            return b;
+            return created;
         }
 
         /// <summary>
