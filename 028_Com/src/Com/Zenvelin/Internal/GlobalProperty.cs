@@ -152,13 +152,13 @@ namespace Com.Zenvelin.Internal
         }
 
 
-        public void AddInputObjs(InkControl ink,Dictionary<InputDevice, StylusPointCollection> obj)
+        public void AddInputObjs(InkControl ink,Dictionary<InputDevice, StylusPointCollection> devicePoints)
         {
             lock (inputObjects)
             {
                 // Indexer assignment replaces any earlier collection for the same control instead
                 // of throwing.
-                inputObjects[ink] = obj;
+                inputObjects[ink] = devicePoints;
             }
         }
 
