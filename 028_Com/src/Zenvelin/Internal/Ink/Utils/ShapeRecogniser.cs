@@ -498,7 +498,7 @@ namespace Zenvelin.Internal.Ink.Utils
         {
             List<Point[]> result = new List<Point[]>() { points };
             double disMax = 0.0;
-            int index_ = 0;
+            int farthestIndex = 0;
             // A two-point piece adds only its start index. The end index is added by the
             // neighbouring piece or by the caller's flow.
             if (points.Length == 2)
@@ -521,7 +521,7 @@ namespace Zenvelin.Internal.Ink.Utils
                     double dis = this.GetDistanceFromPointToLineV2(result[i][j], result[i][0], result[i].LastOrDefault());
                     if (dis > disMax)
                     {
-                        index_ = j;
+                        farthestIndex = j;
                         disMax = dis;
                     }
                 }
@@ -531,10 +531,10 @@ namespace Zenvelin.Internal.Ink.Utils
             // DouglasPeukerPro removes these duplicates.
             if (disMax >= threshold)
             {
-                Point[] subline1 = points.Take(index_ + 1).ToArray();
+                Point[] subline1 = points.Take(farthestIndex + 1).ToArray();
                 List<Point[]> resultSubline1 = this.DouglasPeuker(subline1, index, ref iCornerList);
-                Point[] subline2 = points.Skip(index_).Take(points.Length - index_).ToArray();
-                List<Point[]> resultSubline2 = this.DouglasPeuker(subline2, index + index_, ref iCornerList);
+                Point[] subline2 = points.Skip(farthestIndex).Take(points.Length - farthestIndex).ToArray();
+                List<Point[]> resultSubline2 = this.DouglasPeuker(subline2, index + farthestIndex, ref iCornerList);
                 List<Point[]> resultSub = new List<Point[]>();
                 foreach (var item in resultSubline1)
                 {
@@ -879,7 +879,7 @@ namespace Zenvelin.Internal.Ink.Utils
             }
             //排同坐标
             Point pf = hull_points[0];
-            int index_ = 0;
+            int nearestIndex = 0;
             double dis = double.MaxValue;
             for (int i = 0; i < retList.Count; i++)
             {
@@ -887,15 +887,15 @@ namespace Zenvelin.Internal.Ink.Utils
                 if (dis_ < dis)
                 {
                     dis = dis_;
-                    index_ = i;
+                    nearestIndex = i;
                 }
             }
             List<Point> resultBack = new List<Point>();
 
-            if (index_ != 0)
+            if (nearestIndex != 0)
             {
-                List<Point> pfGroup1 = retList.GetRange(0, index_);
-                List<Point> pfGroup2 = retList.GetRange(index_, retList.Count - index_);
+                List<Point> pfGroup1 = retList.GetRange(0, nearestIndex);
+                List<Point> pfGroup2 = retList.GetRange(nearestIndex, retList.Count - nearestIndex);
                 resultBack.AddRange(pfGroup2);
                 resultBack.AddRange(pfGroup1);
             }
