@@ -263,7 +263,7 @@ namespace Com.Zenvelin.NamedPipe
             Log.Debug("SendMsg: " + msg.Substring(0, Math.Min(30, msg.Length)));
             lock (sendMsgs) { sendMsgs.Add(new PipeMsg { Msg = msg, Comm = comm }); }
             // Wakes the send thread so it does not sit out the rest of its 5-second wait.
-            seauto.Set();
+            sendWakeup.Set();
         }
 
         /// <summary>
@@ -321,8 +321,8 @@ namespace Com.Zenvelin.NamedPipe
         /// Both events time out after 5 s in the worker loops, so a missed Set only delays work by
         /// at most that long.
         /// </summary>
-        private AutoResetEvent recvauto = new AutoResetEvent(false);
-        private AutoResetEvent seauto = new AutoResetEvent(false);
+        private AutoResetEvent receiveWakeup = new AutoResetEvent(false);
+        private AutoResetEvent sendWakeup = new AutoResetEvent(false);
         private bool isService;
 
         private void Service_Received(object sender, ReceivedEventArgs e)
@@ -378,7 +378,7 @@ namespace Com.Zenvelin.NamedPipe
 
         /// <summary>
         /// The client name goes out first and is queued ahead of anything held while offline.
-        /// Setting seauto then flushes everything queued during the outage.
+        /// Setting sendWakeup then flushes everything queued during the outage.
         /// </summary>
         protected virtual void OnConnected(Communicator comm)
         {
@@ -389,7 +389,7 @@ namespace Com.Zenvelin.NamedPipe
             {
                 return;
             }
-            seauto.Set();
+            sendWakeup.Set();
         }
         /// <summary>
         /// A server keeps its IsConnected state when one client leaves. A client marks itself
@@ -431,7 +431,7 @@ namespace Com.Zenvelin.NamedPipe
                 {
                     Log.Debug(string.Format("{0}:OnReceived: Length:{1}", comm.GetHashCode(), msg?.Length));
                     reciveMsg.Add(new KeyValuePair<Communicator, string>(comm, msg));
-                    recvauto.Set();
+                    receiveWakeup.Set();
                 }
             }
         }
@@ -471,12 +471,12 @@ namespace Com.Zenvelin.NamedPipe
             {
                 reciveThread = null;
             }
-            recvauto.Set();
+            receiveWakeup.Set();
             if (sendThread != null)
             {
                 sendThread = null;
             }
-            seauto.Set();
+            sendWakeup.Set();
             lock (sendMsgs) { sendMsgs.Clear(); }
             pipeHandlers.Clear();
             commDic.Clear();
@@ -514,7 +514,7 @@ namespace Com.Zenvelin.NamedPipe
                 {
                     if (reciveMsg.Count < 1)
                     {
-                        recvauto.WaitOne(5000);
+                        receiveWakeup.WaitOne(5000);
                         continue;
                     }
                     KeyValuePair<Communicator, string> reciveItems = reciveMsg.First();
@@ -561,7 +561,7 @@ namespace Com.Zenvelin.NamedPipe
                                             lock (sendMsgs) { sendMsgs.Add(new PipeMsg { Msg = item, Comm = reciveItems.Key }); }
                                         }
                                         nameClientMsg[name].Clear();
-                                        seauto.Set();
+                                        sendWakeup.Set();
                                     }
                                 }
                             }
@@ -603,12 +603,12 @@ namespace Com.Zenvelin.NamedPipe
                 {
                     if (!IsConnected)
                     {
-                        seauto.WaitOne(5000);
+                        sendWakeup.WaitOne(5000);
                         continue;
                     }
                     if (sendMsgs.Count < 1)
                     {
-                        seauto.WaitOne(5000);
+                        sendWakeup.WaitOne(5000);
                         continue;
                     }
                     PipeMsg sendItems;
