@@ -3,7 +3,7 @@ using Com.Zenvelin.Cloud.ViewModels;
 namespace Com.Zenvelin.Cloud.UIControl
 {
     /// <summary>
-    /// File_DropIn(FileListContent.5)用到的两个方法
+    /// File_DropIn(FileListContent.DropInAndUploadEvents)用到的两个方法
     /// </summary>
     public partial class FileListContent
     {
