@@ -43,8 +43,8 @@ namespace Com.Zenvelin.Cloud.UIControl
 					else
 					{
 						cloudFileModel.ParentModel = parentModel;
-						SQLite.Model.CloudFileModel cloudFileModel2 = CloudGlobal.Bll.Find("Id", cloudFileModel.Id);
-						if (cloudFileModel2 == null)
+						SQLite.Model.CloudFileModel storedModel = CloudGlobal.Bll.Find("Id", cloudFileModel.Id);
+						if (storedModel == null)
 						{
 							if (cloudFileModel.IsDir)
 							{
@@ -57,54 +57,54 @@ namespace Com.Zenvelin.Cloud.UIControl
 						}
 						else
 						{
-							cloudFileModel.LocalId = cloudFileModel2.LocalId;
-							if (cloudFileModel.ActualPath != cloudFileModel2.ActualPath)
+							cloudFileModel.LocalId = storedModel.LocalId;
+							if (cloudFileModel.ActualPath != storedModel.ActualPath)
 							{
-								string text = cloudFileModel2.ActualPath;
-								log.Info(string.Format("云端文件重命名/移动：{0}, 本地文件名：{1}", cloudFileModel.ActualPath, cloudFileModel2.ActualPath));
-								if (cloudFileModel2.IsDir && Directory.Exists(text))
+								string oldPath = storedModel.ActualPath;
+								log.Info(string.Format("云端文件重命名/移动：{0}, 本地文件名：{1}", cloudFileModel.ActualPath, storedModel.ActualPath));
+								if (storedModel.IsDir && Directory.Exists(oldPath))
 								{
 									// When the old folder exists on disk, its contents are merged
 									// into the new location before the old folder is removed, so
 									// local files survive a remote folder rename or move.
-									MoveUpdateDir(text, cloudFileModel.ActualPath);
-									FileUtil.DelectDir(text, false);
-									foreach (CloudFileModel cloudFileModel3 in from u in CloudGlobal.Instance.UploadListModels
+									MoveUpdateDir(oldPath, cloudFileModel.ActualPath);
+									FileUtil.DelectDir(oldPath, false);
+									foreach (CloudFileModel uploadModel in from u in CloudGlobal.Instance.UploadListModels
 																			   where u.HasSync == HasSync.UpLoad || u.HasSync == HasSync.UpLoading
 																			   select u)
 									{
 										// Only items waiting to upload whose direct parent folder
 										// is the old path are re-parented to the moved folder, so
 										// they upload into the new location.
-										if (Path.GetDirectoryName(cloudFileModel3.ActualPath).Equals(text))
+										if (Path.GetDirectoryName(uploadModel.ActualPath).Equals(oldPath))
 										{
-											cloudFileModel3.ParentModel = cloudFileModel;
+											uploadModel.ParentModel = cloudFileModel;
 										}
 									}
 									(from a in CloudGlobal.Bll.All()
-									 where a.ActualPath == text || a.ActualPath.StartsWith(text + "\\", StringComparison.Ordinal)
+									 where a.ActualPath == oldPath || a.ActualPath.StartsWith(oldPath + "\\", StringComparison.Ordinal)
 									 select a).ToList().ForEach(delegate (SQLite.Model.CloudFileModel f)
 									 {
 										// The old path is replaced as the leading part of each
 										// stored path, so every row under the moved folder is
 										// re-rooted; e.g. "D:\a\x" moved to "D:\b\x" turns
 										// "D:\a\x\f.txt" into "D:\b\x\f.txt".
-										f.ActualPath = cloudFileModel.ActualPath + f.ActualPath.Substring(text.Length);
+										f.ActualPath = cloudFileModel.ActualPath + f.ActualPath.Substring(oldPath.Length);
 										CloudGlobal.Bll.UpdateActualPath(f.Id, f.ActualPath);
 									});
 								}
-								else if (cloudFileModel.Md5 == cloudFileModel2.Md5 && File.Exists(text) && !File.Exists(cloudFileModel.ActualPath) && cloudFileModel.HasSync != HasSync.DownLoad && cloudFileModel.HasSync != HasSync.DownLoading)
+								else if (cloudFileModel.Md5 == storedModel.Md5 && File.Exists(oldPath) && !File.Exists(cloudFileModel.ActualPath) && cloudFileModel.HasSync != HasSync.DownLoad && cloudFileModel.HasSync != HasSync.DownLoading)
 								{
 									FileUtil.CreateDirectory(Path.GetDirectoryName(cloudFileModel.ActualPath));
-									File.Move(text, cloudFileModel.ActualPath);
+									File.Move(oldPath, cloudFileModel.ActualPath);
 								}
 							}
 							// A changed hash means the remote content differs, so the local copy
 							// is deleted and the file is queued for download with its retry count
 							// reset.
-							if (cloudFileModel.Md5 != cloudFileModel2.Md5)
+							if (cloudFileModel.Md5 != storedModel.Md5)
 							{
-								FileUtil.DeleteFile(cloudFileModel2.ActualPath, true);
+								FileUtil.DeleteFile(storedModel.ActualPath, true);
 								cloudFileModel.SyncCount = 0;
 								cloudFileModel.HasSync = HasSync.DownLoad;
 								if (!downLoadFiles.Contains(cloudFileModel))
@@ -116,7 +116,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 							// broken and is downloaded again.
 							if (File.Exists(cloudFileModel.ActualPath) && cloudFileModel.HasSync != HasSync.DownLoad && cloudFileModel.HasSync != HasSync.DownLoading && new FileInfo(cloudFileModel.ActualPath).Length <= 0L && cloudFileModel.FileSize != 0L)
 							{
-								FileUtil.DeleteFile(cloudFileModel2.ActualPath, true);
+								FileUtil.DeleteFile(storedModel.ActualPath, true);
 								cloudFileModel.SyncCount = 0;
 								cloudFileModel.HasSync = HasSync.DownLoad;
 								downLoadFiles.Add(cloudFileModel);
@@ -129,7 +129,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 							{
 								cloudFileModel.HasSync = HasSync.Normal;
 							}
-							if (File.Exists(cloudFileModel.ActualPath) && cloudFileModel.Md5 == cloudFileModel2.Md5 && cloudFileModel.HasSync != HasSync.DownLoad && cloudFileModel.HasSync != HasSync.DownLoading)
+							if (File.Exists(cloudFileModel.ActualPath) && cloudFileModel.Md5 == storedModel.Md5 && cloudFileModel.HasSync != HasSync.DownLoad && cloudFileModel.HasSync != HasSync.DownLoading)
 							{
 								cloudFileModel.HasSync = HasSync.Normal;
 							}
@@ -163,21 +163,21 @@ namespace Com.Zenvelin.Cloud.UIControl
 		{
 			if (Directory.Exists(newDirPath))
 			{
-				List<string> list = new List<string>(Directory.GetFiles(dirPath));
-				list.ForEach(delegate (string c)
+				List<string> files = new List<string>(Directory.GetFiles(dirPath));
+				files.ForEach(delegate (string c)
 				{
-					string text = Path.Combine(newDirPath, Path.GetFileName(c));
-					if (File.Exists(text))
+					string newFilePath = Path.Combine(newDirPath, Path.GetFileName(c));
+					if (File.Exists(newFilePath))
 					{
-						File.Delete(text);
+						File.Delete(newFilePath);
 					}
-					File.Move(c, text);
+					File.Move(c, newFilePath);
 				});
-				List<string> list2 = new List<string>(Directory.GetDirectories(dirPath));
-				list2.ForEach(delegate (string c)
+				List<string> subDirs = new List<string>(Directory.GetDirectories(dirPath));
+				subDirs.ForEach(delegate (string c)
 				{
-					string dirPath2 = Path.Combine(newDirPath, Path.GetFileName(c));
-					MoveUpdateDir(c, dirPath2);
+					string newSubDirPath = Path.Combine(newDirPath, Path.GetFileName(c));
+					MoveUpdateDir(c, newSubDirPath);
 				});
 			}
 			else
@@ -204,7 +204,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 			{
 				ResultBase<string> result = obj.Result;
 				CloudFileModel moveParentModel = ((object[])status)[1] as CloudFileModel;
-				List<CloudFileModel> list = ((object[])status)[0] as List<CloudFileModel>;
+				List<CloudFileModel> selectList = ((object[])status)[0] as List<CloudFileModel>;
 				if (result.Success)
 				{
 					try
@@ -213,7 +213,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 						{
 							OperaFileType.Base
 						});
-						list.ForEach(delegate (CloudFileModel f)
+						selectList.ForEach(delegate (CloudFileModel f)
 						{
 							CloudGlobal.Instance.CloudFileModels.Remove(f);
 							string newName = f.Name;
@@ -371,9 +371,9 @@ namespace Com.Zenvelin.Cloud.UIControl
 
 		private static void ShowVisibilityFile()
 		{
-			IEnumerable<CloudFileModel> enumerable = from w in CloudGlobal.Instance.CloudFileModels where w.IsVisibility select w;
+			IEnumerable<CloudFileModel> visibleModels = from w in CloudGlobal.Instance.CloudFileModels where w.IsVisibility select w;
 			CloudGlobal.Instance.ShowFileModels.Clear();
-			foreach (CloudFileModel item in enumerable)
+			foreach (CloudFileModel item in visibleModels)
 			{
 				CloudGlobal.Instance.ShowFileModels.Add(item);
 			}

@@ -594,13 +594,13 @@ namespace Com.Zenvelin.Cloud.UIControl
                             ISource = 1,
                             IType = 3
                         };
-                        Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                        dictionary.Add("type", PipeMsgType.ALLCloud);
-                        dictionary.Add(PipeMsgType.CloudDownload.ToString(), msg);
+                        Dictionary<string, object> activeData = new Dictionary<string, object>();
+                        activeData.Add("type", PipeMsgType.ALLCloud);
+                        activeData.Add(PipeMsgType.CloudDownload.ToString(), msg);
                         // Two pipe messages go out in order: Active (with IType 3), then
                         // RequestPlay. The presenter add-in receives the activate request before
                         // the play request.
-                        PipeInterfaces.Instances().SendMsg(JsonConvert.SerializeObject(dictionary), null, true);
+                        PipeInterfaces.Instances().SendMsg(JsonConvert.SerializeObject(activeData), null, true);
                         PPTDownloadFileMsg msg2 = new PPTDownloadFileMsg
                         {
                             Id = file.Id,
@@ -610,10 +610,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                             MD5 = file.Md5,
                             ISource = 1
                         };
-                        Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-                        dictionary2.Add("type", PipeMsgType.ALLCloud);
-                        dictionary2.Add(PipeMsgType.CloudDownload.ToString(), msg2);
-                        PipeInterfaces.Instances().SendMsg(JsonConvert.SerializeObject(dictionary2), null, true);
+                        Dictionary<string, object> playData = new Dictionary<string, object>();
+                        playData.Add("type", PipeMsgType.ALLCloud);
+                        playData.Add(PipeMsgType.CloudDownload.ToString(), msg2);
+                        PipeInterfaces.Instances().SendMsg(JsonConvert.SerializeObject(playData), null, true);
                         // This gives the add-in time to start the deck before the board is
                         // reported as shown.
                         await Task.Delay(500);
