@@ -328,7 +328,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                             FirstMsg = SR.GetString(System.IO.Path.GetFileName(file.ActualPath)),
                             SecMsg = SR.GetString(result.Message),
                             Owner = TreeHelper.TryFindParent<DockPanel>(this),
-                            BtnType = (MessageBoxButton)5,
+                            BtnType = MsgInfo.Care,
                             BIcon = MessageBoxImage.Asterisk,
                             OkContent = SR.GetString("OK")
                         });

@@ -50,7 +50,7 @@ namespace Com.Zenvelin.Cloud.UIControl
             // sending the selection tracking event.
             if (sender != null)
             {
-                GernerMethod.SendDotModel((DotOperaType)3103, SelectFileType.In);
+                GernerMethod.SendDotModel(DotOperaType.SelectFile, SelectFileType.In);
             }
 
             CloudGlobal.Instance.CloudFileModels.ToList().ForEach(f =>
@@ -92,11 +92,11 @@ namespace Com.Zenvelin.Cloud.UIControl
             // since 0 equals 0.
             if (selectCount == CloudGlobal.Instance.CloudFileModels.Count)
             {
-                GernerMethod.SendDotModel((DotOperaType)3120, "全选");
+                GernerMethod.SendDotModel(DotOperaType.SelectFileCount, "全选");
             }
             else
             {
-                GernerMethod.SendDotModel((DotOperaType)3120, selectCount);
+                GernerMethod.SendDotModel(DotOperaType.SelectFileCount, selectCount);
             }
 
             log.Debug("Cloud CbSelectFile_Checked End");
@@ -209,7 +209,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                 {
                     (sender as TextBox).Text = string.IsNullOrEmpty(System.IO.Path.GetExtension(file.Name)) ? file.Name : file.Name.Replace(System.IO.Path.GetExtension(file.Name), "");
                     newFileName = file.Name;
-                    GernerMethod.SendDotModel((DotOperaType)3112, operaId);
+                    GernerMethod.SendDotModel(DotOperaType.CancleRenameFile, operaId);
                     return;
                 }
 
@@ -278,7 +278,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         CloudGlobal.Bll.UpdateById(file.ToSqlitModel());
                     }
 
-                    GernerMethod.SendDotModel((DotOperaType)3113, operaId);
+                    GernerMethod.SendDotModel(DotOperaType.CompleteRenameFile, operaId);
                 }
                 else
                 {
@@ -294,7 +294,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                     }
 
-                    GernerMethod.SendDotModel((DotOperaType)3114, operaId);
+                    GernerMethod.SendDotModel(DotOperaType.ErrorRenameFile, operaId);
                     MateMessageBox.Show(new MsgInfo()
                     {
                         FirstMsg = SR.GetString("云端重命名失败！"),
@@ -316,7 +316,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     OkContent = SR.GetString("OK")
                 });
                 log.Error("TxtName_LostFocus重命名：" + ex.ToString());
-                GernerMethod.SendDotModel((DotOperaType)3114, operaId);
+                GernerMethod.SendDotModel(DotOperaType.ErrorRenameFile, operaId);
             }
             finally
             {
@@ -356,7 +356,7 @@ namespace Com.Zenvelin.Cloud.UIControl
             if (!(bool)e.OldValue)
             {
                 operaId = Guid.NewGuid();
-                GernerMethod.SendDotModel((DotOperaType)3111, operaId);
+                GernerMethod.SendDotModel(DotOperaType.BgnRenameFile, operaId);
                 txt.Focus();
                 txt.SelectionStart = 0;
                 // The whole text is selected only for file items. Other data contexts just get the
@@ -717,7 +717,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         /// </summary>
         private void CbStyleTypeChanged(object sender, RoutedEventArgs e)
         {
-            GernerMethod.SendDotModel((DotOperaType)3115, cbStyleType.IsChecked == true ? 1 : 2);
+            GernerMethod.SendDotModel(DotOperaType.ChangeListType, cbStyleType.IsChecked == true ? 1 : 2);
         }
 
         private void Instance_DocumentStateChangeEvent(object sender, DocumentStateChangeModel e)

@@ -419,7 +419,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     FirstMsg = SR.GetString("确定删除该文件?"),
                     SecMsg = SR.GetString("将永久删除，不能撤销"),
                     Owner = TreeHelper.TryFindParent<DockPanel>(this),
-                    BtnType = (MessageBoxButton)6,
+                    BtnType = MsgInfo.CareCancle,
                     BIcon = MessageBoxImage.Question,
                     OkContent = SR.GetString("Delete")
                 }) == MessageBoxResult.OK)
