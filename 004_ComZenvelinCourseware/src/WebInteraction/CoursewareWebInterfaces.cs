@@ -193,7 +193,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     result = JsonConvert.DeserializeObject<ResultBase<List<SubjectsMsg>>>(await response.Content.ReadAsStringAsync());
                     // Code 2401 is the server's invalid-token code. The result is still returned
                     // to the caller after the notifications are sent.
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -231,7 +231,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<List<VersionsMsg>>>(await response.Content.ReadAsStringAsync());
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -267,7 +267,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<List<BooksMsg>>>(await response.Content.ReadAsStringAsync());
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -303,7 +303,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<List<ChaptersMsg>>>(await response.Content.ReadAsStringAsync());
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -342,7 +342,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<CoursewareCollection>>(await response.Content.ReadAsStringAsync());
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -378,7 +378,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<ResultBase<CoursewareModel>>(await response.Content.ReadAsStringAsync());
-                    if (result.Code == 2401)
+                    if (result.Code == ErrorCode.Unauthorized)
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(Token);
                         EventBus.GetInstance().AsycTriggerId(
@@ -1017,7 +1017,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
         {
             var result = await base.PostUrlMetod<T>(url, dict, contentType).ConfigureAwait(false);
 
-            if (result.Code == 2401)
+            if (result.Code == ErrorCode.Unauthorized)
             {
                 PipeInterfaces.Instances().PushTokenInvalid(Token);
             }
