@@ -421,16 +421,16 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                         else
                         {
-                            if (result.Code == (long)ErrorCode.Empty_CloundModel_Return)
+                            if (result.Code == ErrorCode.Empty_CloundModel_Return)
                             {
                                 return;
                             }
-                            else if (result.Code == (long)ErrorCode.Get_UploadId_Fail)
+                            else if (result.Code == ErrorCode.Get_UploadId_Fail)
                             {
                                 UnInitTimer();
                                 return;
                             }
-                            else if (result.Code == (long)ErrorCode.LocationNotExist)
+                            else if (result.Code == ErrorCode.LocationNotExist)
                             {
                                 log.Debug("GetListEnd：目录不存在，返回上一层级");
                                 isLastbreadPath = true;
