@@ -307,7 +307,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                     }
                 }
-                else if (result.Code == 1501L || result.Code == 1502L || result.Code == 1504L)
+                else if (result.Code == ErrorCode.UserSpaceNoEnough || result.Code == ErrorCode.SystemSpaceNoEnough || result.Code == ErrorCode.FolderNoExist)
                 {
                     FileUtil.DeleteFile(file.ActualPath, true);
                     if (!string.IsNullOrWhiteSpace(file.UploadId))
@@ -316,7 +316,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     }
                     GernerMethod.SendDotModel(DotOperaType.UPLOAD_FILE, 0, result.Message);
                     log.Info(string.Format("上传文件：{0}失败！原因：{1}", file.ActualPath, result.Message));
-                    if (result.Code != 1504L)
+                    if (result.Code != ErrorCode.FolderNoExist)
                     {
                         CloudGlobal.Instance.UploadListModels.Remove(file);
                         CloudGlobal.Instance.CloudFileModels.Remove(file);

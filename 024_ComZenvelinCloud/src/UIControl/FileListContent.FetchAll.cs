@@ -147,11 +147,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                     this.log.Debug("Cloud AllModel BeginInvoke End");
                 }), new object[0]);
             }
-            else if (resultTask.Code == 1601L)
+            else if (resultTask.Code == ErrorCode.NoUpateData)
             {
                 return;
             }
-            else if (resultTask.Code == 2401L)
+            else if (resultTask.Code == ErrorCode.Unauthorized)
             {
                 this.UnInitTimer();
             }

@@ -317,7 +317,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                 else
                 {
                     log.Info(model.ActualPath + ": 创建文件夹失败，" + dirResult.Message);
-                    if (dirResult.Code == 1505)
+                    if (dirResult.Code == ErrorCode.FolderRepeat)
                     {
                         model.HasSync = HasSync.Normal;
                         // Code 1505 reuses the Id of the folder that already exists, so the contents
@@ -326,7 +326,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         CloudGlobal.Bll.Add(model.ToSqlitModel());
                         return model.Id;
                     }
-                    else if (dirResult.Code == 1504)
+                    else if (dirResult.Code == ErrorCode.FolderNoExist)
                     {
                         // Code 1504 returns Id 0. Files placed under this model then get ParentId 0.
                         return 0;

@@ -206,7 +206,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             // ConfigureAwait(false) lets callers that block on .Result, such as MultipartComplete,
             // finish without needing the caller's synchronization context.
             var result = await base.PostUrlMetod<T>(url, dict, contentType).ConfigureAwait(false);
-            if (result.Code == 2401)
+            if (result.Code == ErrorCode.Unauthorized)
             {
                 PipeInterfaces.Instances().PushTokenInvalid(Token);
             }

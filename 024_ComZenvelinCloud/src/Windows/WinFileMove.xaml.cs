@@ -401,7 +401,7 @@ namespace Com.Zenvelin.Cloud.Windows
             {
                 // Code 1505 means a same-named folder already exists. The existing server id is
                 // adopted and the record is stored locally instead of failing.
-                if (1505 == obj.Result.Code)
+                if (Web.Model.ErrorCode.FolderRepeat == obj.Result.Code)
                 {
                     //存在同名
                     model.HasSync = HasSync.Normal;
@@ -412,7 +412,7 @@ namespace Com.Zenvelin.Cloud.Windows
                 this.log.Info(model.ActualPath + ": 创建文件夹失败，" + obj.Result.Message);
                 // Every failure except 1504 retries right away with no delay or limit, on the same
                 // background thread.
-                if (1504 != obj.Result.Code)
+                if (Web.Model.ErrorCode.FolderNoExist != obj.Result.Code)
                 {
                     this.CreateDir(model, dirName);
                 }
