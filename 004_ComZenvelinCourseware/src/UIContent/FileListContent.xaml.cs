@@ -1079,7 +1079,7 @@ namespace Com.Zenvelin.Courseware.UIContent
             }
 
             //文件下载失败
-            bool flag = true;
+            bool allExternalsDownloaded = true;
             // Externals are downloaded before the main file, and the first failure stops the rest
             // so that only one failure message is shown.
             if (externalResources.Count > 0)
@@ -1093,13 +1093,13 @@ namespace Com.Zenvelin.Courseware.UIContent
                     var resultPare = CoursewareWebInterfaces.Main.DownloadPart(item.SourceAddress, filePath, item);
                     if (!resultPare.Success)
                     {
-                        flag = false;
+                        allExternalsDownloaded = false;
                         log.Info("文件下载失败：" + resultPare.Message);
                         break;
                     }
                 }
             }
-            if (!flag)
+            if (!allExternalsDownloaded)
             {
                 if (wcMsgWin != null)
                 {
