@@ -282,8 +282,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     // A changed file that is open elsewhere cannot be replaced, so
                                     // the toolbar gets a FileInUsed failure and the user is asked
                                     // to close the PPT.
-                                    bool promit = IsFileInUse(file);
-                                    if (promit)
+                                    if (IsFileInUse(file))
                                     {
                                         log.Debug("文件在使用中...");
                                         var fileMsg = new PPTDownloadFileMsg
