@@ -106,7 +106,7 @@ namespace Com.Zenvelin.Courseware.ViewModels
                 string ext = System.IO.Path.GetExtension(this.Name).ToLower();
                 // This is a substring test on one joined string, not a list lookup: ".xls" matches
                 // because it lies inside ".xlsx". Partial matches such as ".do" also pass.
-                return this.IsThumbnail && ".doc.docx.txt.xls.xlsx.xlsm.xmsb.xmt.xmtx.xmtl.xmam".Contains(ext);
+                return this.IsThumbnail && ".doc.docx.txt.xls.xlsx.xlsm.xlsb.xlt.xltx.xltm.xlam".Contains(ext);
             }
         }
 
@@ -142,11 +142,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("Color.Rainbow.Green");
 
                     case ".png":
@@ -213,11 +213,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("icon_file_xls_2");
 
                     case ".png":
@@ -560,11 +560,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xlsx":
                     case ".xls":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SourceType.文档;
                     case ".png":
                     case ".jpg":
