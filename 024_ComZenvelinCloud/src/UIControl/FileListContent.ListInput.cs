@@ -516,11 +516,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                 case ".xls":
                 case ".xlsx":
                 case ".xlsm":
-                case ".xmsb":
-                case ".xmt":
-                case ".xmtx":
-                case ".xmtl":
-                case ".xmam":
+                case ".xlsb":
+                case ".xlt":
+                case ".xltx":
+                case ".xltm":
+                case ".xlam":
                     return SR.GetString("Color.Rainbow.Green");
                 case ".png":
                 case ".jpg":
@@ -578,11 +578,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                 case ".xls":
                 case ".xlsx":
                 case ".xlsm":
-                case ".xmsb":
-                case ".xmt":
-                case ".xmtx":
-                case ".xmtl":
-                case ".xmam":
+                case ".xlsb":
+                case ".xlt":
+                case ".xltx":
+                case ".xltm":
+                case ".xlam":
                     return SR.GetString("icon_file_xls_2");
                 case ".png":
                 case ".jpg":

@@ -633,7 +633,7 @@ namespace Com.Zenvelin.Cloud.ViewModels
                 // This is a substring test, not a list lookup. Any extension that appears inside
                 // the string matches, and an empty extension always matches. For example, ".doc"
                 // matches, and so does ".xl".
-                return IsThumbnail && ".doc.docx.txt.xls.xlsx.xlsm.xmsb.xmt.xmtx.xmtl.xmam".Contains(strTemp);
+                return IsThumbnail && ".doc.docx.txt.xls.xlsx.xlsm.xlsb.xlt.xltx.xltm.xlam".Contains(strTemp);
             }
         }
 
@@ -660,11 +660,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("Color.Rainbow.Green");
                     case ".png":
                     case ".jpg":
@@ -726,11 +726,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("icon_file_xls_2");
                     case ".png":
                     case ".jpg":
@@ -1124,11 +1124,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xlsx":
                     case ".xls":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SourceType.DocumentFile;
                     case ".png":
                     case ".jpg":

@@ -432,11 +432,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("Color.Rainbow.Green"); // xls绿色
                     case ".png":
                     case ".jpg":
@@ -499,11 +499,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("icon_file_xls_2");
                     case ".png":
                     case ".jpg":
@@ -889,11 +889,11 @@ namespace Com.Zenvelin.Cloud.ViewModels
                     case ".xlsx":
                     case ".xls":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SourceType.DocumentFile;
                     case ".png":
                     case ".jpg":
