@@ -236,11 +236,11 @@ namespace Com.Zenvelin.Cloud
             {
                 return;
             }
-            foreach (object obj in result.Content)
+            foreach (object upload in result.Content)
             {
                 // Each item is turned back into JSON text and read as a string map to get its
                 // uploadId.
-                string uploadId = JsonConvert.DeserializeObject<Dictionary<string, string>>(obj.ToString())["uploadId"].ToString();
+                string uploadId = JsonConvert.DeserializeObject<Dictionary<string, string>>(upload.ToString())["uploadId"].ToString();
                 // Each abort has its own try, so one failure is logged without stopping the rest.
                 try
                 {
@@ -278,8 +278,8 @@ namespace Com.Zenvelin.Cloud
             if (evData != null)
             {
                 Dictionary<string, object> dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(evData.EventParams);
-                object obj = null;
-                if (dict.TryGetValue("Token", out obj))
+                object tokenValue = null;
+                if (dict.TryGetValue("Token", out tokenValue))
                 {
                     string service = dict.GetValue("service", null)?.ToString() ?? "";
                     if (!string.IsNullOrWhiteSpace(service))
@@ -296,7 +296,7 @@ namespace Com.Zenvelin.Cloud
                     Constants.MqHostPort = int.Parse("0" + dict.GetValue("port", 0)?.ToString());
 
 
-                    string token = (obj ?? "").ToString();
+                    string token = (tokenValue ?? "").ToString();
                     if (!string.IsNullOrEmpty(token))
                     {
                         // The web client is updated and the callback sent only when the token

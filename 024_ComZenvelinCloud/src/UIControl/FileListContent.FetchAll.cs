@@ -171,12 +171,12 @@ namespace Com.Zenvelin.Cloud.UIControl
                 Request = RequestType.IsCloudOpened,
                 CloudInitialied = inited
             };
-            Dictionary<string, object> obj = new Dictionary<string, object>()
+            Dictionary<string, object> data = new Dictionary<string, object>()
              {
                  { "type", PipeMsgType.C_S_PPT_CourseWare},
                  { PipeMsgType.C_S_PPT_CourseWare.ToString(), reqMsg}
              };
-            PipeInterfaces.Instances().SendMsg(Newtonsoft.Json.JsonConvert.SerializeObject(obj));
+            PipeInterfaces.Instances().SendMsg(Newtonsoft.Json.JsonConvert.SerializeObject(data));
         }
         //网络异常时的提示框
         private bool ShowNetErrorMsg()

@@ -390,29 +390,29 @@ namespace Com.Zenvelin.Cloud.Windows
         /// <param name="dirName"></param>
         private void CreateDir(CloudFileModel model, string dirName)
         {
-            var obj = CloudDiskWebInterfaces.Main.UserDirCreate(model.ParentId, dirName);
-            if (obj.Result.Success)
+            var createTask = CloudDiskWebInterfaces.Main.UserDirCreate(model.ParentId, dirName);
+            if (createTask.Result.Success)
             {
-                model.Id = obj.Result.Content.Id;
+                model.Id = createTask.Result.Content.Id;
                 model.HasSync = HasSync.Normal;
-                model.LastModifiedDate = obj.Result.Content.LastModifiedDate;
+                model.LastModifiedDate = createTask.Result.Content.LastModifiedDate;
             }
             else
             {
                 // Code 1505 means a same-named folder already exists. The existing server id is
                 // adopted and the record is stored locally instead of failing.
-                if (Web.Model.ErrorCode.FolderRepeat == obj.Result.Code)
+                if (Web.Model.ErrorCode.FolderRepeat == createTask.Result.Code)
                 {
                     //存在同名
                     model.HasSync = HasSync.Normal;
-                    model.Id = obj.Result.Content.ExistFileId;
+                    model.Id = createTask.Result.Content.ExistFileId;
                     CloudGlobal.Bll.Add(model.ToSqlitModel());
                     return;
                 }
-                this.log.Info(model.ActualPath + ": 创建文件夹失败，" + obj.Result.Message);
+                this.log.Info(model.ActualPath + ": 创建文件夹失败，" + createTask.Result.Message);
                 // Every failure except 1504 retries right away with no delay or limit, on the same
                 // background thread.
-                if (Web.Model.ErrorCode.FolderNoExist != obj.Result.Code)
+                if (Web.Model.ErrorCode.FolderNoExist != createTask.Result.Code)
                 {
                     this.CreateDir(model, dirName);
                 }
