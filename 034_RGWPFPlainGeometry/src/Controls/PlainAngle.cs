@@ -468,10 +468,10 @@ namespace RG.WPF.PlainGeometry.Controls
 				base.Angle = 90.0;
 				return;
 			}
-			double num = Math.Abs(MathUtil.GetAngle(base.Target, base.Target.PrevPoint, base.Target.NextPoint));
+			double angle = Math.Abs(MathUtil.GetAngle(base.Target, base.Target.PrevPoint, base.Target.NextPoint));
 			// For polygons and unknown shapes, a hollow (reflex) vertex measures 360 minus the
 			// inner value. For example, 90 becomes 270.
-			base.Angle = ((base.Type != PlainGeometryType.Polygon && base.Type != PlainGeometryType.Unknown) ? num : (base.Target.IsHollowPoint ? (360.0 - num) : num));
+			base.Angle = ((base.Type != PlainGeometryType.Polygon && base.Type != PlainGeometryType.Unknown) ? angle : (base.Target.IsHollowPoint ? (360.0 - angle) : angle));
 		}
 
 		private void UpdateAngleValueSize()
@@ -503,20 +503,20 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		private void UpdateAngleTextLocation(Point location)
 		{
-			double num = (TextBlock.ActualWidth - 10.0 * base.GeometryDataTool.Scale) / 2.0;
-			double num2 = TextBlock.ActualHeight / 2.0;
+			double halfWidth = (TextBlock.ActualWidth - 10.0 * base.GeometryDataTool.Scale) / 2.0;
+			double halfHeight = TextBlock.ActualHeight / 2.0;
 			// With an unmeasured TextBlock at scale 1, (0 - 10) / 2 gives -5, so a fixed half
 			// width of 14 is used instead. A height of 0 likewise falls back to 18 times the
 			// scale.
-			if (num == -5.0)
+			if (halfWidth == -5.0)
 			{
-				num = 14.0;
+				halfWidth = 14.0;
 			}
-			if (num2 == 0.0)
+			if (halfHeight == 0.0)
 			{
-				num2 = 18.0 * base.GeometryDataTool.Scale;
+				halfHeight = 18.0 * base.GeometryDataTool.Scale;
 			}
-			AngleValueMargin = new Thickness(location.X - num, location.Y - num2, 0.0, 0.0);
+			AngleValueMargin = new Thickness(location.X - halfWidth, location.Y - halfHeight, 0.0, 0.0);
 			TextBlock.UpdateLayout();
 		}
 
@@ -542,24 +542,24 @@ namespace RG.WPF.PlainGeometry.Controls
 				}
 			}
 			angularBisector.Normalize();
-			double num = _arcSize.Width * base.Scale;
-			double num2 = _textMargin * base.Scale;
-			Point value = vectorOA * num + base.Target;
-			Point value2 = vectorOB * num + base.Target;
-			Point value3 = angularBisector * num2 + base.Target;
-			// At distance num times the square root of 2 along the bisector lies the far corner of
-			// a square with side num on the two edges. Example: for num 30 it is about 42.4 from
+			double arcRadius = _arcSize.Width * base.Scale;
+			double textDistance = _textMargin * base.Scale;
+			Point arcStart = vectorOA * arcRadius + base.Target;
+			Point arcEnd = vectorOB * arcRadius + base.Target;
+			Point textLocation = angularBisector * textDistance + base.Target;
+			// At distance arcRadius times the square root of 2 along the bisector lies the far corner of
+			// a square with side arcRadius on the two edges. Example: for arcRadius 30 it is about 42.4 from
 			// the vertex.
-			Point value4 = angularBisector * num * Math.Sqrt(2.0) + base.Target;
+			Point squareCorner = angularBisector * arcRadius * Math.Sqrt(2.0) + base.Target;
 			if (Angle == 90.0)
 			{
 				// The right-angle figure and the arc figure share _line1 and _line2, so only the
 				// figure matching the current branch has correct points. _line2 ends at the square
 				// corner here, but at the vertex in the arc branch.
 				_rightPathFigure.StartPoint = base.Target.Point;
-				_line1.Point = value;
-				_rightLine.Point = value4;
-				_line2.Point = value2;
+				_line1.Point = arcStart;
+				_rightLine.Point = squareCorner;
+				_line2.Point = arcEnd;
 			}
 			else
 			{
@@ -569,45 +569,45 @@ namespace RG.WPF.PlainGeometry.Controls
 				// Angles over 180 need the large arc between the same two end points.
 				_arcSegment.IsLargeArc = (Angle > 180.0);
 				_arcPathFigure.StartPoint = base.Target.Point;
-				_line1.Point = value;
-				_arcSegment.Size = new Size(num, num);
-				_arcSegment.Point = value2;
+				_line1.Point = arcStart;
+				_arcSegment.Size = new Size(arcRadius, arcRadius);
+				_arcSegment.Point = arcEnd;
 				_line2.Point = base.Target.Point;
 				// The circle is only shown at 360, where an arc from a point back to itself would
 				// draw nothing.
 				CircleGeometry.Center = base.Target.Point;
-				CircleGeometry.RadiusX = num;
-				CircleGeometry.RadiusY = num;
+				CircleGeometry.RadiusX = arcRadius;
+				CircleGeometry.RadiusY = arcRadius;
 			}
-			UpdateAngleTextLocation(value3);
+			UpdateAngleTextLocation(textLocation);
 			RefreshGeometry();
 		}
 
 		private bool CheckAngleHit(PlainPoint plainPoint0, PlainPoint plainPointA, PlainPoint plainPointB, ref Point hitPoint)
 		{
-			Point point = plainPoint0.Point;
-			Point point2 = plainPointA.Point;
-			Point point3 = plainPointB.Point;
+			Point vertex = plainPoint0.Point;
+			Point pointA = plainPointA.Point;
+			Point pointB = plainPointB.Point;
 			// A vertex lies on the circle whose diameter joins its neighbours exactly when its
 			// angle is 90. A vertex within MediumHitGap of that circle snaps onto it. It does not
 			// snap when it is already within 0.5, or when it is 50 or less from the center.
-			Point point4 = new Point((point2.X + point3.X) / 2.0, (point2.Y + point3.Y) / 2.0);
-			double num = (point2 - point3).Length / 2.0;
-			Vector vector = point - point4;
+			Point center = new Point((pointA.X + pointB.X) / 2.0, (pointA.Y + pointB.Y) / 2.0);
+			double radius = (pointA - pointB).Length / 2.0;
+			Vector vector = vertex - center;
 			double length = vector.Length;
-			bool flag = Math.Abs(length - num) >= 0.5 && Math.Abs(length - num) < GlobalConstants.MediumHitGap && length > 50.0;
-			if (flag)
+			bool isHit = Math.Abs(length - radius) >= 0.5 && Math.Abs(length - radius) < GlobalConstants.MediumHitGap && length > 50.0;
+			if (isHit)
 			{
 				vector.Normalize();
-				hitPoint = vector * num + point4;
+				hitPoint = vector * radius + center;
 			}
 			// With three points or fewer the shape is treated as a triangle, so no
 			// further-neighbour candidates are tried.
 			if (base.GeometryDataTool.PlainPoints.Count <= 3)
 			{
-				return CheckAngleHitForTriangle(flag, plainPoint0, plainPointA, plainPointB, ref hitPoint);
+				return CheckAngleHitForTriangle(isHit, plainPoint0, plainPointA, plainPointB, ref hitPoint);
 			}
-			return CheckAngleHitForOther(flag, ref hitPoint);
+			return CheckAngleHitForOther(isHit, ref hitPoint);
 		}
 
 		private bool CheckAngleHitForOther(bool isHit, ref Point hitPoint)
@@ -616,27 +616,27 @@ namespace RG.WPF.PlainGeometry.Controls
 			PlainPoint prevPoint = base.Target.PrevPoint;
 			PlainPoint nextPoint2 = nextPoint.NextPoint;
 			PlainPoint prevPoint2 = prevPoint.PrevPoint;
-			Vector value = nextPoint2 - nextPoint;
-			Vector value2 = prevPoint2 - prevPoint;
-			Vector vector = value;
-			Vector vector2 = value2;
-			vector.Normalize();
-			vector2.Normalize();
-			Vector value3 = nextPoint - prevPoint;
+			Vector nextEdge = nextPoint2 - nextPoint;
+			Vector prevEdge = prevPoint2 - prevPoint;
+			Vector nextDirection = nextEdge;
+			Vector prevDirection = prevEdge;
+			nextDirection.Normalize();
+			prevDirection.Normalize();
+			Vector prevToNext = nextPoint - prevPoint;
 			// Candidate snap positions are built from the edges beyond each neighbour. A candidate
 			// within MediumHitGap of the vertex wins, the next-side one first. Otherwise the
 			// triangle checks follow.
-			Point value4 = nextPoint - value3 * value2 / value2.Length * vector2;
-			Vector value5 = prevPoint - nextPoint;
-			Point value6 = prevPoint - value5 * value / value.Length * vector;
-			if ((base.Target - value4).Length <= GlobalConstants.MediumHitGap)
+			Point nextSideSnap = nextPoint - prevToNext * prevEdge / prevEdge.Length * prevDirection;
+			Vector nextToPrev = prevPoint - nextPoint;
+			Point prevSideSnap = prevPoint - nextToPrev * nextEdge / nextEdge.Length * nextDirection;
+			if ((base.Target - nextSideSnap).Length <= GlobalConstants.MediumHitGap)
 			{
-				hitPoint = value4;
+				hitPoint = nextSideSnap;
 				return true;
 			}
-			if ((base.Target - value6).Length <= GlobalConstants.MediumHitGap)
+			if ((base.Target - prevSideSnap).Length <= GlobalConstants.MediumHitGap)
 			{
-				hitPoint = value6;
+				hitPoint = prevSideSnap;
 				return true;
 			}
 			return CheckAngleHitForTriangle(isHit, base.Target, nextPoint, prevPoint, ref hitPoint);
@@ -682,30 +682,30 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		private void OtherPointAngleHit(Point point0, Point pointA, Point pointB, ref Point hitPoint, ref bool isHit)
 		{
-			Vector vector = pointA - point0;
-			double length = vector.Length;
-			Vector vector2 = pointA - pointB;
+			Vector vectorOA = pointA - point0;
+			double length = vectorOA.Length;
+			Vector vectorBA = pointA - pointB;
 			// Moving from A by the length OA along either perpendicular to AB would give a right
 			// angle at A. The vertex snaps to the first such point within MediumHitGap.
-			Vector vector3 = new Vector(vector2.Y, 0.0 - vector2.X);
-			Vector vector4 = new Vector(0.0 - vector2.Y, vector2.X);
-			vector3.Normalize();
-			vector4.Normalize();
-			Point point = vector3 * length + pointA;
-			Point point2 = vector4 * length + pointA;
+			Vector perpendicular1 = new Vector(vectorBA.Y, 0.0 - vectorBA.X);
+			Vector perpendicular2 = new Vector(0.0 - vectorBA.Y, vectorBA.X);
+			perpendicular1.Normalize();
+			perpendicular2.Normalize();
+			Point snapPoint1 = perpendicular1 * length + pointA;
+			Point snapPoint2 = perpendicular2 * length + pointA;
 			// Edges shorter than 60 are never snapped.
-			if (vector.Length < 60.0)
+			if (vectorOA.Length < 60.0)
 			{
 				return;
 			}
-			if (Math.Abs((point - point0).Length) < GlobalConstants.MediumHitGap)
+			if (Math.Abs((snapPoint1 - point0).Length) < GlobalConstants.MediumHitGap)
 			{
-				hitPoint = point;
+				hitPoint = snapPoint1;
 				isHit = true;
 			}
-			else if (Math.Abs((point2 - point0).Length) < GlobalConstants.MediumHitGap)
+			else if (Math.Abs((snapPoint2 - point0).Length) < GlobalConstants.MediumHitGap)
 			{
-				hitPoint = point2;
+				hitPoint = snapPoint2;
 				isHit = true;
 			}
 		}
