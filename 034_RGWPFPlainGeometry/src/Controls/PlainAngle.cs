@@ -249,7 +249,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			if (_stylusId == -1)
 			{
 				_stylusId = e.StylusDevice.Id;
-				LogUtil.Log.Debug((object)("PlainAngle - OnStylusDown " + _stylusId));
+				LogUtil.Log.Debug("PlainAngle - OnStylusDown " + _stylusId);
 				Down(e.GetPosition(base.GeometryDataTool.Container));
 			}
 		}
@@ -267,7 +267,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			base.OnStylusMove(e);
 			if (e.StylusDevice.Id == _stylusId)
 			{
-				LogUtil.Log.Debug((object)"PlainAngle - OnStylusMove");
+				LogUtil.Log.Debug("PlainAngle - OnStylusMove");
 				Move(e.GetPosition(base.GeometryDataTool.Container));
 			}
 		}
@@ -371,12 +371,12 @@ namespace RG.WPF.PlainGeometry.Controls
 				{
 					return;
 				}
-				LogUtil.Log.Debug((object)$"PlainAngle - Move {curPoint} {_downPoint}");
-				LogUtil.Log.Debug((object)("IsEqual" + VectorUtil.IsEqual(curPoint, _downPoint, 2.5).ToString()));
+				LogUtil.Log.Debug($"PlainAngle - Move {curPoint} {_downPoint}");
+				LogUtil.Log.Debug("IsEqual" + VectorUtil.IsEqual(curPoint, _downPoint, 2.5).ToString());
 				// Movement of up to 2.5 units from the down point still counts as a tap.
 				if (VectorUtil.IsEqual(curPoint, _downPoint, 2.5))
 				{
-					LogUtil.Log.Debug((object)"PlainAngle - Move 两点误差在2.5以内");
+					LogUtil.Log.Debug("PlainAngle - Move 两点误差在2.5以内");
 					return;
 				}
 				// Once the press becomes a drag, the toggle is reverted and the record is dropped,
@@ -712,7 +712,7 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		private void Init()
 		{
-			LogUtil.Log.Debug((object)"PlainAngle Init Start");
+			LogUtil.Log.Debug("PlainAngle Init Start");
 			_line1 = new LineSegment();
 			_line2 = new LineSegment();
 			_rightLine = new LineSegment();
@@ -732,7 +732,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			_arcGeometry.Figures.Add(_arcPathFigure);
 			_rightGeometry = new PathGeometry();
 			_rightGeometry.Figures.Add(_rightPathFigure);
-			LogUtil.Log.Debug((object)"PlainAngle Init End");
+			LogUtil.Log.Debug("PlainAngle Init End");
 		}
 
 		private void RefreshGeometry()
