@@ -48,7 +48,7 @@ namespace RG.WPF.PlainGeometry.Controls
 
 		private Size _arcSize = Size42;
 
-		private double _textMargin = 56.0;
+		private double _textMargin = TextMargin56;
 
 		private TextBlock _textBlock;
 
@@ -482,22 +482,22 @@ namespace RG.WPF.PlainGeometry.Controls
 			if (base.Angle == 90.0)
 			{
 				_arcSize = Size30;
-				_textMargin = 73.0;
+				_textMargin = TextMargin73;
 			}
 			else if (base.Angle <= 23.0)
 			{
 				_arcSize = Size60;
-				_textMargin = 88.0;
+				_textMargin = TextMargin88;
 			}
 			else if (base.Angle <= 99.0)
 			{
 				_arcSize = Size42;
-				_textMargin = 70.0;
+				_textMargin = TextMargin70;
 			}
 			else if (base.Angle <= 360.0)
 			{
 				_arcSize = Size42;
-				_textMargin = 74.0;
+				_textMargin = TextMargin74;
 			}
 		}
 
