@@ -418,7 +418,7 @@ namespace RG.WPF.PlainGeometry.Controls
             this.StopRecord();
             // ColorConverter.ConvertFromString throws a FormatException for an unrecognized colour
             // string.
-            this.LineBrush = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString(info.LineBrush));
+            this.LineBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(info.LineBrush));
             this.LineStyle = info.LineStyle;
             this.ResumeRecord();
             // Radii are recomputed from the restored points, and only after Points is assigned,

@@ -225,7 +225,7 @@ namespace RG.WPF.PlainGeometry.Controls
 
                 Vector v = line.EndPoint - line.BgnPoint;
                 Vector y1 = new Vector(v.Y, -v.X);
-                double s = Vector.AngleBetween(new Vector(0, -1), (Vector)y1);
+                double s = Vector.AngleBetween(new Vector(0, -1), y1);
 
                 SizeGripRotateHandler.RenderTransform = new RotateTransform(s);
             }
