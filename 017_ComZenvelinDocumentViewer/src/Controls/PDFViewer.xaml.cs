@@ -20,15 +20,15 @@ namespace Com.Zenvelin.DocumentViewer.Controls
         /// <summary>
         /// 边距
         /// </summary>
-        public static readonly DependencyProperty PageMarginProperty = DependencyProperty.Register("PageMargin", typeof(Thickness), typeof(PDFViewer), new PropertyMetadata(((Thickness)new Thickness(0, 0, 0, 12))));
+        public static readonly DependencyProperty PageMarginProperty = DependencyProperty.Register("PageMargin", typeof(Thickness), typeof(PDFViewer), new PropertyMetadata(new Thickness(0, 0, 0, 12)));
         /// <summary>
         /// 每次点击改变的缩放比例
         /// </summary>
-        public static readonly DependencyProperty ZoomStepProperty = DependencyProperty.Register("ZoomStep", typeof(double), typeof(PDFViewer), new PropertyMetadata(((double)0.5d)));
+        public static readonly DependencyProperty ZoomStepProperty = DependencyProperty.Register("ZoomStep", typeof(double), typeof(PDFViewer), new PropertyMetadata(0.5d));
 
-        public static readonly DependencyProperty MinZoomValueProperty = DependencyProperty.Register("MinZoomValue", typeof(double), typeof(PDFViewer), new PropertyMetadata((double)0.25d));
+        public static readonly DependencyProperty MinZoomValueProperty = DependencyProperty.Register("MinZoomValue", typeof(double), typeof(PDFViewer), new PropertyMetadata(0.25d));
 
-        public static readonly DependencyProperty MaxZoomValueProperty = DependencyProperty.Register("MaxZoomValue", typeof(double), typeof(PDFViewer), new PropertyMetadata((double)5d));
+        public static readonly DependencyProperty MaxZoomValueProperty = DependencyProperty.Register("MaxZoomValue", typeof(double), typeof(PDFViewer), new PropertyMetadata(5d));
 
         /// <summary>
         /// There is no change callback. This control reads ViewType only when it computes row
@@ -39,11 +39,11 @@ namespace Com.Zenvelin.DocumentViewer.Controls
 
         public static readonly DependencyProperty RotationProperty = DependencyProperty.Register("Rotation", typeof(PdfRotation), typeof(PDFViewer), new PropertyMetadata(PdfRotation.Rotate0));
 
-        public static readonly DependencyProperty RowPageCountProperty = DependencyProperty.Register("RowPageCount", typeof(int), typeof(PDFViewer), new PropertyMetadata((object)1));
+        public static readonly DependencyProperty RowPageCountProperty = DependencyProperty.Register("RowPageCount", typeof(int), typeof(PDFViewer), new PropertyMetadata(1));
 
         public static readonly DependencyProperty ZoomTypeProperty = DependencyProperty.Register("ZoomType", typeof(ZoomType), typeof(PDFViewer), new PropertyMetadata(ZoomType.FitToHeight, OnZoomTypeChanged));
 
-        public static readonly DependencyProperty MinPagesVisibilityProperty = DependencyProperty.Register("MinPagesVisibility", typeof(int), typeof(PDFViewer), new PropertyMetadata((object)1));
+        public static readonly DependencyProperty MinPagesVisibilityProperty = DependencyProperty.Register("MinPagesVisibility", typeof(int), typeof(PDFViewer), new PropertyMetadata(1));
 
         public event EventHandler OpenPDFSuccessed;
         public event EventHandler PDFLoaded;
