@@ -554,7 +554,7 @@ namespace RG.WPF.Math.Controls
                             WaitingBox.ShowTransparent(TreeHelper.TryFindParent<Window>(this), SR.GetString("正在加载网络画板列表...."));
                             // The list is taken from response.content.data; a missing key throws
                             // and is logged below.
-                            observableCollection=(ObservableCollection<ResourceModel>)jsonResult["response"]["content"]["data"].ToObject<ObservableCollection<ResourceModel>>();
+                            observableCollection=jsonResult["response"]["content"]["data"].ToObject<ObservableCollection<ResourceModel>>();
                         }
                         else
                         {
