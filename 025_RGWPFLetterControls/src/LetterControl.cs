@@ -140,7 +140,7 @@ namespace RG.WPF.Letter.Controls
                 string str = "";
                 foreach (LetterTextBox tb in Items)
                 {
-                    str += ((TextBox) tb).Text + "\n";
+                    str += tb.Text + "\n";
                 }
                 return str;
             }
@@ -508,7 +508,7 @@ namespace RG.WPF.Letter.Controls
                 // The animation works on a clone. ResetHandWriting can therefore clear
                 // HandWrittingGeometry right after this call without disturbing the running
                 // animation.
-                AnimationPath.Data = (Geometry)HandWrittingGeometry.Clone();
+                AnimationPath.Data = HandWrittingGeometry.Clone();
                 AnimationPath.Opacity = 1.0;
 
                 var p = letter.GetCaretLocation();
@@ -1309,9 +1309,9 @@ namespace RG.WPF.Letter.Controls
         {
             LetterControl control = new LetterControl();
             control.Items.Clear();
-            foreach (LetterTextBox item in Items as ItemCollection)
+            foreach (LetterTextBox item in Items)
             {
-                control.Items.Add(new LetterTextBox { Text = (item as LetterTextBox).Text });
+                control.Items.Add(new LetterTextBox { Text = item.Text });
             }
             return control;
         }
