@@ -55,11 +55,11 @@ namespace Com.Zenvelin.DocumentViewer.Helper
                 // are not seen here. ScreenSize below reads the bounds again on every call.
                 if (scalSize.Width == 0)
                 {
-                    double a = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;//当前分辨率宽度
-                    double b = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;//当前分辨率高度
+                    double width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;//当前分辨率宽度
+                    double height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;//当前分辨率高度
                     // For example, 2560×1440 gives 1.3333 and 1.3333, and 1920×1080 gives 1 and 1.
-                    float x = (float)Math.Round(a / 1920.0, 4);
-                    float y = (float)Math.Round(b / 1080.0, 4);
+                    float x = (float)Math.Round(width / 1920.0, 4);
+                    float y = (float)Math.Round(height / 1080.0, 4);
                     scalSize = new Size(x, y);
                 }
                 return scalSize;
