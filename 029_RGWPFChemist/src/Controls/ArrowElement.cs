@@ -14,7 +14,7 @@ namespace RG.WPF.Chemist.Controls
     public class ArrowElement : FrameworkElement
     {
         #region 常量
-        private static readonly Pen StandardPen = new Pen(ResUtil.TextMainBrush, 2)
+        private static readonly Pen StandardPen = new Pen(ResUtil.TextMainBrush, StandardPenThickness)
         {
             LineJoin = PenLineJoin.Round,
             EndLineCap = PenLineCap.Round,
@@ -28,7 +28,7 @@ namespace RG.WPF.Chemist.Controls
         /// </summary>
         public static readonly Dictionary<Brush, Dictionary<double, Pen>> Pens = new Dictionary<Brush, Dictionary<double, Pen>>
         {
-            { ResUtil.TextMainBrush, new Dictionary<double, Pen>{ {2, StandardPen} } }
+            { ResUtil.TextMainBrush, new Dictionary<double, Pen>{ {StandardPenThickness, StandardPen} } }
         };
 
         public const double StandardPenThickness = 2D;

@@ -49,7 +49,7 @@ namespace RG.WPF.Chemist.Models
                 default:
                     this.UpdateGeometry(point, fontSize);
                     // Stroke width scales from 2 at a font size of 24.
-                    Pen pen = ArrowElement.UpdatePen(2 * fontSize / 24, foreground);
+                    Pen pen = ArrowElement.UpdatePen(ArrowElement.StandardPenThickness * fontSize / ArrowElement.StandardFontSize, foreground);
                     dcx.DrawGeometry(null, pen, _pathGeometry);
                     break;
             }
