@@ -161,9 +161,9 @@ namespace RG.WPF.PlainGeometry.Controls
             var vector = arcGeometry.WorldCenter - worldCenter;
             double length = vector.Length;
             bool isContact = false;
-            // Centre-to-centre snapping uses a fixed 20 unit radius, not
-            // GlobalConstants.SmallHitGap as the point snaps do.
-            if (length <= 20)
+            // Centre-to-centre snapping uses GlobalConstants.MediumHitGap (20 units), not
+            // GlobalConstants.SmallHitGap.
+            if (length <= GlobalConstants.MediumHitGap)
             {
                 isContact = true;
             }

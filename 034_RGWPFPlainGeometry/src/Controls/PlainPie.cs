@@ -491,7 +491,7 @@ namespace RG.WPF.PlainGeometry.Controls
                     LogUtil.Log.Debug($"Angle:360 不在减小的一侧");
                     return false;
                 }
-                if ((calcPoint - lastPoint).Length > 20)
+                if ((calcPoint - lastPoint).Length > GlobalConstants.MediumHitGap)
                 {
                     LogUtil.Log.Debug($"Angle:360 距离太远了");
                     return false;

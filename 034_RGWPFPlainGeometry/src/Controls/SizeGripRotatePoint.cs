@@ -309,7 +309,7 @@ namespace RG.WPF.PlainGeometry.Controls
 			var length = (targetPoint - point).Length;
 			// minLength carries the best distance so far, so only a strictly nearer point replaces
 			// the previous hit.
-			if (length <= 20 && length < minLength)
+			if (length <= GlobalConstants.MediumHitGap && length < minLength)
 			{
 				minLength = length;
 				return true;
@@ -320,7 +320,7 @@ namespace RG.WPF.PlainGeometry.Controls
 		private bool IsHit(Point point, Point screenPoint, out Point targetPoint)
 		{
 			targetPoint = SizeGrip.Instance.Owner.PointFromScreen(screenPoint);
-			return (targetPoint - point).Length <= 20;
+			return (targetPoint - point).Length <= GlobalConstants.MediumHitGap;
 		}
 	}
 }
