@@ -575,20 +575,20 @@ namespace RG.WPF.Letter.Controls
 
             // Points are serialized as "x,y," pairs with a trailing comma, separators included.
             // For example, (10,20),(11,22) and the end mark give "10,20,11,22,-1,0,".
-            string sk = "";
+            string pointsText = "";
             for (int i = 0; i < regconizePointList.Count; i++)
             {
-                sk += ((Point)regconizePointList[i]).X.ToString();
-                sk += ",";
-                sk += ((Point)regconizePointList[i]).Y.ToString();
-                sk += ",";
+                pointsText += ((Point)regconizePointList[i]).X.ToString();
+                pointsText += ",";
+                pointsText += ((Point)regconizePointList[i]).Y.ToString();
+                pointsText += ",";
             }
             Task.Run(() =>
             {
                 try
                 {
                     token.ThrowIfCancellationRequested();
-                    var result = AIHttpHelper.Recognize(sk, "en");
+                    var result = AIHttpHelper.Recognize(pointsText, "en");
                     // This is checked again after the blocking call, because new ink may have
                     // arrived while the service was answering.
                     token.ThrowIfCancellationRequested();
