@@ -174,9 +174,9 @@ namespace RG.WPF.PlainGeometry.Controls
             // OnOperated is not raised. Inside the Bound it is swallowed.
             if (Mode == PlainGeometryMode.DragGeometry && _stylusId != -1 && _stylusId != e.StylusDevice.Id)
             {
-                System.Windows.Point scr2 = e.GetPosition(this);
+                System.Windows.Point point = e.GetPosition(this);
 
-                if (scr2.X > Bound.Right || scr2.X < Bound.Left || scr2.Y > Bound.Bottom || scr2.Y < Bound.Top)
+                if (point.X > Bound.Right || point.X < Bound.Left || point.Y > Bound.Bottom || point.Y < Bound.Top)
                 {
                     isDowns = true;
                     _isOperating = false;
