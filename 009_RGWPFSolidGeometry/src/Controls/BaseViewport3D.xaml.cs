@@ -89,7 +89,7 @@ namespace RG.WPF.SolidGeometry.Controls
         protected OrthographicCamera mainCamera, rotateCamera;
         #endregion
         #region 动画
-        protected AutoResetEvent auto = new AutoResetEvent(false);
+        protected AutoResetEvent frameChanged = new AutoResetEvent(false);
         #endregion
         #endregion
         #region 属性
@@ -148,7 +148,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 // In fast-forward mode the completed handler waits on this event before it raises
                 // OnStoryboardCompleted, so each frame change releases that wait.
                 if (view.IsFastforward)
-                    view.auto.Set();
+                    view.frameChanged.Set();
             }
         }
         #endregion
@@ -596,9 +596,9 @@ namespace RG.WPF.SolidGeometry.Controls
                 {
                     Task.Run(() =>
                     {
-                        // Blocks a pool thread until a frame change signals auto. Completion is
+                        // Blocks a pool thread until a frame change signals frameChanged. Completion is
                         // then marshalled back to the UI thread.
-                        auto.WaitOne();
+                        frameChanged.WaitOne();
                         this.Dispatcher.Invoke(() =>
                         {
                             OnStoryboardCompleted?.Invoke();
@@ -625,7 +625,7 @@ namespace RG.WPF.SolidGeometry.Controls
             {
                 Task.Run(() =>
                 {
-                    auto.WaitOne();
+                    frameChanged.WaitOne();
                     this.Dispatcher.Invoke(() =>
                     {
                         OnStoryboardCompleted?.Invoke();
@@ -1041,7 +1041,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 Update(mainCamera, endUpDirection, endLookDirection);
                 AnimationFrame = 1;
                 // The completed handler is called directly. With IsFastforward set, it waits for a
-                // frame change through auto before notifying.
+                // frame change through frameChanged before notifying.
                 ExpandStoryboard_Completed(null, null);
             }
             else

@@ -32,7 +32,7 @@ namespace RG.WPF.SolidGeometry.Controls
             var atan = Math.Atan(h / r);
 
             // duration runs from 0 to atan as Duration goes from 0 to 1. L * cosDuration goes from
-            // r, the base radius, up to L, the flat sector. num keeps the rim length at 2*pi*r:
+            // r, the base radius, up to L, the flat sector. sectorAngle keeps the rim length at 2*pi*r:
             // 2*pi at first, then 2*pi*3/5 = 1.2*pi for r = 3, L = 5.
             var duration = atan * Duration;
             var cosDuration = Math.Cos(atan - duration);
@@ -40,7 +40,7 @@ namespace RG.WPF.SolidGeometry.Controls
             var sinDurationR = Math.Sin(duration);
             var f = r * r + h * h;
             var L = Math.Sqrt(f);
-            var num = 2 * Math.PI * r / (L * cosDuration);
+            var sectorAngle = 2 * Math.PI * r / (L * cosDuration);
             string points = "";
             string triangleIndices = "";
 
@@ -49,9 +49,9 @@ namespace RG.WPF.SolidGeometry.Controls
             Point3D last = new Point3D(0, y, 0);
             for (int k = 0; k <= cycleCou; k++)
             {
-                // rad falls from -pi/2 + num/2 at k = 0 to -pi/2 at k = 45, then climbs back. The
+                // rad falls from -pi/2 + sectorAngle/2 at k = 0 to -pi/2 at k = 45, then climbs back. The
                 // dz sign flip mirrors the two halves.
-                double rad = -Math.PI / 2 + num * (Math.Abs(middleCou - k) / (double)cycleCou);
+                double rad = -Math.PI / 2 + sectorAngle * (Math.Abs(middleCou - k) / (double)cycleCou);
                 var cosRad = Math.Cos(rad);
                 var sinRad = Math.Sin(rad);
                 var dz = L * cosDuration * cosRad * (k < middleCou ? -1 : 1);

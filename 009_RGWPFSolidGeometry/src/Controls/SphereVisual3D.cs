@@ -173,31 +173,31 @@ namespace RG.WPF.SolidGeometry.Controls
                 var point = ray3;
 
 
-                var flag = true;
+                var canMove = true;
                 // When Value is exactly 4 the handle only moves on when the first non-zero
                 // component of the offset from Position is negative, so Value cannot grow past 4
                 // in that direction.
                 if (this.Value == 4)
                 {
                    
-                    flag = false;
+                    canMove = false;
                     var dir = point - Position;
                     if (dir.X != 0 && dir.X < 0)
                     {
-                        flag = true;
+                        canMove = true;
                     }
                     else if (dir.Y != 0 && dir.Y < 0)
                     {
-                        flag = true;
+                        canMove = true;
                     }
                     else if (dir.Z != 0 && dir.Z < 0)
                     {
-                        flag = true;
+                        canMove = true;
                     }
 
                 }
                 //点移动
-                if (flag)
+                if (canMove)
                 {
                     //获取移动的距离 局部空间
                     var dir = Visual3DUtil.ToLocal(this, ray4.Value) - this.lastPoint;
@@ -252,16 +252,16 @@ namespace RG.WPF.SolidGeometry.Controls
             builder.AddSphere(Position, Radius, 32, 32);
 
 
-            var builder2 = new MeshBuilder();
+            var hotspotBuilder = new MeshBuilder();
             // With Hotspot off, the second mesh is built empty so that _hotspotBands still gets a
             // geometry.
             if (Hotspot)
             {
-                builder2.AddSphere(Position, 0.12, 32, 32);
+                hotspotBuilder.AddSphere(Position, 0.12, 32, 32);
             }
 
             MainBands.Geometry = builder.ToMesh(true);
-            _hotspotBands.Geometry = builder2.ToMesh(true);
+            _hotspotBands.Geometry = hotspotBuilder.ToMesh(true);
         }
         /// <summary>
         /// 球的样式

@@ -229,9 +229,9 @@ namespace RG.WPF.SolidGeometry.Model
                     .Where(p => Enumerable.Range(0, 4).Any(k => Corner(parent, k) == p)).ToList();
                 Vector3D axis = shared[1] - shared[0];
                 Point3D middle = shared[0] + axis / 2;
-                var test = Matrix3D.Identity;
-                test.RotateAt(new Quaternion(axis, 90), middle);
-                double sign = Vector3D.DotProduct(test.Transform(Center(face)) - middle, Center(parent) - middle) < 0 ? 1 : -1;
+                var trialRotation = Matrix3D.Identity;
+                trialRotation.RotateAt(new Quaternion(axis, 90), middle);
+                double sign = Vector3D.DotProduct(trialRotation.Transform(Center(face)) - middle, Center(parent) - middle) < 0 ? 1 : -1;
                 matrix.RotateAt(new Quaternion(axis, sign * 90 * Duration), middle);
                 matrix.Append(GetFaceTransform(parent, net, matrices));
             }
