@@ -38,8 +38,7 @@ namespace RG.WPF.SolidGeometry.Controls
             var cosDuration = Math.Cos(atan - duration);
             var cosDurationR = Math.Cos(duration);
             var sinDurationR = Math.Sin(duration);
-            var f = r * r + h * h;
-            var L = Math.Sqrt(f);
+            var L = Math.Sqrt(r * r + h * h);
             var sectorAngle = 2 * Math.PI * r / (L * cosDuration);
             string points = "";
             string triangleIndices = "";

@@ -227,8 +227,7 @@ namespace RG.WPF.SolidGeometry.Controls
             var position1 = Visual3DUtil.ToWorld(this, this.Position);
             var dl = Visual3DUtil.ToWorld(this, this.Direction);//点击后是沿着的边方向
 
-            var result = new Ray3D(position1, dl).GetNearest(pLocal.Value);
-            return result;
+            return new Ray3D(position1, dl).GetNearest(pLocal.Value);
         }
         /// <summary>
         /// 获取平面坐标系的投影点

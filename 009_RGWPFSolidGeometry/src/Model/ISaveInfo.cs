@@ -37,11 +37,9 @@ namespace RG.WPF.SolidGeometry.Model
             // Properties are read from src's runtime type and written to des. des must have every
             // one of them as a writable property, or SetValue throws.
             var properties = src.GetType().GetProperties();
-            object obj;
             foreach (var item in properties)
             {
-                obj = item.GetValue(src);
-                item.SetValue(des, obj);
+                item.SetValue(des, item.GetValue(src));
             }
         }
 
