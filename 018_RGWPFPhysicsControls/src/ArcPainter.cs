@@ -71,9 +71,9 @@ namespace RG.WPF.Physics.Controls
         }
         private static void OnAngleToChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as ArcPainter;
+            var painter = d as ArcPainter;
 
-            obj.InvalidateVisual();
+            painter.InvalidateVisual();
         }
     }
 }

@@ -207,12 +207,12 @@ namespace RG.WPF.Physics.Controls
             // and YMin -5, and speeds 2 and 6 give YMax 6 and YMin 0.
             YMax = Convert.ToInt32(Math.Max(initial_speed, current_speed));
             YMin = Convert.ToInt32(Math.Min(initial_speed, current_speed));
-            int temp = Math.Abs(y_max);
+            int maxMagnitude = Math.Abs(y_max);
             // YMin only counts when it is not positive, meaning YMax + YMin <= YMax. Otherwise the
             // lower bound is 0.
-            int temp2 = ((YMax + YMin) > YMax) ? 0 : Math.Abs(YMin);
-            YMax = temp == 0 ? 0 : Math.Max(temp, temp2);
-            YMin = temp2 == 0 ? 0 : Math.Min(-1 * temp, -1 * temp2);
+            int minMagnitude = ((YMax + YMin) > YMax) ? 0 : Math.Abs(YMin);
+            YMax = maxMagnitude == 0 ? 0 : Math.Max(maxMagnitude, minMagnitude);
+            YMin = minMagnitude == 0 ? 0 : Math.Min(-1 * maxMagnitude, -1 * minMagnitude);
         }
 
         public void updateLineAndPoint(double x1, double y1, double x2, double y2, double axis_x_y1)
