@@ -514,7 +514,7 @@ namespace RG.WPF.Physics.Controls
             // Duration of the glide storyboard played before the throw, shorter at higher speed.
             // For H = 20 and V0 = 10 it is 0.105·20/10 = 0.21 s. Every speed in the dictionary is
             // non-zero.
-            this.GlideDuration = TimeSpan.FromSeconds((double)(0.105 * this.AxisYRange / this.V0));
+            this.GlideDuration = TimeSpan.FromSeconds(0.105 * this.AxisYRange / this.V0);
             // Resetting the label makes the next play regenerate the curve and snapshots for the
             // new speed.
             this.SetPlayButtonContent("\uE608", "生成并播放");
