@@ -197,12 +197,12 @@ namespace RG.WPF.Chinese.Controls
                 var characters = character.ToCharArray().ToList();
                 for (int i = 0; i < character.Length; i++)
                 {
-                    var temp = new CharacterStrokes();
-                    temp.Character = characters[i].ToString();
-                    temp.ApplyTemplate();
-                    Items.Add(temp);
+                    var item = new CharacterStrokes();
+                    item.Character = characters[i].ToString();
+                    item.ApplyTemplate();
+                    Items.Add(item);
                     // As in Add, the template is applied and the cell inserted before Mode is set.
-                    temp.Mode = Mode;
+                    item.Mode = Mode;
                 }
 
 
@@ -211,10 +211,10 @@ namespace RG.WPF.Chinese.Controls
                 {
                     for (int i = 0; i < Items.Count; i++)
                     {
-                        if (Items[i] is CharacterStrokes character1)
+                        if (Items[i] is CharacterStrokes cell)
                         {
-                            character1.Pinyin = pinyins[i].Pinyin;
-                            character1.UpdatePinyin();
+                            cell.Pinyin = pinyins[i].Pinyin;
+                            cell.UpdatePinyin();
                         }
                     }
                 }
