@@ -1261,8 +1261,7 @@ namespace RG.WPF.Chinese.Controls
                 info.Characters.Add((Items[i] as CharacterStrokes).CharacterInfo);
             }
             info.Id = Id;
-            var json = JsonConvert.SerializeObject(info);
-            return json;
+            return JsonConvert.SerializeObject(info);
 
         }
 
@@ -1354,8 +1353,7 @@ namespace RG.WPF.Chinese.Controls
 
         public string GetToolData()
         {
-            var result = "";
-            return result;
+            return "";
         }
 
         /// <summary>
@@ -1373,8 +1371,7 @@ namespace RG.WPF.Chinese.Controls
                     info.Characters.Add((Items[i] as CharacterStrokes).CharacterInfo);
                 }
                 info.Id = Id;
-                var json = JsonConvert.SerializeObject(info);
-                return json;
+                return JsonConvert.SerializeObject(info);
             }));
         }
 
