@@ -44,22 +44,22 @@ namespace RG.WPF.Poetry.Controls
         public PoetrySmallCardControl(PoetryInfo poetryInfo)
         {
             this.poetryInfo = poetryInfo;
-            string stemp = string.Empty;
+            string content = string.Empty;
             Title = poetryInfo.Title;
-            stemp = poetryInfo.Content;
+            content = poetryInfo.Content;
             if (poetryInfo.Layout == "indent")
             {
-                stemp = string.Empty;
+                content = string.Empty;
                 string[] lines = poetryInfo.Content.Split('\n');
                 for (int i = 0; i < lines.Length; i++)
                 {
                     lines[i] = "    " + lines[i] + "\n";
-                    stemp += lines[i];
+                    content += lines[i];
                 }
             }
             loadingStory = this.Resources["LoadingStory"] as Storyboard;
             // Every "@" is removed from the poem text before it is shown.
-            PotryContent = stemp.Replace("@", "");
+            PotryContent = content.Replace("@", "");
             Author = string.Format("{0}・{1} ", poetryInfo.Dynasty, poetryInfo.Author);
             InitializeComponent();
             this.DataContext = this;

@@ -467,10 +467,10 @@ namespace RG.WPF.Poetry.Controls
         {
           // Restores the last view saved for this user. Checking the toggle runs its Checked
           // handler, which builds that view.
-          var obj = GlobalConfig.GetParams("PoetryType" + userinfo.Id.ToString());
-          if (obj != null)
+          var savedType = GlobalConfig.GetParams("PoetryType" + userinfo.Id.ToString());
+          if (savedType != null)
           {
-            switch ((Model.PoetryType)obj)
+            switch ((Model.PoetryType)savedType)
             {
               case Model.PoetryType.学段:
 

@@ -634,7 +634,7 @@ namespace RG.WPF.Poetry.Controls
                 // paragraphs as a spacer row. Example: "a@b@c@" gives [a,b,c,""], then [a,b,c],
                 // then [a,"",b,"",c].
                 arr.RemoveAt(arr.Count - 1);
-                for (int i = 0, num = arr.Count; i < num - 1; i++)
+                for (int i = 0, count = arr.Count; i < count - 1; i++)
                     arr.Insert(2 * (i + 1) - 1, "");
                 lines = (string[])arr.ToArray(typeof(string));
 
@@ -802,7 +802,7 @@ namespace RG.WPF.Poetry.Controls
                 // 显示译文
                 lines = means.Split(new char[] { '@' });
                 List<List<TextBlock>> tl = new List<List<TextBlock>>();
-                double ami = 0.0;
+                double translationRows = 0.0;
                 for (int i = 0; i < lines.Length; ++i)
                 {
                     if (lines[i].StartsWith("\n"))
@@ -812,7 +812,7 @@ namespace RG.WPF.Poetry.Controls
                 }
                 arr = new ArrayList(lines);
                 arr.RemoveAt(arr.Count - 1);
-                for (int i = 0, num = arr.Count; i < num - 1; i++)
+                for (int i = 0, count = arr.Count; i < count - 1; i++)
                     arr.Insert(2 * (i + 1) - 1, "");
                 lines = (string[])arr.ToArray(typeof(string));
 
@@ -910,9 +910,9 @@ namespace RG.WPF.Poetry.Controls
 
                     tl.Add(list);
                 }
-                // flag and ami are running row counts for the original and translation columns in
+                // poemRows and translationRows are running row counts for the original and translation columns in
                 // single-column mode. A full-width-space row counts as only a fraction of a row.
-                double flag = 0;
+                double poemRows = 0;
                 double topFlag = 0;
                 // Per-column run lengths. Each non-empty line adds to the current run, and each ""
                 // or "|" spacer closes it with an entry of 1 for the spacer. Example: [a,b,"",c]
@@ -1005,12 +1005,12 @@ namespace RG.WPF.Poetry.Controls
                                         // Original rows sit 80 px in from the left of their
                                         // column.
                                         letter3.Margin = new Thickness(80, topFlag + DangQFlag + i * 82, 0, 0);
-                                        flag += 0.285;
+                                        poemRows += 0.285;
                                     }
                                     else
                                     {
                                         letter3.Margin = new Thickness(80, topFlag + DangQFlag + i * 82, 0, 0);
-                                        flag += 1;
+                                        poemRows += 1;
                                     }
                                     statckGridPoem.Children.Add(letter3);
                                 }
@@ -1025,12 +1025,12 @@ namespace RG.WPF.Poetry.Controls
                                     if (lettery2.Inlines.Count == 0 && lettery2.Text == "　")
                                     {
                                         lettery2.Margin = new Thickness(0, topFlag + DangYFlag + i * 66, 0, 0);
-                                        ami += 0.3365;
+                                        translationRows += 0.3365;
                                     }
                                     else
                                     {
                                         lettery2.Margin = new Thickness(0, topFlag + DangYFlag + i * 66, 0, 0);
-                                        ami += 1;
+                                        translationRows += 1;
                                     }
 
                                     statckGridDescription.Children.Add(lettery2);
@@ -1055,12 +1055,12 @@ namespace RG.WPF.Poetry.Controls
                                     if ((letter3.Child as TextBlock).Inlines.Count == 0 && (letter3.Child as TextBlock).Text == "　")
                                     {
                                         letter3.Margin = new Thickness(80, topFlag + DangQFlag + i * 82, 0, 0);
-                                        flag += 0.285;
+                                        poemRows += 0.285;
                                     }
                                     else
                                     {
                                         letter3.Margin = new Thickness(80, topFlag + DangQFlag + i * 82, 0, 0);
-                                        flag += 1;
+                                        poemRows += 1;
                                     }
                                     statckGridPoem.Children.Add(letter3);
                                 }
@@ -1078,12 +1078,12 @@ namespace RG.WPF.Poetry.Controls
                                     if (lettery2.Inlines.Count == 0 && lettery2.Text == "　")
                                     {
                                         lettery2.Margin = new Thickness(0, topFlag + DangYFlag + i * 66, 0, 0);
-                                        ami += 0.3365;
+                                        translationRows += 0.3365;
                                     }
                                     else
                                     {
                                         lettery2.Margin = new Thickness(0, topFlag + DangYFlag + i * 66, 0, 0);
-                                        ami += 1;
+                                        translationRows += 1;
                                     }
 
                                     statckGridDescription.Children.Add(lettery2);
@@ -1120,29 +1120,29 @@ namespace RG.WPF.Poetry.Controls
                                 {
                                     if ((letter3.Child as TextBlock).Inlines.Count == 0 && (letter3.Child as TextBlock).Text == "　")
                                     {
-                                        letter3.Margin = new Thickness(80, flag * 82, 0, 0);
+                                        letter3.Margin = new Thickness(80, poemRows * 82, 0, 0);
                                         // A row holding only a full-width space advances 0.285 of
                                         // an 82 px row, about 23 px, so it acts as a small
                                         // paragraph gap.
-                                        flag += 0.285;
+                                        poemRows += 0.285;
                                     }
                                     else
                                     {
-                                        letter3.Margin = new Thickness(80, flag * 82, 0, 0);
-                                        flag += 1;
+                                        letter3.Margin = new Thickness(80, poemRows * 82, 0, 0);
+                                        poemRows += 1;
                                     }
                                 }
                                 else
                                 {
                                     if ((letter3.Child as TextBlock).Inlines.Count == 0 && (letter3.Child as TextBlock).Text == "　")
                                     {
-                                        letter3.Margin = new Thickness((canvas.ActualWidth * 0.874 - s.Width) / 2, flag * 82, 0, 0);
-                                        flag += 0.285;
+                                        letter3.Margin = new Thickness((canvas.ActualWidth * 0.874 - s.Width) / 2, poemRows * 82, 0, 0);
+                                        poemRows += 0.285;
                                     }
                                     else
                                     {
-                                        letter3.Margin = new Thickness((canvas.ActualWidth * 0.874 - s.Width) / 2, flag * 82, 0, 0);
-                                        flag += 1;
+                                        letter3.Margin = new Thickness((canvas.ActualWidth * 0.874 - s.Width) / 2, poemRows * 82, 0, 0);
+                                        poemRows += 1;
                                     }
                                 }
                                 statckGridPoem.Children.Add(letter3);
@@ -1156,22 +1156,22 @@ namespace RG.WPF.Poetry.Controls
                             {
                                 if (letter3.Inlines.Count == 0 && letter3.Text == "　")
                                 {
-                                    letter3.Margin = new Thickness(80, ami * 66, 0, 0);
+                                    letter3.Margin = new Thickness(80, translationRows * 66, 0, 0);
                                     // A blank translation row advances 0.3635 × 66, about 24 px.
-                                    ami += 0.3635;
+                                    translationRows += 0.3635;
                                 }
                                 else
                                 {
-                                    letter3.Margin = new Thickness(80, ami * 66, 0, 0);
-                                    ami += 1;
+                                    letter3.Margin = new Thickness(80, translationRows * 66, 0, 0);
+                                    translationRows += 1;
                                 }
 
                                 statckGridDescription.Children.Add(letter3);
                             }
                         }
 
-                        ol = flag * 82;
-                        il = ami * 66;
+                        ol = poemRows * 82;
+                        il = translationRows * 66;
                     }
                 }
 
