@@ -180,8 +180,8 @@ namespace RG.WPF.Poetry.Controls
         /// Pixel heights of the original-text and translation columns from the last RefreshPoem
         /// run. They are used to size both column panels.
         /// </summary>
-        private double ol;
-        private double il;
+        private double poemHeight;
+        private double descriptionHeight;
         private Style popupBottomStyle;
         private Style popupTopStyle;
         Dictionary<string, string> keysDict = new Dictionary<string, string>();
@@ -468,8 +468,8 @@ namespace RG.WPF.Poetry.Controls
                 canvas.Background = bCanvas;
                 RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, OCheck && ICheck);
             }
-            statckPanelPoem.Height = ol;
-            statckPanelDescription.Height = il;
+            statckPanelPoem.Height = poemHeight;
+            statckPanelDescription.Height = descriptionHeight;
 
             if (!PoetFlag)
             {
@@ -1098,8 +1098,8 @@ namespace RG.WPF.Poetry.Controls
                         }
 
                         // In aligned mode both columns end at the same height.
-                        ol = topFlag;
-                        il = topFlag;
+                        poemHeight = topFlag;
+                        descriptionHeight = topFlag;
                     }
                     else
                     {
@@ -1170,13 +1170,13 @@ namespace RG.WPF.Poetry.Controls
                             }
                         }
 
-                        ol = poemRows * 82;
-                        il = translationRows * 66;
+                        poemHeight = poemRows * 82;
+                        descriptionHeight = translationRows * 66;
                     }
                 }
 
                 // Ten px of slack below the taller column.
-                statckPanelContentCanvas.Height = (ol > il ? ol : il) + 10;
+                statckPanelContentCanvas.Height = (poemHeight > descriptionHeight ? poemHeight : descriptionHeight) + 10;
                 // The row lists are cleared so the next refresh starts empty. They are filled
                 // again on every call.
                 sm.Clear();
@@ -1575,15 +1575,15 @@ namespace RG.WPF.Poetry.Controls
                 RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, ICheck && OCheck);
                 // Both column panels take the taller height so the scroll extent covers either
                 // one.
-                if (il > ol)
+                if (descriptionHeight > poemHeight)
                 {
-                    statckPanelDescription.Height = il;
-                    statckPanelPoem.Height = il;
+                    statckPanelDescription.Height = descriptionHeight;
+                    statckPanelPoem.Height = descriptionHeight;
                 }
                 else
                 {
-                    statckPanelDescription.Height = ol;
-                    statckPanelPoem.Height = ol;
+                    statckPanelDescription.Height = poemHeight;
+                    statckPanelPoem.Height = poemHeight;
                 }
             }
         }
@@ -1637,15 +1637,15 @@ namespace RG.WPF.Poetry.Controls
                     OCheck = false;
                 }
                 RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, ICheck && OCheck);
-                if (il > ol)
+                if (descriptionHeight > poemHeight)
                 {
-                    statckPanelDescription.Height = il;
-                    statckPanelPoem.Height = il;
+                    statckPanelDescription.Height = descriptionHeight;
+                    statckPanelPoem.Height = descriptionHeight;
                 }
                 else
                 {
-                    statckPanelDescription.Height = ol;
-                    statckPanelPoem.Height = ol;
+                    statckPanelDescription.Height = poemHeight;
+                    statckPanelPoem.Height = poemHeight;
                 }
             }
         }
@@ -1693,15 +1693,15 @@ namespace RG.WPF.Poetry.Controls
                     OCheck = true;
                 }
                 RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, ICheck && OCheck);
-                if (il > ol)
+                if (descriptionHeight > poemHeight)
                 {
-                    statckPanelDescription.Height = il;
-                    statckPanelPoem.Height = il;
+                    statckPanelDescription.Height = descriptionHeight;
+                    statckPanelPoem.Height = descriptionHeight;
                 }
                 else
                 {
-                    statckPanelDescription.Height = ol;
-                    statckPanelPoem.Height = ol;
+                    statckPanelDescription.Height = poemHeight;
+                    statckPanelPoem.Height = poemHeight;
                 }
             }
         }
@@ -1750,15 +1750,15 @@ namespace RG.WPF.Poetry.Controls
                     OCheck = false;
                 }
                 RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, ICheck && OCheck);
-                if (il > ol)
+                if (descriptionHeight > poemHeight)
                 {
-                    statckPanelDescription.Height = il;
-                    statckPanelPoem.Height = il;
+                    statckPanelDescription.Height = descriptionHeight;
+                    statckPanelPoem.Height = descriptionHeight;
                 }
                 else
                 {
-                    statckPanelDescription.Height = ol;
-                    statckPanelPoem.Height = ol;
+                    statckPanelDescription.Height = poemHeight;
+                    statckPanelPoem.Height = poemHeight;
                 }
             }
         }
@@ -2215,8 +2215,8 @@ namespace RG.WPF.Poetry.Controls
                     canvas.Background = bCanvas;
                     RefreshPoem(poetryCardControl.Poetry.Content, poetryCardControl.Poetry.Annotation, poetryCardControl.Poetry.Translation, OCheck && ICheck);
                 }
-                statckPanelPoem.Height = ol;
-                statckPanelDescription.Height = il;
+                statckPanelPoem.Height = poemHeight;
+                statckPanelDescription.Height = descriptionHeight;
                 scrollViewer.Margin = new Thickness(canvas.ActualWidth * 0.063, 0, 0, 0); // stackPanel left
                 originCheck.Margin = new Thickness(canvas.ActualWidth * 0.4351, canvas.ActualHeight - 100, 0, 0); // 原文 left:835(计算) top:1055
                 interpretationCheck.Margin = new Thickness(canvas.ActualWidth * 0.5075, canvas.ActualHeight - 100, 0, 0); // 翻译 left:975 top:1055
