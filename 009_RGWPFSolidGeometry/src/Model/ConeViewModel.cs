@@ -538,26 +538,26 @@ namespace RG.WPF.SolidGeometry.Model
         {
             int count = _points.Count;
             // Points a quarter turn apart are offset from the nearest rim point. For example, with
-            // 20 points and a ratio of 0.25, quadrantIndex is 5 and index is 15. Indices at or
+            // 20 points and a ratio of 0.25, nearIndex is 5 and farIndex is 15. Indices at or
             // above count are wrapped once, which is enough because the ratio is below 1.
-            int quadrantIndex = (int)Math.Round(_points.Count * _proximalRatio, 2);
-            int index = (int)Math.Round(_points.Count * (_proximalRatio + 0.5d), 2);
+            int nearIndex = (int)Math.Round(_points.Count * _proximalRatio, 2);
+            int farIndex = (int)Math.Round(_points.Count * (_proximalRatio + 0.5d), 2);
 
-            index = index >= count ? index - count : index;
+            farIndex = farIndex >= count ? farIndex - count : farIndex;
             int index1 = (int)Math.Round(_points.Count * (_proximalRatio + 0.75d), 2);
             index1 = index1 >= count ? index1 - count : index1;
 
-            Point3D point = new Point3D(_points[quadrantIndex].X, _points[quadrantIndex].Y, _points[quadrantIndex].Z);
-            Point3D point1 = new Point3D(_points[index].X, _points[index].Y, _points[index].Z);
+            Point3D nearPoint = new Point3D(_points[nearIndex].X, _points[nearIndex].Y, _points[nearIndex].Z);
+            Point3D farPoint = new Point3D(_points[farIndex].X, _points[farIndex].Y, _points[farIndex].Z);
             Point3D origin = new Point3D(0, YHeight, 0);
 
-            Point centerPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, point);
-            Point centerPoint1 = Viewport3DHelper.Point3DtoPoint2D(viewport, point1);
+            Point nearScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, nearPoint);
+            Point farScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, farPoint);
             Point originPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, origin);
 
             // The rim is drawn dashed when the far point, half a turn from the nearest one,
             // projects closer to the apex than the nearest point does.
-            _annulusDottedStatus = (centerPoint1 - originPoint).Length < (centerPoint - originPoint).Length;
+            _annulusDottedStatus = (farScreenPoint - originPoint).Length < (nearScreenPoint - originPoint).Length;
         }
 
         /// <summary>

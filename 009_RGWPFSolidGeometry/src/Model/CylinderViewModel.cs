@@ -575,56 +575,56 @@ namespace RG.WPF.SolidGeometry.Model
             int count = _circlePoints.Count;
             // The indexes are the near point (the ratio itself, below count, so no wrap), two side
             // points at +0.25 and +0.75, and the far point at +0.5.
-            int index = (int) Math.Round(_circlePoints.Count * _proximalRatio, 2);
-            int index1 = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.25), 2);
-            index1 = (index1 >= count) ? index1 - count : index1;
-            int index2 = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.5), 2);
-            index2 = (index2 >= count) ? index2 - count : index2;
-            int index3 = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.75), 2);
-            index3 = (index3 >= count) ? index3 - count : index3;
+            int nearIndex = (int) Math.Round(_circlePoints.Count * _proximalRatio, 2);
+            int sideIndex1 = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.25), 2);
+            sideIndex1 = (sideIndex1 >= count) ? sideIndex1 - count : sideIndex1;
+            int farIndex = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.5), 2);
+            farIndex = (farIndex >= count) ? farIndex - count : farIndex;
+            int sideIndex2 = (int) Math.Round(_circlePoints.Count * (_proximalRatio + 0.75), 2);
+            sideIndex2 = (sideIndex2 >= count) ? sideIndex2 - count : sideIndex2;
 
-            Point3D point = new Point3D(_circlePoints[index].X, _circlePoints[index].Y, _circlePoints[index].Z);
-            Point3D point2 = new Point3D(_circlePoints[index1].X, _circlePoints[index1].Y, _circlePoints[index1].Z);
-            Point3D point3 = new Point3D(_circlePoints[index3].X, _circlePoints[index3].Y, _circlePoints[index3].Z);
-            Point3D point4 = new Point3D(_circlePoints[index2].X, _circlePoints[index2].Y, _circlePoints[index2].Z);
+            Point3D nearPoint = new Point3D(_circlePoints[nearIndex].X, _circlePoints[nearIndex].Y, _circlePoints[nearIndex].Z);
+            Point3D sidePoint1 = new Point3D(_circlePoints[sideIndex1].X, _circlePoints[sideIndex1].Y, _circlePoints[sideIndex1].Z);
+            Point3D sidePoint2 = new Point3D(_circlePoints[sideIndex2].X, _circlePoints[sideIndex2].Y, _circlePoints[sideIndex2].Z);
+            Point3D farPoint = new Point3D(_circlePoints[farIndex].X, _circlePoints[farIndex].Y, _circlePoints[farIndex].Z);
 
-            Point3D point5 = new Point3D(_upCirclePoints[index].X, _upCirclePoints[index].Y, _upCirclePoints[index].Z);
-            Point3D point6 = new Point3D(_upCirclePoints[index1].X, _upCirclePoints[index1].Y, _upCirclePoints[index1].Z);
-            Point3D point7 = new Point3D(_upCirclePoints[index3].X, _upCirclePoints[index3].Y, _upCirclePoints[index3].Z);
-            Point3D point8 = new Point3D(_upCirclePoints[index2].X, _upCirclePoints[index2].Y, _upCirclePoints[index2].Z);
+            Point3D upNearPoint = new Point3D(_upCirclePoints[nearIndex].X, _upCirclePoints[nearIndex].Y, _upCirclePoints[nearIndex].Z);
+            Point3D upSidePoint1 = new Point3D(_upCirclePoints[sideIndex1].X, _upCirclePoints[sideIndex1].Y, _upCirclePoints[sideIndex1].Z);
+            Point3D upSidePoint2 = new Point3D(_upCirclePoints[sideIndex2].X, _upCirclePoints[sideIndex2].Y, _upCirclePoints[sideIndex2].Z);
+            Point3D upFarPoint = new Point3D(_upCirclePoints[farIndex].X, _upCirclePoints[farIndex].Y, _upCirclePoints[farIndex].Z);
 
-            Point point9 = Viewport3DHelper.Point3DtoPoint2D(viewport, point);
-            Point point10 = Viewport3DHelper.Point3DtoPoint2D(viewport, point4);
-            Point point11 = Viewport3DHelper.Point3DtoPoint2D(viewport, point2);
-            Point point12 = Viewport3DHelper.Point3DtoPoint2D(viewport, point3);
+            Point nearScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, nearPoint);
+            Point farScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, farPoint);
+            Point sideScreenPoint1 = Viewport3DHelper.Point3DtoPoint2D(viewport, sidePoint1);
+            Point sideScreenPoint2 = Viewport3DHelper.Point3DtoPoint2D(viewport, sidePoint2);
 
-            Point point13 = Viewport3DHelper.Point3DtoPoint2D(viewport, point5);
-            Point point14 = Viewport3DHelper.Point3DtoPoint2D(viewport, point8);
-            Point point15 = Viewport3DHelper.Point3DtoPoint2D(viewport, point6);
-            Point point16 = Viewport3DHelper.Point3DtoPoint2D(viewport, point7);
+            Point upNearScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, upNearPoint);
+            Point upFarScreenPoint = Viewport3DHelper.Point3DtoPoint2D(viewport, upFarPoint);
+            Point upSideScreenPoint1 = Viewport3DHelper.Point3DtoPoint2D(viewport, upSidePoint1);
+            Point upSideScreenPoint2 = Viewport3DHelper.Point3DtoPoint2D(viewport, upSidePoint2);
 
             // The two triangles cover the screen quadrilateral between the projected side lines.
-            Triangle Down1 = new Triangle(point11, point12, point16);
-            Triangle Down2 = new Triangle(point11, point15, point16);
+            Triangle Down1 = new Triangle(sideScreenPoint1, sideScreenPoint2, upSideScreenPoint2);
+            Triangle Down2 = new Triangle(sideScreenPoint1, upSideScreenPoint1, upSideScreenPoint2);
 
             // A rim's status is set when its far point projects inside the side quadrilateral.
-            this._annulusDottedStatus = Down1.IsPointInside(point10) || Down2.IsPointInside(point10);
-            this._upAnnulusDottedStatus = Down1.IsPointInside(point14) || Down2.IsPointInside(point14);
+            this._annulusDottedStatus = Down1.IsPointInside(farScreenPoint) || Down2.IsPointInside(farScreenPoint);
+            this._upAnnulusDottedStatus = Down1.IsPointInside(upFarScreenPoint) || Down2.IsPointInside(upFarScreenPoint);
 
-            var minX = Math.Min(Math.Min(point9.X, point13.X), point14.X);
-            var maxX = Math.Max(Math.Max(point9.X, point13.X), point14.X);
-            var minY = Math.Min(Math.Min(point9.Y, point13.Y), point14.Y);
-            var maxY = Math.Max(Math.Max(point9.Y, point13.Y), point14.Y);
+            var minX = Math.Min(Math.Min(nearScreenPoint.X, upNearScreenPoint.X), upFarScreenPoint.X);
+            var maxX = Math.Max(Math.Max(nearScreenPoint.X, upNearScreenPoint.X), upFarScreenPoint.X);
+            var minY = Math.Min(Math.Min(nearScreenPoint.Y, upNearScreenPoint.Y), upFarScreenPoint.Y);
+            var maxY = Math.Max(Math.Max(nearScreenPoint.Y, upNearScreenPoint.Y), upFarScreenPoint.Y);
             // The status is also set when the bottom far point falls strictly inside the box of
             // both near points and the top far point. The top rim gets the same test using the
             // bottom far point. Points on an edge do not count.
-            this._annulusDottedStatus = this._annulusDottedStatus || (point10.X > minX && point10.X < maxX && point10.Y > minY && point10.Y < maxY);
+            this._annulusDottedStatus = this._annulusDottedStatus || (farScreenPoint.X > minX && farScreenPoint.X < maxX && farScreenPoint.Y > minY && farScreenPoint.Y < maxY);
 
-            minX = Math.Min(Math.Min(point9.X, point13.X), point10.X);
-            maxX = Math.Max(Math.Max(point9.X, point13.X), point10.X);
-            minY = Math.Min(Math.Min(point9.Y, point13.Y), point10.Y);
-            maxY = Math.Max(Math.Max(point9.Y, point13.Y), point10.Y);
-            this._upAnnulusDottedStatus = this._upAnnulusDottedStatus || (point14.X > minX && point14.X < maxX && point14.Y > minY && point14.Y < maxY);
+            minX = Math.Min(Math.Min(nearScreenPoint.X, upNearScreenPoint.X), farScreenPoint.X);
+            maxX = Math.Max(Math.Max(nearScreenPoint.X, upNearScreenPoint.X), farScreenPoint.X);
+            minY = Math.Min(Math.Min(nearScreenPoint.Y, upNearScreenPoint.Y), farScreenPoint.Y);
+            maxY = Math.Max(Math.Max(nearScreenPoint.Y, upNearScreenPoint.Y), farScreenPoint.Y);
+            this._upAnnulusDottedStatus = this._upAnnulusDottedStatus || (upFarScreenPoint.X > minX && upFarScreenPoint.X < maxX && upFarScreenPoint.Y > minY && upFarScreenPoint.Y < maxY);
         }
     }
 }
