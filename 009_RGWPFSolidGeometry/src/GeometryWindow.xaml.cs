@@ -848,7 +848,7 @@ namespace RG.WPF.SolidGeometry {
                 Type = OperationType.Stretch,
                 Stretch = new Recode<Vector3D> { Old = _geometry.BaseViewModel.Vector }
             };
-            value *= 1.2;
+            value *= BaseGeometryViewModel.DefaultLength;
             if (textBox == SizeX) {
                 _geometry.BaseViewModel.XHeight = value;
                 _geometry.ResetViewportState(false);
