@@ -81,11 +81,11 @@ namespace Com.Zenvelin.Plugin
             {
                 // A Guid on the module class takes precedence over the assembly's, so several
                 // modules in one assembly share an ID unless each class carries its own Guid.
-                var a = GetType().GetCustomAttribute(typeof(GuidAttribute));
+                var guidAttribute = GetType().GetCustomAttribute(typeof(GuidAttribute));
 
-                if (a == null) a = Assembly.GetAssembly(GetType()).GetCustomAttribute(typeof(GuidAttribute));
+                if (guidAttribute == null) guidAttribute = Assembly.GetAssembly(GetType()).GetCustomAttribute(typeof(GuidAttribute));
                 // Requires a Guid on the class or its assembly; without either this throws.
-                return (a as GuidAttribute).Value;
+                return (guidAttribute as GuidAttribute).Value;
             }
         }
         /// <summary>
