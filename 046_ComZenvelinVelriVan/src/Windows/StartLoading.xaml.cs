@@ -429,24 +429,24 @@ namespace Com.Zenvelin.VelriVan.Windows
 			{
 				if (StartUpArgs.Count > 0)
 				{
-					string[] array = StartUpArgs.Dequeue();
-					if (array.Length != 0)
+					string[] args = StartUpArgs.Dequeue();
+					if (args.Length != 0)
 					{
-						string arg = string.Join(", ", array);
-						if (array.Length >= 2)
+						string arg = string.Join(", ", args);
+						if (args.Length >= 2)
 						{
-							Com.Zenvelin.Constant.StartAppType result;
-							if (Enum.TryParse(array[0], out result) && result == Com.Zenvelin.Constant.StartAppType.OpenDocumentPlay)
+							Com.Zenvelin.Constant.StartAppType startType;
+							if (Enum.TryParse(args[0], out startType) && startType == Com.Zenvelin.Constant.StartAppType.OpenDocumentPlay)
 							{
-								string text = array[1];
-								if (File.Exists(text))
+								string filePath = args[1];
+								if (File.Exists(filePath))
 								{
-									LogUtil.Log.Debug("桌面启动文档，进行放映：" + text);
-									EventBus.GetInstance().AsycTriggerId(new EventCore.EventData<string>(305L, text));
+									LogUtil.Log.Debug("桌面启动文档，进行放映：" + filePath);
+									EventBus.GetInstance().AsycTriggerId(new EventCore.EventData<string>(305L, filePath));
 								}
 								else
 								{
-									LogUtil.Log.Debug("桌面启动文档，路径不正确：" + text);
+									LogUtil.Log.Debug("桌面启动文档，路径不正确：" + filePath);
 								}
 							}
 						}
@@ -607,8 +607,8 @@ namespace Com.Zenvelin.VelriVan.Windows
 										stopwatch.Stop();
 										return;
 									}
-									IntPtr intPtr = NativeMethods.FindWindow(null, "Resource");
-									if (Mate != null && !Mate.IsVisible && intPtr != IntPtr.Zero)
+									IntPtr resourceWindow = NativeMethods.FindWindow(null, "Resource");
+									if (Mate != null && !Mate.IsVisible && resourceWindow != IntPtr.Zero)
 									{
 										log.Debug("白板不显示了，但是我的资源窗口还存在，将它关闭");
 										if (winOpen != null)
