@@ -43,7 +43,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 return;
             base.Init();
             EventCore.EventBus.GetInstance().Register<EventCore.EventData<MqttMsg>>(MqttMsgHandler);
-            EventCore.EventBus.GetInstance().Register(10L, NamePipeMsgHandler);
+            EventCore.EventBus.GetInstance().Register(ModuleMsgType.NamePipeMsg, NamePipeMsgHandler);
             EventCore.EventBus.GetInstance().Register(26L, ShowBannerWin); // 显示banner弹窗
         }
 
@@ -55,7 +55,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             {
                 base.UnInit();
                 EventCore.EventBus.GetInstance().UnRegister<EventCore.EventData<MqttMsg>>(MqttMsgHandler);
-                EventCore.EventBus.GetInstance().UnRegister(10L, NamePipeMsgHandler);
+                EventCore.EventBus.GetInstance().UnRegister(ModuleMsgType.NamePipeMsg, NamePipeMsgHandler);
                 EventCore.EventBus.GetInstance().UnRegister(26L, ShowBannerWin);
             }
         }

@@ -480,18 +480,18 @@ namespace Com.Zenvelin.VelriVan.Windows
 
 		private void InitEvent()
 		{
-			EventBus.GetInstance().Register(17L, MateCloseHandler);
+			EventBus.GetInstance().Register(Com.Zenvelin.MsgCore.ModuleMsgType.MateClose, MateCloseHandler);
 			EventBus.GetInstance().Register(27L, MainWindowHandler);
-			EventBus.GetInstance().Register(1L, SetTokenHandler);
-			EventBus.GetInstance().Register(13L, SetOpenResourceHandler);
+			EventBus.GetInstance().Register(Com.Zenvelin.MsgCore.ModuleMsgType.SetToken, SetTokenHandler);
+			EventBus.GetInstance().Register(Com.Zenvelin.MsgCore.ModuleMsgType.OpenResource, SetOpenResourceHandler);
 		}
 
 		private void UnInitEvent()
 		{
-			EventBus.GetInstance().UnRegister(17L, MateCloseHandler);
+			EventBus.GetInstance().UnRegister(Com.Zenvelin.MsgCore.ModuleMsgType.MateClose, MateCloseHandler);
 			EventBus.GetInstance().UnRegister(27L, MainWindowHandler);
-			EventBus.GetInstance().UnRegister(1L, SetTokenHandler);
-			EventBus.GetInstance().UnRegister(13L, SetOpenResourceHandler);
+			EventBus.GetInstance().UnRegister(Com.Zenvelin.MsgCore.ModuleMsgType.SetToken, SetTokenHandler);
+			EventBus.GetInstance().UnRegister(Com.Zenvelin.MsgCore.ModuleMsgType.OpenResource, SetOpenResourceHandler);
 		}
 
 		private void MateCloseHandler(object sender, IEventData eventData)
