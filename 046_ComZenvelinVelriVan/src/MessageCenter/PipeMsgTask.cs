@@ -510,8 +510,8 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             log.Debug($"Type: {type}, Params:{msgParams.Substring(0,Math.Min(msgParams.Length,75))}");
             // The companion may set the 0x1000 flag on a type; it is stripped so flagged and
             // unflagged values reach the same case. For example, 0x1000 | 5 is handled as 5.
-            PipeMsgType msgType = (PipeMsgType)((type & 0x1000) == 0x1000 ? type & ~0x1000 : type);
-            switch ((PipeMsgType)msgType)
+            PipeMsgType msgType = (PipeMsgType)((type & (int)PipeMsgType.FromService) == (int)PipeMsgType.FromService ? type & ~(int)PipeMsgType.FromService : type);
+            switch (msgType)
             {
                 case PipeMsgType.Logout:
                     Logout();
@@ -571,7 +571,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.SendAppPhotoDisplayInWb:
                     {
                         log.Debug("AppPhotoDisplayInWb Begin");
-                        ModuleEventData data = new ModuleEventData(16L, msgParams);
+                        ModuleEventData data = new ModuleEventData(ModuleMsgType.ShowAppPic, msgParams);
                         EventBus.GetInstance().AsycTriggerId(data);
                     }
                     break;
@@ -735,7 +735,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                     if ((DateTime.Now - dtm).TotalSeconds > 5)
                         return ;
 
-                    ModuleEventData data = new ModuleEventData(21L, "mate");
+                    ModuleEventData data = new ModuleEventData(ModuleMsgType.WindowMinimize, "mate");
                     EventBus.GetInstance().AsycTriggerId(data);
                 }
             }
@@ -760,7 +760,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                     DateTime dtm = BasicUtil.ConvertLongToDateTime((long)value);
                     if ((DateTime.Now - dtm).TotalSeconds > 5)
                         return;
-                    ModuleEventData data = new ModuleEventData(23L, "mate");
+                    ModuleEventData data = new ModuleEventData(ModuleMsgType.WindowClose, "mate");
                     EventBus.GetInstance().AsycTriggerId(data);
                     ModuleMsgTask.Instances().SendUserToModule(UserModel.Empty?.ToString() ?? "");
                     // After a short delay, all windows are closed on the UI thread and the process
