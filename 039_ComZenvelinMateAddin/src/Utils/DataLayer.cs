@@ -425,7 +425,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                 // told to refresh. "oneStroke" raises no event here.
                 if (pointKey.Equals("smartCircle"))
                 {
-                    ModuleEventData moduleEvent = new ModuleEventData(18L, pointKey);
+                    ModuleEventData moduleEvent = new ModuleEventData(ModuleMsgType.ShowGesture, pointKey);
                     EventBus.GetInstance().AsycTriggerId(moduleEvent);
                 }
             }

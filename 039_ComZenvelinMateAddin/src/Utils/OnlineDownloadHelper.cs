@@ -77,7 +77,7 @@ namespace Com.Zenvelin.MateAddin.Utils
             this.onlineDownladProgressAction = onlineDownladProgressAction;
             this.timerOutAction = timerOutAction;
             // Event id 302 must match the id passed to UnRegister in Dispose.
-            EventBus.GetInstance().Register(302L, OnlineDownloadHandler);
+            EventBus.GetInstance().Register(ModuleMsgType.OnlineDownloadSendMsg, OnlineDownloadHandler);
         }
 
         // 销毁
@@ -87,7 +87,7 @@ namespace Com.Zenvelin.MateAddin.Utils
             // already running does not call back into a disposed interface.
             onlineDownladProgressAction = null;
             timerOutAction = null;
-            EventBus.GetInstance().UnRegister(302L, OnlineDownloadHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.OnlineDownloadSendMsg, OnlineDownloadHandler);
             checkDownloadActivates.Clear();
             if (downloadActivateTimer != null)
             {

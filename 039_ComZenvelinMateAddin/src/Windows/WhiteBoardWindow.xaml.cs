@@ -546,7 +546,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                 LogUtil.Log.Debug("WhiteBoardWindow_IsVisibleChanged:");
                 WindowUtil.SetOwnerHandle(this, OwnerWindow);
 
-                ShowGestureHandler(null, new ModuleEventData(18, "smartCircle"));
+                ShowGestureHandler(null, new ModuleEventData(ModuleMsgType.ShowGesture, "smartCircle"));
 
                 Activate();
             }
@@ -592,7 +592,7 @@ namespace Com.Zenvelin.MateAddin.Windows
             boardControl.PageList.Loaded += PageList_Loaded;
             boardControl.PageList.Unloaded += PageList_Unloaded;
             InitEventBus();
-            ShowGestureHandler(null, new ModuleEventData(18, "smartCircle"));
+            ShowGestureHandler(null, new ModuleEventData(ModuleMsgType.ShowGesture, "smartCircle"));
             HidePageList(true);
             // With no user info, an empty token is sent over the pipe.
             if (GlobalProperty.Instance.UserInfo.IsEmpty())
@@ -726,7 +726,7 @@ namespace Com.Zenvelin.MateAddin.Windows
             EventBus.Instance.Register<BackgroundEventData>(SetBackground);
             // Event 18 shows gesture tips and event 130 sets the one stroke option; UnInitEvent
             // must use the same ids.
-            EventBus.GetInstance().Register(18, ShowGestureHandler);
+            EventBus.GetInstance().Register(ModuleMsgType.ShowGesture, ShowGestureHandler);
             EventBus.GetInstance().Register(130, OneStrokeSetHandler);
         }
 
@@ -734,7 +734,7 @@ namespace Com.Zenvelin.MateAddin.Windows
         {
             EventBus.Instance.UnRegister<ImageEventData>(AddImg);
             EventBus.Instance.UnRegister<BackgroundEventData>(SetBackground);
-            EventBus.GetInstance().UnRegister(18, ShowGestureHandler);
+            EventBus.GetInstance().UnRegister(ModuleMsgType.ShowGesture, ShowGestureHandler);
             EventBus.GetInstance().UnRegister(130, OneStrokeSetHandler);
         }
         #endregion
