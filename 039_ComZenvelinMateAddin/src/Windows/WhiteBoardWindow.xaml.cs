@@ -119,7 +119,7 @@ namespace Com.Zenvelin.MateAddin.Windows
         /// </summary>
         private void SetAtomHref(Task<Web.Model.ResultBase<CloudImgModel>> obj, object status)
         {
-            var num = (int)((object[])status)[2];
+            var attempts = (int)((object[])status)[2];
             var atom = ((object[])status)[0] as Atom;
             if (obj.Result.Success && atom != null)
             {
@@ -157,8 +157,8 @@ namespace Com.Zenvelin.MateAddin.Windows
             else
             {
                 LogUtil.Log.Debug($"打开资源添加云图片到白板失败， 重新添加：{obj.Result.Message}");
-                num++;
-                if (MateWebInterfaces.Main.IsNetError || obj.Result.Code == 404 || num > 3)
+                attempts++;
+                if (MateWebInterfaces.Main.IsNetError || obj.Result.Code == 404 || attempts > 3)
                 {
                     Dispatcher.BeginInvoke((Action)(() =>
                     {
@@ -191,7 +191,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                 }
                 else
                 {
-                    MateWebInterfaces.Main.GetImageToWhriteBoard(long.Parse(((object[])status)[1] + ""), atom.Id).ContinueWith(SetAtomHref, new object[] { ((object[])status)[0], ((object[])status)[1], num });
+                    MateWebInterfaces.Main.GetImageToWhriteBoard(long.Parse(((object[])status)[1] + ""), atom.Id).ContinueWith(SetAtomHref, new object[] { ((object[])status)[0], ((object[])status)[1], attempts });
                 }
             }
         }
