@@ -51,10 +51,10 @@ namespace SollaRo.Utils
         {
             // The usage event is sent whether or not the insert succeeded: 1 means success, 2
             // means failure.
-            var flag = InsertPicture(imagePath, data, "cube", ratio);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "cube", ratio);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertCube, "cube", busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -64,10 +64,10 @@ namespace SollaRo.Utils
         {
             // Cone and cylinder are reported under the InsertCube event and told apart by the
             // label.
-            var flag = InsertPicture(imagePath, data, "cone", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "cone", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertCube, "cone", busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -75,10 +75,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertCylinder(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "cylinder", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "cylinder", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertCube, "cylinder", busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -86,10 +86,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertHanzi(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "hanzi", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "hanzi", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertHanzi, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -97,10 +97,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertECDict(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "ecdict", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "ecdict", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertEnglish, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -108,10 +108,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertLetter(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "letter", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "letter", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertLetter, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -119,10 +119,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertPoetry(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "poetry", ratio, baseHeight);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "poetry", ratio, baseHeight);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertPoetry, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -130,10 +130,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertPhysicsFlatThrow(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "PhysicsFlatThrow", ratio);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "PhysicsFlatThrow", ratio);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertPhysicsFlatThrow, "PhysicsFlatThrow", busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -143,10 +143,10 @@ namespace SollaRo.Utils
         {
             // Reported under the InsertPhysicsFlatThrow event and told apart by the "PhysicsLine"
             // label.
-            var flag = InsertPicture(imagePath, data, "PhysicsLine", ratio);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "PhysicsLine", ratio);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertPhysicsFlatThrow, "PhysicsLine", busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -154,10 +154,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertMath(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "math", ratio);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "math", ratio);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertMath, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
@@ -165,10 +165,10 @@ namespace SollaRo.Utils
         /// </summary>
         public static bool InsertChemist(string imagePath, string data, float ratio = 0.42f, float baseHeight = 0)
         {
-            var flag = InsertPicture(imagePath, data, "Chemist", ratio, 0f);
-            var busin = flag ? 1 : 2;
+            var inserted = InsertPicture(imagePath, data, "Chemist", ratio, 0f);
+            var busin = inserted ? 1 : 2;
             Com.Zenvelin.GernerMethod.SendDotModel(Com.Zenvelin.DotOperaType.InsertChemist, busin);
-            return flag;
+            return inserted;
         }
 
         /// <summary>
