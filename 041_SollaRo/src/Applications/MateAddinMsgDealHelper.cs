@@ -390,11 +390,11 @@ namespace SollaRo.Applications
                                 LogUtil.Log.Debug($"PPT Do WhiteBoardChangePage Previous");
                                 break;
                             default:
-                                int num = 0;
-                                if (int.TryParse(result, out num))
+                                int pageIndex = 0;
+                                if (int.TryParse(result, out pageIndex))
                                 {
                                     pPTVariableInfo.NextDateTime = DateTime.Now;
-                                    pPTVariableInfo.PPTSlideShowWindow?.View.GotoSlide(num + 1, MsoTriState.msoTrue);
+                                    pPTVariableInfo.PPTSlideShowWindow?.View.GotoSlide(pageIndex + 1, MsoTriState.msoTrue);
                                 }
                                 else
                                 {
@@ -427,7 +427,7 @@ namespace SollaRo.Applications
         {
             try
             {
-                int tmpType = (type & 4096) == 4096 ? ((type) - 4096) : type;
+                int tmpType = (type & (int)IPCCmd.Encode) == (int)IPCCmd.Encode ? ((type) - (int)IPCCmd.Encode) : type;
                 switch (tmpType)
                 {
                     case (int)IPCCmd.MateAddinToPPTMsg:
