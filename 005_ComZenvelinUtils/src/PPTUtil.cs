@@ -760,10 +760,10 @@ namespace Com.Zenvelin.Utils
                                     // Subkey names such as "16.0" are parsed with the invariant
                                     // culture and rounded up. For example, "16.0" gives 16 and
                                     // "12.5" gives 13.
-                                    var num = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(subJunname, CultureInfo.InvariantCulture)));
-                                    if (max < num)
+                                    var version = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(subJunname, CultureInfo.InvariantCulture)));
+                                    if (max < version)
                                     {
-                                        max = num;
+                                        max = version;
                                     }
                                 }
                             }
