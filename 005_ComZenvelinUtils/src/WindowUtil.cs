@@ -180,14 +180,14 @@ namespace Com.Zenvelin.Utils
                 var toRef = new HandleRef();
                 try
                 {
-                    handleRef = new System.Runtime.InteropServices.HandleRef((object)null, graphics.GetHdc());
-                    toRef = new System.Runtime.InteropServices.HandleRef((object)null, g.GetHdc());
+                    handleRef = new System.Runtime.InteropServices.HandleRef(null, graphics.GetHdc());
+                    toRef = new System.Runtime.InteropServices.HandleRef(null, g.GetHdc());
                     const int SRCCOPY = 0x00CC0020;
                     // CAPTUREBLT makes BitBlt also copy layered windows that sit over the source
                     // area; with SRCCOPY alone those can be left out.
                     const int CAPTUREBLT = unchecked((int)0x40000000);
-                    int flag = NativeMethods.BitBlt(toRef, destinationX, destinationY, size.Width, size.Height, handleRef, sourceX, sourceY, SRCCOPY|CAPTUREBLT);
-                    if (flag == 0)
+                    int copied = NativeMethods.BitBlt(toRef, destinationX, destinationY, size.Width, size.Height, handleRef, sourceX, sourceY, SRCCOPY|CAPTUREBLT);
+                    if (copied == 0)
                     {
                         // The parameterless Win32Exception picks up the last Win32 error, so it
                         // should stay right after the failed BitBlt with no native call in
