@@ -51,12 +51,10 @@ namespace Com.Zenvelin.Utils
                 System.Threading.Thread.Sleep(200);
                 log.Info("OpenUrlAndSetForeground process.Handle: " + process.Handle.ToString());
 
-                IntPtr intPtr = process.Handle;
-
                 NativeMethods.SetForegroundWindow(process.Handle);
                 NativeMethods.ShowWindow(process.Handle, NativeMethods.WindowState.SW_RESTORE);
 
-                NativeMethods.ShowWindowAsync(process.Handle, 1);//将窗口激活
+                NativeMethods.ShowWindowAsync(process.Handle, (int)NativeMethods.WindowState.SW_SHOWNORMAL);//将窗口激活
                 NativeMethods.SetForegroundWindow(process.Handle);//设为前置窗口   
                 process.Close();
                 process.Dispose();
