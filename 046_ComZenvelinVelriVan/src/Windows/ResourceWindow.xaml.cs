@@ -78,12 +78,12 @@ namespace Com.Zenvelin.VelriVan.Windows
         /// Stores the parent handle, the PPT flag and the placement model, and reuses the size from
         /// the first window so every later window starts from the same base size before scaling.
         /// </summary>
-        public ResourceWindow(IntPtr intPtr, Boolean isPPT, ParentHandleModel model, MainWindow window)
+        public ResourceWindow(IntPtr parentHandle, Boolean isPPT, ParentHandleModel model, MainWindow window)
         {
             InitializeComponent();
             Constants.IsBoardOpend = true;
             this.model = model;
-            this.intPtrParent = intPtr;
+            this.intPtrParent = parentHandle;
             mainWindow = window;
             lastSeletModule = GlobalProperty.Instance.LastSelectModule;
             InitEvents();
@@ -105,7 +105,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             Tag = isPPT;
             // The parent handle is narrowed to int for Uid, so on 64-bit processes this cast
             // throws if the handle value exceeds the int range.
-            Uid = ((int)intPtr).ToString();
+            Uid = ((int)parentHandle).ToString();
         }
 
         private void InitEvents()
@@ -219,9 +219,9 @@ namespace Com.Zenvelin.VelriVan.Windows
         /// <summary>
         /// 重写关闭控件
         /// </summary>
-        public void Close(Boolean flag)
+        public void Close(Boolean force)
         {
-            canClose = flag;
+            canClose = force;
             this.Close();
         }
         /// <summary>

@@ -696,7 +696,7 @@ namespace Com.Zenvelin.VelriVan.Windows
 		{
 			if (winOpen != null)
 			{
-				winOpen.Close(flag: true);
+				winOpen.Close(force: true);
 				winOpen = null;
 			}
 			if (!string.IsNullOrEmpty(lastSelectModule))
