@@ -125,8 +125,7 @@ namespace Com.Zenvelin.VelriVan
             var type = StartAppType.Primary;
             if (args != null && args.Length > 0)
             {
-                var parseResult = Enum.TryParse(args[0], out type);
-                if (!parseResult)
+                if (!Enum.TryParse(args[0], out type))
                 {
                     LogUtil.Log.Debug("OnStartupNextInstance 无效的启动参数:" + args[0]);
                     return;
@@ -171,8 +170,7 @@ namespace Com.Zenvelin.VelriVan
             StartAppType type;
             if (args.Any())
             {
-                var parseResult = Enum.TryParse(args.First(), out type);
-                if (!parseResult)
+                if (!Enum.TryParse(args.First(), out type))
                 {
                     Environment.Exit(0);
                 }
