@@ -223,8 +223,7 @@ namespace Com.Zenvelin.Utils
                 }
                 if (hklm != null)
                 {
-                    var svc = hklm.OpenSubKey(node, writable);
-                    return svc;
+                    return hklm.OpenSubKey(node, writable);
                 }
                 return null;
             }
