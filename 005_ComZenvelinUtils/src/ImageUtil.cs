@@ -1013,9 +1013,9 @@ namespace Com.Zenvelin.Utils
         /// <param name="dFile"></param>
         /// <param name="dHeight"></param>
         /// <param name="dWidth"></param>
-        /// <param name="flag"></param>
+        /// <param name="quality"></param>
         /// <returns></returns>
-        public static bool CompressImage(string sFile, string dFile, int dHeight, int dWidth, int flag)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
+        public static bool CompressImage(string sFile, string dFile, int dHeight, int dWidth, int quality)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
         {
             Image iSource = Image.FromFile(sFile);
 
@@ -1071,7 +1071,7 @@ namespace Com.Zenvelin.Utils
                 }
             }
 
-            return CompressImage(iSource, dFile, dHeight, dWidth, flag);
+            return CompressImage(iSource, dFile, dHeight, dWidth, quality);
         }
 
         /// <summary>  
@@ -1081,9 +1081,9 @@ namespace Com.Zenvelin.Utils
         /// <param name="dFile">压缩后保存路径</param>  
         /// <param name="dHeight">高度</param>  
         /// <param name="dWidth">宽度</param>  
-        /// <param name="flag">压缩质量1-100</param> 
+        /// <param name="quality">压缩质量1-100</param> 
         /// <returns></returns>  
-        public static bool CompressImage(Image iSource, string dFile, int dHeight, int dWidth, int flag)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
+        public static bool CompressImage(Image iSource, string dFile, int dHeight, int dWidth, int quality)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
         {
             ImageFormat tFormat = iSource.RawFormat;
 
@@ -1130,7 +1130,7 @@ namespace Com.Zenvelin.Utils
             EncoderParameters ep = new EncoderParameters();
             long[] qy = new long[1];
             // The quality value is passed unchecked; the JPEG encoder uses 0 to 100.
-            qy[0] = flag;//设置压缩的比例1-100   
+            qy[0] = quality;//设置压缩的比例1-100   
             EncoderParameter eParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qy);
             ep.Param[0] = eParam;
             try
@@ -1172,7 +1172,7 @@ namespace Com.Zenvelin.Utils
 
         }
 
-        public static bool CompressImage(Image iSource, Stream dFile, int dHeight, int dWidth, int flag)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
+        public static bool CompressImage(Image iSource, Stream dFile, int dHeight, int dWidth, int quality)//sFile :原图片 dFile:保存到硬盘的压缩后文件    
         {
             ImageFormat tFormat = iSource.RawFormat;
 
@@ -1213,7 +1213,7 @@ namespace Com.Zenvelin.Utils
             //以下代码为保存图片时，设置压缩质量   
             EncoderParameters ep = new EncoderParameters();
             long[] qy = new long[1];
-            qy[0] = flag;//设置压缩的比例1-100   
+            qy[0] = quality;//设置压缩的比例1-100   
             EncoderParameter eParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qy);
             ep.Param[0] = eParam;
             try
