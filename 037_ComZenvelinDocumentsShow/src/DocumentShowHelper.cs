@@ -195,18 +195,18 @@ namespace Com.Zenvelin.DocumentsShow
             documentInfo.OpenFilePath = docPath;
             if (string.IsNullOrEmpty(documentInfo.FileMd5) && File.Exists(docPath))
             {
-                FileInfo obj = new FileInfo(docPath);
+                FileInfo fileInfo = new FileInfo(docPath);
                 // The key hashes the path plus creation and last-write times (to the millisecond),
                 // not the file contents. Touching or re-saving the file changes it, and the same
                 // bytes at another path get a different key. The 16-byte MD5 becomes 32 lowercase
                 // hex characters.
-                string str = docPath + obj.CreationTime.ToString("yyyy-MM-dd HH:mm:ss:fff") + obj.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:fff");
-                MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
-                byte[] array = mD5CryptoServiceProvider.ComputeHash(Encoding.UTF8.GetBytes(str));
+                string hashSource = docPath + fileInfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss:fff") + fileInfo.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:fff");
+                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(hashSource));
                 StringBuilder stringBuilder = new StringBuilder();
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    stringBuilder.Append(array[i].ToString("x2"));
+                    stringBuilder.Append(hash[i].ToString("x2"));
                 }
                 documentInfo.FileMd5 = stringBuilder.ToString();
             }

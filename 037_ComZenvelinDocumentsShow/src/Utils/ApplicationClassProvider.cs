@@ -232,17 +232,17 @@ namespace Com.Zenvelin.DocumentsShow.Utils
                         var splitValues = regValue.ToString().Split(new string[] { "/Automation", "\"" }, StringSplitOptions.RemoveEmptyEntries);
                         if (splitValues.Length > 0) 
                         { 
-                            string value1;
-                            value1 = splitValues[0];
-                            if (System.IO.File.Exists(value1))
+                            string registeredExe;
+                            registeredExe = splitValues[0];
+                            if (System.IO.File.Exists(registeredExe))
                             {
                                 // 这里只进行输出，不进行更正（用户的问题命令行支持，因为有多个需要更正），当这里无功能差异，只是提醒服务器IT该电脑有问题，无法启动com
                                 // 因为用更新修改可能需要修改多个，太麻烦了，直接提示IT修复，重新启动客户端即可。
-                                Com.Zenvelin.Utils.LogUtil.Log.Info(string.Format("文档放映，com注册表信息：{0}，{1}，[{2}]路径存在, [{3}]", item.Item1, item.Item2, value1, item.Item4));
+                                Com.Zenvelin.Utils.LogUtil.Log.Info(string.Format("文档放映，com注册表信息：{0}，{1}，[{2}]路径存在, [{3}]", item.Item1, item.Item2, registeredExe, item.Item4));
                             }
                             else
                             { 
-                                Com.Zenvelin.Utils.LogUtil.Log.Info(string.Format("文档放映，com注册表信息：{0}，{1}，[{2}]路径不存在, [{3}]", item.Item1, item.Item2, value1, item.Item4));
+                                Com.Zenvelin.Utils.LogUtil.Log.Info(string.Format("文档放映，com注册表信息：{0}，{1}，[{2}]路径不存在, [{3}]", item.Item1, item.Item2, registeredExe, item.Item4));
                             }
                         }
                         else

@@ -85,16 +85,16 @@ namespace Com.Zenvelin.DocumentsShow.Utils
         public void WhiteboardVisibleChanged(string msgParams)
         {
             Dictionary<string, object> messageObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
-            object obj;
-            WhiteboardType objEnum;
+            object typeValue;
+            WhiteboardType whiteboardType;
             Mutex exist;
 
             // Handles are resent only for the Document whiteboard type, and only if a mutex named
             // "Mateluncher_Document" already exists. The mutex is opened just to test that it
             // exists and is released at once.
-            if (messageObject.TryGetValue("WhiteboardType", out obj) && Enum.TryParse(obj.ToString(), out objEnum)
-                && objEnum == WhiteboardType.Document
-                && Mutex.TryOpenExisting("Mateluncher_" + objEnum.ToString(), out exist))
+            if (messageObject.TryGetValue("WhiteboardType", out typeValue) && Enum.TryParse(typeValue.ToString(), out whiteboardType)
+                && whiteboardType == WhiteboardType.Document
+                && Mutex.TryOpenExisting("Mateluncher_" + whiteboardType.ToString(), out exist))
             {
                 exist.Close();
                 exist.Dispose();
@@ -135,14 +135,14 @@ namespace Com.Zenvelin.DocumentsShow.Utils
             }
             if (addedhandles.Count()==0)
             {
-                string pipeMsg_1 = JsonConvert.SerializeObject(new Dictionary<string, object>
+                string allEndMsg = JsonConvert.SerializeObject(new Dictionary<string, object>
                 {
                     {"type", PipeMsgType.ExcuteSelfEvent},
                     {"AllSlideShowEnd",slideHandle.ToInt32()},
                     {"BackType","Document" }
                 });
                 // 文档关闭传入最新关闭的句柄值
-                PipeInterfaces.Instances().SendMsg(pipeMsg_1);
+                PipeInterfaces.Instances().SendMsg(allEndMsg);
                 return;
             }
             var pipeMsg = JsonConvert.SerializeObject(new Dictionary<string, object>
