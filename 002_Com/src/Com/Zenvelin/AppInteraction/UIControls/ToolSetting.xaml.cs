@@ -229,11 +229,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
         /// </summary>
         private void BtnScalClick(object sender, RoutedEventArgs e)
         {
-            int num;
-            int.TryParse((sender as Button).Tag?.ToString(), out num);
+            int direction;
+            int.TryParse((sender as Button).Tag?.ToString(), out direction);
             // btnEnlarge has Tag -1 and gets +0.1, and btnReduce has Tag 1 and gets -0.1. A
             // missing or non-numeric Tag parses to 0 and gives -0.1.
-            var sc = num < 0 ? 0.1 : -0.1;
+            var sc = direction < 0 ? 0.1 : -0.1;
             curCamera.Scal(sc, sc);
         }
 
@@ -242,11 +242,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
         /// </summary>
         private void BtnRoateClick(object sender, RoutedEventArgs e)
         {
-            int num;
-            int.TryParse((sender as Button).Tag?.ToString(), out num);
+            int direction;
+            int.TryParse((sender as Button).Tag?.ToString(), out direction);
             // btnRotateLeft (Tag 1) turns by -90, and btnRotateRight (Tag -1) by +90. A Tag that
             // doesn't parse gives 0 and turns by +90.
-            var angle = num > 0 ? -90 : 90;
+            var angle = direction > 0 ? -90 : 90;
             curCamera.RoateAngle(angle);
         }
 
@@ -284,12 +284,12 @@ namespace Com.Zenvelin.AppInteraction.UIControls
             tipOpenTimer.Stop();
             tipOpenTimer.Tick -= TimerTick;
         }
-        private void ChangeBtnState(bool flag = true)
+        private void ChangeBtnState(bool isEnabled = true)
         {
-            this.btnRotateLeft.IsEnabled = flag;
-            this.btnRotateRight.IsEnabled = flag;
-            this.btnEnlarge.IsEnabled = flag;
-            this.btnReduce.IsEnabled = flag;
+            this.btnRotateLeft.IsEnabled = isEnabled;
+            this.btnRotateRight.IsEnabled = isEnabled;
+            this.btnEnlarge.IsEnabled = isEnabled;
+            this.btnReduce.IsEnabled = isEnabled;
         }
         /// <summary>
         /// 设置控件按钮是否可用
@@ -365,15 +365,15 @@ namespace Com.Zenvelin.AppInteraction.UIControls
         /// <summary>
         /// 设置是否显示矫正和自动拍摄功能
         /// </summary>
-        /// <param name="flag"></param>
-        public void SetAIVisiable(bool flag)
+        /// <param name="isVisible"></param>
+        public void SetAIVisiable(bool isVisible)
         {
 
             // Goes through the Dispatcher so it can be called off the UI thread. spScan is Hidden
             // rather than Collapsed, so it keeps its layout space while spModify gives it up.
             this.Dispatcher.Invoke(() =>
              {
-                 if (flag)
+                 if (isVisible)
                  {
                      spModify.Visibility = Visibility.Visible;
                      spScan.Visibility = Visibility.Visible;

@@ -479,10 +479,10 @@ namespace Com.Zenvelin.AppInteraction.Windows
         /// <summary>
         /// 窗口关闭
         /// </summary>
-        /// <param name="flag">是否真的关闭</param>
-        internal void Close(bool flag)
+        /// <param name="reallyClose">是否真的关闭</param>
+        internal void Close(bool reallyClose)
         {
-            closeTrue = flag;
+            closeTrue = reallyClose;
             base.Close();
         }
 
@@ -880,7 +880,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
         #endregion
 
         #region 图片处理
-        private void BoardCanvas_AtomAdded(SlidePage arg1, IAtom arg2)
+        private void BoardCanvas_AtomAdded(SlidePage slidePage, IAtom atom)
         {
             // Thumbnails are rebuilt only while a taken photo is shown, not during live preview.
             if (camControl.IsPlaying || camControl.Photo.Visibility != Visibility.Visible)
@@ -889,7 +889,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             }
             lock (locker)
             {
-                thumbsSlidePages.Enqueue(arg1);
+                thumbsSlidePages.Enqueue(slidePage);
                 // 这里更新缩略图不能采用防抖动方式
                 if (!thumbsTimer.IsEnabled)
                 {
