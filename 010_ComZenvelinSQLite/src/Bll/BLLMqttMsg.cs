@@ -129,8 +129,8 @@ namespace Com.Zenvelin.SQLite.Bll
         {
             if (model == null)
             {
-                string result = new System.Diagnostics.StackTrace().ToString();
-                Log.ErrorFormat("Add MqttMsgModel Is Null:{0}", result);
+                string stackTrace = new System.Diagnostics.StackTrace().ToString();
+                Log.ErrorFormat("Add MqttMsgModel Is Null:{0}", stackTrace);
                 throw new NullReferenceException("Add MqttMsgModel Is Null");
             }
             lock (sqliteCatch)
@@ -265,7 +265,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 lock (sqliteCatch)
                 using (SQLiteCommand query = conn.CreateCommand())
                 {
-                    var temp = conn.BeginTransaction();
+                    var tran = conn.BeginTransaction();
                     Operators item = null;
                     int done = 0;
                     try
@@ -303,7 +303,7 @@ namespace Com.Zenvelin.SQLite.Bll
                             done++;
                         }
 
-                        temp.Commit();
+                        tran.Commit();
                         sqliteOperate.RemoveRange(0, done);
                     }
                     catch (NullReferenceException ex)
@@ -311,14 +311,14 @@ namespace Com.Zenvelin.SQLite.Bll
                         // A NullReferenceException drops the failing item so the next pass can get
                         // past it. Other exceptions below leave the item queued, so it is tried
                         // again on the next wake.
-                        temp.Rollback();
+                        tran.Rollback();
                         Log.Error(item);
                         Log.Error("RefleshCatch NullReferenceException:", ex);
                         sqliteOperate.Remove(item);
                     }
                     catch (Exception ex)
                     {
-                        temp.Rollback();
+                        tran.Rollback();
                         Log.Error("RefleshCatch:", ex);
                         Log.Error(item);
                     }
