@@ -72,7 +72,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     model.HasSync = hasSync;
-                    sqliteOperate.Add(new Operators(3,model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Update,model));
                     autoreflesh.Set();
                 }
             }
@@ -87,7 +87,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     model.HasSync = hasSync;
-                    sqliteOperate.Add(new Operators(3, model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Update, model));
                     autoreflesh.Set();
                 }
             }
@@ -102,7 +102,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     model.ActualPath = actualPath;
-                    sqliteOperate.Add(new Operators(3, model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Update, model));
                     autoreflesh.Set();
                 }
             }
@@ -117,7 +117,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     model.Name = fileName;
-                    sqliteOperate.Add(new Operators(3, model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Update, model));
                     autoreflesh.Set();
                 }
             }
@@ -208,7 +208,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     sqliteCatch.Remove(model);
-                    sqliteOperate.Add(new Operators(2,model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Delete,model));
                     autoreflesh.Set();
                 }
             }
@@ -222,7 +222,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     sqliteCatch.Remove(model);
-                    sqliteOperate.Add(new Operators(2,model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.Delete,model));
                     autoreflesh.Set();
                 }
             }
@@ -236,7 +236,7 @@ namespace Com.Zenvelin.SQLite.Bll
                 if (model != null)
                 {
                     sqliteCatch.Remove(model);
-                    sqliteOperate.Add(new Operators(5, model));
+                    sqliteOperate.Add(new Operators((int)OperatStatus.DeleteEntity, model));
                     autoreflesh.Set();
                 }
             }
@@ -334,7 +334,7 @@ namespace Com.Zenvelin.SQLite.Bll
             }
             lock (sqliteCatch)
             {
-                sqliteOperate.Add(new Operators(1, model));
+                sqliteOperate.Add(new Operators((int)OperatStatus.Add, model));
                 sqliteCatch.Add(model);
                 autoreflesh.Set();
             }
@@ -366,7 +366,7 @@ namespace Com.Zenvelin.SQLite.Bll
             {
                 // The model is queued before the cache is checked, so the update is written even
                 // when no cached record has this LocalId.
-                sqliteOperate.Add(new Operators(3, model));
+                sqliteOperate.Add(new Operators((int)OperatStatus.Update, model));
                 //引用类型的修改
                 var t = sqliteCatch.FirstOrDefault(x => x.LocalId == model.LocalId);
                 // When another instance with the same LocalId is cached, it is swapped for the new
@@ -395,7 +395,7 @@ namespace Com.Zenvelin.SQLite.Bll
             lock (sqliteCatch)
             {
                 //引用对象可以直接修改
-                sqliteOperate.Add(new Operators(3, model));
+                sqliteOperate.Add(new Operators((int)OperatStatus.Update, model));
                 //引用类型的修改
                 var t = sqliteCatch.FirstOrDefault(x => x.Id == model.Id);
                 if (t != model)
@@ -564,21 +564,21 @@ namespace Com.Zenvelin.SQLite.Bll
                             }
                             switch (oprator.Key)
                             {
-                                case 1:
+                                case (int)OperatStatus.Add:
                                     // The scalar returned by the insert becomes the record's
                                     // LocalId. Later updates and deletes match on this value.
                                     oprator.Value.LocalId = ExecuteScalar(cmd, GetAddString(cmd, oprator.Value));
                                     break;
-                                case 2:
+                                case (int)OperatStatus.Delete:
                                     ExecuteNonQuery(cmd, GetDeleteString(oprator.Value));
                                     break;
-                                case 3:
+                                case (int)OperatStatus.Update:
                                     ExecuteNonQuery(cmd, GetUpdateString(cmd, oprator.Value));
                                     break;
                                 case 4:
                                     ExecuteNonQuery(cmd, GetUpdateString(cmd, oprator.Value));
                                     break;
-                                case 5:
+                                case (int)OperatStatus.DeleteEntity:
                                     ExecuteNonQuery(cmd, GetDeleteString(oprator.Value));
                                     break;
                             }

@@ -137,7 +137,7 @@ namespace Com.Zenvelin.SQLite.Bll
             {
                 model.UserId = loginUserId.ToString();
                 // Key 1 is handled by the worker's Add case.
-                sqliteOperate.Add(new Operators(1, model));
+                sqliteOperate.Add(new Operators((int)OperatStatus.Add, model));
                 this.sqliteCatch.Add(model);
 
                 this.autoreflesh.Set();
