@@ -240,10 +240,10 @@ namespace MateLuncher.Communication
                     break;
 
                 case 0x0002:
-                    JsonTypeData data = head.ToJsonTypeData(out string error2);
+                    JsonTypeData data = head.ToJsonTypeData(out string jsonError);
                     if (data == null)
                     {
-                        log.Error(error2);
+                        log.Error(jsonError);
                     }
                     else
                     {

@@ -118,19 +118,19 @@ namespace MateLuncher.Communication
             switch (head.GetDataType())
             {
                 case 0x0001:
-                    RegisterTypeData data1 = head.ToRegisterTypeData();
-                    RegisterTypeDataEvent?.Invoke(this, data1);
+                    RegisterTypeData registerData = head.ToRegisterTypeData();
+                    RegisterTypeDataEvent?.Invoke(this, registerData);
                     break;
 
                 case 0x0002:
-                    JsonTypeData data2 = head.ToJsonTypeData(out string error2);
-                    if (data2 == null)
+                    JsonTypeData jsonData = head.ToJsonTypeData(out string jsonError);
+                    if (jsonData == null)
                     {
-                        log.Error(error2);
+                        log.Error(jsonError);
                     }
                     else
                     {
-                        JsonTypeDataEvent?.Invoke(this, data2);
+                        JsonTypeDataEvent?.Invoke(this, jsonData);
                     }
                     break;
 
