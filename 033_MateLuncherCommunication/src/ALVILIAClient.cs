@@ -202,7 +202,7 @@ namespace MateLuncher.Communication
             }
 
             var bys = TcpHead.ReceiveTrans(receive.ToArray(), out int next);
-            if (bys.Length < 16)
+            if (bys.Length < TcpHead.HeadByteCount)
             {
                 if (receive.Count > ReadCount)
                 {

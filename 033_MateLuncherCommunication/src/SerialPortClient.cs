@@ -84,9 +84,9 @@ namespace MateLuncher.Communication
 
             //开始解析接收到的数据
             var bys = TcpHead.ReceiveTrans(receive.ToArray(), out int next);
-            if (bys.Length < 16)
+            if (bys.Length < TcpHead.HeadByteCount)
             {
-                if (receive.Count > 1024 * 10)
+                if (receive.Count > ReadCount)
                 {
                     log.Info($"大于最大接收内容，清空当前接收");
                     receive.Clear();
@@ -105,7 +105,7 @@ namespace MateLuncher.Communication
                     receive.RemoveRange(0, next);
                     return DoHandle(receive, out needClose);
                 }
-                if (receive.Count > 1024 * 10)
+                if (receive.Count > ReadCount)
                 {
                     log.Info($"大于最大接收内容，清空当前接收");
                     receive.Clear();

@@ -111,7 +111,7 @@ namespace MateLuncher.Communication
             }
 
             //报文长度
-            MLen = BitConverter.GetBytes((Pdu.Length + 16));
+            MLen = BitConverter.GetBytes((Pdu.Length + HeadByteCount));
             //设置大小端
             Array.Reverse(MLen);
             //报文命令大小端反转。
@@ -289,8 +289,8 @@ namespace MateLuncher.Communication
                 return DataCheckType.LengthError;
             }
 
-            tcpHead.Pdu = new byte[tcpHead.GetLen() - 16];
-            Array.Copy(receiveHead, 16, tcpHead.Pdu, 0, tcpHead.Pdu.Length);
+            tcpHead.Pdu = new byte[tcpHead.GetLen() - HeadByteCount];
+            Array.Copy(receiveHead, HeadByteCount, tcpHead.Pdu, 0, tcpHead.Pdu.Length);
 
             //1.先进行检验码判断
             byte fcs = 0;
