@@ -67,8 +67,7 @@ namespace MateLuncher.Data
         {
             // Any value is cast without a check, so an id with no DevIdType member gives an
             // unnamed enum value that prints as its number.
-            var value = (DevIdType)PROTO_ID;
-            return value;
+            return (DevIdType)PROTO_ID;
         }
 
         public static readonly DevServiceId Ewit = new DevServiceId(DevServiceId.EwitID, 1);
