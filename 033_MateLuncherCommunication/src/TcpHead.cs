@@ -335,8 +335,7 @@ namespace MateLuncher.Communication
             try
             {
                 var jsonData = JsonConvert.DeserializeObject<ProtocolJsonData<object>>(json);
-                JsonTypeData data = new JsonTypeData(jsonData, json);
-                return data;
+                return new JsonTypeData(jsonData, json);
             }
             catch (Exception ex)
             {
