@@ -98,12 +98,12 @@ namespace Com.Zenvelin.Mate.Msgs
             // Reads once as TextMsg only to learn CommandType, then rebuilds the same JSON as the
             // matching subtype; other command types stay a plain TextMsg.
             var main = JObject.Load(reader);
-            var obj = main.ToObject<TextMsg>();
-            switch (obj.CommandType)
+            var msg = main.ToObject<TextMsg>();
+            switch (msg.CommandType)
             {
                 case MqttType.mt_saveInteractionInfo:
                     {
-                        obj = main.ToObject<PageMsg>();
+                        msg = main.ToObject<PageMsg>();
                         break;
                     }
                 case MqttType.mt_updateInteractionInfo:
@@ -112,16 +112,16 @@ namespace Com.Zenvelin.Mate.Msgs
                         // A missing or non-"batch" type falls through to ShapeMsg.
                         if (object.Equals(main["type"]?.ToString() ?? "", "batch"))
                         {
-                            obj = main.ToObject<BatchMsg>();
+                            msg = main.ToObject<BatchMsg>();
                         }
                         else
                         {
-                            obj = main.ToObject<ShapeMsg>();
+                            msg = main.ToObject<ShapeMsg>();
                         }
                         break;
                     }
             }
-            return obj;
+            return msg;
         }
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
 

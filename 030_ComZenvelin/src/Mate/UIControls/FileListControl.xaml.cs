@@ -409,11 +409,11 @@ namespace Com.Zenvelin.Mate.UIControls {
             WaitingBox.ShowTransparent(this, SR.GetString("In Loading"));
             try {
                 log.Info("GetWhiteboardList");
-                var t1 = WebInterfaces.Main.GetWhiteboardList(0, 1, lastCheckTime);
-                t1.Wait();
+                var listTask = WebInterfaces.Main.GetWhiteboardList(0, 1, lastCheckTime);
+                listTask.Wait();
                 log.Info("GetWhiteboardList End");
                 WaitingBox.CloseMsg(true);
-                var result = t1.Result;
+                var result = listTask.Result;
                 var files = result.Content as FileCollection;
                 //获取列表页
                 if (result.Success) {
