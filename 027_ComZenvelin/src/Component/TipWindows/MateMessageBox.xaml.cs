@@ -391,16 +391,16 @@ namespace Com.Zenvelin.Component.TipWindows {
 			// "(1s)" and then closes, about 3 s after loading.
 			if(_msg.Showtime>0) {
 				var okContent = btn_OK.Content.ToString();
-				var temp = _msg.Showtime;
+				var secondsLeft = _msg.Showtime;
 				Utils.BasicUtil.SetThreads(()=> {
-					while(temp>0) {
+					while(secondsLeft>0) {
 						if(!isShow) {
 							return;
 						}
 						this.Dispatcher.Invoke(()=> {
-							btn_OK.Content = okContent+" ("+temp.ToString()+"s)";
+							btn_OK.Content = okContent+" ("+secondsLeft.ToString()+"s)";
 						});
-						temp--;
+						secondsLeft--;
 						Thread.Sleep(1000);
 					}
 					this.Dispatcher.Invoke(()=> {
