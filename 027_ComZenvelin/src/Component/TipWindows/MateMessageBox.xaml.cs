@@ -421,9 +421,9 @@ namespace Com.Zenvelin.Component.TipWindows {
 			isShow = false;
 			HwndSource hwndsource = PresentationSource.FromVisual(this) as HwndSource;
 			if(hwndsource != null) {
-				// GetWindow with 4 returns the owner window, which is brought to the front so
+				// GetWindow with GW.OWNER returns the owner window, which is brought to the front so
 				// focus does not jump to another application.
-				IntPtr pHwnd = Utils.NativeMethods.GetWindow(hwndsource.Handle, 4);
+				IntPtr pHwnd = Utils.NativeMethods.GetWindow(hwndsource.Handle, GW.OWNER);
 				if(pHwnd != IntPtr.Zero) {
 					Utils.NativeMethods.SetForegroundWindow(pHwnd);
 				}
@@ -487,9 +487,9 @@ namespace Com.Zenvelin.Component.TipWindows {
 			HwndSource mSource = PresentationSource.FromVisual(this) as HwndSource;
 			if(mSource != null) {//被弹窗覆盖
 				IntPtr mHandle = mSource.Handle;
-				// GetWindow with 3 returns the window just above this one in the z-order; non-zero
+				// GetWindow with GW.HWNDPREV returns the window just above this one in the z-order; non-zero
 				// means the box is covered.
-				IntPtr mHwnd = Utils.NativeMethods.GetWindow(mHandle, 3);
+				IntPtr mHwnd = Utils.NativeMethods.GetWindow(mHandle, GW.HWNDPREV);
 				if(mHwnd != IntPtr.Zero) {
 					System.Text.StringBuilder sb = new System.Text.StringBuilder(256);
 
