@@ -873,7 +873,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             // window can change which window is in front.
             NativeMethods.SetForegroundWindow(CurrentWinPrt);
             NativeMethods.ShowWindow(CurrentWinPrt, NativeMethods.WindowState.ShowMaximized);
-            NativeMethods.ShowWindowAsync(CurrentWinPrt, 3);
+            NativeMethods.ShowWindowAsync(CurrentWinPrt, (int)NativeMethods.WindowState.ShowMaximized);
             NativeMethods.SetForegroundWindow(CurrentWinPrt);
             Activate();
         }
