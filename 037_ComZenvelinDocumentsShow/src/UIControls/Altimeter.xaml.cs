@@ -85,8 +85,7 @@ namespace Com.Zenvelin.DocumentsShow.UIControls
                 {
                     NativeMethods.SetForegroundWindow(hwnd);
                     NativeMethods.ShowWindow(hwnd, NativeMethods.WindowState.SW_SHOWMAXIMIZED);
-                    // 3 is SW_SHOWMAXIMIZED among the Win32 ShowWindow values.
-                    NativeMethods.ShowWindowAsync(hwnd, 3);
+                    NativeMethods.ShowWindowAsync(hwnd, (int)NativeMethods.WindowState.SW_SHOWMAXIMIZED);
                     NativeMethods.SetForegroundWindow(hwnd);
 
                     // 发送打开展台工具的操作记录
