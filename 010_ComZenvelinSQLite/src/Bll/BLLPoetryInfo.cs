@@ -58,9 +58,9 @@ namespace Com.Zenvelin.SQLite.Bll
             PoetryInfo find = null;
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         // The field name is put into the SQL text both as the column and as the
                         // parameter name, so it must be a plain column identifier. Only the value
@@ -123,9 +123,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE {1}=@{1}", TableName, field);
                         command.Parameters.AddWithValue(field, fieldValue);
@@ -179,9 +179,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         // Whitespace and one layer of single or double quotes are trimmed off each
                         // piece. Empty pieces are dropped, so "1,,2," gives two ids.
@@ -257,9 +257,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var WorkCount = 0;
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         // TableName is passed as format argument {0}, but the format string never
                         // uses it; the table is written literally as Poetry. Only {1} ("Author")
@@ -299,9 +299,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE {1} LIKE @{1} Or {2} LIKE @{2}", TableName, "Theme", "Image");
                         // The tag is wrapped in % for a substring match. Any % or _ inside the tag
@@ -358,9 +358,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         if (type.Equals("全部"))
                         {
@@ -426,9 +426,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE", TableName);
                         for (int i = 0; i < keyword.Length; i++)
@@ -530,9 +530,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE", TableName);
                         for (int i = 0; i < keyword.Length; i++)
@@ -594,9 +594,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE {1} LIKE @{1}", TableName, "Title");
                         command.Parameters.AddWithValue("Title", "%"+ keyword + "%");
@@ -650,9 +650,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE {1} LIKE @{1}", TableName, "Theme");
                         command.Parameters.AddWithValue("Theme", "%" + keyword + "%");
@@ -706,9 +706,9 @@ namespace Com.Zenvelin.SQLite.Bll
             var finds = new List<PoetryInfo>();
             try
             {
-                using (SQLiteConnection sQLiteConnection = EvlaTo.GetSQLiteConnection(connectionString))
+                using (SQLiteConnection conn = EvlaTo.GetSQLiteConnection(connectionString))
                 {
-                    using (SQLiteCommand command = sQLiteConnection.CreateCommand())
+                    using (SQLiteCommand command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("Select * from {0} WHERE {1} LIKE @{1}", TableName, "Image");
                         command.Parameters.AddWithValue("Image", "%" + keyword + "%");
