@@ -481,8 +481,7 @@ namespace Com.Zenvelin.Mate.WebInteraction
             {
                 // The page message is already serialized text, so it goes through the string
                 // overload of PostUrlMetod.
-                var abc = await PostUrlMetod<ResultBase<object>>($"service-file/page/operation", pageMsg);
-                result = abc;
+                result = await PostUrlMetod<ResultBase<object>>($"service-file/page/operation", pageMsg);
                 return result;
             }
             catch (Exception ex)
