@@ -804,10 +804,10 @@ namespace Com.Zenvelin.DocumentsShow.Windows
                         // deleted.
                         if (new FileInfo(filename).Length < 2048)
                         {
-                            string str = FileUtil.ReadFile(filename, System.Text.Encoding.UTF8);
-                            if (str.StartsWith("{"))
+                            string fileText = FileUtil.ReadFile(filename, System.Text.Encoding.UTF8);
+                            if (fileText.StartsWith("{"))
                             {
-                                var result = JsonConvert.DeserializeObject<ResultBase<string>>(str);
+                                var result = JsonConvert.DeserializeObject<ResultBase<string>>(fileText);
                                 LogUtil.Log.Error(result.Message);
                                 FileUtil.DeleteFile(filename, true);
                                 return;
