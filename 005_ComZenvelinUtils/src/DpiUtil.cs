@@ -353,7 +353,7 @@ namespace Com.Zenvelin.Utils
             uint dpiX, dpiY;
             GetDpi(screen, out dpiX, out dpiY);
             // Gives 1.0 at 96 DPI, 1.5 at 144 DPI.
-            return new PointF((float)dpiX / (float)DotsPerInchBase, (float)dpiY / (float)DotsPerInchBase);
+            return new PointF(dpiX / (float)DotsPerInchBase, dpiY / (float)DotsPerInchBase);
         }
 
         /// <summary>

@@ -513,8 +513,8 @@ namespace Com.Zenvelin.Utils
             BitmapImage result = null;
             // Uses the caller's pixel sizes, not the file's; a pixelHeight of 0 gives an infinite
             // ratio.
-            double sourceRatio = (double)pixelWidth / (double)pixelHeight;
-            double targetRatio = (double)size.Value.Width / (double)size.Value.Height;
+            double sourceRatio = pixelWidth / (double)pixelHeight;
+            double targetRatio = size.Value.Width / (double)size.Value.Height;
             int decodePixelWidth = 0;
             int decodePixelHeight = 0;
             // The size that limits the fit wins: a 4000x3000 source (1.33) into 1920x1080 (1.78)

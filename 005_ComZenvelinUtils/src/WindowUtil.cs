@@ -158,7 +158,7 @@ namespace Com.Zenvelin.Utils
             NativeMethods.ReleaseDC(hWnd, hScrDC);
             NativeMethods.DeleteDC(hMemDC);
             NativeMethods.DeleteObject(hBitmap);
-            return (System.Drawing.Bitmap)bmp;
+            return bmp;
         }
        
         /// <summary>
@@ -185,7 +185,7 @@ namespace Com.Zenvelin.Utils
                     const int SRCCOPY = 0x00CC0020;
                     // CAPTUREBLT makes BitBlt also copy layered windows that sit over the source
                     // area; with SRCCOPY alone those can be left out.
-                    const int CAPTUREBLT = unchecked((int)0x40000000);
+                    const int CAPTUREBLT = unchecked(0x40000000);
                     int copied = NativeMethods.BitBlt(toRef, destinationX, destinationY, size.Width, size.Height, handleRef, sourceX, sourceY, SRCCOPY|CAPTUREBLT);
                     if (copied == 0)
                     {
