@@ -148,7 +148,7 @@ namespace Com.Zenvelin.WhiteBoard
             }
             catch (Exception exception)
             {
-                this.log.Error((object)nameof(Init), exception);
+                this.log.Error(nameof(Init), exception);
             }
         }
         public void UnInit()
@@ -167,7 +167,7 @@ namespace Com.Zenvelin.WhiteBoard
 
         public void UiControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.log.Info((object)"UiControl_Loaded");
+            this.log.Info("UiControl_Loaded");
 
             Init();
 
@@ -179,7 +179,7 @@ namespace Com.Zenvelin.WhiteBoard
         }
         public void UiControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.log.Info((object)"UiControl_Unloaded");
+            this.log.Info("UiControl_Unloaded");
 
             Dispose();
         }
@@ -419,7 +419,7 @@ namespace Com.Zenvelin.WhiteBoard
             }
             catch (Exception exception)
             {
-                this.log.Error((object)"MouseStylusUp Error: ", exception);
+                this.log.Error("MouseStylusUp Error: ", exception);
             }
             finally
             {
@@ -852,7 +852,7 @@ namespace Com.Zenvelin.WhiteBoard
                     }
                     catch (Exception exception)
                     {
-                        this.log.Error((object)nameof(BtnUploadPageClick), exception);
+                        this.log.Error(nameof(BtnUploadPageClick), exception);
                         return;
                     }
                 }

@@ -494,7 +494,7 @@ namespace Com.Zenvelin.WhiteBoard {
 
                             if (atom2 is Atom)
                             {
-                                var geometry = (atom2 as IAtom).Shape;
+                                var geometry = atom2.Shape;
                                 if (geometry is LineShape)
                                 {
                                     (geometry as LineShape).ParentId = atom.Id;

@@ -339,7 +339,7 @@ namespace Com.Zenvelin.WhiteBoard
         private void ShareToolBar_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Focus is cleared only when the focused tool bar is hidden, not when it is shown.
-            if (CurActiveTarget == sender && Equals(e.NewValue, (object)false))
+            if (CurActiveTarget == sender && Equals(e.NewValue, false))
             {
                 CurActiveTarget = null;
             }

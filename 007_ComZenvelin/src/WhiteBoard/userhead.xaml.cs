@@ -728,7 +728,7 @@ namespace Com.Zenvelin.WhiteBoard
                     //窗口显示
                     bool isVisible = NativeMethods.IsWindowVisible((int)handle);
                     //窗口最小化
-                    bool isMin = NativeMethods.IsIconic((IntPtr)handle);
+                    bool isMin = NativeMethods.IsIconic(handle);
                     if (isVisible)
                     {
                         dics.Add(new Tuple<IntPtr, bool, bool>(handle, isMin, item.Value));

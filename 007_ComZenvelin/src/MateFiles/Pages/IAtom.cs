@@ -118,7 +118,7 @@ namespace Com.Zenvelin.MateFiles.Pages
             temp.Location = new Point(tempX, tempY);
             var rect = new Rect(temp.Location.X, temp.Location.Y, temp.RealWidth, temp.RealHeight);
             ClassToolBase classToolBase = null;
-            var type = (string)item["secondType"].ToString();
+            var type = item["secondType"].ToString();
             switch (type)
             {
                 case "hanzi":
@@ -173,10 +173,10 @@ namespace Com.Zenvelin.MateFiles.Pages
                     var poetryCard = new Tools.ClassTools.PoetryCard(poetryCardPreview.PoetryCardControl, new RG.WPF.Poetry.Controls.AudioPlayer() { PoetryInfo = poetryData.Poetry }, poetryCardPreview, false, rect);
                     // If the media player did not initialise, the saved playback positions are
                     // dropped and the failure is only logged. The card is still returned.
-                    if (((Tools.ClassTools.PoetryCard)poetryCard).AudioPlayer.PoetryMediaPlayer != null)
+                    if (poetryCard.AudioPlayer.PoetryMediaPlayer != null)
                     {
-                        ((Tools.ClassTools.PoetryCard)poetryCard).AudioPlayer.PoetryMediaPlayer.LastBgmPosition = innerPoetryCardPreviewData.LastBgmPosition;
-                        ((Tools.ClassTools.PoetryCard)poetryCard).AudioPlayer.PoetryMediaPlayer.LastContentPosition = innerPoetryCardPreviewData.LastContentPosition;
+                        poetryCard.AudioPlayer.PoetryMediaPlayer.LastBgmPosition = innerPoetryCardPreviewData.LastBgmPosition;
+                        poetryCard.AudioPlayer.PoetryMediaPlayer.LastContentPosition = innerPoetryCardPreviewData.LastContentPosition;
                     }
                     else
                     {
@@ -808,7 +808,7 @@ namespace Com.Zenvelin.MateFiles.Pages
             }
             // Reached only when the other element has no shape. The two are then compared by their
             // JSON text.
-            return object.Equals(((Atom)this)?.ToString() ?? "", ((IAtom)atom)?.ToString() ?? "");
+            return object.Equals(this?.ToString() ?? "", atom?.ToString() ?? "");
         }
         #endregion
 

@@ -373,7 +373,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                             (Color)ColorConverter.ConvertFromString("#DCDCDC")), 1);
                         brush = new SolidColorBrush(
                             (Color)ColorConverter.ConvertFromString("#E5E5E5"));
-                        drawingContext.DrawRectangle((Brush)brush, pen, rect);
+                        drawingContext.DrawRectangle(brush, pen, rect);
 
                         // The icon is 137 units on a 640 base; a 320 by 200 image gives a scale of
                         // 0.3125 and an icon about 42.8 wide, centred.

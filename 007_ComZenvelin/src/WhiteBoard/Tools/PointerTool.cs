@@ -533,7 +533,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                         switch (dotType)
                         {
                             case 1:
-                                if (Data.Shape != null && (Data.Shape as Shape) is LineShape line)
+                                if (Data.Shape != null && Data.Shape is LineShape line)
                                 {
                                     GernerMethod.SendDotModel(GlobalConfig.IsScreen == true ? DotOperaType.BOARD_SCREEN_LINE_SELECT_SINGLE : DotOperaType.BOARD_DOT_LINE_SELECT_SINGLE, new object[] { 3 });
                                 }
@@ -544,7 +544,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                                 break;
                             case 2:
                             case 3:
-                                if (Data.Shape != null && (Data.Shape as Shape) is LineShape lds)
+                                if (Data.Shape != null && Data.Shape is LineShape lds)
                                 {
                                     GernerMethod.SendDotModel(GlobalConfig.IsScreen == true ? DotOperaType.BOARD_SCREEN_LINE_SELECT_SINGLE : DotOperaType.BOARD_DOT_LINE_SELECT_SINGLE, new object[] { 2 });
                                 }

@@ -680,7 +680,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 return;
             }
 
-            var ownerCanvas = (OwnerCanvas as WhiteBoardCanvas);
+            var ownerCanvas = OwnerCanvas;
             if (OwnerCanvas == null)
                 return;
             if (OwnerCanvas.SelectAtom != null)

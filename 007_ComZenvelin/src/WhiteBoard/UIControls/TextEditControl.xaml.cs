@@ -131,7 +131,7 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
         private void TextBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Focus is only taken after loading. Before that, TextBox_Loaded gives focus instead.
-            if (Equals(e.NewValue, true) && (bool)textBox.IsLoaded)
+            if (Equals(e.NewValue, true) && textBox.IsLoaded)
             {
                 textBox.Focus();
             }

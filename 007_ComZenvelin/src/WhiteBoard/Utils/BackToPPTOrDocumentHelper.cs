@@ -106,7 +106,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                 // caught and reported as false.
                 var json = JsonConvert.SerializeObject(new Dictionary<string, object> {
                    { "type", PipeMsgType.DLPNotifyPPTShareStatus },
-                   { "WhiteBoardBackToPPT", ((IntPtr)BackToPPT_IsOpenWhiteBoard.Key).ToInt32() },
+                   { "WhiteBoardBackToPPT", BackToPPT_IsOpenWhiteBoard.Key.ToInt32() },
                    { "BackType", BackToPPT_IsOpenWhiteBoard.Value }
                 });
                 PipeInterfaces.Instances().SendMsg(json, null);
@@ -277,7 +277,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
                 if (item.Value == BackToDocumentMsg)
                 {
                     //演示文稿进入非播放状态时，同时PPT也处于非播放状态时，满足条件
-                    if (NativeMethods.IsWindowVisible(((IntPtr)item.Key).ToInt32()) == false)
+                    if (NativeMethods.IsWindowVisible(item.Key.ToInt32()) == false)
                     {
                         backToPPT_SlideShowPPTs.Remove(item.Key);
                         continue;

@@ -20,7 +20,7 @@ namespace Com.Zenvelin.MateFiles.Pages.Events
         /// Chains with a null target and a null sender.
         /// </summary>
         public SelectEventData(AtomType atomType = AtomType.Select)
-            : this((object)null, atomType)
+            : this(null, atomType)
         {
         }
         public SelectEventData(object target, AtomType atomType = AtomType.Select)

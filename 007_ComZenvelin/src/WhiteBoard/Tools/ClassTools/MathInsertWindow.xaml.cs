@@ -186,7 +186,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             // Close() is intercepted by NetPadWindow_Closing, which hides the window instead of
             // destroying it; the fade storyboard then runs CancelAction and clears it.
             Close();
-            Window parentWindow = Owner as Window;
+            Window parentWindow = Owner;
             if (parentWindow != null && parentWindow.IsLoaded && parentWindow.IsVisible == true)
             {
                 parentWindow.Activate();

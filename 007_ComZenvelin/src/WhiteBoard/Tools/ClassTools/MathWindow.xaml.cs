@@ -335,7 +335,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             double width = DpiUtil.ActualWindowSize.Width;
             // Scales from a 1920-pixel-wide design; on a 1280-wide screen scale is about 0.667,
             // giving about 689 by 471.
-            double scale = width / (double)1920;
+            double scale = width / 1920;
 			base.Width = 1034.0 * scale;
 			base.Height = 706.0 * scale;
 		}

@@ -613,7 +613,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 // Swaps the stored index with the player's current index, so the same entry can
                 // restore the other direction later.
                 int index = (int)operate.Target;
-                operate.Target = (int)AudioPlayer.SelectedIndex;
+                operate.Target = AudioPlayer.SelectedIndex;
                 AudioPlayer.SetPlayType(index);
             }
             else
