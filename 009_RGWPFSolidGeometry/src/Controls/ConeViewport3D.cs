@@ -353,7 +353,7 @@ namespace RG.WPF.SolidGeometry.Controls
                             visual.LineBrush = anfielBrush;
                         }
 
-                        (visual as Visual3D).AdjustVisualLocation(item.Value, coneViewModel.Animations);
+                        visual.AdjustVisualLocation(item.Value, coneViewModel.Animations);
                     }
                 }
             }

@@ -255,7 +255,7 @@ namespace RG.WPF.SolidGeometry.Controls
                         if (animations != null)
                         {
                             animations.MainBrush = animations.DefaultFill = lab.Value;
-                            Visual3DUtil.AdjustVisualLocation((Visual3D)animations, lab.Value, cylinderViewModel.Animations);
+                            Visual3DUtil.AdjustVisualLocation(animations, lab.Value, cylinderViewModel.Animations);
                             if (animations.Name.Equals("downCircleDynamic") && up_downBrush != null)
                             {
                                 animations.LineBrush = up_downBrush;

@@ -457,7 +457,7 @@ namespace RG.WPF.SolidGeometry.Model
                 }
             }
             // For example, minIndex 31 of 125 points gives 0.248.
-            this._proximalRatio = (((double)minIndex) * 1.0) / ((double)pointCount);
+            this._proximalRatio = (minIndex * 1.0) / pointCount;
 
             // Dotted statuses must be set before UpdateAnnulus passes them to the rims.
             UpdateAnnulusDottedStatus(cameraVector, viewport);
