@@ -387,7 +387,7 @@ namespace RG.WPF.Physics.Controls
             items.Clear();
             foreach (KeyValuePair<int, int[]> h in this.hAndVDictionary)
             {
-                if (this.H.Equals((double)h.Key))
+                if (this.H.Equals(h.Key))
                 {
                     foreach (int v in h.Value)
                     {
