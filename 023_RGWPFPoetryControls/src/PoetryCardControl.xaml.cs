@@ -155,7 +155,7 @@ namespace RG.WPF.Poetry.Controls
                 TextBlock textBlock = new TextBlock()
                 {
                     Text = Convert.ToString(character),
-                    Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)77, (byte)82, (byte)75)),
+                    Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(77, 82, 75)),
                     Tag = this,
                     FontSize = 20,
                     FontWeight = FontWeights.Bold
@@ -170,7 +170,7 @@ namespace RG.WPF.Poetry.Controls
             {
                 for (int i = 0; i < keyword.Length; i++)
                 {
-                    Title[author.Name.IndexOf(keyword) + i].Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)86, (byte)164, (byte)61));
+                    Title[author.Name.IndexOf(keyword) + i].Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(86, 164, 61));
                 }
             }
 
@@ -206,7 +206,7 @@ namespace RG.WPF.Poetry.Controls
                 {
                     Text = Convert.ToString(character),
                     Margin = new Thickness(5, -2, 0, 0),
-                    Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)77, (byte)82, (byte)75)),
+                    Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(77, 82, 75)),
                     Tag = this,
                     FontSize = 18,
                     FontWeight = FontWeights.Bold
@@ -233,7 +233,7 @@ namespace RG.WPF.Poetry.Controls
             {
                 for (int i = 0; i < keyword.Length; i++)
                 {
-                    Title[poetry.Title.IndexOf(keyword) + i].Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)86, (byte)164, (byte)61));
+                    Title[poetry.Title.IndexOf(keyword) + i].Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(86, 164, 61));
                 }
             }
             // The dynasty is listed one character per row, followed by "·" and the author's

@@ -606,10 +606,10 @@ namespace RG.WPF.Poetry.Controls
                 // on at least one refresh having run.
                 log = LogManager.GetLogger(GetType().Name);
 
-                FontFamily fontFamily = ((ResourceDictionary)new ResourceDictionary()
+                FontFamily fontFamily = new ResourceDictionary()
                 {
                     Source = new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Styles/Themes/Font.xaml")
-                })["text_font"] as FontFamily;
+                }["text_font"] as FontFamily;
                 keysDict.Clear();
                 statckGridPoem.Children.Clear();
                 statckGridDescription.Children.Clear();
@@ -1201,10 +1201,10 @@ namespace RG.WPF.Poetry.Controls
         /// </summary>
         private Border IsKey(string p, string[] keyList) // 添加一个item,原句的每一个单元
         {
-            FontFamily fontFamily = ((ResourceDictionary)new ResourceDictionary()
+            FontFamily fontFamily = new ResourceDictionary()
             {
                 Source = new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Styles/Themes/Font.xaml")
-            })["text_font"] as FontFamily;
+            }["text_font"] as FontFamily;
 
             TextBlock letter = new TextBlock()
             {
@@ -1389,10 +1389,10 @@ namespace RG.WPF.Poetry.Controls
         /// </summary>
         public void KeyClickOrTouch(object sender)
         {
-            FontFamily fontFamily = ((ResourceDictionary)new ResourceDictionary()
+            FontFamily fontFamily = new ResourceDictionary()
             {
                 Source = new Uri("pack://application:,,,/RG.WPF.Poetry.Controls;component/Styles/Themes/Font.xaml")
-            })["text_font"] as FontFamily;
+            }["text_font"] as FontFamily;
             if (CheckedTextBlock != null)
             {
                 CheckedPopup.IsOpen = false;

@@ -383,7 +383,7 @@ namespace RG.WPF.Poetry.Controls
             {
                 // The author is looked up only on first selection. Afterwards it is cached on the
                 // card, so a later Find for the same card is skipped.
-                selected_item.Author = bLLPoetryAuthor.Find("Name", selected_item.Poetry.Author) as PoetryAuthor;
+                selected_item.Author = bLLPoetryAuthor.Find("Name", selected_item.Poetry.Author);
             }
             
         }
