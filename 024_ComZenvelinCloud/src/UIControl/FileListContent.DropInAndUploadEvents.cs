@@ -89,7 +89,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     senderModel = (sender as FrameworkElement).DataContext as CloudFileModel;
                     if (senderModel.IsDir)
                     {
-                        moveParentModel = senderModel as CloudFileModel;
+                        moveParentModel = senderModel;
                         isdir = true;
                         string id = moveParentModel.ParentId.ToString();
                     }

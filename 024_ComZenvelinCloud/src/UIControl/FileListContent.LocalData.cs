@@ -324,7 +324,7 @@ namespace Com.Zenvelin.Cloud.UIControl
 					CloudGlobal.Instance.CloudFileModels.ToList().ForEach(delegate (CloudFileModel m)
 					{
 						// FileType 0 is shown under every type filter as well as its own.
-						if (((int)m.FileType == index || (int)m.FileType == 0) && (txtSearch == null || m.Name.Contains(txtSearch.Text) || string.IsNullOrEmpty(txtSearch.Text)))
+						if (((int)m.FileType == index || m.FileType == 0) && (txtSearch == null || m.Name.Contains(txtSearch.Text) || string.IsNullOrEmpty(txtSearch.Text)))
 						{
 							m.IsVisibility = true;
 						}

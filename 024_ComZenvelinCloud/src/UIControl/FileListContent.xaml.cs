@@ -100,7 +100,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         file.HasSync = HasSync.Delete;
                         if (downLoadFiles.Contains(file))
                         {
-                            downLoadFiles.Remove(file as CloudFileModel);
+                            downLoadFiles.Remove(file);
                         }
                         CloudGlobal.Bll.Delete(file.Id);//文件操作步骤：1、删除数据库；
                         CloudGlobal.Instance.AllModels.Remove(

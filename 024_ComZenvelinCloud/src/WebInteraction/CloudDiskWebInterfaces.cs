@@ -1016,7 +1016,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                                 var chunk = downModel.Chunks.First();
                                 downModel.Chunks.Remove(chunk);
                                 downModel.CurDownloadObjs.Add(chunk);
-                                DownloadFileing((DownChunkModel)chunk, url, parts, contentLength.Value, fileModel,fileStream, partNewSize);
+                                DownloadFileing(chunk, url, parts, contentLength.Value, fileModel,fileStream, partNewSize);
                             }
                         }
                         Thread.Sleep(10);
@@ -1358,7 +1358,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 EventBus.GetInstance().AsycTriggerAction(result);
                 return;
             }
-            var initModel = obj.Result.Content as FileInitModel;
+            var initModel = obj.Result.Content;
             initModel.ParentId = (long)(status as object[])[1];
             initModel.FilePathTemp = fileInfo.FullName;
             if (!fileInfo.Exists)
@@ -1444,7 +1444,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                         ChunkModel chunk;
                         lock (initModel.CurUploadObjs)
                         {
-                            chunk = (ChunkModel)initModel.Chunks.First();
+                            chunk = initModel.Chunks.First();
                             initModel.Chunks.Remove(chunk);
                             initModel.CurUploadObjs.Add(chunk);
                         }
@@ -1468,7 +1468,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                 // ComputeHash reads the stream to its end, so the position is moved back to the
                 // part's start afterwards.
-                byte[] data = md5.ComputeHash(((ChunkModel)fileChunk).Stream);
+                byte[] data = md5.ComputeHash(fileChunk.Stream);
                 StringBuilder builder = new StringBuilder();
 
                 for (int i = 0; i < data.Length; i++)
@@ -1610,7 +1610,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                             ChunkModel chunk;
                             lock (initModel.CurUploadObjs)
                             {
-                                chunk = (ChunkModel)initModel.Chunks.First();
+                                chunk = initModel.Chunks.First();
                                 initModel.Chunks.Remove(chunk);
                                 initModel.CurUploadObjs.Add(chunk);
                             }
