@@ -503,7 +503,7 @@ namespace Com.Zenvelin.Mate.UIControls {
                 return;
             }
             try {
-                Window mateWindow = this.showWindow as Window;
+                Window mateWindow = this.showWindow;
                 if (mateWindow == null) {
                     mateWindow = GlobalConfig.GetParams("MateWindow") as Window;
                 }
