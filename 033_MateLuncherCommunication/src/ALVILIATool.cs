@@ -138,7 +138,7 @@ namespace MateLuncher.Communication
             }
             // json数据封装
             _log.Debug("ALVILIATool SendMsg: " + data.ToString());
-            await _client.SendJson((byte)0x00, dstId ?? _client.DST_ID, data.ToString(), 0, 1);
+            await _client.SendJson(0x00, dstId ?? _client.DST_ID, data.ToString(), 0, 1);
         }
 
         private void OnDataReveiced(ALVILIAClient client, JsonTypeData json)
