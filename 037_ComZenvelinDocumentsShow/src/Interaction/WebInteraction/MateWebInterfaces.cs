@@ -295,7 +295,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
 
             // Example: 2,500,000 bytes / 1,048,576 rounds up to 3 parts. A null or zero length
             // gives 0 and is forced to 1 below.
-            long partCount = (long)Math.Ceiling((double)contentLength / (double)partSize);
+            long partCount = (long)Math.Ceiling((double)contentLength / partSize);
             if (partCount == 0)
             {
                 partCount = 1;
@@ -445,7 +445,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                     info = string.Format("DownloadingEnd  IsCanceled Chunks :{0}", status);
                     Log.Info(info);
                     DownloadFileing(model, ((object[])status)[1] as string, (long)((object[])status)[2],
-                    (long)((object[])status)[3], ((object[])status)[4] as object, ((object[])status)[6] as FileStream);
+                    (long)((object[])status)[3], ((object[])status)[4], ((object[])status)[6] as FileStream);
                     return;
                 }
                 if (obj.Status == TaskStatus.RanToCompletion)
@@ -472,7 +472,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                     info = string.Format("DownloadingEnd Error Chunks :{0}", status);
                     Log.Error(info);
                     DownloadFileing(model, ((object[])status)[1] as string, (long)((object[])status)[2],
-                    (long)((object[])status)[3], ((object[])status)[4] as object, ((object[])status)[6] as FileStream);
+                    (long)((object[])status)[3], ((object[])status)[4], ((object[])status)[6] as FileStream);
                     return;
                 }
                 if (downFileModel == null)
@@ -504,7 +504,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                     //成功结果
                     var result = new ResultBase<string>() { Success = !isFailed };
                     //加入事件
-                    var eventData = new DownloadSuccessEventData(((object[])status)[4] as object, result);
+                    var eventData = new DownloadSuccessEventData(((object[])status)[4], result);
                     EventBus.Instance.AsycTriggerAction(eventData);
                 }
                 info = string.Format("UploadingEnd Chunks Count:{0}", (downFileModel.Chunks.Count + downFileModel.CurDownloadObjs.Count));
@@ -532,7 +532,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                             (((object[])status)[6] as FileStream).Close();
                         var result = new ResultBase<string>() { Success = false };
                         //加入事件
-                        var eventData = new DownloadSuccessEventData(((object[])status)[4] as object, result);
+                        var eventData = new DownloadSuccessEventData(((object[])status)[4], result);
                         EventBus.Instance.AsycTriggerAction(eventData);
                     }
                 }
