@@ -84,7 +84,7 @@ namespace Com.Zenvelin.VelriVan
             // This is raised only outside screen mode and while the board is open.
             if (GlobalConfig.IsScreen == false && Constants.IsBoardOpend)
             {
-                ModuleEventData eData = new ModuleEventData((long)Com.Zenvelin.MsgCore.ModuleMsgType.OpenResource,
+                ModuleEventData eData = new ModuleEventData(Com.Zenvelin.MsgCore.ModuleMsgType.OpenResource,
                    "{ Handle:{ value:0},Type:1}");
                 EventBus.GetInstance().AsycTriggerId(eData);
             }

@@ -50,7 +50,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                 SecMsg = "退出后您在\"" + school.SchoolName + "\"具备的权限将同时取消",
                 IsShowDialog = true,
                 OkContent = "确定退出",
-                Owner = (FrameworkElement)owner,
+                Owner = owner,
                 CancleContent = "取消"
             }) == MessageBoxResult.OK)
             {
@@ -77,7 +77,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             {
                 if (isSuccessed)
                 {
-                    TipWindow.Show("已退出" + school.SchoolName, (FrameworkElement)parent, 3, true, 0, 0);
+                    TipWindow.Show("已退出" + school.SchoolName, parent, 3, true, 0, 0);
                     return;
                 }
                 // The mask is shown only while the failure box is open. The null checks cover the
@@ -92,7 +92,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                     FirstMsg = "退出失败",
                     SecMsg = "您是" + school.SchoolName + "的超级管理员，不可以直接退出学校。\r\n\r\n如需退出，请至MOC云管平台\r\n转移超级管理员权限后再试。\r\n平台网址：https://admin-console.example",
                     OkContent = "知道了",
-                    Owner = (FrameworkElement)parent,
+                    Owner = parent,
                     Width = (double)430f,
                     Height = (double)343f,
                     SecLineHeight = (double)21f,
