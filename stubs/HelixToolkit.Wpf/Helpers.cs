@@ -67,7 +67,7 @@ namespace HelixToolkit.Wpf
                         Distance = r.DistanceToRayOrigin,
                         Mesh = r.MeshHit,
                         Model = r.ModelHit,
-                        Visual = r.VisualHit as Visual3D,
+                        Visual = r.VisualHit,
                         Position = r.PointHit
                     });
                 }
