@@ -197,9 +197,9 @@ namespace Com.Zenvelin.Login.Msgs
             EventBus.GetInstance().AsycTriggerAction(new AfterClassEventData());
         }
 
-        protected override void OnConnectioned(string topic)
+        protected override void OnConnectioned(string message)
         {
-            base.OnConnectioned(topic);
+            base.OnConnectioned(message);
             Reply2App();
         }
 

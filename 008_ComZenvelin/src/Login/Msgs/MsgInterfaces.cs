@@ -390,7 +390,7 @@ namespace Com.Zenvelin.Login.Msgs
         }
 
 
-        protected virtual void OnConnectioned(string topic)
+        protected virtual void OnConnectioned(string message)
         {
             pushWakeup.Set();
         }
