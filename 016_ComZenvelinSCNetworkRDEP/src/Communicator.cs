@@ -256,6 +256,7 @@ namespace Com.Zenvelin.SC.Network.RDEP
                 if (Encryptor != null
                     && maxEnryptoSize > 0
                     && packet.AllowEncrypt
+                    && packet.Body.ByteCount > 0
                     && packet.Header.EncryptByteCount == 0)
                 {
                     CryptoPacketWrapper wrapper = new CryptoPacketWrapper(packet, Encryptor,
