@@ -117,6 +117,22 @@ namespace RDEP.Tests
             Assert.Equal("reply", ((TextPacket)a.Receive()).Body.Text);
         }
 
+        // An empty body has nothing to encrypt: the packet still reaches the peer, in order.
+        [Fact]
+        public async Task AesHandshakeThenEmptyTextReadsBack()
+        {
+            byte[] password = Encoding.UTF8.GetBytes("pipe-password");
+            var receiver = Task.Run(() => RunHandshake(new AESHandshakeProcessor(b, HandshakeRole.Receiver, password), b));
+            RunHandshake(new AESHandshakeProcessor(a, HandshakeRole.Initiator, password), a);
+            await receiver;
+
+            a.Send(Text(""));
+            a.Send(Text("next"));
+
+            Assert.Equal("", ((TextPacket)b.Receive()).Body.Text);
+            Assert.Equal("next", ((TextPacket)b.Receive()).Body.Text);
+        }
+
         [Fact]
         public async Task AesHandshakeWithWrongPasswordFailsOnBothSides()
         {
