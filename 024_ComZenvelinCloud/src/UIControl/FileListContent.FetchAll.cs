@@ -75,7 +75,8 @@ namespace Com.Zenvelin.Cloud.UIControl
                     if (CloudGlobal.Instance.AllModels.Count > 0)
                     {
                         // index counts every item in the response, including skipped ones. A new
-                        // file is inserted at its position in the response, not appended.
+                        // file is inserted at its position in the response, or appended when that
+                        // position is past the end of the local list.
                         var index = 0;
                         lock (CloudGlobal.Instance.AllModels)
                         {
@@ -112,7 +113,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     }
                                     else
                                     {
-                                        CloudGlobal.Instance.AllModels.Insert(index, r);
+                                        CloudGlobal.Instance.AllModels.Insert(Math.Min(index, CloudGlobal.Instance.AllModels.Count), r);
                                     }
                                 }
                                 index++;
