@@ -388,7 +388,8 @@ namespace Com.Zenvelin.Cloud.Windows
         /// </summary>
         /// <param name="model"></param>
         /// <param name="dirName"></param>
-        private void CreateDir(CloudFileModel model, string dirName)
+        /// <param name="retries">How many more times a failed create is tried again.</param>
+        private void CreateDir(CloudFileModel model, string dirName, int retries = 3)
         {
             var createTask = CloudDiskWebInterfaces.Main.UserDirCreate(model.ParentId, dirName);
             if (createTask.Result.Success)
@@ -410,11 +411,11 @@ namespace Com.Zenvelin.Cloud.Windows
                     return;
                 }
                 this.log.Info(model.ActualPath + ": 创建文件夹失败，" + createTask.Result.Message);
-                // Every failure except 1504 retries right away with no delay or limit, on the same
-                // background thread.
-                if (Web.Model.ErrorCode.FolderNoExist != createTask.Result.Code)
+                // Every failure except 1504 retries right away on the same background thread, at
+                // most the given number of times.
+                if (Web.Model.ErrorCode.FolderNoExist != createTask.Result.Code && retries > 0)
                 {
-                    this.CreateDir(model, dirName);
+                    this.CreateDir(model, dirName, retries - 1);
                 }
             }
         }
