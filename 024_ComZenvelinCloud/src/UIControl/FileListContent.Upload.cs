@@ -333,8 +333,9 @@ namespace Com.Zenvelin.Cloud.UIControl
                     }
                 }
 
-                // Any failure code other than 1505 or 1504 retries with no limit or delay, so a
-                // lasting error keeps this thread calling the service.
+                // Any failure code other than 1505 or 1504 retries with no limit after a one-second
+                // pause, so a lasting error keeps this thread calling the service once a second.
+                Thread.Sleep(1000);
             }
         }
 
