@@ -85,7 +85,7 @@ namespace QUARARIX.Communication
 
             var data = TcpHead.ReceiveTrans(receive.ToArray(), out var tcpHeadLength);
             //最小包长度
-            if (data.Length < TcpHead.HeadByteCount)
+            if (data.Length < TcpHead.HeadByteCount && tcpHeadLength == receive.Count)
             {
                 //避免解析不到包头，需要清除receive
                 if (receive.Count > ReadCount)
@@ -100,9 +100,9 @@ namespace QUARARIX.Communication
             if (datacheck != DataCheckType.Success)
             {
                 log.Error(error);
-                if (datacheck == DataCheckType.FcsError)
+                if (datacheck == DataCheckType.FcsError || tcpHeadLength < receive.Count)
                 {
-                    //校验错误，丢弃该帧并继续解析后面的数据
+                    //校验错误，或后面已是下一帧（本帧不完整），丢弃该帧并继续解析后面的数据
                     receive.RemoveRange(0, tcpHeadLength);
                     return DoHandle(receive, out needClose);
                 }
