@@ -204,7 +204,13 @@ namespace MateLuncher.Communication
             var bys = TcpHead.ReceiveTrans(receive.ToArray(), out int next);
             if (bys.Length < TcpHead.HeadByteCount)
             {
-                if (receive.Count > ReadCount)
+                if (next < receive.Count)
+                {
+                    //后面已是下一帧（本帧不完整），丢弃该帧并继续解析后面的数据
+                    receive.RemoveRange(0, next);
+                    DoHandle(receive);
+                }
+                else if (receive.Count > ReadCount)
                 {
                     log.Info($"大于最大接收内容，清空当前接收");
                     receive.Clear();
@@ -216,9 +222,9 @@ namespace MateLuncher.Communication
             if (checkResult != DataCheckType.Success)
             {
                 log.Error(error);
-                if (checkResult == DataCheckType.FcsError)
+                if (checkResult == DataCheckType.FcsError || next < receive.Count)
                 {
-                    //校验错误，丢弃该帧并继续解析后面的数据
+                    //校验错误，或后面已是下一帧（本帧不完整），丢弃该帧并继续解析后面的数据
                     receive.RemoveRange(0, next);
                     DoHandle(receive);
                 }
