@@ -257,6 +257,7 @@ namespace MateLuncher.Communication
         /// </summary>
         public bool Run(out string error)
         {
+            Stop = false;
             try
             {
                 SerialPort = Open(out error);
