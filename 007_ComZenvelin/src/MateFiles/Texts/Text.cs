@@ -569,11 +569,12 @@ namespace Com.Zenvelin.MateFiles.Texts
             var lc = bgnLoc +
                      new Vector(Padding.Left, Padding.Top);
             Point ldpt = lc.Value;
-            // Vertical alignment shifts the origin only when the base Height is below 0, that is
-            // in auto height mode.
-            if (base.Height < 0)
+            // Vertical alignment shifts the origin only when the base Height is above 0, that is
+            // in a fixed height box; the text is placed within the box less its top and bottom
+            // padding.
+            if (base.Height > 0)
             {
-                var dy = Height - TextHeight;
+                var dy = Height - Padding.Top - Padding.Bottom - TextHeight;
                 switch (FontAttr.Vertical)
                 {
                     case System.Windows.VerticalAlignment.Top:
