@@ -40,13 +40,13 @@ namespace Com.Zenvelin.WhiteBoard
             }
 
             Color value;
-            // ConvertFromString throws on malformed text rather than returning null, so the else
-            // branch does not catch bad input.
-            if (ColorConverter.ConvertFromString(color) is Color parsedColor)
+            // ConvertFromString throws on malformed text rather than returning null, so bad input
+            // is caught here.
+            try
             {
-                value = parsedColor;
+                value = (Color)ColorConverter.ConvertFromString(color);
             }
-            else
+            catch (FormatException)
             {
                 log.ErrorFormat("传入的color有误{0}", color);
                 return;
