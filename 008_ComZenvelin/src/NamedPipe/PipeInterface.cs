@@ -157,6 +157,12 @@ namespace Com.Zenvelin.NamedPipe
                         socket.Dispose();
                         socket = null;
                     }
+                    // A server whose listener is released no longer listens, so it is idle again;
+                    // a client comes back to idle through its own disconnect.
+                    if (isServer)
+                    {
+                        isConnected = null;
+                    }
                     RunSocket();
                     break;
             }
@@ -175,6 +181,9 @@ namespace Com.Zenvelin.NamedPipe
                 socket.Dispose();
                 socket = null;
             }
+            // Idle again, so a later Start or ReStart runs; a server with no clients would
+            // otherwise stay marked as listening.
+            isConnected = null;
             // Keys are copied first, under the lock, because Dispose can raise Closed, and
             // Comm_Closed removes entries from comms, which would break enumeration of the live
             // dictionary.
