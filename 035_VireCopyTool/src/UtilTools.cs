@@ -65,7 +65,8 @@ namespace VireCopyTool
         /// 函数 应用程序 对本地 文件 取得 完全访问权限
         /// </summary>
         /// <param name="fileName"></param>
-        public static void SetAccessRule(string fileName)
+        /// <param name="rights">granted to the local "Users" group</param>
+        public static void SetAccessRule(string fileName, FileSystemRights rights = FileSystemRights.FullControl)
         {
             try
             {
@@ -79,9 +80,9 @@ namespace VireCopyTool
                     dirInfo.Attributes = FileAttributes.Normal;
                 }
                 DirectorySecurity dirSecurity = dirInfo.GetAccessControl();
-                // Grants full control to the local "Users" group. Errors are only logged, so
+                // Grants the given rights to the local "Users" group. Errors are only logged, so
                 // callers carry on either way.
-                dirSecurity.AddAccessRule(new FileSystemAccessRule("Users", FileSystemRights.FullControl, AccessControlType.Allow));
+                dirSecurity.AddAccessRule(new FileSystemAccessRule("Users", rights, AccessControlType.Allow));
                 dirInfo.SetAccessControl(dirSecurity);
             }
             catch (Exception ex)
@@ -101,8 +102,9 @@ namespace VireCopyTool
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
-                    // Permissions are set only on a directory that this call just created.
-                    SetAccessRule(path);
+                    // Permissions are set only on a directory that this call just created. Users are
+                    // granted reading and running only, not adding, deleting or replacing files.
+                    SetAccessRule(path, FileSystemRights.ReadAndExecute);
                 }
                 return true;
             }
@@ -159,7 +161,9 @@ namespace VireCopyTool
                 {
                     RGLog.AddErr("未拷贝文件：" + _bakPath);
                 }
-                SetAccessRule(_bakPath);
+                // Users are granted reading and running only, as a copied file may later run with
+                // elevated rights.
+                SetAccessRule(_bakPath, FileSystemRights.ReadAndExecute);
             }
             else
             {
