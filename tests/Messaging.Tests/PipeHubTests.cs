@@ -95,6 +95,58 @@ namespace Messaging.Tests
             }
         }
 
+        private static bool Accepts(int port)
+        {
+            try
+            {
+                using (var probe = new System.Net.Sockets.TcpClient())
+                {
+                    probe.Connect("127.0.0.1", port);
+                    return true;
+                }
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void ListeningServer_StartedOnAnotherPort_ListensOnTheNewPort()
+        {
+            int first = TestEnv.FreePort();
+            int second = TestEnv.FreePort();
+            var server = new PipeServer();
+            try
+            {
+                Assert.True(server.Start(first, true));
+                Assert.True(server.Start(second, true));
+                Assert.True(Accepts(second));
+                Assert.False(Accepts(first));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ListeningServer_ReStart_ListensAgain()
+        {
+            int port = TestEnv.FreePort();
+            var server = new PipeServer();
+            try
+            {
+                Assert.True(server.Start(port, true));
+                server.ReStart();
+                Assert.True(Accepts(port));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void TcpClientStart_OnAPortNobodyListensOn_ReturnsFalse()
         {
