@@ -28,12 +28,11 @@ namespace RG.WPF.SolidGeometry.Model
         public override ISaveInfo CloneWithOutID()
         {
             var savemodel = base.CloneWithOutID();
-            // The dictionaries are shared with the source, not copied, so changing the clone's
-            // entries changes the original as well.
+            // The dictionaries are copied, so changing the clone's entries leaves the original as it is.
             return new ConeSaveInfo(savemodel)
             {
-                Annulus = this.Annulus,
-                Animations = this.Animations
+                Annulus = new Dictionary<int, Brush>(this.Annulus),
+                Animations = new Dictionary<int, Brush>(this.Animations)
             };
         }
     }
