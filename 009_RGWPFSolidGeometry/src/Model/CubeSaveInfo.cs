@@ -28,11 +28,11 @@ namespace RG.WPF.SolidGeometry.Model
         public override ISaveInfo CloneWithOutID()
         {
             var savemodel = base.CloneWithOutID();
-            // Lines and Pages are shared by reference with the source instance.
+            // Lines and Pages are copied, so the clone does not share them with the source instance.
             return new CubeSaveInfo(savemodel)
             {
-                Lines = this.Lines,
-                Pages =this.Pages
+                Lines = new Dictionary<int, Brush>(this.Lines),
+                Pages =new Dictionary<int, Brush>(this.Pages)
             };
         }
     }

@@ -28,10 +28,10 @@ namespace RG.WPF.SolidGeometry.Model
         public override ISaveInfo CloneWithOutID()
         {
             var savemodel = base.CloneWithOutID();
-            // Annulus and Animations are shared by reference with the source instance.
+            // Annulus and Animations are copied, so the clone does not share them with the source instance.
             return new CylinderSaveInfo(savemodel) { 
-                Annulus = this.Annulus,
-                Animations = this.Animations
+                Annulus = new Dictionary<int, Brush>(this.Annulus),
+                Animations = new Dictionary<int, Brush>(this.Animations)
             };
         }
     }
