@@ -1702,6 +1702,7 @@ namespace RG.WPF.Chinese.Controls
         public IBaseAtom Clone()
         {
             CharactersControl control = new CharactersControl() { DbAddress = DbAddress, MaxLength = MaxLength };
+            control.Items.Clear();
             for (int i = 0; i < Items.Count; i++)
             {
                 var item = Items[i] as CharacterStrokes;
