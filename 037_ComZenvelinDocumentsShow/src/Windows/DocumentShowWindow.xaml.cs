@@ -658,7 +658,7 @@ namespace Com.Zenvelin.DocumentsShow.Windows
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    (atom.Shape as Image).Href = ((object[])status)[1].ToString();
+                    (atom.Shape as Image).Href = obj.Result.Content.FileId;
                     //设置图片大小
                     if (obj.Result.Content.Width > (int)Image.AddOneImgSize.Width || obj.Result.Content.Height > (int)Image.AddOneImgSize.Height)
                     {
