@@ -127,10 +127,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 }
                 string transJson = JsonConvert.SerializeObject(msgObj);
                 PipeInterfaces.Instances().SendMateActionInfo(transJson, transportType: 1, transportState: 0);
-
-                GlobalProperty.Instance.IsWaitAppTransport = false;
-
             }
+            GlobalProperty.Instance.IsWaitAppTransport = false;
         }
 
         private async Task TransportPicsByTcp(AppTransportPicMsgs appTransportPicMsgs)
