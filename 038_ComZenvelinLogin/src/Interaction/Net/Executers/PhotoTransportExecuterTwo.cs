@@ -108,7 +108,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
 
             GlobalProperty.Instance.IsWaitAppTransport = true;
 
-            log.Debug("收到Mq手机待传图数量：" + msgObj.Images.Count.ToString());
+            log.Debug("收到Mq手机待传图数量：" + (msgObj.Images?.Count ?? 0).ToString());
             if (msgObj.Images != null && msgObj.Images.Count > 0)
             {
                 bool isMateOpened = await IsMateOpened();
