@@ -286,10 +286,10 @@ namespace Com.Zenvelin.Login.Utils
                         if (!hasConnected)
                         {
                             UtilsTools.LunchMateAddin();
-                            // The thread reference is cleared only on the relaunch path. After a
-                            // successful connect it stays set, so later calls return early.
-                            thread = null;
                         }
+                        // Cleared when the watch ends, whether the add-in connected or was
+                        // relaunched, so a later disconnect starts a new watcher.
+                        thread = null;
                     });
                 }
             }
