@@ -53,7 +53,7 @@ namespace Com.Zenvelin.Login.Windows
         private void UserPrivacy(object sender, RequestNavigateEventArgs e)
         {
             ((Hyperlink)sender).RequestNavigate -= UserPrivacy;
-            string path = Environment.CurrentDirectory + @"\用户协议.rtf";
+            string path = Environment.CurrentDirectory + @"\隐私政策.rtf";
             new ShowRtbWindow(path) { Owner = GetWindow(this) }.ShowDialog();
             ((Hyperlink)sender).RequestNavigate += UserPrivacy;
         }
