@@ -340,14 +340,14 @@ namespace Com.Zenvelin.VelriVan.Windows
                     // slow content swap.
                     DispatcherHelper.DoEvents();
                     // Content is swapped only when it differs, so returning to the same tab keeps
-                    // its state; the content is removed from the main window because one element
-                    // can have only one visual parent.
+                    // its state; the content is removed from the main window first because one
+                    // element can have only one parent.
                     if (showContent.Content != tmpModule.Content)
                     {
                         WaitingBox.CloseMsg(false);
                         WaitingBox.ShowTransparent(this, SR.GetString("In Loading"));
-                        showContent.Content = tmpModule.Content;
                         mainWindow.showContent.Content = null;
+                        showContent.Content = tmpModule.Content;
                     }
                     showContent.Visibility = Visibility.Visible;
                 }
