@@ -361,8 +361,8 @@ namespace Com.Zenvelin.VelriVan.Windows
                     if (showContentCourseware.Content != tmpModule.Content)
                     {
                         WaitingBox.ShowTransparent(this, SR.GetString("In Loading"));
-                        showContentCourseware.Content = tmpModule.Content;
                         mainWindow.showContentCourseware.Content = null;
+                        showContentCourseware.Content = tmpModule.Content;
                         WaitingBox.CloseMsg(true);
                     }
                     showContentCourseware.Visibility = Visibility.Visible;
@@ -473,6 +473,10 @@ namespace Com.Zenvelin.VelriVan.Windows
                 IContentModule tmpModule = nativeView.SelectedItem as IContentModule;
                 GlobalProperty.Instance.LastSelectModule = tmpModule.DisplayName;
             }
+            // The shared module contents are let go, so the main window or the next resource
+            // window can host them again.
+            showContent.Content = null;
+            showContentCourseware.Content = null;
             //非Screen板书时，刷新右上角内容
             if (GlobalConfig.IsScreen == false)
             {
