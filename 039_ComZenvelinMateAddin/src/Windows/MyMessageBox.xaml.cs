@@ -31,11 +31,12 @@ namespace Com.Zenvelin.MateAddin.Windows
         }
 
         /// <summary>
-        /// myBox must not be null because its dispatcher is checked first; calls from another
-        /// thread are redone on the application dispatcher and wait for the result.
+        /// A null myBox means this box; calls from another thread are redone on the application
+        /// dispatcher and wait for the result.
         /// </summary>
         public MessageBoxResult Show(string strMsg, string strMsg2 = "", System.Drawing.Bitmap bIcon = null, MyMessageBox myBox = null, bool isShowBtn = true)
         {
+            myBox = myBox ?? this;
             if (myBox.Dispatcher.Thread != Thread.CurrentThread)
             {
                 MessageBoxResult result = MessageBoxResult.None;
