@@ -69,6 +69,7 @@ namespace Com.Zenvelin.MateAddin.Windows
             // The owner is stored on this instance, so Window_Loaded can pass it on only when this
             // and myBox are the same object.
             pHandel = owner;
+            myBox = myBox ?? this;
             if (myBox.Dispatcher.Thread != Thread.CurrentThread)
             {
                 MessageBoxResult result = MessageBoxResult.None;
