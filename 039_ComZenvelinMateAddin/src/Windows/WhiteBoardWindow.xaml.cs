@@ -123,7 +123,7 @@ namespace Com.Zenvelin.MateAddin.Windows
             var atom = ((object[])status)[0] as Atom;
             if (obj.Result.Success && atom != null)
             {
-                (atom.Shape as Com.Zenvelin.MateFiles.Shapes.Image).Href = ((object[])status)[1] + "";
+                (atom.Shape as Com.Zenvelin.MateFiles.Shapes.Image).Href = obj.Result.Content.FileId;
 
                 //图片大尺寸缩略处理
                 if (obj.Result.Content.Width > (int)Com.Zenvelin.MateFiles.Shapes.Image.AddOneImgSize.Width || obj.Result.Content.Height > (int)Com.Zenvelin.MateFiles.Shapes.Image.AddOneImgSize.Height)
