@@ -21,11 +21,7 @@ namespace QUARARIX.Tests
     // the test holds the other end as the device.
     public class BridgeFixture : IDisposable
     {
-        [DllImport("__Internal")]
-        private static extern void mono_config_parse_memory(string buffer);
-
-        private readonly Process socat;
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "quararix-" + Guid.NewGuid().ToString("N"));
+        private readonly PtyPair pty = new PtyPair();
         public readonly ElroTia Service;
         public readonly SerialPort Device;
         public readonly int Port;
@@ -33,23 +29,14 @@ namespace QUARARIX.Tests
 
         public BridgeFixture()
         {
-            // Mono's SerialPort sets DTR/RTS on open, an ioctl a pty refuses: map that one call to isatty for this process
-            // (the lib entry is repeated after it so the rest of MonoPosixHelper stays where it is).
-            mono_config_parse_memory("<configuration><dllmap dll=\"MonoPosixHelper\"><dllentry dll=\"libc.so.6\" name=\"set_signal\" target=\"isatty\"/></dllmap>"
-                + "<dllmap dll=\"MonoPosixHelper\" target=\"$mono_libdir/libMonoPosixHelper.so\"/></configuration>");
-            Directory.CreateDirectory(dir);
-            string ttyS = Path.Combine(dir, "ttyS"), ttyDev = Path.Combine(dir, "ttyDev");
-            socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ttyS} pty,raw,echo=0,link={ttyDev}") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !(File.Exists(ttyS) && File.Exists(ttyDev)); i++) Thread.Sleep(50);
-
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             Port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            Service = new ElroTia(Port, ttyS);
+            Service = new ElroTia(Port, pty.Port);
             Service.Start();
-            Device = new SerialPort(ttyDev, 115200) { ReadTimeout = 5000 };
-            Device.Open();
+            Device = pty.Device;
+            Device.ReadTimeout = 5000;
         }
 
         public void Write(TcpHead head) => Write(head.ToBytes());
@@ -72,10 +59,7 @@ namespace QUARARIX.Tests
         public void Dispose()
         {
             Service.Stop();
-            Device.Close();
-            socat.Kill();
-            socat.WaitForExit();
-            Directory.Delete(dir, true);
+            pty.Dispose();
         }
     }
 

@@ -28,7 +28,8 @@ namespace QUARARIX.Tests
 
         public PtyPair()
         {
-            // As in BridgeFixture: Mono's SerialPort sets DTR/RTS on open, which a pty refuses.
+            // Mono's SerialPort sets DTR/RTS on open, an ioctl a pty refuses: map that one call to isatty for this process
+            // (the lib entry is repeated after it so the rest of MonoPosixHelper stays where it is).
             mono_config_parse_memory("<configuration><dllmap dll=\"MonoPosixHelper\"><dllentry dll=\"libc.so.6\" name=\"set_signal\" target=\"isatty\"/></dllmap>"
                 + "<dllmap dll=\"MonoPosixHelper\" target=\"$mono_libdir/libMonoPosixHelper.so\"/></configuration>");
             Directory.CreateDirectory(dir);
