@@ -803,8 +803,14 @@ namespace Com.Zenvelin.AppInteraction.Windows
             // value must not be null here; only the log line above guards for it.
             if (value.ToString().ToLower() == "open")
             {
-                // Each "open" key event counts toward a reconnect limit; past 8 events a 40-second
-                // countdown is shown instead of reopening the device.
+                // Each "open" key event within 40 seconds of the one before counts toward a reconnect
+                // limit, a longer gap starts the count again; past 8 events a 40-second countdown is
+                // shown instead of reopening the device.
+                if (DateTime.Now - usbResetTime > TimeSpan.FromSeconds(40))
+                {
+                    usbReset = 0;
+                }
+                usbResetTime = DateTime.Now;
                 usbReset++;
                 if (usbReset > 8)
                 {
@@ -1515,6 +1521,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
         private bool isDPIChanged = false;
 
         private int usbReset = 0;
+        private DateTime usbResetTime = DateTime.MinValue;
         private int timernum = 0;
         private System.Timers.Timer timer;
 
