@@ -756,7 +756,7 @@ namespace Com.Zenvelin.WhiteBoard
                 SetActiveTool(InkType.text.ToString() ?? "");
             }
 
-            ActiveTool.MouseDown(point, isDouble: true);
+            ActiveTool?.MouseDown(point, isDouble: true);
             SetPropretyChanged(this, "MenuType");
         }
     }
