@@ -299,9 +299,9 @@ namespace Com.Zenvelin.WhiteBoard
                     RemoveIAtom(unionAtom);
                     newIndex++;
                     newIndex = ((newIndex <= base.Children.Count) ? newIndex : base.Children.Count);
-                    // The same index serves both the page list and Children, though the atom's
-                    // Children index was raised by baseCount.
-                    CurPage.InsertShape(unionAtom, newIndex);
+                    // newIndex is the Children index, raised by baseCount; the page list takes
+                    // it without that offset.
+                    CurPage.InsertShape(unionAtom, newIndex - baseCount);
                     base.Children.Insert(newIndex, unionAtom as UIElement);
                 }
 
