@@ -724,10 +724,9 @@ namespace Com.Zenvelin.WhiteBoard
 
                 CurPage.AddShape(atom);
                 Children.Add(atom as UIElement);
-                // The draw-above check runs twice, once with the cloud flag passed in and once
-                // with the default.
+                // The draw-above check runs twice, both times with the cloud flag passed in.
                 CheckDrawAbove(atom, isCloudAsync: isCloudAsync);
-                CheckDrawAbove(atom);
+                CheckDrawAbove(atom, isCloudAsync: isCloudAsync);
                 RaiseAtomAdded(curPage, atom);
                 return CurPage.ShapeCount - 1;
             }
