@@ -676,11 +676,11 @@ namespace Com.Zenvelin.WhiteBoard
                 Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
                 object fromValue = null;
                 object toValue = null;
-                // Both "from" and "to" are read from the same "Handle" key, so the two handles are
-                // always equal. A missing key or a zero value ends the call without any change.
+                // "from" is the window in "Handle" and "to" its owner in "PHandle". A missing key
+                // or a zero value ends the call without any change.
                 if (!dictionary.TryGetValue("Handle", out fromValue))
                     return;
-                if (!dictionary.TryGetValue("Handle", out toValue))
+                if (!dictionary.TryGetValue("PHandle", out toValue))
                     return;
                 int toInt = Convert.ToInt32(toValue.ToString());
                 int fromInt = Convert.ToInt32(fromValue.ToString());
