@@ -66,12 +66,12 @@ namespace Com.Zenvelin.WhiteBoard
         }
 
         public static readonly DependencyProperty MultiSelectBackgroundProperty =
-            DependencyProperty.Register("MultiSelectBackground", typeof(System.Drawing.Brush), typeof(MultiSelectControl),
-                                        new PropertyMetadata(System.Drawing.Brushes.Transparent));
+            DependencyProperty.Register("MultiSelectBackground", typeof(Brush), typeof(MultiSelectControl),
+                                        new PropertyMetadata(Brushes.Transparent));
 
-        public System.Drawing.Brush MultiSelectBackground
+        public Brush MultiSelectBackground
         {
-            get { return (System.Drawing.Brush)GetValue(MultiSelectBackgroundProperty); }
+            get { return (Brush)GetValue(MultiSelectBackgroundProperty); }
             set { SetValue(MultiSelectBackgroundProperty, value); }
         }
 
