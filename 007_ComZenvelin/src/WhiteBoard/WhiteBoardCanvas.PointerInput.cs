@@ -46,7 +46,7 @@ namespace Com.Zenvelin.WhiteBoard
                 return;
             }
 
-            ActiveTool.MouseMove(point);
+            ActiveTool?.MouseMove(point);
         }
 
         private void BoardMouseUp(Point point)
@@ -59,7 +59,7 @@ namespace Com.Zenvelin.WhiteBoard
             // The captures are released before the tool's MouseUp runs, so the tool completes
             // without owning the input devices.
             ClearMaxOrMinVec();
-            ActiveTool.MouseUp(point);
+            ActiveTool?.MouseUp(point);
             ShowAtomMenu = true;
         }
         #endregion
