@@ -188,12 +188,12 @@ namespace Com.Zenvelin.WhiteBoard
                 // the source's.
                 if (poetryCard.PoemPreview?.Info is Com.Zenvelin.SQLite.Model.Poetry previewPoetry)
                 {
-                    poemPreview = new PoemPreview(poetryCardControl, audioPlayer, canvas, CurPage.PagePara, previewPoetry.TitleFlag, previewPoetry.PoetFlag, previewPoetry.OFlag, previewPoetry.IFlag);
+                    poemPreview = new PoemPreview(cardControl, audioPlayer, canvas, CurPage.PagePara, previewPoetry.TitleFlag, previewPoetry.PoetFlag, previewPoetry.OFlag, previewPoetry.IFlag);
                 }
                 else
                 {
                     log.Error("克隆卡片未带有预览信息或预览卡片Info未正确获取，重新创建预览");
-                    poemPreview = new PoemPreview(poetryCardControl, audioPlayer, canvas, CurPage.PagePara, false, false, true, false);
+                    poemPreview = new PoemPreview(cardControl, audioPlayer, canvas, CurPage.PagePara, false, false, true, false);
                 }
 
                 PoetryCard clonedCard = new PoetryCard(poemPreview.PoetryCardControl, canvas, CurPage.PagePara, location, audioPlayer, poemPreview, poetryCard.UnionAtoms1, false, default(Rect));
