@@ -376,6 +376,9 @@ namespace Com.Zenvelin.NamedPipe
                     if (socket != null)
                     {
                         log.Info("已经启动监听了");
+                        // The listener is still there after a client left, so the server is
+                        // listening again rather than left mid-connect.
+                        isConnected = true;
                         return;
                     }
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
