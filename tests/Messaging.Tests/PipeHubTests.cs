@@ -148,6 +148,30 @@ namespace Messaging.Tests
         }
 
         [Fact]
+        public void ListeningServer_AfterAClientLeft_StartsAgainOnTheSameAndOnAnotherPort()
+        {
+            int first = TestEnv.FreePort();
+            int second = TestEnv.FreePort();
+            var server = new PipeServer();
+            var left = new System.Threading.ManualResetEventSlim();
+            server.DisConnected += (sender, e) => left.Set();
+            try
+            {
+                Assert.True(server.Start(first, true));
+                // A peer that connects and leaves at once.
+                Assert.True(Accepts(first));
+                Assert.True(left.Wait(10000));
+                Assert.True(server.Start(first, true));
+                Assert.True(server.Start(second, true));
+                Assert.True(Accepts(second));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void TcpClientStart_OnAPortNobodyListensOn_ReturnsFalse()
         {
             using (var client = new TCPClient())
