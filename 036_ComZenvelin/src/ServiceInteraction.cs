@@ -36,6 +36,10 @@ namespace Com.Zenvelin
         /// </summary>
         const long chunkSize = 409600;
         /// <summary>
+        /// Times a failed chunk is resent before its upload is given up as failed.
+        /// </summary>
+        const int MaxReUploadNum = 3;
+        /// <summary>
         /// Keyed by the server-issued upload id; entries are added when an upload starts and never
         /// removed here, so a repeated id makes Add throw.
         /// </summary>
@@ -348,6 +352,7 @@ namespace Com.Zenvelin
             }
             string msg = $"UploadingEnd :{task} - {status}";
             Log.Debug(msg);
+            bool failed = false;
             if (task.IsCanceled)
             {
                 msg = $"UploadingEnd  IsCanceled Chunks :{status}";
@@ -365,13 +370,16 @@ namespace Com.Zenvelin
             {
                 msg = $"UploadingEnd Error Chunks :{status}";
                 Log.Error(msg);
-                // A failed chunk is resent on its same stream while it is still open, with no
-                // retry limit, and keeps its slot in curUploadObjs.
-                if (model.Stream.CanRead)
+                // A failed chunk is resent from the start of its part on its same stream while it
+                // is still open, up to MaxReUploadNum times, and keeps its slot in curUploadObjs.
+                if (model.Stream.CanRead && model.ReUploadNum++ < MaxReUploadNum)
                 {
+                    model.Stream.Position = 0;
                     UploadStreaming(model);
                     return;
                 }
+                model.Stream.Close();
+                failed = true;
             }
             FileInitModel fileInitModel = logFiles.GetValue(model.UploadId, null);
             if (fileInitModel == null)
@@ -379,16 +387,28 @@ namespace Com.Zenvelin
                 AbortLogUpload(model.UploadId);
                 return;
             }
+            if (failed)
+            {
+                fileInitModel.Failed = true;
+            }
             bool finished;
             lock (curUploadObjs)
             {
                 curUploadObjs.Remove(model);
                 finished = fileInitModel.Chunks.Count + curUploadObjs.OfType<ChunkModel>().Count(c => c.UploadId == model.UploadId) < 1;
             }
-            // The upload is complete only when none of its own chunks is queued or in flight.
+            // The upload is complete only when none of its own chunks is queued or in flight, and
+            // is aborted instead when one of them failed.
             if (finished)
             {
-               CompleteLogUpload(model.FileName, model.UploadId, fileInitModel.Metadata);
+                if (fileInitModel.Failed)
+                {
+                    AbortLogUpload(model.UploadId);
+                }
+                else
+                {
+                    CompleteLogUpload(model.FileName, model.UploadId, fileInitModel.Metadata);
+                }
             }
             msg = $"UploadingEnd Chunks Count:{fileInitModel.Chunks.Count + curUploadObjs.Count}";
             Log.Info(msg);

@@ -70,6 +70,11 @@ namespace Com.Zenvelin.Model
             set => stream = value;
         }
 
+        /// <summary>
+        /// 分片失败后已重传的次数
+        /// </summary>
+        internal int ReUploadNum { get; set; }
+
         /// <inheritdoc />
         public override string ToString()
         {
@@ -137,7 +142,7 @@ namespace Com.Zenvelin.Model
         {
             // Relative: an absolute offset of 108 with BgnPosition 100 reads as 8.
             get => base.Position - BgnPosition;
-            set => base.Position = BgnPosition + value;
+            set => Seek(value, SeekOrigin.Begin);
         }
 
         /// <inheritdoc />
@@ -211,7 +216,9 @@ namespace Com.Zenvelin.Model
                 position = BgnPosition + PartSize;
             }
 
-            base.Position = position;
+            // FileStream's own Position setter calls back into this Seek, so the file is sought
+            // directly.
+            base.Seek(position, SeekOrigin.Begin);
             // Returns the position relative to the window start.
             return Position;
         }

@@ -58,6 +58,11 @@ namespace Com.Zenvelin.Model
         internal List<ChunkModel> Chunks => chunks;
 
         /// <summary>
+        /// 是否有分片上传失败，失败时不合并而中断上传
+        /// </summary>
+        internal bool Failed { get; set; }
+
+        /// <summary>
         /// 源文件的一些信息
         /// </summary>
         public Dictionary<string, object> Metadata { get; internal set; }
