@@ -357,7 +357,9 @@ namespace Com.Zenvelin
             {
                 msg = $"UploadingEnd  IsCanceled Chunks :{status}";
                 Log.Info(msg);
-                
+                // A cancelled chunk did not arrive, so the upload cannot complete with it.
+                model.Stream.Close();
+                failed = true;
             }
             else if (task.Status == TaskStatus.RanToCompletion && task.Result.Success)
             {
