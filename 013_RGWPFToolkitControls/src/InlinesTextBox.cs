@@ -50,16 +50,15 @@ namespace RG.WPF.Toolkit.Controls
 
         /// <summary>
         /// Rebuilt from scratch on every text or Word change; does nothing until the template has
-        /// supplied the TextBlock, and leaves it empty when Word is blank.
+        /// supplied the TextBlock, and shows the text as one plain run when Word is blank.
         /// </summary>
         public void TextChangd()
         {
             string txt = Text;
             if (textBlock == null) return;
             textBlock.Inlines.Clear();
-            if (string.IsNullOrWhiteSpace(Word)) return;
             // Keywords are not trimmed, so "cat, dog" looks for " dog" with its leading space.
-            string[] parns = Word.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parns = (Word ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (string.IsNullOrWhiteSpace(Word))
             {
                 textBlock.Inlines.Add(new Run() { Text = txt });
