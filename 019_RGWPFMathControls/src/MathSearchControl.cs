@@ -183,7 +183,6 @@ namespace RG.WPF.Math.Controls
                 log.Error(e);
             }
         }
-        private string nodeString;
         private ClassModel lastSelectedResourceModel;
         private double scrollBarShowTIme = 0;
         /// <summary>
@@ -192,9 +191,9 @@ namespace RG.WPF.Math.Controls
         /// <param name="id"></param>
         private async Task<string> GetAssortsReasources(string id)
         {
-            // Always asks for page 1 with up to 100 items. The raw text is kept in nodeString for
+            // Always asks for page 1 with up to 100 items. The raw text is returned for
             // GetThumbnailItems to parse.
-            nodeString = (await NetPadWebInterfaces.Main.GetAssortsResource(id,1,100)).ToString();
+            string nodeString = (await NetPadWebInterfaces.Main.GetAssortsResource(id,1,100)).ToString();
             return nodeString;
 
         }
@@ -531,8 +530,8 @@ namespace RG.WPF.Math.Controls
         {
             Task.Run(async () =>
             {
-                // Reset so a cached topic is not parsed with text left from an earlier request.
-                nodeString = null;
+                // Local to this request, so a topic selected meanwhile cannot overwrite it.
+                string nodeString = null;
                 // A topic already in the cache skips the network call; even an empty cached list
                 // skips it here.
                 if (!resourceModelDic.ContainsKey(id))
