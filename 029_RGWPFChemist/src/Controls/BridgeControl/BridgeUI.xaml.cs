@@ -176,9 +176,10 @@ namespace RG.WPF.Chemist.Controls.BridgeControl
             if (!this.IsSelect)
             {
                 // Focus goes to the label box so typing edits the bridge text right after
-                // selecting.
-                this.txt.Focus();
+                // selecting. Selecting first makes the box visible, since a hidden box takes no
+                // focus.
                 this.IsSelect = true;
+                this.txt.Focus();
             }
             e.Handled = true;
         }
