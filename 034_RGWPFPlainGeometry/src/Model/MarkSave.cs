@@ -105,8 +105,8 @@ namespace RG.WPF.PlainGeometry.Model
         public double Angle { set; get; } = -1;
 
         /// <summary>
-        /// Unlike the base Clone, Angles is not copied here, and neither are RotateCenter and
-        /// IsRotatePointChanged.
+        /// Like the base Clone, also copying Angle. RotateCenter and IsRotatePointChanged are not
+        /// copied.
         /// </summary>
         public override BasePlainSaveInfo Clone()
         {
@@ -125,6 +125,14 @@ namespace RG.WPF.PlainGeometry.Model
                 AngleVisibles.ForEach(b =>
                 {
                     clone.AngleVisibles.Add(b);
+                });
+            }
+            if (Angles != null)
+            {
+                clone.Angles = new List<double>();
+                Angles.ForEach((b) =>
+                {
+                    clone.Angles.Add(b);
                 });
             }
 
