@@ -952,7 +952,7 @@ namespace RG.WPF.PlainGeometry.Controls
             }
             else if (Math.Abs(actualWidthChanged) > Math.Abs(actualHeightChanged) && actualWidthChanged < 0)
             {
-                scaleW = scaleH = (newHeight - 84) / (height - 84);
+                scaleW = scaleH = (newWidth - 84) / (width - 84);
             }
             else if (Math.Abs(actualWidthChanged) < Math.Abs(actualHeightChanged) && actualHeightChanged > 0)
             {
