@@ -855,9 +855,9 @@ namespace RG.WPF.SolidGeometry.Controls
                     AwaitForChange();
                 });
                 ViewModel.InRotating = false;
-                // A step is recorded only when both the up and look directions differ from the
-                // start. A rotation that keeps either one unchanged counts as no change.
-                if (mainCamera.UpDirection != operation.Rotate.Old[0] && mainCamera.LookDirection != operation.Rotate.Old[1])
+                // A step is recorded when the up or the look direction differs from the start.
+                // A rotation that keeps both unchanged counts as no change.
+                if (mainCamera.UpDirection != operation.Rotate.Old[0] || mainCamera.LookDirection != operation.Rotate.Old[1])
                 {
                     operation.Rotate.New = new Vector3D[] { mainCamera.UpDirection, mainCamera.LookDirection };
                     operation.NewInfo = ViewModel.IsExpand ? GetViewPortUnfold() : null;
