@@ -342,9 +342,9 @@ namespace RG.WPF.SolidGeometry.Controls
                 Directory.CreateDirectory(savePath);
             }
             string fullName = "";
-            // OpenOrCreate does not truncate. If a previous snapshot with the same Id was larger,
-            // its trailing bytes remain after the new PNG.
-            using (FileStream fileStream = File.Open(Path.Combine(savePath, Id + ".png"), FileMode.OpenOrCreate))
+            // Create truncates, so a previous larger snapshot with the same Id leaves no trailing
+            // bytes after the new PNG.
+            using (FileStream fileStream = File.Open(Path.Combine(savePath, Id + ".png"), FileMode.Create))
             {
                 pngImage.Save(fileStream);
                 fullName = fileStream.Name;
