@@ -1350,13 +1350,14 @@ namespace Com.Zenvelin.Utils
                 // Together with the next seeks this skips 6 + 2 + 2 + 4 = 14 bytes after the
                 // 2-byte length, so the next 2 bytes read are taken as the entry count.
                 stream.Seek(6, SeekOrigin.Current);
+                // 值的偏移量都相对于TIFF头
+                long tiffStart = stream.Position;
                 stream.Seek(2, SeekOrigin.Current);
                 // 跳过TIFF标示符(2-byte)和偏移字节(4-byte)
                 stream.Seek(2, SeekOrigin.Current);
                 stream.Seek(4, SeekOrigin.Current);
                 length = stream.Read(bytes, 0, 2);
-                // The entry count controls every later seek; each entry is 12 bytes, so a count of
-                // 10 puts the data area 120 bytes past baseIndex.
+                // The entry count controls every later seek; each entry is 12 bytes.
                 int count = BasicUtil.ByteArrayToInt(bytes, 2);
                 if (count > 0)
                 {
@@ -1364,10 +1365,6 @@ namespace Com.Zenvelin.Utils
                     long baseIndex = stream.Position;
                     // 获取每一条属性结构数组的长度(2＋2＋4＋4字节)
                     int perLength = 12;
-                    // 属性表的绝对偏移字节
-                    long idfListStart = baseIndex + perLength * count;
-                    // 用来储存当前下一个图片位置
-                    long idfNext = idfListStart;
 
                     // 分别有id(属性编号)、type(属性数据类型)、length(值数量)、data(第一个存储位置)
                     int id = 0, type = 0;
@@ -1388,14 +1385,17 @@ namespace Com.Zenvelin.Utils
                         // 获取数据长度
                         stream.Read(bytes, 0, 4);
                         length = BasicUtil.ByteArrayToInt(bytes, 4);
-                        // Values of type 0x02 and 0x04 are read from idfNext, which starts right
-                        // after the entry table and advances by each entry's length, so values are
-                        // assumed to lie back to back in entry order.
+                        // A value of up to 4 bytes lies in the entry's last 4 bytes; a longer one
+                        // lies at the offset those bytes hold.
                         switch (type)
                         {
                             case 0x02:
                                 // 设置真实data位置
-                                stream.Seek(idfNext, SeekOrigin.Begin);
+                                if (length > 4)
+                                {
+                                    stream.Read(bytes, 0, 4);
+                                    stream.Seek(tiffStart + BasicUtil.ByteArrayToInt(bytes, 4), SeekOrigin.Begin);
+                                }
                                 // 读取data数据
                                 stream.Read(bytes, 0, length);
                                 // 转换为字符串
@@ -1403,18 +1403,21 @@ namespace Com.Zenvelin.Utils
                                 break;
                             case 0x03:
                                 // For type 0x03 the 2 bytes right after the count field are read
-                                // in place, and length is overwritten with the bytes actually
-                                // read, so idfNext advances by 2 here and not by the stored count.
+                                // in place.
                                 length = stream.Read(bytes, 0, 2);
                                 rowString = BasicUtil.ByteArrayToInt(bytes, length);
                                 break;
                             case 0x04:
-                                // 设置真实data位置
-                                stream.Seek(idfNext, SeekOrigin.Begin);
+                                // 设置真实data位置，多于一个LONG时取第一个
+                                if (length > 1)
+                                {
+                                    stream.Read(bytes, 0, 4);
+                                    stream.Seek(tiffStart + BasicUtil.ByteArrayToInt(bytes, 4), SeekOrigin.Begin);
+                                }
                                 // 读取data数据
-                                stream.Read(bytes, 0, length);
+                                stream.Read(bytes, 0, 4);
                                 // 转换为整数
-                                rowString = BasicUtil.ByteArrayToInt(bytes, length);
+                                rowString = BasicUtil.ByteArrayToInt(bytes, 4);
                                 break;
                             default:
                                 // 比如Makernote(0x923C)，这里就取byte[]
@@ -1422,9 +1425,6 @@ namespace Com.Zenvelin.Utils
                                 break;
                         }
                         list.Add(new ImagePro() { Id = id, TagType = type, TagValue = rowString });
-                        // The offset grows by the stored count for strings and longs, which is a
-                        // byte count only for the 1-byte ASCII type.
-                        idfNext += length;
                     }
                 }
             }
