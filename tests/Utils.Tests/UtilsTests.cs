@@ -152,4 +152,33 @@ namespace Utils.Tests
             Assert.Equal("4", query["d"]);
         }
     }
+
+    public class ImageUtilExifTests
+    {
+        [Fact]
+        public void GetImagePros_ReadsStringsAtTheirOffsetAndShortValuesInPlace()
+        {
+            var tiff = new List<byte> { (byte)'M', (byte)'M', 0, 0x2A, 0, 0, 0, 8, 0, 3 };
+            // Make: 6 bytes at TIFF offset 50, after the 3 entries and the next-IFD offset
+            tiff.AddRange(new byte[] { 0x01, 0x0F, 0, 2, 0, 0, 0, 6, 0, 0, 0, 50 });
+            // Model: 3 bytes, in the entry itself
+            tiff.AddRange(new byte[] { 0x01, 0x10, 0, 2, 0, 0, 0, 3, (byte)'X', (byte)'1', 0, 0 });
+            // ExifImageWidth: one LONG, in the entry itself
+            tiff.AddRange(new byte[] { 0xA0, 0x02, 0, 4, 0, 0, 0, 1, 0, 0, 0x0F, 0xA0 });
+            tiff.AddRange(new byte[] { 0, 0, 0, 0 });
+            tiff.AddRange(System.Text.Encoding.ASCII.GetBytes("Canon\0"));
+            var jpeg = new List<byte> { 0xFF, 0xD8, 0xFF, 0xE1, 0, (byte)(2 + 6 + tiff.Count) };
+            jpeg.AddRange(System.Text.Encoding.ASCII.GetBytes("Exif\0\0"));
+            jpeg.AddRange(tiff);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(file, jpeg.ToArray());
+
+            var pros = ImageUtil.GetImagePros(file);
+
+            Assert.Equal(new[] { 0x010F, 0x0110, 0xA002 }, pros.ConvertAll(p => p.Id));
+            Assert.Equal("Canon\0", pros[0].TagValue);
+            Assert.Equal("X1\0", pros[1].TagValue);
+            Assert.Equal(4000, pros[2].TagValue);
+        }
+    }
 }
