@@ -174,6 +174,7 @@ namespace Utils.Tests
             File.WriteAllBytes(file, jpeg.ToArray());
 
             var pros = ImageUtil.GetImagePros(file);
+            File.Delete(file);
 
             Assert.Equal(new[] { 0x010F, 0x0110, 0xA002 }, pros.ConvertAll(p => p.Id));
             Assert.Equal("Canon\0", pros[0].TagValue);
