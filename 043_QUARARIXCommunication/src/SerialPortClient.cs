@@ -198,6 +198,7 @@ namespace QUARARIX.Communication
 
         public bool Run(out string error)
         {
+            stop = false;
             try
             {
                 serialPort = Open(out error);
