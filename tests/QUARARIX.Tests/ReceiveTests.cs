@@ -173,4 +173,30 @@ namespace QUARARIX.Tests
             }
         }
     }
+
+    public class SerialPortClientTests
+    {
+        [Fact]
+        public void RunAgainAfterCloseReceives()
+        {
+            using (var pty = new PtyPair())
+            {
+                var client = new SerialPortClient(pty.Port);
+                var got = new ManualResetEventSlim();
+                client.MsgEvent += h => { if (Encoding.UTF8.GetString(h.Pdu) == "again") got.Set(); };
+                try
+                {
+                    Assert.True(client.Run(out var error), error);
+                    client.Close();
+                    Assert.True(client.Run(out error), error);
+                    pty.Write(Frames.Json(new byte[] { 0x20, 0x05 }, new byte[] { 0x30, 0x01 }, "again", 0, 1).ToBytes());
+                    Assert.True(got.Wait(5000));
+                }
+                finally
+                {
+                    client.Close();
+                }
+            }
+        }
+    }
 }
