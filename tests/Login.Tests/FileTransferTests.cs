@@ -32,6 +32,9 @@ namespace Login.Tests
                     {
                         client.GetStream().Write(data, 0, data.Length);
                     }
+                    // The phone sends one file after the other: two connections at once could complete the two
+                    // pending accepts in either order.
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(Path.Combine(Constants.TcpTempFileDirPath, "first.jpg")), 5000));
                 }
                 Assert.True(TestEnv.WaitFor(() => File.Exists(Path.Combine(Constants.TcpTempFileDirPath, "second.jpg")), 5000));
                 Assert.Equal("first photo", File.ReadAllText(Path.Combine(Constants.TcpTempFileDirPath, "first.jpg")));

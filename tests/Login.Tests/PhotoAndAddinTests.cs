@@ -7,9 +7,11 @@ using System.Reflection;
 using System.Threading;
 using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Dictionaries;
+using Com.Zenvelin.Login.Events;
 using Com.Zenvelin.Login.Msgs;
 using Com.Zenvelin.Login.Utils;
 using Com.Zenvelin.NamedPipe;
+using EventCore;
 using Xunit;
 
 namespace Login.Tests
@@ -45,7 +47,16 @@ namespace Login.Tests
             finally
             {
                 GlobalProperty.Instance.IsWaitAppTransport = false;
-                GlobalProperty.Instance.TokenModel = AccessToken.Empty;
+                // The empty token reaches FileTransferServer on the bus and clears its transfers: wait until it has,
+                // so that it can't clear the next test's transfers.
+                using (var loggedOut = new ManualResetEventSlim())
+                {
+                    BusEventHanlder onLogin = (sender, data) => { if (((LoginEventData)data).Token == AccessToken.Empty) loggedOut.Set(); };
+                    EventBus.Instance.Register<LoginEventData>(onLogin);
+                    GlobalProperty.Instance.TokenModel = AccessToken.Empty;
+                    loggedOut.Wait(5000);
+                    EventBus.Instance.UnRegister<LoginEventData>(onLogin);
+                }
                 MsgInterfaces.ClientId = clientId;
             }
         }
