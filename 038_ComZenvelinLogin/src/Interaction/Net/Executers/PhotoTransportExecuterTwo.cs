@@ -381,7 +381,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 }
 
 
-                string photoPahtExt = Path.GetExtension(url);
+                string photoPahtExt = Path.GetExtension(new Uri(url).AbsolutePath);
                 string photoPathName = Guid.NewGuid().ToString() + photoPahtExt;
                 string photoPath = System.IO.Path.Combine(Constants.TempFolder, photoPathName);
                 log.Debug("图片路径：" + photoPath);
