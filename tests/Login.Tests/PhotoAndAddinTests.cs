@@ -1,10 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Login.Events;
@@ -17,7 +21,7 @@ using Xunit;
 namespace Login.Tests
 {
     /// <summary>
-    /// The phone's MQ photo message (2008) and the add-in watcher that StartMateAddin leaves behind.
+    /// The phone's MQ photo message (2008), the photo download of 2007 and the add-in watcher that StartMateAddin leaves behind.
     /// </summary>
     [Collection("Login")]
     public class PhotoAndAddinTests
@@ -58,6 +62,40 @@ namespace Login.Tests
                     EventBus.Instance.UnRegister<LoginEventData>(onLogin);
                 }
                 MsgInterfaces.ClientId = clientId;
+            }
+        }
+
+        [Fact]
+        public async Task APictureUrlWithAQuery_IsSavedWithThePathsExtension()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            try
+            {
+                http.BeginGetContext(ar =>
+                {
+                    var ctx = http.EndGetContext(ar);
+                    using (var bmp = new Bitmap(2, 2))
+                    {
+                        bmp.Save(ctx.Response.OutputStream, ImageFormat.Png);
+                    }
+                    ctx.Response.Close();
+                }, null);
+                Directory.CreateDirectory(Constants.TempFolder);
+                var type = typeof(UtilsTools).Assembly.GetType("Com.Zenvelin.Login.Interaction.Net.Executers.PhotoTransportExecuter");
+                object executer = Activator.CreateInstance(type, true);
+                string photoPath = await (Task<string>)type.GetMethod("DownloadPhoto", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(executer, new object[] { "http://127.0.0.1:" + port + "/a.png?size=2" });
+                Assert.Equal(".png", Path.GetExtension(photoPath));
+            }
+            finally
+            {
+                http.Close();
             }
         }
 
