@@ -293,9 +293,9 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
             DownloadPartModel filePartModel = new DownloadPartModel() { FileName = desFilePath };
             downPartTagFiles.Add(desFilePath, filePartModel);
 
-            // Example: 2,500,000 bytes / 1,048,576 rounds up to 3 parts. A null or zero length
-            // gives 0 and is forced to 1 below.
-            long partCount = (long)Math.Ceiling((double)contentLength / partSize);
+            // Example: 2,500,000 bytes / 1,048,576 rounds up to 3 parts. A null (unknown) or zero
+            // length gives 0 and is forced to 1 below; DownloadFileing fetches that part whole.
+            long partCount = (long)Math.Ceiling((double)(contentLength ?? 0) / partSize);
             if (partCount == 0)
             {
                 partCount = 1;
@@ -365,7 +365,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                         filePartModel.CurDownloadObjs.Add(model);
                     }
 
-                    DownloadFileing(model, url, partCount, contentLength.Value, fileModel, fileStream);
+                    DownloadFileing(model, url, partCount, contentLength ?? 0, fileModel, fileStream);
                 }
                 Thread.Sleep(10);
             } while (filePartModel.Chunks.Count > 0);
@@ -389,8 +389,8 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 long fileSplitNumber = (model.PartNumber - 1) * partSize;
                 long fileSplitSize = model.PartNumber * partSize - 1;
                 int readLength= partSize;
-                //如果是最后一片，那么文件结束就是文件的总大小
-                if (model.PartNumber == partCount)
+                //如果是最后一片，那么文件结束就是文件的总大小；总大小不明（0）时只有这一片，不带 Range 取整个文件
+                if (model.PartNumber == partCount && fileSize > 0)
                 {
                     fileSplitSize = fileSize - 1;
                     readLength =(int)(fileSize- fileSplitNumber);
@@ -398,7 +398,7 @@ namespace Com.Zenvelin.DocumentsShow.Interaction.WebInteraction {
                 model.ReadLength = readLength;
 
                 // Range is set per client, which is why each chunk gets its own HttpClient.
-                httpClient.DefaultRequestHeaders.Range = new RangeHeaderValue(fileSplitNumber, fileSplitSize);
+                if (fileSize > 0) httpClient.DefaultRequestHeaders.Range = new RangeHeaderValue(fileSplitNumber, fileSplitSize);
                      // Fire-and-forget: the state array carries the arguments and DownloadingEnd
                      // relies on their positions (0 model, 1 url, 2 partCount, 3 fileSize, 4
                      // fileModel, 5 client, 6 stream).
