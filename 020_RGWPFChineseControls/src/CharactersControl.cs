@@ -634,8 +634,11 @@ namespace RG.WPF.Chinese.Controls
                 throw new WebException("下载文件失败");
             }
 
+            // The body is written to a .part file and moved to savePath only once it is complete, so a
+            // download that breaks off leaves no file at savePath for the cache check to reuse.
+            string partPath = savePath + ".part";
             using (Stream ns = response.GetResponseStream())
-            using (Stream fs = new FileStream(savePath, FileMode.Create))
+            using (Stream fs = new FileStream(partPath, FileMode.Create))
             {
                 byte[] buffer = new byte[1024];
                 int readed = ns.Read(buffer, 0, buffer.Length);
@@ -646,6 +649,7 @@ namespace RG.WPF.Chinese.Controls
                     readed = ns.Read(buffer, 0, buffer.Length);
                 }
             }
+            File.Move(partPath, savePath);
         }
         private string EncryptString(string str)
         {
