@@ -287,11 +287,11 @@ namespace Com.Zenvelin.DocumentViewer.Virtuallizing
                 int itemIndex = index % this.Size;
 
                 // Blocks outside the render range are returned without a request, so they are
-                // never loaded or refreshed here; an index with no block throws
-                // KeyNotFoundException.
+                // never loaded or refreshed here; an index with no block gives null, as inside the
+                // range.
                 if (itemsIndex < renderStartIndex || itemsIndex > renderEndtIndex)
                 {
-                    return items[itemsIndex];
+                    return items.ContainsKey(itemsIndex) ? items[itemsIndex] : null;
                 }
                 this.RequestItem(itemsIndex);
 
