@@ -541,6 +541,11 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         private int partSize = 1024 * 100;
 
         /// <summary>
+        /// Times a failed chunk is resent before its upload is given up as failed.
+        /// </summary>
+        const int MaxReUploadNum = 3;
+
+        /// <summary>
         /// 分段上传
         /// </summary>
         /// <param name="filePath"></param>
@@ -1695,11 +1700,14 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         }
 
         /// <summary>
-        /// Handles one chunk reply. Cancelled or failed chunks are sent again at once with no retry
-        /// limit. The last chunk to finish calls complete and raises the upload event.
+        /// Handles one chunk reply. A cancelled chunk is sent again at once; a failed one is sent
+        /// again from its start up to MaxReUploadNum times, then given up. The last chunk to finish
+        /// calls complete and raises the upload event, or reports the upload failed when a chunk
+        /// was given up.
         /// </summary>
         private void UploadingEnd(Task<ResultBase<HttpContent>> obj, object status)
         {
+            bool failed = false;
 
             Thread.Sleep(1);
             var chMpdel = (status as object[])[0] as ChunkModel;
@@ -1746,8 +1754,18 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 {
                     msg = string.Format("UploadingEnd Error Chunks :{0} - {1}", chMpdel.FileFullName.FullName, chMpdel.FileName);
                     Log.Debug(msg);
-                    this.UploadStreaming(chMpdel, (status as object[])[1]);
-                    return;
+                    if (chMpdel.ReUploadNum++ < MaxReUploadNum)
+                    {
+                        // A stream still open is rewound, so the resend carries the whole part.
+                        if (chMpdel.Stream.CanRead)
+                        {
+                            chMpdel.Stream.Position = 0;
+                        }
+                        this.UploadStreaming(chMpdel, (status as object[])[1]);
+                        return;
+                    }
+                    chMpdel.Stream.Close();
+                    failed = true;
                 }
                 try
                 {
@@ -1772,14 +1790,26 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     }
                     throw new ArgumentException("initModel is Null");
                 }
+                if (failed)
+                {
+                    initmodel.Failed = true;
+                }
                 bool isLast;
                 lock (initmodel.CurUploadObjs) {
                     initmodel.CurUploadObjs.Remove(chMpdel);
                     isLast = initmodel.Chunks.Count + initmodel.CurUploadObjs.Count < 1;
                 }
-                // When no chunks are queued or active, every part has been handled, and the upload
-                // is completed on this thread with a blocking call.
-                if (isLast)
+                // When no chunks are queued or active, every part has been handled. An upload with
+                // a chunk given up is reported failed, and its uploadId is kept on the file model
+                // so a later try resumes it; otherwise the upload is completed on this thread
+                // with a blocking call.
+                if (isLast && initmodel.Failed)
+                {
+                    partTagFiles.Remove(initmodel.UploadId);
+                    var failResult = new ResultBase<CloudFileModel>() { Success = false, Content = (status as object[])[1] as CloudFileModel };
+                    EventBus.GetInstance().AsycTriggerAction(new UploadSuccessEventData(failResult, (status as object[])[1], initmodel.FilePathTemp));
+                }
+                else if (isLast)
                 {
                     Log.Info("调用合并接口合并文件：" + chMpdel.FileName);
                     ResultBase<CloudFileModel> data = MultipartComplete("/service-file/chunk/complete",

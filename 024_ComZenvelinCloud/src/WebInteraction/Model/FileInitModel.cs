@@ -109,6 +109,12 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
             set { filePathTemp = value; }
         }
 
+        /// <summary>
+        /// Set when a chunk was given up after its resends; the upload is then reported failed
+        /// instead of completed.
+        /// </summary>
+        internal bool Failed { get; set; }
+
 
         public FileInitModel()
         {
@@ -202,6 +208,11 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
             get { return partNewSize; }
             set { partNewSize = value; }
         }
+
+        /// <summary>
+        /// Times this chunk has been resent after a failed send.
+        /// </summary>
+        internal int ReUploadNum { get; set; }
 
         public ChunkModel()
         {

@@ -75,12 +75,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
         }
 
         /// <summary>
-        /// Relative to BgnPosition in both directions; setting 0 moves the file to BgnPosition.
+        /// Relative to BgnPosition in both directions; setting 0 moves the file to BgnPosition, and a
+        /// set value is kept inside the window as Seek does.
         /// </summary>
         public override long Position
         {
             get { return base.Position - BgnPosition; }
-            set { base.Position = BgnPosition + value; }
+            set { Seek(value, SeekOrigin.Begin); }
         }
 
         /// <summary>
@@ -142,7 +143,9 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
                 newPos = BgnPosition + PartSize;
             }
 
-            base.Position = newPos;
+            // FileStream's own Position setter calls back into this Seek, so the file is sought
+            // directly.
+            base.Seek(newPos, SeekOrigin.Begin);
 
             return Position;
         }
