@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Com.Zenvelin.Cloud;
+using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Cloud.WebInteraction.Model;
 using Xunit;
@@ -85,6 +87,49 @@ namespace Cloud.Tests
                 Assert.Equal(new[] { "bytes=0-102399", "bytes=102400-204799", "bytes=204800-249999" }, ranges.OrderBy(r => r.Length).ThenBy(r => r));
                 Assert.All(tokens, t => Assert.Equal("token-7", t));
                 Assert.Equal(new[] { 102400, 102400, 45200 }, chunks.Select(c => c.ReadLength));
+            }
+        }
+
+        [Fact]
+        public async Task UploadingEnd_ResendsARejectedChunkWholeThreeTimesThenStops()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string file = Path.Combine(TempDir(), "up.bin");
+            File.WriteAllBytes(file, new byte[10]);
+            var lengths = new ConcurrentQueue<long>();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var serve = Task.Run(() =>
+                {
+                    while (lengths.Count < 6)
+                    {
+                        var context = listener.GetContext();
+                        lengths.Enqueue(context.Request.Url.AbsolutePath.EndsWith("/chunk/upload") ? context.Request.ContentLength64 : -1);
+                        context.Response.StatusCode = 401;
+                        context.Response.Close();
+                    }
+                });
+                var web = CloudDiskWebInterfaces.Create("expired", TimeSpan.FromSeconds(5));
+                web.SetSevice($"http://127.0.0.1:{port}/");
+                var stream = (Stream)Activator.CreateInstance(typeof(ChunkModel).Assembly.GetType("Com.Zenvelin.Cloud.WebInteraction.Model.PartialStream"), file, FileMode.Open, FileAccess.Read);
+                var chunk = new ChunkModel { FileName = "up.bin", Stream = stream, PartNumber = 1, PartNewSize = 102400, PartSize = 10, UploadId = "u1", FileFullName = new FileInfo(file) };
+                var upload = new FileInitModel { UploadId = "u1", FilePathTemp = file };
+                upload.CurUploadObjs.Add(chunk);
+                var uploads = (IDictionary)typeof(CloudDiskWebInterfaces).GetField("partTagFiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(web);
+                uploads.Add("u1", upload);
+
+                typeof(CloudDiskWebInterfaces).GetMethod("UploadStreaming", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(web, new object[] { chunk, new CloudFileModel() });
+
+                await Task.WhenAny(serve, Task.Delay(2000));
+                Assert.Equal(4, lengths.Count);
+                Assert.Single(lengths.Distinct());
+                Assert.False(chunk.Stream.CanRead);
+                Assert.False(uploads.Contains("u1"));
             }
         }
 
