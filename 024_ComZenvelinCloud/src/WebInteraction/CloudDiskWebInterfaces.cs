@@ -528,8 +528,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         private readonly Dictionary<string, FileInitModel> partTagFiles = new Dictionary<string, FileInitModel>();
 
         /// <summary>
-        /// Chunked downloads in progress, keyed by the destination path. A second download to the
-        /// same path reuses the first entry and logs it.
+        /// Chunked downloads in progress, keyed by the destination path. A second download to a
+        /// path still in here is stopped and reported failed, and the first one goes on.
         /// </summary>
         private readonly Dictionary<string, DownloadPartModel> downPartTagFiles =
             new Dictionary<string, DownloadPartModel>();
@@ -911,6 +911,12 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 else
                 {
                     Log.Debug("DownloadPartStart: 已存在正在下载的项....." + desFilePath);
+                    // Chunk replies find their download by this path, so they would all go to the
+                    // earlier one and this one could never end: it stops here, reported failed.
+                    fileStream.Close();
+                    var failed = new DownloadSuccessEventData(fileModel, new ResultBase<string>() { Success = false }, desFilePath);
+                    EventBus.GetInstance().AsycTriggerAction(failed);
+                    return;
                 }
                 // The same size rule as upload. For example, a 600 MB file (629,145,600 bytes)
                 // would need 6144 parts at 100 KB, so the chunk becomes 204,800 bytes and there
