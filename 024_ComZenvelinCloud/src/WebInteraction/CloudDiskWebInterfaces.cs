@@ -690,8 +690,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     EventBus.GetInstance().AsycTriggerAction(data);
                     return result;
                 }
-                // Each chunk is fetched with its own Range request, so a server that sends no
-                // Accept-Ranges header is refused here.
+                // Each chunk is fetched with its own Range request (a file of unknown length is one
+                // part fetched whole), so a server that sends no Accept-Ranges header is refused here.
                 if (getData.Headers.AcceptRanges.Contains("bytes")) { contentLength = getData.Content.Headers.ContentLength; }
                 else
                 {
@@ -920,8 +920,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 }
                 // The same size rule as upload. For example, a 600 MB file (629,145,600 bytes)
                 // would need 6144 parts at 100 KB, so the chunk becomes 204,800 bytes and there
-                // are 3072 parts.
-                var parts = SetPartCount(contentLength.Value, out var partNewSize);
+                // are 3072 parts. An unknown (null) length counts as 0: one part, fetched whole.
+                var parts = SetPartCount(contentLength ?? 0, out var partNewSize);
                 if (parts == 0) parts = 1;
                 (fileModel as CloudFileModel).UploadPartCount = (int)parts;
                 Log.Debug(string.Format("分片下载总数：{0} 文件名：{1}", parts, (fileModel as CloudFileModel).ActualPath));
@@ -1027,7 +1027,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                                 var chunk = downModel.Chunks.First();
                                 downModel.Chunks.Remove(chunk);
                                 downModel.CurDownloadObjs.Add(chunk);
-                                DownloadFileing(chunk, url, parts, contentLength.Value, fileModel,fileStream, partNewSize);
+                                DownloadFileing(chunk, url, parts, contentLength ?? 0, fileModel,fileStream, partNewSize);
                             }
                         }
                         Thread.Sleep(10);
@@ -1047,9 +1047,9 @@ namespace Com.Zenvelin.Cloud.WebInteraction
 
 
         /// <summary>
-        /// Sends one ranged GET for a chunk. The reply is handled in DownloadingEnd, which reads
-        /// its state from the object array in this order: model, url, partCount, fileSize,
-        /// fileModel, client, fileStream, partNewSize.
+        /// Sends one ranged GET for a chunk (a plain GET when fileSize is 0, unknown). The reply
+        /// is handled in DownloadingEnd, which reads its state from the object array in this
+        /// order: model, url, partCount, fileSize, fileModel, client, fileStream, partNewSize.
         /// </summary>
         void DownloadFileing(DownChunkModel model, string url, long partCount, long fileSize, object fileModel,object fileStream,long partNewSize)
         {
@@ -1076,14 +1076,15 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 long endLength = (model.PartNumber) * partNewSize - 1;
                 int cumping = (int)partNewSize;
                 // The last part ends at the file's last byte. For a 250,000-byte file in 3 parts,
-                // it covers 204,800 to 249,999, which is 45,200 bytes.
-                if (model.PartNumber == partCount)
+                // it covers 204,800 to 249,999, which is 45,200 bytes. An unknown size (0) has only
+                // this part, fetched whole without a Range and read to its end.
+                if (model.PartNumber == partCount && fileSize > 0)
                 {
                     endLength = fileSize - 1;
                     cumping = (int)(fileSize - startLength);
                 }
                 model.ReadLength = cumping;
-                httpClien.DefaultRequestHeaders.Range = new RangeHeaderValue(startLength, endLength);
+                if (fileSize > 0) httpClien.DefaultRequestHeaders.Range = new RangeHeaderValue(startLength, endLength);
 
 
                 httpClien.GetAsync(url).ContinueWith(DownloadingEnd, new object[] { model, uploadUrl, partCount, fileSize, fileModel, httpClien,fileStream, partNewSize });
@@ -1153,7 +1154,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     {
                         // The buffer is sized to the expected chunk length, so a body that fits
                         // arrives in a few reads. An error reply's body is not saved: the part
-                        // stays empty, so the length check after the merge reports the failure.
+                        // stays empty, so the length check after the merge (or, for an unknown
+                        // length, the reply's status) reports the failure.
                         var fileContent = new byte[chMpdel.ReadLength];
                         int read;
                         while (obj.Result.IsSuccessStatusCode && (read = downStream.Read(fileContent, 0, chMpdel.ReadLength)) > 0)
@@ -1209,7 +1211,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     
                     var result = new ResultBase<string>()
                     {
-                        Success = downModel.FileLength == info.Length,
+                        Success = downModel.FileLength == info.Length || downModel.FileLength == null && obj.Result.IsSuccessStatusCode,
                     };
 
                     downPartTagFiles.Remove(downModel.FileName);
