@@ -91,6 +91,35 @@ namespace Cloud.Tests
         }
 
         [Fact]
+        public async Task DownloadFileing_FetchesTheOnePartOfAnUnknownLengthWholeWithoutRange()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string range = "unset";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var serve = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    range = context.Request.Headers["Range"];
+                    context.Response.Close();
+                });
+                var chunk = new DownChunkModel { PartNumber = 1, DesFilePath = "chunked.pdf" };
+
+                // A reply without Content-Length: DownloadPartStart passes size 0 and one part.
+                Call("DownloadFileing", chunk, $"http://127.0.0.1:{port}/service-file/userFile/download/8", 1L, 0L, null, null, 102400L);
+
+                Assert.Same(serve, await Task.WhenAny(serve, Task.Delay(10000)));
+                Assert.Null(range);
+                Assert.Equal(102400, chunk.ReadLength);
+            }
+        }
+
+        [Fact]
         public async Task UploadingEnd_ResendsARejectedChunkWholeThreeTimesThenStops()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
