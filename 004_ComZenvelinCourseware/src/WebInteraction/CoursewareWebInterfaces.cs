@@ -577,9 +577,9 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 }
 
                 successPart = 0;
-                // contentLength is non-null here because DownloadPart only gets this far after a
-                // non-zero length. A zero count is raised to 1 so at least one chunk is requested.
-                partCount = SetPartCount(contentLength.Value, out var partSizess);
+                // contentLength is null when the server sends no length (a chunked reply). It then
+                // counts as 0, and the zero count is raised to 1: one chunk, fetched whole.
+                partCount = SetPartCount(contentLength ?? 0, out var partSizess);
 
                 if (partCount == 0)
                 {
@@ -703,7 +703,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                                 downModel.Chunks.Remove(item);
                                 downModel.CurDownloadObjs.Add(item);
                             }
-                            DownloadFileing(item, url, partCount, contentLength.Value, fileModel, fileStream, partSizess);
+                            DownloadFileing(item, url, partCount, contentLength ?? 0, fileModel, fileStream, partSizess);
                         }
 
                         Thread.Sleep(10);
@@ -722,10 +722,10 @@ namespace Com.Zenvelin.Courseware.WebInteraction
         }
 
         /// <summary>
-        /// Issues one byte-range request for a chunk. The result is handled in DownloadingEnd,
-        /// which receives an object array by position. The order is chunk, original url, partCount,
-        /// fileSize, fileModel, httpClient, fileStream, partNewSize, and it must match the indexes
-        /// read there.
+        /// Issues one byte-range request for a chunk (a plain GET when the size is unknown). The
+        /// result is handled in DownloadingEnd, which receives an object array by position. The
+        /// order is chunk, original url, partCount, fileSize, fileModel, httpClient, fileStream,
+        /// partNewSize, and it must match the indexes read there.
         /// </summary>
         private void DownloadFileing(DownChunkModel model, string url,
             long partCount, long fileSize, object fileModel, object fileStream, long partNewSize)
@@ -753,15 +753,16 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 long end = model.PartNumber * partNewSize - 1;
                 int readSize = (int) partNewSize;
                 // The last part ends at the file's final byte. For example, a 1000000 byte file in
-                // 10 parts gives part 10 a start of 921600 and a read size of 78400.
-                if (model.PartNumber == partCount)
+                // 10 parts gives part 10 a start of 921600 and a read size of 78400. An unknown size
+                // (0) has only this one part, fetched whole without a Range and read to its end.
+                if (model.PartNumber == partCount && fileSize > 0)
                 {
                     end = fileSize - 1;
                     readSize = (int) (fileSize - start);
                 }
 
                 model.ReadLength = readSize;
-                httpClient.DefaultRequestHeaders.Range = new System.Net.Http.Headers.RangeHeaderValue(start, end);
+                if (fileSize > 0) httpClient.DefaultRequestHeaders.Range = new System.Net.Http.Headers.RangeHeaderValue(start, end);
                 httpClient.GetAsync(url).ContinueWith(DownloadingEnd,
                     new object[] {model, tempUrl, partCount, fileSize, fileModel, httpClient, fileStream, partNewSize});
             }
