@@ -33,6 +33,7 @@ namespace Courseware.Tests
         private byte[] body;
         private string contentType = "application/octet-stream";
         private bool acceptRanges = true;
+        private bool chunked;
         private int failures;
 
         static DownloadPartTests()
@@ -109,7 +110,8 @@ namespace Courseware.Tests
                     end = int.Parse(parts[1]);
                     response.StatusCode = 206;
                 }
-                response.ContentLength64 = end - start + 1;
+                if (chunked && range == null) response.SendChunked = true;
+                else response.ContentLength64 = end - start + 1;
                 response.OutputStream.Write(body, start, end - start + 1);
                 response.Close();
             }
@@ -175,6 +177,27 @@ namespace Courseware.Tests
             Assert.True(started.Success, started.Message);
             Assert.Same(ended, await Task.WhenAny(ended, Task.Delay(30000)));
             Assert.True((await ended).Result.Success);
+            Assert.Equal(body, File.ReadAllBytes(path));
+        }
+
+        /// <summary>
+        /// A chunked reply has no Content-Length: the file is fetched whole with one plain GET and reported done.
+        /// </summary>
+        [Fact]
+        public async Task DownloadPart_FetchesAReplyOfUnknownLengthWhole()
+        {
+            body = Enumerable.Range(0, 250000).Select(i => (byte)(i * 5 % 251)).ToArray();
+            chunked = true;
+            string path = Path.Combine(Constants.TempFolder, "chunked.pdf");
+            File.Delete(path);
+            var ended = WaitForEnd(path);
+
+            var started = CoursewareWebInterfaces.Main.DownloadPart($"http://{Constants.BaseService}/service-file/lib/download/11", path, new CoursewareModel { Id = 11 });
+
+            Assert.True(started.Success, started.Message);
+            Assert.Same(ended, await Task.WhenAny(ended, Task.Delay(30000)));
+            Assert.True((await ended).Result.Success);
+            Assert.Empty(ranges);
             Assert.Equal(body, File.ReadAllBytes(path));
         }
 
