@@ -562,8 +562,9 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 {
                     FileName = desFilePath
                 };
-                // A second request for the same path keeps the first model in the dictionary. The
-                // callbacks look models up by this path.
+                // The callbacks look models up by this path, so a second request for a path still
+                // in the dictionary would feed the first model and never end: it is closed and
+                // reported failed here, and the first download goes on.
                 lock (downPartTagFiles)
                 {
                     if (!downPartTagFiles.ContainsKey(desFilePath))
@@ -573,6 +574,10 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     else
                     {
                         Log.Debug("资源库 DownloadPartStart: 已存在正在下载的项....." + desFilePath);
+                        fileStream.Close();
+                        var failed = new DownloadCoursewareFileSuccessEventData(fileModel, new ResultBase<string> {Success = false}, desFilePath);
+                        EventBus.GetInstance().AsycTriggerAction(failed);
+                        return;
                     }
                 }
 
